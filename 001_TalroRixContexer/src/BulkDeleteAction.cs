@@ -1,0 +1,48 @@
+using System;
+
+namespace TalroRix.Contexer
+{
+    class BulkDeleteAction : MultiRowCommand
+    {
+        public BulkDeleteAction(Context context, ContextData[] records)
+            : base(context, records)
+        {
+        }
+
+        internal override void Apply()
+        {
+            // Apply restores deleted rows: the removed flag is cleared before re-adding each
+            // record, then the entity is fixed once after all rows.
+            Entity entity = this.context.EntityClass;
+            foreach (var sl in dataRows)
+            {
+                var d = this.context.FindRecord(sl.Element);
+                d.Element.removed = false;
+                this.context.AddData(d);
+            }
+            entity.Fix();
+        }
+
+        internal override void Undo()
+        {
+            foreach (var sl in dataRows)
+            {
+                // Undo removes the rows from the context again.
+                this.context.FindRecord(sl.Element).RemoveFromContext();
+            }
+        }
+
+        public override String Description
+        {
+            get
+            {
+                return "行一括削除";
+            }
+        }
+
+        public override string ToString()
+        {
+            return this.Description + "(" + this.GetType().Name + ")";
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Text;
+using System.Data.Odbc;
+using System.Data.Common;
+using System.Data;
+using System.Data.OleDb;
+using static TalroRix.Contexer.Model;
+using static TalroRix.Contexer.Context;
+
+namespace TalroRix.Contexer
+{
+	/// <summary>
+	/// ODBC接続のSQL Server データベースに関する処理を提供します。
+	/// </summary>
+	[RdbEngineName("SqlServer", "SQL Server(ODBC)")]
+	class SqlServerEngine : StandardSqlEngine
+	{
+		internal SqlServerEngine()
+		{
+
+		}
+
+		internal override DbCommand BuildSelectCommand(string table, string fields, string filter, string optionClause,
+			int limit, int offset, params DbParameterPair[] values)
+		{
+			StringBuilder sql = new StringBuilder();
+			// Only a limit of exactly zero drops TOP, and the offset and option clause are ignored
+			// by this engine.
+			if (limit == 0)
+			{
+				sql.Append("SELECT " + fields);
+			}
+			else
+			{
+				// TOP comes right after SELECT, so fields must not start with DISTINCT.
+				sql.Append("SELECT TOP " + limit.ToString() + " " +	fields);
+			}
+			sql.Append(" FROM " + this.QuoteTerm(table));
+
+			if (!string.IsNullOrEmpty(filter))
+			{
+				sql.Append(" WHERE " + filter);
+			}
+
+			return NewCommand(sql.ToString(), values);
+		}
+
+		public override String GetDataTypeName(RdbDataTypes rdbDataType)
+		{
+			if (rdbDataType == RdbDataTypes.Identifier)
+			{	// 自動採番を含む
+				return "int IDENTITY(1,1)";
+			}
+			else
+			{
+				return base.GetDataTypeName(rdbDataType);
+			}
+		}
+
+
+		public override string QuoteTerm(string name)
+		{
+            return "[" + name + "]";
+        }
+
+		public override string GetLastInsertId(Property primary)
+		{
+			// @@IDENTITY returns the last identity in the session, including one made by a
+			// trigger.
+			return "@@IDENTITY";
+		}
+	}
+}
