@@ -64,8 +64,8 @@ namespace TalroRix.Contexer
 			nameTextBox.Text = propertyName;
 			nameTextBox.Select();
 			// Adding to siblings is offered only when the entity class has more than one entry in
-			// qzo.
-			makeToBrotherCheckBox.Enabled = context.EntityClass.qzo.Count > 1;
+			// Contexts.
+			makeToBrotherCheckBox.Enabled = context.EntityClass.Contexts.Count > 1;
 			makeToBrotherCheckBox.Checked = addToSiblings;
 		}
 

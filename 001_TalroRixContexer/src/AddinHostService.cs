@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using NorverixDotNet.APIService;
-using NorverixDotNet.Services;
 
 namespace TalroRix.Contexer
 {

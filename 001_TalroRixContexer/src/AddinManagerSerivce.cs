@@ -176,15 +176,15 @@ namespace TalroRix.Contexer
                 return;
             }
 
-			DataManager dataManager = this.mainForm.datamanager;
+			DataManager dataManager = this.mainForm.DataManager;
 			List<IContexerAddin> iAddins = new List<IContexerAddin>();
 			foreach (AddinInfo zAddin in dlls.ToArray())
 			{
 				// Entries that failed to load are logged with their recorded cause and are not
 				// scanned for types.
-				if (!zAddin.DataCollection)
+				if (!zAddin.IsAvailable)
 				{
-					logger.Fail("CTA-02X", "アドイン(" + Path.GetFileName(zAddin.FileName) + ")が読み込めませんでした。原因:" + zAddin.Context, null, null);
+					logger.Fail("CTA-02X", "アドイン(" + Path.GetFileName(zAddin.FilePath) + ")が読み込めませんでした。原因:" + zAddin.StatusText, null, null);
 					continue;
 				}
 

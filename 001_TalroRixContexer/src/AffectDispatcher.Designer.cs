@@ -128,7 +128,7 @@ namespace TalroRix.Contexer
 					IUiInvoker uiInvoker = (object)invoker.Target as IUiInvoker;
 					if (uiInvoker != null)
 					{
-						uiInvoker.dnj(new MethodInvoker(invoker.InvokeCallback));
+						uiInvoker.InvokeOnUi(new MethodInvoker(invoker.InvokeCallback));
 					}
 					else
 					{

@@ -58,8 +58,8 @@ namespace TalroRix.Contexer
             this.gridOriginalParent = this.grid.Parent;
             this.grid.Dock = DockStyle.Fill;
 
-            this.grid.FontSizeLevel = context.StoreState.FontSizeLevel;
-            this.grid.GridKind = GridBase.GridKind.Popup;
+            this.grid.FontSizeLevel = context.StoreState.SizeLevel;
+            this.grid.ViewKind = GridBase.GridKind.Popup;
             this.grid.SetBackgroundColor(230, 255, 240);
             this.grid.Selection += this.grid_Selection;
             ((GridBase)this.grid).EditMode = r.FlagA;

@@ -3,9 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using TalroRix;
-using TalroRix.Diagram;
-using TalroRix.Validator;
-using evnoTro;
 
 namespace TalroRix.Contexer {
 	/// <summary>
@@ -179,7 +176,7 @@ namespace TalroRix.Contexer {
 
 			// Relation ids are made unique, so running the wizard twice on the same target adds a
 			// second relation.
-			string assistName = project.MakeUniqueRelationId(target.Id + "から入力補助する");
+			string assistName = project.MakeUniqueRelationName2(target.Id + "から入力補助する");
 			Context.AssistRelation assistRelation = new Context.AssistRelation(homeContext, target, assistName);
 			assistRelation.Remark = "[自動生成]入力補助ウィザード";
 			project.AddContextRelation(assistRelation);
@@ -209,7 +206,7 @@ namespace TalroRix.Contexer {
 			}
 
 			if (LookupCheckBox.Checked) {
-				string transcriptName = project.MakeUniqueRelationId(target.Id + "から補完する");
+				string transcriptName = project.MakeUniqueRelationName2(target.Id + "から補完する");
 				Context.TranscriptRelation transcriptRelation = new Context.TranscriptRelation(homeContext, target, transcriptName);
 				transcriptRelation.FlagC = true;
 				((Context.Relation)transcriptRelation).IsRequired = true;
@@ -257,12 +254,12 @@ namespace TalroRix.Contexer {
 				// The slot is removed from the old frame before the context moves. The new slot
 				// index is the home frame's count before the split, so it lands after the existing
 				// slots.
-				awayFrame.Layout.RemoveSlot(target.StoreState.SlotIndex);
+				awayFrame.Layout.RemoveSlot(target.StoreState.FrameIndex);
 				target.Frame = homeFrame;
-				target.StoreState.SlotIndex = homeFrame.ContextCount;
+				target.StoreState.FrameIndex = homeFrame.ContextCount;
 				homeFrame.Layout.Split(LayoutTree.NodeKind.Vertical);
 			}
-			project.NotifyModified();
+			project.MarkDirty();
 		}
 
 		private void LookupCheckBox_CheckedChanged(object sender, EventArgs e) {

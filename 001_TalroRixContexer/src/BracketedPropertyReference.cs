@@ -102,13 +102,13 @@ namespace TalroRix.Contexer
         public void Rewrite(ContextScope scope, ExpressionSet expressionSet)
         {
             int offset = scope.CurrentOffset;
-            string oldText = expressionSet.Text.Substring(span.qer + offset, span.qes);
+            string oldText = expressionSet.Text.Substring(span.Start + offset, span.Length);
             // Rewriting writes the current id, so renaming the property updates the formula text.
             string newText = property.Id;
             if (newText != oldText)
             {
                 expressionSet.ReplaceText(span, offset, newText);
-                span.qeu(span.qer + offset, newText.Length);
+                span.qeu(span.Start + offset, newText.Length);
                 scope.AddOffset(newText.Length - oldText.Length);
             }
             else

@@ -47,7 +47,7 @@ namespace TalroRix.Contexer {
 		}
 
 		private static void RegisterCustomCalcExpr(BuiltinFunctionEntry cef) {
-			_invokerList.Add(cef.Id, cef);
+			_invokerList.Add(cef.Label, cef);
 		}
 
 		internal static BuiltinFunctionEntry Find(string name) {
@@ -75,7 +75,7 @@ namespace TalroRix.Contexer {
 		internal static string[] GetFunctionNames() {
 			List<string> list = new List<string>(_invokerList.Count);
 			foreach (KeyValuePair<string, BuiltinFunctionEntry> pair in _invokerList) {
-				list.Add(pair.Value.Id);
+				list.Add(pair.Value.Label);
 			}
 
 			list.Sort();
@@ -161,12 +161,12 @@ namespace TalroRix.Contexer {
 
 		[FunctionAttribute("USER", FunctionCategory.Date, "ログインしているユーザ名を返します。→文字列", Model.DataTypes.String)]
 		private static CellValue qnUser(BuiltinFunction expr, ExpressionEvaluator current) {
-			return CellValue.FromValue(SiteContext.session.UserName);
+			return CellValue.FromValue(SiteContext.session.displayName);
 		}
 
 		[FunctionAttribute("GROUP", FunctionCategory.Date, "ログインしているグループ名を返します。→文字列", Model.DataTypes.String)]
 		private static CellValue qnGroup(BuiltinFunction expr, ExpressionEvaluator current) {
-			return CellValue.FromValue(SiteContext.session.GroupName);
+			return CellValue.FromValue(SiteContext.session.userName);
 		}
 
 		[FunctionAttribute("SITEID", FunctionCategory.Date, "利用しているライセンスのサイトIDを返します。→文字列", Model.DataTypes.String)]
@@ -200,7 +200,7 @@ namespace TalroRix.Contexer {
 
 			// The index is zero-based, so the first displayed row gives 1; it follows the current
 			// filter and order.
-			return CellValue.FromValue(current.CurrentRecord.Index + 1);
+			return CellValue.FromValue(current.CurrentRecord.ViewIndex + 1);
 		}
 
 		[FunctionAttribute("ROW", FunctionCategory.Date, 0, "■ROW→整数\r\n\t\tコンテキストXに対応するエンティティの要素番号を返します。この結果は表示条件(限定,フィルタ,並替え)に依存しません。")]
@@ -211,7 +211,7 @@ namespace TalroRix.Contexer {
 
 			// Uses the element's serial number, which does not depend on the display order;
 			// zero-based, so the first element gives 1.
-			return CellValue.FromValue(current.CurrentRecord.Element.SerialNo + 1);
+			return CellValue.FromValue(current.CurrentRecord.Element.Ordinal + 1);
 		}
 
 		#endregion
@@ -221,14 +221,14 @@ namespace TalroRix.Contexer {
 		/// <summary>
 		/// Built-in functions take no arguments here, so any argument list is accepted.
 		/// </summary>
-		public bool IsApplicable(List<Context.Property> argies) {
+		public bool CollectProperties(List<Context.Property> argies) {
 			return true;
 		}
 
 		/// <summary>
 		/// These functions read no properties, so there are no references to collect.
 		/// </summary>
-		public void CollectReferences(IExpressionVisitor visitor, ExpressionSet exprSet) {
+		public void Accept(IExpressionVisitor visitor, ExpressionSet exprSet) {
 			// DO NOTHING
 		}
 
@@ -236,7 +236,7 @@ namespace TalroRix.Contexer {
 
 		public Model.DataTypes ResultType => _custom.ResultDataType;
 
-		public string GetDisplayName() {
+		public string ToExpressionText() {
 			return ToString();
 		}
 

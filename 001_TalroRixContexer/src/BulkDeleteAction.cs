@@ -23,11 +23,11 @@ namespace TalroRix.Contexer
             entity.Fix();
         }
 
-        internal override void Undo()
+        internal override void Revert()
         {
             foreach (var sl in dataRows)
             {
-                // Undo removes the rows from the context again.
+                // Revert removes the rows from the context again.
                 this.context.FindRecord(sl.Element).RemoveFromContext();
             }
         }

@@ -28,8 +28,8 @@ namespace TalroRix.Contexer
 
         internal override void Apply()
         {
-            // Apply writes the captured previous values back row by row, and Undo writes the new
-            // value to the field, so the two are reversed relative to their names.
+            // Apply writes the captured previous values back row by row (undo), and Revert writes
+            // the new value to the field again (redo).
             for (int i = 0; i < dataRows.Length; i++)
             {
                 var cd = this.context.FindRecord(dataRows[i].Element);
@@ -41,7 +41,7 @@ namespace TalroRix.Contexer
             }
         }
 
-        internal override void Undo()
+        internal override void Revert()
         {
             this.context.UpdateFieldValue(this.property, newValue);
         }

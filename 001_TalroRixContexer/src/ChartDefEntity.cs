@@ -162,7 +162,7 @@ namespace TalroRix.Contexer
             _ = restMap.Remove(source);
           else
             foreach (var correspondence in source.KeyCorrespondences)
-              if (correspondence.AwayValueType == ValueTypeIndex.ContextPropertyValue && correspondence.Home is { } homeProp)
+              if (correspondence.AwayValueType == Context.Relation.ValueType.Property && correspondence.Home is { } homeProp)
               {
                 var data = new ChartDefElement(this, source.Id, "接続線", source);
                 data.見出し = source.Id;

@@ -59,8 +59,8 @@ namespace TalroRix.Contexer
             ContexerWebClient client = new ContexerWebClient();
             client.Encoding = Encoding.UTF8;
             client.Cookies = Startup.Cookies;
-            if ( !string.IsNullOrEmpty( SiteContext.session.gyf ) )
-                client.AddUrl( SiteContext.session.gyf );
+            if ( !string.IsNullOrEmpty( SiteContext.session.role ) )
+                client.AddUrl( SiteContext.session.role );
             client.AddUrl( DefaultServerUrl );
             client.AddUrl( "https://secure.cloud.example/awkvs/" );
             client.AddUrl( "http://awkvs.cloud.example/" );
@@ -472,7 +472,7 @@ namespace TalroRix.Contexer
                 {
                     // エンティティの参照済みフラグをリセットしてから
                     // コンテキストの参照済みレコードを削除
-                    entityClass.fde( true );
+                    entityClass.NotifyChanged( true );
                     context.SetTargetRecords();
                 }
             }
@@ -804,7 +804,7 @@ namespace TalroRix.Contexer
                 string connectionId = connection.CurrentDataSourceName + "." + connection.Name;
                 if ( !autoNumberTables.ContainsKey( connectionId ) )
                 {
-                    entityClass.fep( false );   // 主キー同期テーブルがないのでマップされている項目で採番する。
+                    entityClass.RecalculateIncrement();   // 主キー同期テーブルがないのでマップされている項目で採番する。
                 }
             }
 
@@ -813,7 +813,7 @@ namespace TalroRix.Contexer
             ContextData[] removed = connection.RenumberingList.ToArray();
             foreach ( ContextData record in removed )
             {
-                object key = entityClass.fdg();
+                object key = entityClass.GenerateUniqueKey();
                 // Keeps probing the server until the key is not reported as existing. Both
                 // NotExist and Failed end the loop, so a failed lookup keeps the current key.
                 while ( this.TryExistKey( connection, key ) == DataPersistence.KeyExistState.Exist )
@@ -824,10 +824,10 @@ namespace TalroRix.Contexer
                     }
                     else
                     {
-                        entityClass.fep( false );
+                        entityClass.RecalculateIncrement();
                         firstTime = true;
                     }
-                    key = entityClass.fdg();
+                    key = entityClass.GenerateUniqueKey();
                 }
                 connection.SetPrimaryValue( record, key );
                 // Records are unflagged one at a time inside the loop, so the next write sees each
@@ -852,7 +852,7 @@ namespace TalroRix.Contexer
             Context context = connection.Context;
 
             NotificationService notificationService = this.manager.GetService<NotificationService>();
-            ProgressTracker notification = notificationService.dnm();
+            ProgressTracker notification = notificationService.CreateReporter();
             notification.StartProgress( cnt );
 
             MemoryStream ms = new MemoryStream();
@@ -986,7 +986,7 @@ namespace TalroRix.Contexer
             if ( upprop.Count == 0 )
                 return true;
 
-            ProgressTracker notification = this.manager.GetService<NotificationService>().dnm();
+            ProgressTracker notification = this.manager.GetService<NotificationService>().CreateReporter();
             bool ok = true;
             if ( inserted != null )
             {
@@ -1040,7 +1040,7 @@ namespace TalroRix.Contexer
             int cnt = records.Count;
 
             NotificationService notificationService = this.manager.GetService<NotificationService>();
-            ProgressTracker n = notificationService.dnm();
+            ProgressTracker n = notificationService.CreateReporter();
             n.StartProgress( cnt );
 
             MemoryStream ms = new MemoryStream();
@@ -1861,7 +1861,7 @@ namespace TalroRix.Contexer
 
                 // Sends only formula properties, raz properties, the timestamp field and values
                 // that changed, which keeps update requests small.
-                if ( prop.Formula != null || prop.Attribute?.raz == true || prop == connection.TimeStampField || record.HasChangedValue( prop ) )
+                if ( prop.Formula != null || prop.Attribute?.HasRelation == true || prop == connection.TimeStampField || record.HasChangedValue( prop ) )
                 {
                     object value = record[ prop ];
                     Context.Mapping map = prop.Mapping;
@@ -2082,7 +2082,7 @@ namespace TalroRix.Contexer
             {
                 // 削除
                 connection.RemoveFromRemoved( record );
-                context.EntityClass.fde( true );
+                context.EntityClass.NotifyChanged( true );
                 context.SetTargetRecords();
                 return null;
             }
@@ -2225,7 +2225,7 @@ namespace TalroRix.Contexer
             }
             else
             {
-                context.EntityClass.fdk();
+                context.EntityClass.PrepareData();
                 context.SaveRecordElement( record );
                 c.StorePrimaries( record );
                 if ( c.ConditionSet )
@@ -2242,7 +2242,7 @@ namespace TalroRix.Contexer
             c.ChangeWriteDepth( true );
             this.ResetErrorCounter();
             NotificationService ns = this.manager.GetService<NotificationService>();
-            ProgressTracker notification = ns.dnm();
+            ProgressTracker notification = ns.CreateReporter();
             notification.StartProgress( records.Count );
             bool ok = false;
             var info = new SyncBatch();
@@ -2397,7 +2397,7 @@ namespace TalroRix.Contexer
             this.ResetErrorCounter();
             int cnt = updated.Count;
             NotificationService notificationService = this.manager.GetService<NotificationService>();
-            ProgressTracker notification = notificationService.dnm();
+            ProgressTracker notification = notificationService.CreateReporter();
             notification.StartProgress( cnt );
 
             bool ok = false;
@@ -2619,7 +2619,7 @@ namespace TalroRix.Contexer
                 if ( cds.HasError )
                     return false;
                 // A data source already known to lack the sync entity is not asked again.
-                if ( cds.mzz == DataSource.ExistState.NotExist )
+                if ( cds.existState == DataSource.ExistState.NotExist )
                 {
                     return false;
                 }
@@ -2636,13 +2636,13 @@ namespace TalroRix.Contexer
             {
                 if ( cds != null )
                 {
-                    cds.mzz = DataSource.ExistState.NotExist;
+                    cds.existState = DataSource.ExistState.NotExist;
                 }
                 return false;
             }
             if ( cds != null )
             {
-                cds.mzz = DataSource.ExistState.Exist;
+                cds.existState = DataSource.ExistState.Exist;
             }
             if ( !this.FindRecord( connection, entityName, "table", connection.Name, out var dict ) )
                 return false;
@@ -2673,7 +2673,7 @@ namespace TalroRix.Contexer
                 if ( cds.HasError )
                     return false;
                 // Writes only after ReadLatestAutoNumber has confirmed the sync entity exists.
-                if ( cds.mzz != DataSource.ExistState.Exist )
+                if ( cds.existState != DataSource.ExistState.Exist )
                     return false;
             }
             string entityName = GetSyncKeyEntity( connection.Project );
@@ -3121,14 +3121,14 @@ namespace TalroRix.Contexer
         internal bool Login()
         {
             // Without a session id, the saved credentials are tried first.
-            if ( string.IsNullOrEmpty( SiteContext.session.gye ) )
+            if ( string.IsNullOrEmpty( SiteContext.session.company ) )
             {
                 if ( !SiteContext.LoginWithSavedCredentials() )
                 {
                     return false;
                 }
             }
-            XmlReader xmlReader = this.Request( "?mode=login&sid=" + SiteContext.session.gye, null, out string xml );
+            XmlReader xmlReader = this.Request( "?mode=login&sid=" + SiteContext.session.company, null, out string xml );
             if ( xmlReader == null )
             {
                 this.NotifyFail( "CTN-14F", "クラウドデータベースでのユーザ認証に失敗しました。コンテキサーのサイトへログインする必要があります。", null );
@@ -3275,7 +3275,7 @@ namespace TalroRix.Contexer
                 } else {
                     // Uses the session URL when set, otherwise the default; the value is kept for
                     // later calls.
-                    serverUrl = SiteContext.session.gyf;
+                    serverUrl = SiteContext.session.role;
                     if ( serverUrl == null ) {
                         serverUrl = DefaultServerUrl;
                     }

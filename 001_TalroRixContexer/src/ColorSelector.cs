@@ -261,14 +261,14 @@ namespace TalroRix.Contexer
             {
             var button = (Button) ContextMenuStrip2.SourceControl;
 
-            var iDlg = new ColorNumberDialog("色番号の入力");
+            var iDlg = new InputDialog("色番号の入力");
             Color color = button.BackColor;
             // The dialog is given the current colour as "#" plus hex text. The edited text is read
             // back with HexToColor.
             string colorString = "#" + Project.ColorToHex(color);
 
             // 入力に成功したら登録する。
-            if (iDlg.InputCodeInHex(ref colorString))
+            if (iDlg.ShowInput(ref colorString))
                 {
                 Color newColor = Project.HexToColor(colorString);
                 int index = (int) button.Tag;

@@ -51,7 +51,7 @@ namespace TalroRix.Contexer
 					applicationService.GetService<LoggingService>().Fail("CTB-01E", commandName + "というコマンドが定義されていません。");
 					continue;
 				}
-				if (!cmdServ.Execute(userCommand))
+				if (!cmdServ.ExecuteCommand(userCommand))
 				{
 					break;
 				}

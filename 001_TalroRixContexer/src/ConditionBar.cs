@@ -207,7 +207,7 @@ namespace TalroRix.Contexer
         /// </returns>
         internal FilterCondition CreateFilterCondition()
         {
-            FilterCondition filterCondition = FilterCondition.gqp(this.homeContext, this.Operator, FilterCondition.Occasion.ByUser);
+            FilterCondition filterCondition = FilterCondition.Create(this.homeContext, this.Operator, FilterCondition.Occasion.ByUser);
             this.ApplyToFilter(filterCondition);
             return filterCondition;
         }
@@ -310,7 +310,7 @@ namespace TalroRix.Contexer
             // Only Normal contexts with a cached source can hide the bar.
             if (this.homeContext != null && this.homeContext.ContextType == ContextType.Normal)
             {
-                CommandDispatcher cachedSource = this.homeContext.GetCachedSource();
+                AddinView cachedSource = this.homeContext.GetCachedSource();
                 if (cachedSource != null)
                 {
                     this.SetPanelVisible(cachedSource.qut);
@@ -581,8 +581,8 @@ namespace TalroRix.Contexer
         {
             // The combo width starts at a scaled minimum of 100. It grows to the widest item text
             // plus a scaled padding of 20.
-            int num = this.homeContext.Project.cuw(100);
-            int num2 = this.homeContext.Project.cuw(20);
+            int num = this.homeContext.Project.Scale(100);
+            int num2 = this.homeContext.Project.Scale(20);
             box.BeginUpdate();
             box.Items.Clear();
             foreach (Context.Property prop in props)
@@ -778,6 +778,17 @@ namespace TalroRix.Contexer
             }
         }
 
+        /// <summary>
+        /// 条件行の削除ボタン。行の片付けは ConditionChanged を受けたパネル側で行う。
+        /// </summary>
+        private void RemoveBarButton_Click(object sender, EventArgs e)
+        {
+            if (this.ConditionChanged != null)
+            {
+                this.ConditionChanged(this, EventArgs.Empty);
+            }
+        }
+
         private void TextBox_KeyPress(object sender, KeyPressEventArgs e)
         {
             // Enter moves focus to the maximum box when it is visible and is always consumed so no
@@ -921,7 +932,7 @@ namespace TalroRix.Contexer
             bool isNull = oper == ConditionOper.Null || oper == ConditionOper.NotNull;
             bool isRange = oper == ConditionOper.Range || oper == ConditionOper.RangeET;
             bool canIgnoreCase = FilterCondition.gqv(oper);
-            bool isInOper = FilterCondition.gqu(oper);
+            bool isInOper = FilterCondition.IsListOperator(oper);
             bool isEmbedded = this.panelMode == ConditionPanelMode.Emphasize || this.panelMode == ConditionPanelMode.FilterList;
             this.SetControlVisible(this.HomePropertyComboBox, !isEmbedded);
             this.SetControlVisible(this.GaLabel, !isEmbedded);
@@ -1215,14 +1226,14 @@ namespace TalroRix.Contexer
             {
                 // The dialog expects CRLF line breaks, and stored text uses LF only. The carriage
                 // returns are removed again on save.
-                commonInputTextForm.fhz = this.inValuesText.Replace("\n", "\r\n");
+                commonInputTextForm.InputText = this.inValuesText.Replace("\n", "\r\n");
             }
-            commonInputTextForm.rad = true;
+            commonInputTextForm.Multiline = true;
             if (commonInputTextForm.ShowDialog(this.ParentForm) != DialogResult.OK)
             {
                 return;
             }
-            this.inValuesText = commonInputTextForm.fhz.Replace("\r", "");
+            this.inValuesText = commonInputTextForm.InputText.Replace("\r", "");
         }
 
         /// <summary>

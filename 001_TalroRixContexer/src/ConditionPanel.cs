@@ -198,7 +198,7 @@ namespace TalroRix.Contexer {
                 if (this.Width < width) {
                     // When the content is wider than the panel, a DPI-scaled 17 is added to the
                     // content height.
-                    height += this.context.Project.ScaleByDpi (17);
+                    height += this.context.Project.Scale (17);
                 } else {
                     width = this.Width;
                 }

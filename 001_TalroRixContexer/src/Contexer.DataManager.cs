@@ -91,9 +91,9 @@ namespace TalroRix.Contexer
                             // refresh.
                             if (currentContext != null && currentConnection == connection && connection.LatestTick < level && !IsFirstWrite(currentConnection))
                             { // Read refresh only the entity's member.
-                                notifier.WriteNotificationBy((string)LocalizedMessage.CreateSystemMessage(8010, "コンテキスト({place})の最新レコードを読み込んでいます..."), connection.Context);
+                                notifier.ShowProgress((string)LocalizedMessage.CreateSystemMessage(8010, "コンテキスト({place})の最新レコードを読み込んでいます..."), connection.Context);
                                 readData = ReadRefresh(currentConnection);
-                                notifier.ClearNotification();
+                                notifier.ClearProgress();
                             }
                         }
                         else
@@ -101,9 +101,9 @@ namespace TalroRix.Contexer
                             // Set before ReadData so the result is true even if ReadData itself
                             // returns false or throws.
                             readData = true;
-                            notifier.WriteNotificationBy((string)LocalizedMessage.CreateSystemMessage(8008, "コンテキスト({place})でレコードを読み込んでいます..."), connection.Context);
+                            notifier.ShowProgress((string)LocalizedMessage.CreateSystemMessage(8008, "コンテキスト({place})でレコードを読み込んでいます..."), connection.Context);
                             this.ReadData(connection);
-                            notifier.ClearNotification();
+                            notifier.ClearProgress();
                         }
                     }
                     catch (Exception ex)
@@ -184,11 +184,11 @@ namespace TalroRix.Contexer
                     if (att != null)
                     {
                         // RÉFÉRENCE
-                        if (att.AttributeRefer)
+                        if (att.HasRelation)
                         {
                             // ReferEntity is dereferenced without a null check; an attribute with
                             // AttributeRefer set must have a referenced entity.
-                            foreach (Context context3 in att.ReferEntity.EntityClass.ClassContextList)
+                            foreach (Context context3 in att.LinkAttribute.EntityClass.Contexts)
                             {
                                 if (context3.ContextType == Context.UseType.Connect && !readyList.Contains(context3))
                                 {
@@ -196,7 +196,7 @@ namespace TalroRix.Contexer
                                 }
                             }
                         }
-                        if (att.LinkToRelation)
+                        if (att.IsReferenced)
                         {
                             foreach (Entity.Relation relation2 in att.Relations)
                             {
@@ -204,7 +204,7 @@ namespace TalroRix.Contexer
                                 // home entity's records loaded.
                                 if (relation2.AffectEdit || relation2.RestrictDelete)
                                 {
-                                    foreach (Context context4 in relation2.HomeEntity.ClassContextList)
+                                    foreach (Context context4 in relation2.HomeEntity.Contexts)
                                     {
                                         if (context4.ContextType == Context.UseType.Connect && !readyList.Contains(context4))
                                         {
@@ -666,7 +666,7 @@ namespace TalroRix.Contexer
             bool hasInserted = cn.HasInsertedRecords;
             bool result = true;
             NotificationService notifier = this.host.GetService<NotificationService>();
-            notifier.WriteNotificationBy("コンテキスト({place})のレコードを同期(書出)しています...", cn.Context);
+            notifier.ShowProgress("コンテキスト({place})のレコードを同期(書出)しています...", cn.Context);
             try
             {
                 if (!cn.TryWrite())
@@ -684,7 +684,7 @@ namespace TalroRix.Contexer
             // beforehand.
             if (hasInserted && cn.EnableSyncKey)
             {
-                notifier.WriteNotificationBy("コンテキスト({place})の採番を同期しています...", cn.Context);
+                notifier.ShowProgress("コンテキスト({place})の採番を同期しています...", cn.Context);
                 try
                 {
                     cn.Persistence.WriteLatestAutoNumber(cn);

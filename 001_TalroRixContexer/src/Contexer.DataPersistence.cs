@@ -151,7 +151,7 @@ namespace TalroRix.Contexer
 
         protected void WriteProgress(string message, IContexerDeclaration place)
         {
-            this.manager.GetService<NotificationService>().WriteNotificationBy(message, place);
+            this.manager.GetService<NotificationService>().ShowProgress(message, place);
         }
 
         protected void WriteProgress(string message)
@@ -161,7 +161,7 @@ namespace TalroRix.Contexer
 
         protected void ClearProgress()
         {
-            this.manager.GetService<NotificationService>().ClearNotification();
+            this.manager.GetService<NotificationService>().ClearProgress();
         }
 
         protected void StartProgress(int max)

@@ -213,6 +213,26 @@ namespace TalroRix.Contexer
 				get { return persistence.InputKind; }
 			}
 
+			/// <summary>
+			/// 接続先の種類。設定すると、その種類を扱う登録済みの入出力クラスに切り替える。
+			/// 該当するものがなければ今の入出力クラスのままにする。
+			/// </summary>
+			internal InputType Input
+			{
+				get { return PersistenceInputType; }
+				set
+				{
+					foreach (DataPersistence candidate in project.DataHub.GetAllPersistences())
+					{
+						if (candidate.InputKind == value)
+						{
+							persistence = candidate;
+							return;
+						}
+					}
+				}
+			}
+
 			internal DataPersistence Persistence
 			{
 				get { return persistence; }

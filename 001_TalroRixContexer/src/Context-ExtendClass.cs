@@ -135,7 +135,7 @@ namespace TalroRix.Contexer
 
 
 			/// <summary>
-			/// The larger of the two qzn values of the base and axis entities, or 0 when either
+			/// The larger of the two ChangeVersion values of the base and axis entities, or 0 when either
 			/// context is missing.
 			/// </summary>
 			internal uint MaxEntityCount
@@ -146,8 +146,8 @@ namespace TalroRix.Contexer
 					{
 						return 0;
 					}
-					uint id1 = baseContext.EntityClass.qzn;
-					uint id2 = axisContext.EntityClass.qzn;
+					uint id1 = baseContext.EntityClass.ChangeVersion;
+					uint id2 = axisContext.EntityClass.ChangeVersion;
 					return id1 >= id2 ? id1 : id2;
 				}
 			}
@@ -207,15 +207,15 @@ namespace TalroRix.Contexer
 				#region Entity.Relation and Context.Relation
 				if (copy.baseRelation != null)
 				{
-					setting.nbf.TryGetValue(copy.baseRelation, out baseRelation);
+					setting.entityRelationMap.TryGetValue(copy.baseRelation, out baseRelation);
 				}
 				if (copy.axisRelation != null)
 				{
-					setting.nbf.TryGetValue(copy.axisRelation, out axisRelation);
+					setting.entityRelationMap.TryGetValue(copy.axisRelation, out axisRelation);
 				}
 				if (copy.relation2 != null)
 				{
-					setting.nbg.TryGetValue(copy.relation2, out relation2);
+					setting.contextRelationMap.TryGetValue(copy.relation2, out relation2);
 				}
 				#endregion
 
@@ -245,7 +245,7 @@ namespace TalroRix.Contexer
 				var koko = contentContext.EnsureProperty(tp.Id, Model.DataTypes.DateTime);
 				koko.SetDefaultStyle();
 				koko.Format = "";
-				koko.Attribute.fnu(axisRelation, tp.Attribute);
+				koko.Attribute.SetRelation(axisRelation, tp.Attribute);
 			}
 
 			internal void ApplyBaseKeys(List<Property> keyBase)
@@ -269,9 +269,9 @@ namespace TalroRix.Contexer
 					= new Dictionary<Entity.Attribute, Property>();
 				foreach (Property property in contentContext.PropertyList)
 				{
-					if (property.ExtendKey == keyType && property.Attribute.rav != null)
+					if (property.ExtendKey == keyType && property.Attribute.LinkAttribute != null)
 					{
-						map[property.Attribute.rav] = property;
+						map[property.Attribute.LinkAttribute] = property;
 					}
 				}
 				if (keyList != null)
@@ -294,7 +294,7 @@ namespace TalroRix.Contexer
 								// clash.
 								if (target != null
 									&& target.Attribute != null
-									&& target.Attribute.rav != attribute)
+									&& target.Attribute.LinkAttribute != attribute)
 								{
 									target = contentContext.EnsureProperty(key.Id + "_" + key.Context.Id, key.DataType);
 								}
@@ -302,7 +302,7 @@ namespace TalroRix.Contexer
 								{
 									target = contentContext.AddProperty(key.Id, key.DataType);
 								}
-								target.Attribute.fnu(relation, attribute);
+								target.Attribute.SetRelation(relation, attribute);
 							}
 							map[attribute] = null;
 						}
@@ -313,7 +313,7 @@ namespace TalroRix.Contexer
 					if (pair.Value != null)
 					{
 						contentContext.RemoveProperty(pair.Value);
-						pair.Value.Attribute.fnt();
+						pair.Value.Attribute.ClearRelation();
 					}
 				}
 			}
@@ -377,7 +377,7 @@ namespace TalroRix.Contexer
 					AttributeValueStore koko = new AttributeValueStore(contentContext.EntityClass);
 					koko[baseKey.Attribute] = keyBase;
 					koko[axisKey.Attribute] = keyAxis;
-					IKeyedEntry cell = contentContext.EntityClass.fdx(koko, lookupIndex);
+					IKeyedEntry cell = contentContext.EntityClass.CreateQuery(koko, lookupIndex);
 					return contentContext.FindFirstRecord(cell, false);
 				}
 				Dictionary<Context.Property, object> dict
@@ -462,7 +462,7 @@ namespace TalroRix.Contexer
 					AttributeStore key = new AttributeValueStore(entity);
 					key[baseKey.Attribute] = dataBase.GetKeyValue();
 					key[axisKey.Attribute] = dataAxis.GetKeyValue();
-					IKeyedEntry cell = entity.fdx(key, lookupIndex);
+					IKeyedEntry cell = entity.CreateQuery(key, lookupIndex);
 					data = contentContext.FindFirstRecord(cell, false) as ContextData;
 				}
 				contentContext.SelectedRecord = data;
@@ -540,7 +540,7 @@ namespace TalroRix.Contexer
 				}
 
 				lookupIndex =
-					contentContext.EntityClass.fen((IList<Entity.Attribute>)new Entity.Attribute[2] { baseKey.Attribute, axisKey.Attribute });
+					contentContext.EntityClass.CreateIndex((IList<Entity.Attribute>)new Entity.Attribute[2] { baseKey.Attribute, axisKey.Attribute });
 			}
 
 			internal object[] ReadRowValues(ExtendField field, ContextData data)

@@ -220,7 +220,7 @@ namespace TalroRix.Contexer
 						if (keyValues.ContainsKey(filter.TargetProperty))
 						{
 							checkedCount++;
-							if (filter.bhg(condition))
+							if (filter.Matches(condition))
 							{
 								matchedCount++;
 							}
@@ -361,9 +361,9 @@ namespace TalroRix.Contexer
 				}
 				else if (attributes.Count == 1)
 				{
-					return entity.fen(attributes[0]);
+					return entity.CreateIndex(attributes[0]);
 				}
-				return entity.fen((IList<Entity.Attribute>)attributes);
+				return entity.CreateIndex((IList<Entity.Attribute>)attributes);
 			}
 
 			public Correspondence AddKeyPair(Property homeKey, Property awayKey)
@@ -387,7 +387,7 @@ namespace TalroRix.Contexer
 			internal void SetAwayContext(Context context)
 			{
 				Project project = home.Project;
-				project.csh(this, false);
+				project.RemoveContextRelation(this, false);
 				away = context;
 				project.AddContextRelation(this);
 			}
@@ -489,10 +489,10 @@ namespace TalroRix.Contexer
 						case ConditionOper.LT:
 						case ConditionOper.GE:
 						case ConditionOper.LE:
-						case ConditionOper.Match:
-						case ConditionOper.NotMatch:
-						case ConditionOper.Has:
-						case ConditionOper.NotHas:
+						case ConditionOper.IN:
+						case ConditionOper.NotIN:
+						case ConditionOper.Like:
+						case ConditionOper.NotLike:
 							if (Model.IsNullOrEmpty(value))
 							{
 								return false;
@@ -625,6 +625,21 @@ namespace TalroRix.Contexer
 						}
 						return valueExpr;
 					}
+					set
+					{
+						valueExpr = value;
+						valueExprSet = null;
+					}
+				}
+
+				/// <summary>
+				/// 比較の種類を DataCondition.ConditionType で取得/設定します。両者は同じ番号を使うため、
+				/// Operator をそのまま読み替えます。
+				/// </summary>
+				internal DataCondition.ConditionType Flag
+				{
+					get { return (DataCondition.ConditionType)conditionOperator; }
+					set { conditionOperator = (ConditionOper)value; }
 				}
 				/// <summary>
 				/// Clearing the parsed set makes ValueExprSet parse the new text the next time it

@@ -402,9 +402,9 @@ namespace TalroRix.Contexer
 					// unchanged.
 					if( !isNull && ( compMax <= 0 && compMin >= 0 ) ){
 						minValue = value;
-					} else if( !maxCmpFlag && p.Alignment == AggregateKind.Maximum ){
+					} else if( !maxCmpFlag && p.Alignment == AggregateCalculator.AggregateKind.Maximum ){
 						minValue = minEqualValue;
-					} else if( !minCmpFlag && p.Alignment == AggregateKind.Minimum ){
+					} else if( !minCmpFlag && p.Alignment == AggregateCalculator.AggregateKind.Minimum ){
 						minValue = maxEqualValue;
 					} else if( !maxCmpFlag ){
 						minValue = minEqualValue;
@@ -583,7 +583,7 @@ namespace TalroRix.Contexer
 				return this[ value ];
 			}
 
-			EntityQuery query = entity.CreateQuery( property.Attribute, value );
+			IKeyedEntry query = entity.CreateQuery( property.Attribute, value );
 			if( null != query ){
 				List<EntityData> list = entity.Select( query );
 				if( null == list || list.Count == 0 ){
@@ -636,7 +636,7 @@ namespace TalroRix.Contexer
 		}
 
 		internal List<ContextData> Search( AttributeStore query, bool allRecords ){
-			EntityQuery queryNode = entity.CreateQuery( query );
+			IKeyedEntry queryNode = entity.CreateQuery( query );
 			List<ContextData> foundRows = new List<ContextData>();
 			if( null != queryNode ){
 				return Search( queryNode, allRecords );
@@ -653,7 +653,7 @@ namespace TalroRix.Contexer
 			return foundRows;
 		}
 
-		internal List<ContextData> Search( EntityQuery query, bool allRecords )
+		internal List<ContextData> Search( IKeyedEntry query, bool allRecords )
 		{
 			List<EntityData> foundDataList = entity.Select( query );
 			List<ContextData> foundRows = new List<ContextData>();
@@ -679,7 +679,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		/// <param name="q">このコンテキストから探すレコードの条件を表現する。</param>
 		/// <param name="indexRecord">true なら クエリに適合する先頭レコードを返す。false なら クエリに適合する表示中の先頭レコードを返す。</param>
-		internal ContextData FindFirstRecord( EntityQuery q, bool indexRecord )
+		internal ContextData FindFirstRecord( IKeyedEntry q, bool indexRecord )
 		{
 			if( indexRecord ){
 				EntityData e = entity.SelectFirst( q );
@@ -838,10 +838,10 @@ namespace TalroRix.Contexer
 					// 現在の関連を変更する
 					relation1.HomeAttribute = property1.Attribute;
 					relation1.AwayAttribute = attr;
-					project.RegisterRelation( relation1 );
+					project.AddEntityRelation( relation1 );
 				} else {
 					// 新しく関連を作る
-					relation1 = project.RegisterRelation( property1.Attribute, attr );
+					relation1 = project.AddEntityRelation( property1.Attribute, attr );
 					relation1.AffectEdit = true;
 					def.BaseRelation = relation1;
 				}
@@ -861,10 +861,10 @@ namespace TalroRix.Contexer
 					// 現在の関連を変更する
 					relation2.HomeAttribute = property2.Attribute;
 					relation2.AwayAttribute = attr;
-					project.RegisterRelation( relation2 );
+					project.AddEntityRelation( relation2 );
 				} else {
 					// 新しく関連を作る
-					relation2 = project.RegisterRelation( property2.Attribute, attr );
+					relation2 = project.AddEntityRelation( property2.Attribute, attr );
 					relation2.AffectEdit = true;
 					def.AxisRelation = relation2;
 				}
@@ -1050,10 +1050,10 @@ namespace TalroRix.Contexer
 
 			byte numOfMatchingEntities = 0;
 			if( query != null ){
-				EntityQuery resultQuery = entity.CreateQuery( query );
+				IKeyedEntry resultQuery = entity.CreateQuery( query );
 				if( null != resultQuery ){
 					// This cast truncates to a byte, consistent with the byte counters above.
-					numOfMatchingEntities = (byte)resultQuery.Criteria.MatchCount;
+					numOfMatchingEntities = (byte)resultQuery.Key.KeyCount;
 					List<EntityData> entityDataList = entity.Select( resultQuery );
 					if( null!=entityDataList ){
 						foreach( EntityData entityData in entityDataList ){
@@ -1076,7 +1076,7 @@ namespace TalroRix.Contexer
 				Entity.Attribute attribute = condition2.TargetProperty.Attribute;
 				if( attribute == null ){ continue; }
 
-				EntityQuery query2;
+				IKeyedEntry query2;
 				switch( condition2.Operator ){
 					case ConditionOper.NE:	// <> !=
 						query2 = entity.CreateQuery( attribute, condition2.ConstraintValue );
@@ -1243,7 +1243,7 @@ namespace TalroRix.Contexer
 					if( sRelation != null ){
 						// Link-type select relations keep their selection when user filters are
 						// released. Every other kind is cleared.
-						if( sRelation.Conjunction != SelectRelation.ConjunctionKind.Link ){
+						if( sRelation.Conjunction != SelectRelation.ConjunctiveMode.Link ){
 							sRelation.HasSelection = false;
 						}
 					}
@@ -1452,7 +1452,7 @@ namespace TalroRix.Contexer
 
 			// 平均値の集計
 			foreach( Context.Property block in properties ){
-				if( block.Alignment == AggregateKind.Average ){
+				if( block.Alignment == AggregateCalculator.AggregateKind.Average ){
 					for( int i=0; i < groupRecords.Count; i ++ ){
 						ContextData record = groupRecords[ i ];
 						decimal val;

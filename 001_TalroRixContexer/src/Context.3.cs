@@ -1,4 +1,4 @@
-using TalroRix.Model;
+using static TalroRix.Contexer.Model;
 using TalroRix.Sheet;
 using Excel;
 using System;
@@ -1173,7 +1173,7 @@ namespace TalroRix.Contexer
             }
 		}
 
-		private uint EntityVersion => entity != null ? entity.Version : 0;
+		private uint EntityVersion => entity != null ? entity.ChangeVersion : 0;
 
         public bool CalculateRecord(ContextData @record)
 		{
@@ -1281,7 +1281,7 @@ namespace TalroRix.Contexer
 				}
 				else if (!item.IsKey)
 				{
-					AggregateKind kind = item.Alignment;
+					AggregateCalculator.AggregateKind kind = item.Alignment;
 					if (kind != 0)
 					{
 						// Aggregate kinds 1 through 6 are combined here; the uint cast makes any
@@ -1298,7 +1298,7 @@ namespace TalroRix.Contexer
 							// Average is folded as a running sum and divided by the record count
 							// afterwards; for example, 10, 20 and 30 sum to 60 and 60 / 3 gives
 							// 20.
-							if (item.Alignment == AggregateKind.Average)
+							if (item.Alignment == AggregateCalculator.AggregateKind.Average)
 							{
 								decimal num;
 								Model.TryCastDecimal(left, out num);
@@ -1485,7 +1485,7 @@ namespace TalroRix.Contexer
 						{
 							Property property = correspondence.Home;
 							object obj = source[correspondence.Away];
-							if (contextData.SetPropertyValue(property, obj, true) == SetPropertyResult.Success)
+							if (contextData.SetPropertyValue(property, obj, true) == AssignResult.Assigned)
 							{
 								flag = true;
 								contextData.RefreshPropertyState(property);

@@ -24,7 +24,7 @@ namespace TalroRix.Contexer
 			ApplyTranscriptRelation(relation, world);
 			// One progress tracker is created for the call, but only the multi-record branches
 			// report through it.
-			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateProgress();
+			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateReporter();
 			int dirtyCount = 0;
 			if (relation.IsCopied)
 			{
@@ -186,7 +186,7 @@ namespace TalroRix.Contexer
 						{
 							eval2 = eval;
 						}
-						CellValue setVal = corr.ValueExprSet.Evaluate(eval2);
+						CellValue setVal = corr.ValueExprSet.ResolveValue(eval2);
 						if (setVal.Succeeded)
 						{
 							addable = true;
@@ -291,7 +291,7 @@ namespace TalroRix.Contexer
 				return 0;
 			}
 			ContextData[] availableCands = GetRelationSourceRecords(relation, world);
-			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateProgress();
+			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateReporter();
 			ntfsvc.StartProgress(availableCands.Length);
 			List<FilterCondition> filterConds = GetRelationFilterConditions();
 
@@ -380,7 +380,7 @@ namespace TalroRix.Contexer
 			
 			ApplyTranscriptRelation(relation, world);
 			
-			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateProgress();
+			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateReporter();
 			List<FilterCondition> filterConds = GetRelationFilterConditions();
 
 			ContextData[] availableCands = GetRelationSourceRecords(relation, world);
@@ -634,7 +634,7 @@ namespace TalroRix.Contexer
 					rec.AxisRecords.Clear();
 				}
 			}
-			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateProgress();
+			ProgressTracker ntfsvc = this.project.DataHub.GetService<NotificationService>().CreateReporter();
 			ntfsvc.StartProgress(this.records.Count);
 
 			// 多対多展開コンテキストの関連を取得。
@@ -843,10 +843,10 @@ namespace TalroRix.Contexer
 				foreach (Relation.Correspondence corr in relation.KeyCorrespondences)
 				{
 					Entity.Attribute col = corr.Home.Attribute;
-					if (col != null && col.ReferenceRelation != null && col.ReferenceRelation.AwayEntity == axis.entity)
+					if (col != null && col.Relation != null && col.Relation.AwayEntity == axis.entity)
 					{
 						object left = value[corr.Away];
-						object right = target[col.ReferenceAttribute];
+						object right = target[col.LinkAttribute];
 						// For a dated axis, a date value is matched against the record's period
 						// using the correspondence operator, not by equality.
 						if (axis.PeriodInfo != null && left is DateTime)
@@ -934,10 +934,10 @@ namespace TalroRix.Contexer
 							continue;
 						}
 						Entity.Attribute col = corr.Home.Attribute;
-						if (col != null && col.ReferenceRelation != null && col.ReferenceRelation.AwayEntity == this.entity)
+						if (col != null && col.Relation != null && col.Relation.AwayEntity == this.entity)
 						{
 							object left = value[corr.Away];
-							object right = rec[col.ReferenceAttribute];
+							object right = rec[col.LinkAttribute];
 							if (Model.EvaluateCondition(right, left, ConditionOper.EQ, false))
 							{
 								matched = true;
@@ -1567,7 +1567,7 @@ namespace TalroRix.Contexer
 			}
 			if (this.extendInfo.Relation != null)
 			{
-				this.project.RemoveRelation(this.extendInfo.Relation, false);
+				this.project.RemoveContextRelation(this.extendInfo.Relation, false);
 			}
 			Context content = this.extendInfo.ContentContext;
 			// The content context is detached before the extension info is cleared, so it no
@@ -1582,24 +1582,24 @@ namespace TalroRix.Contexer
 			this.extendInfo.AxisRelation = null;
 			if (removalHard)
 			{
-				if (content != null && this.project.IsUnused(content, false))
+				if (content != null && this.project.CanRemove(content, false))
 				{
 					this.project.RemoveContext(content, true);
 				}
 				// On hard removal, the axis context is removed only when it is a period context
 				// and nothing else uses it.
-				if (axis != null && axis.PeriodInfo != null && this.project.IsUnused(axis, false))
+				if (axis != null && axis.PeriodInfo != null && this.project.CanRemove(axis, false))
 				{
 					this.project.RemoveContext(axis, true);
 				}
 			}
 			// The entity relations are removed from the project only when nothing else still uses
 			// them.
-			if (this.project.IsUnused(baseRel, false))
+			if (this.project.CanRemove(baseRel, false))
 			{
 				this.project.EntityRelationList.Remove(baseRel);
 			}
-			if (this.project.IsUnused(axisRel, false))
+			if (this.project.CanRemove(axisRel, false))
 			{
 				this.project.EntityRelationList.Remove(axisRel);
 			}

@@ -62,7 +62,15 @@ namespace TalroRix.Contexer
             {
                 None,
                 Inclusive,
-                Exclusive
+                Exclusive,
+                /// <summary>
+                /// 包含・排他のどちらでもない単純な選出(None の別名)
+                /// </summary>
+                Simple = None,
+                /// <summary>
+                /// 連結型の選出(Inclusive の別名)
+                /// </summary>
+                Link = Inclusive,
             }
         }
 
@@ -360,6 +368,14 @@ namespace TalroRix.Contexer
                 get { return this.properties[0]; }
             }
 
+            /// <summary>
+            /// キーがプロパティ1つだけでできていればそのプロパティ、そうでなければnull。
+            /// </summary>
+            internal Property SingleProperty
+            {
+                get { return this.properties.Count == 1 ? this.properties[0] : null; }
+            }
+
             internal Entity.Index Index
             {
                 get { return this.index; }
@@ -446,7 +462,7 @@ namespace TalroRix.Contexer
                 }
                 // Records that are equal on every key fall back to element index order, which
                 // gives them a fixed order.
-                return home.Element.Index.CompareTo(away.Element.Index);
+                return home.Element.Ordinal.CompareTo(away.Element.Ordinal);
             }
         }
 
@@ -468,7 +484,7 @@ namespace TalroRix.Contexer
                 // them has -1, it sorts before every record with a non-negative view index.
                 if (home.ViewIndex == -1 && away.ViewIndex == -1)
                 {
-                    return home.Element.Index.CompareTo(away.Element.Index);
+                    return home.Element.Ordinal.CompareTo(away.Element.Ordinal);
                 }
                 return home.ViewIndex.CompareTo(away.ViewIndex);
             }
@@ -624,7 +640,31 @@ namespace TalroRix.Contexer
             /// <summary>
             /// 作業データ
             /// </summary>
-            Intermediary
+            Intermediary,
+            /// <summary>
+            /// 通常のパネル(Panel の別名)
+            /// </summary>
+            Normal = Panel,
+            /// <summary>
+            /// 業務パネル(Panel の別名)
+            /// </summary>
+            BusinessPanel = Panel,
+            /// <summary>
+            /// 横並びのパネル(Panel の別名)
+            /// </summary>
+            Horizon = Panel,
+            /// <summary>
+            /// 照会用のパネル(Panel の別名)
+            /// </summary>
+            QueryView = Panel,
+            /// <summary>
+            /// 展開用に項目を整理する作業データ(Intermediary の別名)
+            /// </summary>
+            Organize = Intermediary,
+            /// <summary>
+            /// 展開用に集計する作業データ(Intermediary の別名)
+            /// </summary>
+            Summarize = Intermediary
         }
 
 

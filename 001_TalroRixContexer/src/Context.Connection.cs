@@ -1060,7 +1060,7 @@ public partial class Context
 			ContextData rd = null;
 			foreach (ContextData data in this.deletedItems)
 			{
-				if (data.Element.MatchesAttribute(attr, key))
+				if (data.Element.ValueEquals(attr, key))
 				{
 					rd = data;
 					break;
@@ -1402,7 +1402,7 @@ public partial class Context
 						obj.Add(reck[c.Away]);
 					}
 					InFilterCondition cond = new InFilterCondition(this.context, FilterCondition.Occasion.ByRelation);
-					ConditionOper op = rel.IsInclusive ? ConditionOper.In : ConditionOper.NotIn;
+					ConditionOper op = rel.IsInclusive ? ConditionOper.IN : ConditionOper.NotIN;
 					cond.ConstrainValues(c.Home, op, ConditionOper.EQ, obj.ToArray());
 					ret.Add(cond);
 				}

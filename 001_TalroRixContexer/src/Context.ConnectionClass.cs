@@ -155,7 +155,11 @@ namespace TalroRix.Contexer
                 /// <summary>
                 /// プログラムが立ち上がっているフォルダ
                 /// </summary>
-                AppDir
+                AppDir,
+                /// <summary>
+                /// 指定したファイルそのもの(Absolute の別名)
+                /// </summary>
+                Specific = Absolute
             }
 
             /// <summary>
@@ -244,7 +248,7 @@ namespace TalroRix.Contexer
                             connection.persistence.ReadLatestAutoNumber(connection, e);
                         }
                         // 取得直後にエンティティを実体化しておく
-                        e.fdk();
+                        e.PrepareData();
                     }
                     // 読込・書込いずれかのタイミングにGC.Collectする。
                     GC.Collect();

@@ -1,4 +1,3 @@
-using Prompt;
 using System;
 
 namespace TalroRix.Contexer
@@ -795,7 +794,7 @@ namespace TalroRix.Contexer
                 // timeProperty2 is used here without being defaulted first, as GetStartTime does.
                 Entity.Attribute? attribute = timeProperty2.Attribute;
                 // 検索する
-                EntityData? ed = context.EntityClass.fec(attribute, dt);
+                EntityData? ed = context.EntityClass.GetData(attribute, dt);
                 if (ed == null)
                 {
                     return false;

@@ -1001,14 +1001,14 @@ namespace TalroRix.Contexer
                     }
                 }
 
-                EntityQuery query = entity.CreateQuery(store);
+                IKeyedEntry query = entity.CreateQuery(store);
                 // CreateQuery may return null, for example when no usable values are set, and then
                 // nothing is found.
                 if (query == null) {
                     return null;
                 }
 
-                EntityData record = entity.FindData(query);
+                EntityData record = entity.SelectFirst(query);
                 if (record == null) {
                     return null;
                 }
@@ -1112,12 +1112,12 @@ namespace TalroRix.Contexer
             {
                 // When the options hold no mapping for the enumeration, TryGetValue sets
                 // valueEnumeration to null.
-                setting.Enumerations.TryGetValue(source.valueEnumeration, out valueEnumeration);
+                setting.enumerationMap.TryGetValue(source.valueEnumeration, out valueEnumeration);
             }
             if (source.ReferenceProperty != null)
             {
                 // PropertyPrefix is applied because copied property Ids may carry it.
-                string propertyId = setting.PropertyPrefix + source.ReferenceProperty.Id;
+                string propertyId = setting.prefix + source.ReferenceProperty.Id;
                 keyProperty = GetProperty(propertyId);
             }
             CopyFilters(source);
@@ -1143,14 +1143,14 @@ namespace TalroRix.Contexer
             CopyOptions options = new CopyOptions();
             // The source is mapped to this context up front, so relations that point back at the
             // source are rebuilt against the copy.
-            options.Contexts.Add(source, this);
+            options.contextMap.Add(source, this);
             CopyDeep(source, options);
         }
 
         internal void CopyDeep(Context source, CopyOptions setting)
         {
             Copy(source, setting);
-            Dictionary<Relation, Relation> relationMap = setting.Relations;
+            Dictionary<Relation, Relation> relationMap = setting.contextRelationMap;
             foreach (Relation sourceRelation in source.relations)
             {
                 if (sourceRelation.HomeContext == source)
@@ -1158,7 +1158,7 @@ namespace TalroRix.Contexer
                     Context awayContext;
                     // When the away context was not copied, the relation is kept only if it lies
                     // in this same project; a relation into another project is dropped.
-                    if (!setting.TryGetContext(sourceRelation.AwayContext, out awayContext))
+                    if (!setting.TryGetCopiedContext(sourceRelation.AwayContext, out awayContext))
                     {
                         if (project != sourceRelation.AwayContext.Project)
                         {
@@ -1312,7 +1312,7 @@ namespace TalroRix.Contexer
             // With MergeProperties the existing list is edited in place and unmatched properties
             // are kept; without it a fresh list is built in source order and replaces this one, so
             // any property the source lacks is dropped.
-            List<Property> newProperties = setting.MergeProperties ? null : new List<Property>(source.properties.Count);
+            List<Property> newProperties = setting.overwrite ? null : new List<Property>(source.properties.Count);
             foreach (Property sourceProperty in source.properties)
             {
                 Property property = null;
@@ -1322,7 +1322,7 @@ namespace TalroRix.Contexer
                 }
                 // A template match wins; the lookup by Id is the fallback only when there is no
                 // template, or when merging and the template lookup found nothing.
-                if (template == null || property == null && setting.MergeProperties)
+                if (template == null || property == null && setting.overwrite)
                 {
                     property = GetProperty(sourceProperty.Id);
                 }
@@ -1331,7 +1331,7 @@ namespace TalroRix.Contexer
                     // In replace mode the new property reaches the list only through
                     // newProperties, so it is not added here as well.
                     property = CreateProperty();
-                    if (setting.MergeProperties)
+                    if (setting.overwrite)
                     {
                         properties.Add(property);
                     }
@@ -1344,7 +1344,7 @@ namespace TalroRix.Contexer
                 Enumeration enumeration;
                 // An enumeration is remapped only when the copy options already map the source
                 // enumeration; otherwise the value set by CopyFrom is left as it is.
-                if (sourceProperty.Enumeration != null && setting.Enumerations.TryGetValue(sourceProperty.Enumeration, out enumeration))
+                if (sourceProperty.Enumeration != null && setting.enumerationMap.TryGetValue(sourceProperty.Enumeration, out enumeration))
                 {
                     property.Enumeration = enumeration;
                 }
@@ -1380,19 +1380,19 @@ namespace TalroRix.Contexer
         {
             // This guards against registering the same context twice when initialization runs
             // again.
-            if (!entity.ContextList.Contains(this))
+            if (!entity.Contexts.Contains(this))
             {
-                entity.ContextList.Add(this);
+                entity.Contexts.Add(this);
             }
             // An empty title takes the Id, so DisplayName and Title match.
             if (string.IsNullOrEmpty(title))
             {
                 title = Id;
             }
-            if (frame != null && useType == UseType.Panel && frame.Category == null)
+            if (frame != null && useType == UseType.Panel && frame.Group == null)
             {
                 Category category = project.GetOrAddScript("業務");
-                frame.Category = category;
+                frame.Group = category;
             }
             LoggingService logger = project.DataHub.GetService<LoggingService>();
             foreach (Property property in properties)
@@ -1415,7 +1415,7 @@ namespace TalroRix.Contexer
                         property.CellEditor = ContextLayout.ControlKind.TextBox;
                     }
                 }
-                if (!property.IsExpressionValid())
+                if (!property.ResolveExpressions())
                 {
                     PropertyExpressionSet formula = property.Formula;
                     if (formula != null && formula.ErrorMessage != null)
@@ -1640,7 +1640,7 @@ namespace TalroRix.Contexer
         internal List<ConnectionClass> GetConnectionClasses()
         {
             List<ConnectionClass> connections = new List<ConnectionClass>();
-            foreach (Context context in entity.ContextList)
+            foreach (Context context in entity.Contexts)
             {
                 if (context.ContextType == UseType.Connect)
                 {

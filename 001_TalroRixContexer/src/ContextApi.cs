@@ -174,6 +174,11 @@ namespace TalroRix.Contexer
             SetParameter2(key, value ? "1" : "0");
         }
 
+        /// <summary>コンテクストのパラメータを取得する (なければnull)</summary>
+        internal string GetParameter(string key) {
+            return GetParameter(key, (string)null);
+        }
+
         internal string GetParameter(string key, string defaultValue) {
             AppParameter prm;
             if (attributeParameters.TryGetValue(key, out prm)) {
@@ -206,7 +211,7 @@ namespace TalroRix.Contexer
             Frame = value;
             if (value != null) {
                 value.Add(this);
-                value.flw();
+                value.Reorder();
             }
 
             //紐づけ
@@ -417,7 +422,7 @@ namespace TalroRix.Contexer
         }
 
         internal void CaptureVersion() {
-            changeVersion = entity.qzn;
+            changeVersion = entity.ChangeVersion;
         }
 
 		/// <summary>利用形態に応じて、記録の連携処理を登録または解除する</summary>
@@ -576,7 +581,7 @@ namespace TalroRix.Contexer
 			private string format;
 			private ContextLayout.ControlKind cellEditor;
 			private ContextLayout.TextAlignment cellStyle = ContextLayout.TextAlignment.Left;
-			private PropertyCalculator.CalculationKind alignment = PropertyCalculator.CalculationKind.セルの書式設定;
+			private AggregateCalculator.AggregateKind alignment = AggregateCalculator.AggregateKind.None;
 			private bool showColumn = true;
 			private bool visibleInList = true;
 			private bool isCustom;
@@ -680,7 +685,7 @@ namespace TalroRix.Contexer
 						return ExtendKeyType.Base;
 					}
 					if (attribute != null) {
-						Entity.Relation relation = attribute.rau;
+						Entity.Relation relation = attribute.Relation;
 						if (relation != null) {
 							if (object.ReferenceEquals(relation, extend.AxisRelation)) {
 								return ExtendKeyType.Axis;
@@ -764,8 +769,8 @@ namespace TalroRix.Contexer
 					if (attribute.ReadOnly) {
 						return FixedReason.ReadOnly;
 					}
-					if (attribute.raz) {
-						if (!attribute.ray) {
+					if (attribute.HasRelation) {
+						if (!attribute.IsRelationEditable) {
 							return FixedReason.AttributeEdit;
 						}
 						if (!context.IsSortable) {
@@ -803,7 +808,7 @@ namespace TalroRix.Contexer
 			}
 
 			internal bool IsUserEditable {
-				get { return attribute == null || !attribute.raz || attribute.ray; }
+				get { return attribute == null || !attribute.HasRelation || attribute.IsRelationEditable; }
 			}
 
 			internal bool IsTimeProperty {
@@ -842,7 +847,7 @@ namespace TalroRix.Contexer
 				}
 			}
 
-			internal PropertyCalculator.CalculationKind Alignment {
+			internal AggregateCalculator.AggregateKind Alignment {
 				get { return alignment; }
 				set { alignment = value; }
 			}
@@ -913,7 +918,7 @@ namespace TalroRix.Contexer
 			}
 
 			public bool IsKey {
-				get { return attribute != null && attribute.rbb; }
+				get { return attribute != null && attribute.IsPrimaryKey; }
 			}
 
 			internal bool IsNullable {
@@ -933,6 +938,13 @@ namespace TalroRix.Contexer
 			internal bool IsCustom {
 				get { return isCustomOnly; }
 				set { isCustomOnly = value; }
+			}
+
+			private bool isCounter;
+			/// <summary>明細の追番を数える項目か否かを取得/設定します。</summary>
+			internal bool IsCounter {
+				get { return isCounter; }
+				set { isCounter = value; }
 			}
 
 			/// <summary>属性に対する補足説明を取得/設定します。</summary>
@@ -1074,7 +1086,7 @@ namespace TalroRix.Contexer
                 Model.DataTypes dt = DataType;
                 if (Model.IsNumericType(dt) && !IsComboBox && !IsKey) {
                     cellStyle = ContextLayout.TextAlignment.Right;
-                        alignment = PropertyCalculator.CalculationKind.向左適用;
+                        alignment = AggregateCalculator.AggregateKind.Sum;
                     if (dt != Model.DataTypes.Integer && string.IsNullOrEmpty(format)) {
                         format = "n0";
                     }
@@ -1082,7 +1094,7 @@ namespace TalroRix.Contexer
                     if (dt == Model.DataTypes.DateTime) {
                         format = "yyyy/MM/dd";
                         cellStyle = ContextLayout.TextAlignment.Left;
-                            alignment = PropertyCalculator.CalculationKind.セルの書式設定;
+                            alignment = AggregateCalculator.AggregateKind.None;
                     } else if (dt == Model.DataTypes.Boolean) {
                         cellEditor = ContextLayout.ControlKind.CheckBox;
                         cellStyle = ContextLayout.TextAlignment.Center;
@@ -1107,7 +1119,7 @@ namespace TalroRix.Contexer
             /// </summary>
             internal void CopyFrom(Property src, CopyOptions shallowCopyController) {
                 if (id != src.Id) {
-                    if ((shallowCopyController != null) && shallowCopyController.naw) {
+                    if ((shallowCopyController != null) && shallowCopyController.overwrite) {
                         Property dupliProperty = context.GetProperty(src.Id);
                         if (dupliProperty == null) {
                             id = src.Id;
@@ -1128,7 +1140,7 @@ namespace TalroRix.Contexer
                 if (src.enumeration != null) {
                     // An enumeration mapped in the copy options is used first. Otherwise it is
                     // looked up by id in the project.
-                    if (shallowCopyController == null || !shallowCopyController.nbe.TryGetValue(src.enumeration, out enumeration)) {
+                    if (shallowCopyController == null || !shallowCopyController.enumerationMap.TryGetValue(src.enumeration, out enumeration)) {
                         enumeration = context.project.GetEnumeration(src.enumeration.Id);
                     }
                 }
@@ -1256,7 +1268,7 @@ namespace TalroRix.Contexer
             /// Both OK and NotChanged count as acceptable results.
             /// </summary>
             internal static bool IsUnchanged(AssignResult p) {
-                return p == AssignResult.OK || p == AssignResult.NotChanged;
+                return p == AssignResult.Assigned || p == AssignResult.NotChanged;
             }
             #endregion
 
@@ -1559,6 +1571,34 @@ namespace TalroRix.Contexer
 			}
 
 			internal bool isAutoGenerated;
+
+			private bool makeFirst;
+			/// <summary>明細の先頭の行を選ぶリレーションか否かを取得/設定します。</summary>
+			internal bool MakeFirst {
+				get { return makeFirst; }
+				set { makeFirst = value; }
+			}
+
+			private bool makeLast;
+			/// <summary>明細の末尾の行を選ぶリレーションか否かを取得/設定します。</summary>
+			internal bool MakeLast {
+				get { return makeLast; }
+				set { makeLast = value; }
+			}
+
+			private bool runPreUpdating;
+			/// <summary>更新の前に実行するリレーションか否かを取得/設定します。</summary>
+			internal bool RunPreUpdating {
+				get { return runPreUpdating; }
+				set { runPreUpdating = value; }
+			}
+
+			private bool isRelease;
+			/// <summary>実行後に選択を解除するリレーションか否かを取得/設定します。</summary>
+			internal bool IsRelease {
+				get { return isRelease; }
+				set { isRelease = value; }
+			}
 
 			/// <summary>プロジェクト中で一意となるキー情報を取得する</summary>
 			/// <remarks>

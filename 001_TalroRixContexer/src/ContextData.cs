@@ -58,7 +58,7 @@ namespace TalroRix.Contexer
             get
             {
                 if (this.context.ContextType != Context.UseType.Connect) return false;
-                return this.context.Connection.GetDataFlag(this) != Context.ConnectionClass.ActionDone.None;
+                return this.context.Connection.GetDataFlag(this) != Context.ContextDataFlags.None;
             }
         }
 
@@ -422,7 +422,7 @@ namespace TalroRix.Contexer
             // row when forceBuild is set.
             if (d == null)
             {
-                d = this.context.ExtendInfo.BuildDetail(this, axisNo, forceBuild);
+                d = this.context.ExtendInfo.FindRecordByIndex(this, axisNo, forceBuild);
             }
             return d;
         }
@@ -569,7 +569,7 @@ namespace TalroRix.Contexer
                 if (!hit[i])
                 {
                     Entity.Attribute a = csal[i];
-                    if (!a.IsPrimaryKey && !a.IsVirtualized)
+                    if (!a.IsPrimaryKey && !a.HasRelation)
                     {
                         // Skip values the source lacks when exclusive.
                         if (exclusive && !source.HasValueFor(a)) continue;
@@ -601,9 +601,9 @@ namespace TalroRix.Contexer
             EntityData parent;
             // Only an editable property of a sortable context whose attribute depends on a related
             // parent marks that parent as updated.
-            if (targetProperty.AllowEdit && targetProperty.Context.IsSortable && a.IsDependable && this.entityData.TryGetRelated(a.DependencyRelation, out parent) && parent != null)
+            if (targetProperty.AllowEdit && targetProperty.Context.IsSortable && a.HasRelation && this.entityData.TryGetRelated(a.Relation, out parent) && parent != null)
             {
-                parent.MarkUpdated(this, a.DependingAttribute, false);
+                parent.MarkUpdated(this, a.LinkAttribute, false);
             }
         }
 
@@ -639,14 +639,14 @@ namespace TalroRix.Contexer
                 {
                     if (!Model.TryCastObject(property, value, out v))
                     {
-                        this.context.Project.Minister.GetService<LoggingService>().Fail("CTD-06E", "値を入力できませんでした。\n" + Model.DescribeConversionError(value, property), (IContexerDeclaration)property);
+                        this.context.Project.DataHub.GetService<LoggingService>().Fail("CTD-06E", "値を入力できませんでした。\n" + Model.DescribeConversionError(value, property), (IContexerDeclaration)property);
                         v = DBNull.Value;
                         r = AssignResult.Fail;
                     }
                 }
                 catch (System.Exception e)
                 {
-                    this.context.Project.Minister.GetService<LoggingService>().Fail("CTD-35X", "値を入力できませんでした。", (IContexerDeclaration)property, e);
+                    this.context.Project.DataHub.GetService<LoggingService>().Fail("CTD-35X", "値を入力できませんでした。", (IContexerDeclaration)property, e);
                     v = DBNull.Value;
                     r = AssignResult.Fail;
                 }
@@ -697,7 +697,7 @@ namespace TalroRix.Contexer
                 if (Model.IsNullOrEmpty(value) && property.Attribute.IsNotNull)
                 {
                     if (!ignore)
-                        this.context.Project.Minister.GetService<LoggingService>().Error("CTD-32E", "主キーを未入力とすることはできません。" + this.viewIndex + "行目 " + property.DisplayName + "@" + property.Context.Id, (IContexerDeclaration)property);
+                        this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-32E", "主キーを未入力とすることはできません。" + this.viewIndex + "行目 " + property.DisplayName + "@" + property.Context.Id, (IContexerDeclaration)property);
                     return AssignResult.Fail;
                 }
 
@@ -708,7 +708,7 @@ namespace TalroRix.Contexer
                 if (d != null && d != this)
                 {
                     if (!ignore)
-                        this.context.Project.Minister.GetService<LoggingService>().Error("CTD-33E", "既に同じ主キーを持つ行が存在します。" + Model.CastString(value), (IContexerDeclaration)property);
+                        this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-33E", "既に同じ主キーを持つ行が存在します。" + Model.CastString(value), (IContexerDeclaration)property);
                     return AssignResult.Fail;
                 }
 
@@ -730,7 +730,7 @@ namespace TalroRix.Contexer
                     {
                         Entity.Index index = this.context.EntityClass.FindIndex(property.Attribute, value, entityData);
                         if (index != null)
-                            this.context.Project.Minister.GetService<LoggingService>().Error("CTD-34E", "次の項目の値が重複しています。インデックス:" + index.DisplayString + "@" + index.Entity.Id + " 値:" + Model.CastString(value), (IContexerDeclaration)property);
+                            this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-34E", "次の項目の値が重複しています。インデックス:" + index.DisplayString + "@" + index.Entity.Id + " 値:" + Model.CastString(value), (IContexerDeclaration)property);
                     }
                     return AssignResult.Fail;
                 }
@@ -745,7 +745,7 @@ namespace TalroRix.Contexer
             if (property.Attribute == null) return;
             Entity.Attribute a = property.Attribute;
             object v = this.entityData[a];
-            foreach (Context c in this.entityData.EntityClass.ContextList)
+            foreach (Context c in this.entityData.EntityClass.Contexts)
             {
                 if (c.ContextType == Context.UseType.Connect)
                 {
@@ -785,15 +785,15 @@ namespace TalroRix.Contexer
             ExpressionEvaluator env = ExpressionEvaluator.Create(this.context, this, null);
             foreach (EmphasizePropertyCondition e in this.context.EmphasizeConditions)
             {
-                e.Condition.EvalDerived(env);
+                e.Condition.ResolveConstraints(env);
             }
             foreach (ButtonEmphasizeConstraint e in this.context.ButtonEmphasizeConstraints)
             {
-                e.Condition.EvalDerived(env);
+                e.Condition.ResolveConstraints(env);
             }
             foreach (FilterCondition condition in this.context.ConditionList)
             {
-                condition.EvalDerived(env);
+                condition.ResolveConstraints(env);
             }
         }
 
@@ -964,7 +964,7 @@ namespace TalroRix.Contexer
                     Model.TryCastObject(pAway, correspondence.ValueExpr, out ret);
                     break;
                 case Context.Relation.ValueType.Expression:
-                    ret = correspondence.ValueExprSet.Eval(myEnv).Value;
+                    ret = correspondence.ValueExprSet.ResolveValue(myEnv).Value;
                     break;
                 default:
                     if (pHome != null) ret = this[pHome];

@@ -21,7 +21,7 @@ namespace TalroRix.Contexer
 
         internal override ProjectSerializer.SectionFile Open()
         {
-            return TextSource.Load(filePath);
+            return ProjectSerializer.SectionFile.Load(filePath);
         }
 
         public override string DisplayName

@@ -181,7 +181,7 @@ namespace TalroRix.Contexer
 
 			// 共通フォルダが無い場合は、フォルダ選択ダイアログを呼び出す
 			if (connection.FolderType == Context.ConnectionClass.FolderTypeType.CommonPath
-				&& !System.IO.Directory.Exists(context.Project.GetCommonFolder()) && errorCount == 0)
+				&& !System.IO.Directory.Exists(context.Project.GetDefaultPath()) && errorCount == 0)
 			{
 				UIInvokeService uiService = manager.GetService<UIInvokeService>();
 				// The dialog is shown through the UI service because this handler does not require
@@ -192,11 +192,11 @@ namespace TalroRix.Contexer
 					// 共通フォルダが見つかりません
 					var dialog = new FolderBrowserDialog();
 					dialog.Description = "共通フォルダが見つかりませんでした。\n" 
-                        + context.Project.GetCommonFolder();
+                        + context.Project.GetDefaultPath();
 
                     if (dialog.ShowDialog(uiService.Main) == DialogResult.OK)
                     {
-                        context.Project.CommonFolder = dialog.SelectedPath;
+                        context.Project.CustomDirectory = dialog.SelectedPath;
 
 					}
 					fileName = connection.GetRotatedFileName(false);
@@ -308,8 +308,8 @@ namespace TalroRix.Contexer
 			WriteProgress((string)LocalizedMessage.CreateSystemMessage(7007, "コンテキスト({place})へ読み込んでいます...ファイル名:{0}", fileName), context);
 
 			var notifyAdapter = manager.GetService<NotificationService>();
-			notifyAdapter.SetProgressCount(length);
-			var progress = notifyAdapter.GetProgressTracker();
+			notifyAdapter.SetRecordCount(length);
+			var progress = notifyAdapter.CreateReporter();
 			progress.StartProgress(length);
 
 			// 記録先の配列
@@ -463,7 +463,7 @@ namespace TalroRix.Contexer
 					if (Model.IsNullOrEmpty(keyObject))
 					{
 						// データからキーを作成するモデルに従います
-						keyObject = context.EntityClass.GenerateKey();
+						keyObject = context.EntityClass.GenerateUniqueKey();
 					}
 
 					try
@@ -550,7 +550,7 @@ namespace TalroRix.Contexer
 
 			// Indexes and auto numbering are rebuilt once after all rows, not per row.
 			context.EntityClass.UpdateIndexes();
-			context.EntityClass.UpdateAutoNumber();
+			context.EntityClass.RecalculateIncrement();
 
 			context.Touch();
 
@@ -943,7 +943,7 @@ namespace TalroRix.Contexer
 			// データ数
 			int c = dataList.Length;
 
-			var progress = manager.GetService<NotificationService>().GetProgressTracker();
+			var progress = manager.GetService<NotificationService>().CreateReporter();
 			progress.StartProgress(c);
 
 			// 強制ダブルクォート

@@ -302,7 +302,7 @@ namespace TalroRix.Contexer
 					rel = rel.Substring(0, fini);
 				rel = rel + "_" + connection.Persistence.Extension;
 				name = project.MakeUniqueContextId(rel);
-				names.Value = name;
+				names.InputText = name;
 			}
 		}
 
@@ -530,7 +530,7 @@ namespace TalroRix.Contexer
 				else if (!this.selectedContext.Frame.IsDeleted && this.selectedContext.ContextType != Context.UseType.Panel)
 				{
 					this.selectedContext.SetFrame( null );
-					CommandDispatcher dispatcher = this.selectedContext.GetCachedSource();
+					AddinView dispatcher = this.selectedContext.GetCachedSource();
 					if (dispatcher != null)
 					{
 						this.selectedContext.EnsureFrame();
@@ -593,10 +593,10 @@ namespace TalroRix.Contexer
 		private bool CreateNewContextWithName()
 		{
 			InputDialog names = new InputDialog("新しいコンテキスト名の入力");
-			names.ValidatingName += new InputDialog.NameValidator(UseDialog_ValidatingContextClassName2);
+			names.ValidateName += new InputDialog.NameValidator(UseDialog_ValidatingContextClassName2);
 			string usableName = (useType == Context.UseType.Panel) ? "パネル1" : "コンテキスト1";
 			usableName = project.MakeUniqueContextId(usableName);
-			if (!names.Execute(ref usableName, this))
+			if (!names.ShowInput(ref usableName, this))
 				return false;
 
 			selectedContext = new Context(project, useType);
@@ -629,9 +629,9 @@ namespace TalroRix.Contexer
 				return CreateNewContextWithName();
 
 			InputDialog names = new InputDialog("新しいコンテキスト名の入力");
-			names.ValidatingName += new InputDialog.NameValidator( UseDialog_ValidatingContextClassName2);
+			names.ValidateName += new InputDialog.NameValidator( UseDialog_ValidatingContextClassName2);
 			string newName = project.MakeUniqueContextId(entity.Id);
-			if (!names.Execute(ref newName, this))
+			if (!names.ShowInput(ref newName, this))
 				return false;
 
 			selectedContext = new Context(project, useType);
@@ -654,8 +654,8 @@ namespace TalroRix.Contexer
 
 			string newName = project.MakeUniqueContextId(selectedContext.Id);
 			InputDialog names = new InputDialog("新しいコンテキスト名の入力");
-			names.ValidatingName +=	new InputDialog.NameValidator(UseDialog_ValidatingContextClassName);
-			if (!names.Execute(ref newName, this))
+			names.ValidateName +=	new InputDialog.NameValidator(UseDialog_ValidatingContextClassName);
+			if (!names.ShowInput(ref newName, this))
 				return;
 
 			Context newContext = new Context(project, selectedContext.ContextType);
@@ -727,19 +727,19 @@ namespace TalroRix.Contexer
 			if (selectedContext == null)
 				return;
 
-			if (!project.ConfirmAllowErase(selectedContext, true))
+			if (!project.CanRemove(selectedContext, true))
 				return;
 
 			if (!ConfirmContextDelete(selectedContext, Text))
 				return;
 
 			if (selectedContext.Frame != null && selectedContext.Frame.ContextCount == 1)
-				if (!project.ConfirmAllowErase(selectedContext.Frame, true))
+				if (!project.CanRemove(selectedContext.Frame, true))
 					return;
 
 			bool eraseEntityClass = false;
 			Entity entity = selectedContext.EntityClass;
-			if (entity != null && entity.Contexts.Count == 1 && project.ConfirmAllowErase(entity, false))
+			if (entity != null && entity.Contexts.Count == 1 && project.CanRemove(entity, false))
 			{
 				DialogResult answer = Startup.AskYesNoCancel((LocalizedMessage)"次のエンティティは、このコンテキストに唯一対応しています。\nエンティティも削除しますか?", entity.Id, Text, "削除");
 				if (answer == DialogResult.Cancel)
@@ -980,11 +980,11 @@ namespace TalroRix.Contexer
 			Context context = null;
 			if (ctrl)
 			{
-				context = navigate.Decrease();
+				context = navigate.Back();
 			}
 			else
 			{
-				context = navigate.Increase();
+				context = navigate.Forward();
 			}
 
 			if (context != null)
@@ -1056,7 +1056,7 @@ namespace TalroRix.Contexer
 			selectedContext = context;
 
 			if (selectedContext != null && !stop)
-				navigate.Set(selectedContext);
+				navigate.Push(selectedContext);
 
 			SetContextClassBox();
 			RefreshDetailPane();
@@ -1126,8 +1126,8 @@ namespace TalroRix.Contexer
 		{
 			string newName = selectedContext.Id;
 			InputDialog names = new InputDialog("コンテキスト名の入力");
-			names.ValidatingName += new InputDialog.NameValidator(UseDialog_ValidatingContextClassName);
-			if (!names.Execute(ref newName, this))
+			names.ValidateName += new InputDialog.NameValidator(UseDialog_ValidatingContextClassName);
+			if (!names.ShowInput(ref newName, this))
 				return;
 
 			RenameContext(selectedContext, newName);
@@ -1194,10 +1194,10 @@ namespace TalroRix.Contexer
 			if (!AcceptDetail())
 				return;
 
-			EntityDialog dialog = new EntityDialog(project);
+			EntityForm dialog = new EntityForm(project);
 			if (selectedContext != null)
-				dialog.TargetEntity = selectedContext.EntityClass;
-			dialog.IsPickMode = false;
+				dialog.CurrentEntity = selectedContext.EntityClass;
+			dialog.IsEntityMode = true;
 			dialog.ShowDialog(this);
 			RefreshDetailPane();
 		}
@@ -1265,7 +1265,7 @@ namespace TalroRix.Contexer
 		{
 			ProjectImporter helper = project.DataHub.GetService<ProjectImporter>();
 			this.Cursor = Cursors.WaitCursor;
-			Project template = helper.LoadTemplate(filename);
+			Project template = helper.ReadProject(filename);
 			this.Cursor = Cursors.Default;
 			if (template == null)
 			{
@@ -1379,9 +1379,9 @@ namespace TalroRix.Contexer
 			}
 			CopyOptions options = new CopyOptions();
 			string prefix = dialog.Prefix;
-			options.Prefix = prefix;
-			options.Overwrite = dialog.Overwrite;
-			options.ImportDepends = dialog.ImportDepends;
+			options.prefix = prefix;
+			options.overwrite = dialog.Overwrite;
+			options.importDepends = dialog.ImportDepends;
 			List<Context> importList = new List<Context>();
 			foreach (string name in dialog.CheckedList)
 			{
@@ -1389,13 +1389,13 @@ namespace TalroRix.Contexer
 				if (existing != null)
 				{
 					DialogResult answer;
-					if (options.Overwrite)
+					if (options.overwrite)
 						answer = DialogResult.Yes;
 					else
 						answer = Startup.AskYesNoCancel((LocalizedMessage)"次の名前のコンテキストは、既に業務アプリで定義されています。上書きしますか?", name, this.Text, "スキップ");
 					if (answer == DialogResult.No)
 					{
-						options.ContextMap.Add(importProject.GetContext(name), existing);
+						options.contextMap.Add(importProject.GetContext(name), existing);
 						continue;
 					}
 					if (answer == DialogResult.Cancel)
@@ -1636,7 +1636,7 @@ namespace TalroRix.Contexer
 				Startup.ShowWarning((LocalizedMessage)"別コンテキストに移動するには、コンテキスト定義画面で操作してください。");
 				return false;
 			}
-			navigate.Set(context);
+			navigate.Push(context);
 			selectedContext = context;
 			useType = selectedContext.ContextType;
 			SetContextTypeRadio();

@@ -85,6 +85,8 @@ namespace TalroRix.Contexer
 		private int innerWidth = 200;
 		private int minimumWidth = 50;
 		private int currentIndex;
+		private int frameIndex;
+		private Size panelSize = Size.Empty;
 		private int position;
 		private List<string> names = new List<string>();
 		private string name;
@@ -462,9 +464,9 @@ namespace TalroRix.Contexer
 		{
 			context = owner;
 			project = owner.Project;
-			defaultWidth = project.cuw(defaultWidth);
-			innerWidth = project.cuw(innerWidth);
-			minimumWidth = project.cuw(minimumWidth);
+			defaultWidth = project.Scale(defaultWidth);
+			innerWidth = project.Scale(innerWidth);
+			minimumWidth = project.Scale(minimumWidth);
 		}
 
 		/// <summary>
@@ -696,6 +698,59 @@ namespace TalroRix.Contexer
 		{
 			get { return currentIndex; }
 			set { currentIndex = value; }
+		}
+
+		/// <summary>
+		/// シートの中での位置(LayoutTreeのスロット番号)。0はまだ置かれていないことを表す。
+		/// </summary>
+		internal int FrameIndex
+		{
+			get { return frameIndex; }
+			set { frameIndex = value; }
+		}
+
+		/// <summary>
+		/// シートの中で使う大きさ(拡大率を掛ける前)。設定されていなければOriginalSizeを返す。
+		/// </summary>
+		internal Size Size
+		{
+			get { return panelSize.IsEmpty ? OriginalSize : panelSize; }
+			set { panelSize = value; }
+		}
+
+		/// <summary>
+		/// 配置された項目がすべて収まる大きさ(余白込み)。幅はDefaultWidthより小さくしない。
+		/// </summary>
+		internal Size OriginalSize
+		{
+			get
+			{
+				int right = 0;
+				int bottom = 0;
+				foreach (LayoutItem item in items)
+				{
+					if (!item.IsActive) continue;
+					right = Math.Max(right, item.Left + item.Width);
+					bottom = Math.Max(bottom, item.Top + item.Height);
+				}
+				return new Size(Math.Max(right + MarginX, defaultWidth), bottom + MarginY);
+			}
+		}
+
+		/// <summary>
+		/// 展開元をたどった階層の深さ。展開元のないコンテキストは0。
+		/// </summary>
+		internal int Level
+		{
+			get
+			{
+				int level = 0;
+				for (Context owner = context.OwnerContext; owner != null; owner = owner.OwnerContext)
+				{
+					level++;
+				}
+				return level;
+			}
 		}
 
 		/// <summary>
@@ -991,7 +1046,7 @@ namespace TalroRix.Contexer
 			item.ForeColor = Color.Black;
 			item.BackColor = SystemColors.Control;
 			item.Location = GetNextPoint(name);
-			item.Size = new Size(project.cuw(150), 0);
+			item.Size = new Size(project.Scale(150), 0);
 			items.Add(item);
 			return item;
 		}
@@ -1032,7 +1087,7 @@ namespace TalroRix.Contexer
 
 		internal CommandButtonItem AddCommandButton(UserCommand command, string targetName, bool active)
 		{
-			int height = command.Project.cuw(22);
+			int height = command.Project.Scale(22);
 			CommandButtonItem item = new CommandButtonItem(context, command);
 			item.Sequence = CountSelected();
 			item.Width = command.ButtonWidth;
@@ -1119,7 +1174,7 @@ namespace TalroRix.Contexer
 		{
 			UserCommand register, cancel, create, delete;
 			FindPresetCommands(out register, out cancel, out create, out delete);
-			int width = project.cuw(50);
+			int width = project.Scale(50);
 			if (create == null)
 			{
 				create = CreatePresetCommand(UserCommand.PresetButtonType.New, width);
@@ -1382,13 +1437,13 @@ namespace TalroRix.Contexer
 			}
 			if (found)
 			{
-				bottom += project.cuw(Spacing);
+				bottom += project.Scale(Spacing);
 			}
 			else
 			{
-				bottom = project.cuw(MarginY);
+				bottom = project.Scale(MarginY);
 			}
-			return new Point(project.cuw(MarginX), bottom);
+			return new Point(project.Scale(MarginX), bottom);
 		}
 
 		internal void PlaceSideItem(Context.Property property, string targetName)
@@ -1431,11 +1486,11 @@ namespace TalroRix.Contexer
 				}
 			}
 
-			int spacing = project.cuw(Spacing);
+			int spacing = project.Scale(Spacing);
 			Size labelSize = DefaultControlSize();
 			Size valueSize = DefaultButtonSize();
-			int left = project.cuw(MarginX);
-			int marginTop = project.cuw(MarginY);
+			int left = project.Scale(MarginX);
+			int marginTop = project.Scale(MarginY);
 			if (found)
 			{
 				top += spacing;
@@ -1464,7 +1519,7 @@ namespace TalroRix.Contexer
 					// The row height for single-line inputs is the font height plus four border
 					// heights, scaled by project.cuw. The input then fits its text at any font
 					// size.
-					fontHeight = item.Font.Height + project.cuw(SystemInformation.BorderSize.Height * 4);
+					fontHeight = item.Font.Height + project.Scale(SystemInformation.BorderSize.Height * 4);
 				}
 
 				if (kind == LayoutItem.ItemKind.Label)
@@ -1519,7 +1574,7 @@ namespace TalroRix.Contexer
 
 			int buttonLeft = left;
 			// The buttons start one top margin below the last row.
-			top += project.cuw(MarginY);
+			top += project.Scale(MarginY);
 			int buttonRowHeight = 0;
 			foreach (LayoutItem item in items)
 			{
@@ -1540,7 +1595,7 @@ namespace TalroRix.Contexer
 			}
 			if (buttonRowHeight > 0)
 			{
-				top = top + buttonRowHeight + project.cuw(Spacing);
+				top = top + buttonRowHeight + project.Scale(Spacing);
 			}
 
 			buttonLeft = left;
@@ -1588,12 +1643,12 @@ namespace TalroRix.Contexer
 		/// </summary>
 		internal void ArrangeGrid(bool horizontal, Size area, Size containerSize)
 		{
-			int rowHeight = project.cuw(RowHeight);
-			int innerSpacing = project.cuw(InnerSpacing);
+			int rowHeight = project.Scale(RowHeight);
+			int innerSpacing = project.Scale(InnerSpacing);
 			area.Height = area.Height - rowHeight - innerSpacing;
-			int marginTop = project.cuw(MarginY);
-			int marginLeft = project.cuw(MarginX);
-			int spacing = project.cuw(Spacing);
+			int marginTop = project.Scale(MarginY);
+			int marginLeft = project.Scale(MarginX);
+			int spacing = project.Scale(Spacing);
 			int top = marginTop;
 			int left = marginLeft;
 			int row = 0;
@@ -1733,17 +1788,17 @@ namespace TalroRix.Contexer
 
 		internal Size DefaultButtonSize()
 		{
-			return project.cuw(new Size(LabelWidth, ButtonHeight));
+			return project.Scale(new Size(LabelWidth, ButtonHeight));
 		}
 
 		internal Size DefaultControlSize()
 		{
-			return project.cuw(new Size(ControlWidth, ControlHeight));
+			return project.Scale(new Size(ControlWidth, ControlHeight));
 		}
 
 		internal Size DefaultGroupSize()
 		{
-			return project.cuw(new Size(150, GroupHeight));
+			return project.Scale(new Size(150, GroupHeight));
 		}
 
 		private void PlaceButton(ref int left, int top, CommandButtonItem button)
@@ -1902,7 +1957,7 @@ namespace TalroRix.Contexer
 		private void ReleaseCommand(CommandButtonItem button)
 		{
 			UserCommand command = button.Command;
-			if (command.Project.cun(command, false, null))
+			if (command.Project.CanRemove(command, false, null))
 			{
 				if (CountButtonsFor(command) == 1)
 				{
@@ -2375,6 +2430,22 @@ namespace TalroRix.Contexer
 			{
 				Label, Button, Line, Box, Ellipse, Text, Text2, Combo, List, Check, Radio,
 				Date, Pict, File, URL, Preview, ProgressBar, SpinBox, GroupBox,
+				EditTextBox, FormTab,
+
+				// 画面設計側の呼び名(既存の種類の別名)
+				EnumValue = Radio,		// 区分値ごとのラジオボタン(EnumValueItem)
+				TextBox = Text,
+				MultilineTextBox = Text2,
+				ComboBox = Combo,
+				ListBox = List,
+				CheckBox = Check,
+				RadioButton = Radio,
+				DatePicker = Date,
+				Picture = Pict,
+				FileButton = File,
+				WebBrowser = URL,
+				NumericUpDown = SpinBox,
+				Rectangle = Box,
 			}
 
 			internal const int ItemCode35 = 35;
@@ -3063,9 +3134,9 @@ namespace TalroRix.Contexer
 			}
 
 			/// <summary>
-			/// For ordinary commands, e.nbb maps each source command to one new command. Every
+			/// For ordinary commands, e.commandMap maps each source command to one new command. Every
 			/// button copied from the same source then shares a single clone. The new command's Id
-			/// is e.nay followed by the source Id. For preset commands, the target context's own
+			/// is e.prefix followed by the source Id. For preset commands, the target context's own
 			/// preset is used, along with its existing button on the current form when there is
 			/// one. The target must already have that preset, because cm is used without a null
 			/// check.
@@ -3077,13 +3148,13 @@ namespace TalroRix.Contexer
 				{
 					// そのままだとProject.Idに違う値が割当たってくる可能性があるためClone()を使っていない
 					UserCommand cm;
-					if (!e.nbb.TryGetValue(command, out cm))
+					if (!e.commandMap.TryGetValue(command, out cm))
 					{
-						cm = db.Project.CreateUniqueCommand(e.nay + command.Id);
+						cm = db.Project.CreateUniqueCommand(e.prefix + command.Id);
 						cm.TargetContext = db;
 						cm.BelongsContext = db;
 						cm.CopyProperties(command);
-						e.nbb.Add(command, cm);
+						e.commandMap.Add(command, cm);
 					}
 					dt = new CommandButtonItem(db, cm);
 				}
@@ -3349,6 +3420,20 @@ namespace TalroRix.Contexer
 			TableText = 1,
 			Text = 2,
 			Addin = 3,
+
+			// 呼び出し側の呼び名(保存される名前は上の4種類のいずれか)
+			Default = Table,
+			Grid = Table,
+			Disabled = Table,
+			Both = TableText,
+			TableAndForm = TableText,
+			PopUp = TableText,
+			Form = Text,
+			Normal = Text,
+			Focus = Text,
+			Assist = Text,
+			Canvas = Addin,
+			Diagram = Addin,
 		}
 
 		public enum SizeLevel2
@@ -3357,6 +3442,14 @@ namespace TalroRix.Contexer
 			Medium = 1,
 			Large = 2,
 			Huge = 3,
+
+			// 呼び出し側の呼び名(小・中・大・特大)
+			Normal = Medium,
+			Regular = Medium,
+			Middle = Medium,
+			Big = Large,
+			Larger = Huge,
+			ExtraLarge = Huge,
 		}
 
 		public enum Edge
@@ -3388,6 +3481,37 @@ namespace TalroRix.Contexer
 			SpinBox = 16,
 			GanttBar = 17,
 			Reserved18 = 18,
+			CodeTextBox = 19,
+			NumberTextBox = 20,
+			Reference = 21,
+			Document = 22,
+			Folder = 23,
+			Header = 24,
+			Button = 25,
+			None = -1,
+
+			// 呼び出し側の呼び名(既存の種類の別名)
+			// プルダウン(Combo)は入力もできるもの、プルダウンリスト(ComboList)は選ぶだけのもの
+			TextBox = Text,
+			MultiLineTextBox = MultiLineText,
+			Multi = MultiLineText,
+			EditableComboBox = Combo,
+			DropDown = Combo,
+			ComboBox = ComboList,
+			DropDownList = ComboList,
+			CheckedListBox = ListBox,
+			List = ListBox,
+			CheckBox = Check,
+			RadioButton = Radio,
+			DatePicker = Date,
+			PictureBox = Picture,
+			FileButton = File,
+			FileLink = File,
+			WebBrowser = Url,
+			HtmlPreview = Preview,
+			NumericUpDown = SpinBox,
+			Gantt = GanttBar,
+			Percent = ProgressBar,
 		}
 
 		public enum TextAlignment
@@ -3399,6 +3523,11 @@ namespace TalroRix.Contexer
 			Unused4 = 4,
 			Unused5 = 5,
 			Unused6 = 6,
+
+			// 呼び出し側の呼び名
+			Left = Near,
+			Right = Far,
+			Value = Far,
 		}
 
 		public enum SortOrder
@@ -3406,6 +3535,7 @@ namespace TalroRix.Contexer
 			None = 0,
 			Ascending = 1,
 			Descending = 2,
+			Asc = Ascending,
 		}
 		#endregion
 	}

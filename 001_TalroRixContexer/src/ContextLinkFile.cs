@@ -134,7 +134,7 @@ namespace TalroRix.Contexer
                 {
                     try
                     {
-                        res = TextSource.DeserializeClass(ctpPath);
+                        res = ProjectSerializer.SectionFile.Load(ctpPath);
                     }
                     catch (Exception x)
                     {
@@ -165,7 +165,7 @@ namespace TalroRix.Contexer
 
                 if (download != null && File.Exists(download))
                 {
-                    res = TextSource.DeserializeClass(download);
+                    res = ProjectSerializer.SectionFile.Load(download);
                 }
 				else
 				{

@@ -22,7 +22,7 @@ namespace TalroRix.Contexer {
         public void SetExpression(Context.Property property, string expr){
             // The formula text must be set before Recalculate, which evaluates it.
             property.FormulaText = expr;
-            property.Recalculate();
+            property.ResolveExpressions();
         }
 
 
@@ -171,7 +171,7 @@ namespace TalroRix.Contexer {
                 }
             }
             this.DeleteRecords(context);
-            CommandDispatcher dispatcher = context.GetCachedSource();
+            AddinView dispatcher = context.GetCachedSource();
             if (dispatcher != null) {
                 dispatcher.Refresh();
             }

@@ -100,7 +100,7 @@ namespace TalroRix.Contexer {
                     {
                     var entNode = CreateTreeNode(entity.Id, Color.Honeydew);
                     entNode.Tag = entity;
-                    foreach (Context context in entity.ContextCollection)
+                    foreach (Context context in entity.Contexts)
                         {
                         TreeNode contextNode = CreateTreeNode(context);
                         // 用語の絞り込みフィルター条件

@@ -15,7 +15,7 @@ namespace TalroRix.Contexer
         /// The scale is saved as the current DPI over 96, so 144 DPI gives 1.5; Restore uses it to
         /// resize values saved at another DPI.
         /// </summary>
-        public void Save(XmlNode node, Form form)
+        public override void Save(XmlNode node, Form form)
         {
             XmlDocument doc = node.OwnerDocument;
             XmlAttributeCollection attributes = node.Attributes;
@@ -69,7 +69,7 @@ namespace TalroRix.Contexer
             state.Value = "0";
         }
 
-        public void Restore(XmlNode node, Form form)
+        public override void Restore(XmlNode node, Form form)
         {
             XmlAttributeCollection attributes = node.Attributes;
             float currentScale = form.AutoScaleDimensions.Width / 96f;
@@ -146,7 +146,7 @@ namespace TalroRix.Contexer
     /// </summary>
     public class SplitterSetting : SettingBase<SplitContainer>, ISetting
     {
-        public void Restore(XmlNode node, SplitContainer splitter)
+        public override void Restore(XmlNode node, SplitContainer splitter)
         {
             XmlAttribute attribute = node.Attributes["値"];
             if (attribute == null)
@@ -188,7 +188,7 @@ namespace TalroRix.Contexer
             }
         }
 
-        public void Save(XmlNode node, SplitContainer splitter)
+        public override void Save(XmlNode node, SplitContainer splitter)
         {
             XmlDocument doc = node.OwnerDocument;
             XmlAttribute attribute = node.Attributes["値"];
@@ -224,7 +224,7 @@ namespace TalroRix.Contexer
         {
         }
 
-        public void Restore(XmlNode node, ListView listview)
+        public override void Restore(XmlNode node, ListView listview)
         {
             XmlAttribute attribute = node.Attributes["値"];
             if (attribute == null)
@@ -250,7 +250,7 @@ namespace TalroRix.Contexer
             }
         }
 
-        public void Save(XmlNode node, ListView listview)
+        public override void Save(XmlNode node, ListView listview)
         {
             XmlDocument doc = node.OwnerDocument;
             XmlAttribute attribute = node.Attributes["値"];
@@ -276,7 +276,7 @@ namespace TalroRix.Contexer
         {
         }
 
-        public void Restore(XmlNode node, RibbonLib.Ribbon _ribbon)
+        public override void Restore(XmlNode node, RibbonLib.Ribbon _ribbon)
         {
             XmlAttribute attribute = node.Attributes["値"];
             if (attribute == null)
@@ -289,7 +289,7 @@ namespace TalroRix.Contexer
             _ribbon.LoadSettingsFromStream(stream);
         }
 
-        public void Save(XmlNode node, RibbonLib.Ribbon _ribbon)
+        public override void Save(XmlNode node, RibbonLib.Ribbon _ribbon)
         {
             XmlDocument doc = node.OwnerDocument;
             XmlAttribute attribute = node.Attributes["値"];
@@ -316,7 +316,7 @@ namespace TalroRix.Contexer
         /// Widths are matched by column name, not position, so reordered or removed columns don't
         /// break restore; pairs stop at the shorter list.
         /// </summary>
-        public void Restore(XmlNode node, TableGrid tableGrid)
+        public override void Restore(XmlNode node, TableGrid tableGrid)
         {
             XmlAttribute valueAttribute = node.Attributes["値"];
             if (valueAttribute == null)
@@ -344,7 +344,7 @@ namespace TalroRix.Contexer
             }
         }
 
-        public void Save(XmlNode node, TableGrid tableGrid)
+        public override void Save(XmlNode node, TableGrid tableGrid)
         {
             List<GridBase.GridColumnBase> columns = tableGrid.Columns;
             string[] widths = new string[columns.Count];

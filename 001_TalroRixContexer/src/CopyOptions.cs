@@ -19,9 +19,9 @@ namespace TalroRix.Contexer
 		internal readonly Dictionary<Enumeration, Enumeration> enumerationMap = new();
 		internal readonly Dictionary<Entity.Relation, Entity.Relation> entityRelationMap = new();
 		internal readonly Dictionary<Context.Relation, Context.Relation> contextRelationMap = new();
-		internal bool optionFlag1;
-		internal bool optionFlag2;
-		internal string optionText;
+		internal bool overwrite;
+		internal bool importDepends;
+		internal string prefix;
 
 		/// <summary>
 		/// ユーザコード付き参照が含まれるオブジェクトの情報更新処理を行います。

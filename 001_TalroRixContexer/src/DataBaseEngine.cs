@@ -547,7 +547,7 @@ namespace TalroRix.Contexer
 			{
 				// 主キー追加
 				sb.Append(", PRIMARY KEY(");
-				var prms = context.PrimaryKey.PrimaryPropertyList;
+				var prms = context.PrimaryKey.Properties;
 				for (int i = 0; i < prms.Count; i++)
 				{
 					if (i > 0)

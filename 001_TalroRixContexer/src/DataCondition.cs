@@ -178,7 +178,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// 所属フォーム定義のプロパティです。
         /// </summary>
-        public TemplateProfile Template{
+        public AppTemplate Template{
             get {
                 return this.form;
             }
@@ -196,6 +196,14 @@ namespace TalroRix.Contexer
             }
             set {
                 this.occasion = value;
+            }
+        }
+        /// <summary>
+        /// 所属コンテクストのプロパティです。
+        /// </summary>
+        public Context Context{
+            get {
+                return this.context;
             }
         }
         /// <summary>
@@ -224,7 +232,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// 評価値（文字列）のプロパティです。
         /// </summary>
-        public string ConstraintString{
+        public virtual string ConstraintString{
             get {
                 return this.conditionString;
             }
@@ -236,7 +244,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// 評価値（object型）のプロパティです。
         /// </summary>
-        public object ConstraintValue{
+        public virtual object ConstraintValue{
             get {
                 return this.constraintValue;
             }
@@ -257,7 +265,7 @@ namespace TalroRix.Contexer
             }
         }
 
-        internal Contexer.Calcn ExecExpression{
+        internal PropertyExpressionSet ExecExpression{
             get {
                 return this.execExpression;
             }
@@ -279,20 +287,20 @@ namespace TalroRix.Contexer
 
         // 参照情報 //
         private Context context;    // コンテクストオブジェクト
-        private TemplateProfile form;      // フォームオブジェクト
+        private AppTemplate form;      // フォームオブジェクト
         private DataCondition.Occasion occasion;    // 条件発生のタイミング
         private Context.Property property;  // 対象コンテクスト
         private DataCondition.ConditionType flag = ConditionType.EQ; // 条件
         private String conditionString;  // 検索文字列
         private object constraintValue ;//文字列が数式でない場合条件値をここに保持
-        private Contexer.Calcn execExpression;//文字列が数式である場合言語
+        private PropertyExpressionSet execExpression;//文字列が数式である場合言語
         private string errorMessage ; //検索文字列が不正だった場合のエラーメッセージ
         private Int32 priority = -1;
 
         /// <summary>
         /// 指定環境ごとのキーストリングです。
         /// </summary>
-        public enum Occasion { Fixed = 0, ByRelation = 1, ByUser = 2, ByCommand = 3, None = 4 }
+        public enum Occasion { Fixed = 0, ByRelation = 1, ByUser = 2, ByCommand = 3, None = 4, Project = 5, FilterByModify = 6, Filter = 7 }
 
         internal static int Index1 = 1;
         internal static int Index2 = 2;
@@ -352,7 +360,7 @@ namespace TalroRix.Contexer
             if (exprString.IndexOf('[') >= 0 && exprString.IndexOf(']') >= 0 || exprString.StartsWith("=")) {
                 constraintValue = null;
                 try {
-                    execExpression = Contexer.CalcnUtil.Parse(property, exprString);
+                    execExpression = PropertyExpressionSet.Parse(property, exprString);
                 } catch {
                 }
             } else {
@@ -362,7 +370,7 @@ namespace TalroRix.Contexer
                 // the condition.
                 if (!Model.TryCastObject(property, exprString, out this.constraintValue)) {
                     try {
-                        execExpression = Contexer.CalcnUtil.Parse(property, exprString);
+                        execExpression = PropertyExpressionSet.Parse(property, exprString);
                     } catch {
                     }
                     this.constraintValue = null;
@@ -387,10 +395,10 @@ namespace TalroRix.Contexer
                 // over the property's data type; only text beginning with "=" goes through the
                 // general parser.
                 if (this.occasion == Occasion.ByRelation && !queryValue.StartsWith("=")) {
-                    this.execExpression = new Contexer.StrCalcn(queryValue, property.DataType);
+                    this.execExpression = PropertyExpressionSet.Parse(property, "\"" + queryValue.Replace("\"", "\"\"") + "\"");
                 } else {
                     try {
-                        execExpression = Contexer.CalcnUtil.Parse(property, queryValue); //数式で表現されているか走査 異常値からの復帰を試みる
+                        execExpression = PropertyExpressionSet.Parse(property, queryValue); //数式で表現されているか走査 異常値からの復帰を試みる
                     } catch {
                     }
                 }
@@ -409,7 +417,7 @@ namespace TalroRix.Contexer
             }
             // Unlike SetConstraint, a parse failure here is not caught and reaches the caller.
             if (conditionString.StartsWith("=")) {
-                this.execExpression = Contexer.CalcnUtil.Parse(property, conditionString);
+                this.execExpression = PropertyExpressionSet.Parse(property, conditionString);
                 this.constraintValue = null;
                 return;
             }
@@ -429,7 +437,7 @@ namespace TalroRix.Contexer
             return Compare(right);
         }
         internal void Evaluate(ContextData record) {
-            execExpression.Execute(record, -1, this.property.DataType, out this.constraintValue);
+            this.constraintValue = execExpression.ResolveValue(ExpressionEvaluator.Create(this.context, record, null)).Value;
         }
         /// <summary>
         /// Same as Compare(record), but both the expression and the record value are read from the
@@ -437,7 +445,7 @@ namespace TalroRix.Contexer
         /// </summary>
         public bool Compare(ContextData record, int extendRowNo) {
             if (this.execExpression != null) {
-                execExpression.Execute(record, extendRowNo, this.property.DataType, out this.constraintValue);
+                this.constraintValue = execExpression.ResolveValue(new RecordIndexEvaluator(this.context, record, extendRowNo, null)).Value;
             }
             object right;
             Model.TryCastObject(this.property.DataType, record[this.property, extendRowNo], out right);
@@ -453,7 +461,7 @@ namespace TalroRix.Contexer
                 default:
                     // Every other flag, TRUE and FALSE included, goes through a three-way
                     // comparison, and the sign of the result is mapped by Evaluate.
-                    int ans = Contexer.CalcnUtil.CompareValues(data, this.constraintValue);
+                    int ans = Model.Compare(data, this.constraintValue);
                     return Evaluate(ans, this.flag);
             }
         }

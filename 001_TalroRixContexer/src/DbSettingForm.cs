@@ -470,9 +470,9 @@ namespace TalroRix.Contexer {
 
 			InputDialog newTableName = new InputDialog("新しい接続先名(DSN名)の入力");
 
-			newTableName.InputValidation += this.InputValidation;
+			newTableName.ValidateName += this.InputValidation;
 
-			if(!newTableName.Show(ref dsnValue, this)) {
+			if(!newTableName.ShowInput(ref dsnValue, this)) {
 				return;
 			}
 
@@ -491,7 +491,7 @@ namespace TalroRix.Contexer {
 
 			DataBase.DbmsEngineType engineType = GetEngineType(changingName);
 
-			DataBase newDataBase = this.project.NewRdbDataSource(changingName, engineType);
+			DataBase newDataBase = this.project.CreateDataBase(changingName, engineType);
 			this.EngineComboBox.SelectedItem = newDataBase.RdbEngineInfo.DisplayName;
 
 			this.selectDataSource = newDataBase;
@@ -616,11 +616,11 @@ namespace TalroRix.Contexer {
 
 			if(this.selectDataSource as DataBase != null) {
 				InputDialog dialog = new InputDialog("接続先名の入力");
-				dialog.InputValidation += new InputDialog.NameValidator(InputValidation);
+				dialog.ValidateName += new InputDialog.NameValidator(InputValidation);
 
 				string newName = this.selectDataSource.Id;
 
-				if(!dialog.Show(ref newName, this)) {
+				if(!dialog.ShowInput(ref newName, this)) {
 					return;
 				}
 
@@ -692,7 +692,7 @@ namespace TalroRix.Contexer {
 			}
 
 
-			if(!this.project.IsAvailableRemoveDataSource(this.selectDataSource, true)) {
+			if(!this.project.CanRemove(this.selectDataSource, true)) {
 				return;
 			}
 
@@ -718,7 +718,7 @@ namespace TalroRix.Contexer {
 
 			ProjectImporter importer = project.DataHub.GetService<ProjectImporter>();
 			this.Cursor = Cursors.WaitCursor;
-			Project importProject = importer.LoadProject(fileName);
+			Project importProject = importer.ReadProject(fileName);
 			this.Cursor = Cursors.Default;
 			if(importProject == null) {
 				return;

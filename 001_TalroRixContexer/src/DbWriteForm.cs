@@ -5,7 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using Model;
+using static TalroRix.Contexer.Model;
 
 namespace TalroRix.Contexer
 {
@@ -105,75 +105,75 @@ namespace TalroRix.Contexer
 		private void BuildGrid()
 		{
 			connectionTableGrid.ClearColumns();
-			columnCheck = connectionTableGrid.AddInvisibleColumn(
+			columnCheck = connectionTableGrid.AddColumn(
 				"check",
 				"　",
 				Model.DataTypes.Boolean,
-				ContextLayout.ControlKind.Center,
+				ContextLayout.ControlKind.CheckBox,
 				30,
 				true);
-			columnId = connectionTableGrid.AddInvisibleColumn(
+			columnId = connectionTableGrid.AddColumn(
 				"id",
 				"コンテキスト名",
 				Model.DataTypes.String,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				120,
 				false);
-			columnInsert = connectionTableGrid.AddInvisibleColumn(
+			columnInsert = connectionTableGrid.AddColumn(
 				"insert",
 				"挿入",
 				Model.DataTypes.Integer,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				50,
 				false);
 			((GridBase.GridItemBase)columnInsert).Format = ContextLayout.TextAlignment.Value;
-			columnUpdate = connectionTableGrid.AddInvisibleColumn(
+			columnUpdate = connectionTableGrid.AddColumn(
 				"update",
 				"修正",
 				Model.DataTypes.Integer,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				50,
 				false);
 			((GridBase.GridItemBase)columnUpdate).Format = ContextLayout.TextAlignment.Value;
-			columnDelete = connectionTableGrid.AddInvisibleColumn(
+			columnDelete = connectionTableGrid.AddColumn(
 				"delete",
 				"削除",
 				Model.DataTypes.Integer,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				50,
 				false);
 			((GridBase.GridItemBase)columnDelete).Format = ContextLayout.TextAlignment.Value;
-			columnResult = connectionTableGrid.AddInvisibleColumn(
+			columnResult = connectionTableGrid.AddColumn(
 				"result",
 				"結果",
 				Model.DataTypes.String,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				100,
 				false);
-			columnPerType = connectionTableGrid.AddInvisibleColumn(
+			columnPerType = connectionTableGrid.AddColumn(
 				"pertype",
 				"種類",
 				Model.DataTypes.String,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				120,
 				false);
-			columnName = connectionTableGrid.AddInvisibleColumn(
+			columnName = connectionTableGrid.AddColumn(
 				"name",
 				"対象",
 				Model.DataTypes.String,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				200,
 				false);
-			columnDataset = connectionTableGrid.AddInvisibleColumn(
+			columnDataset = connectionTableGrid.AddColumn(
 				"dataset",
 				"データセット/ファイル名",
 				Model.DataTypes.String,
-				ContextLayout.ControlKind.Left,
+				ContextLayout.ControlKind.TextBox,
 				120,
 				false);
 			columnDataset.IsFixedWidth = true;
-			connectionTableGrid.SetIndex(2);
-			connectionTableGrid.Build();
+			connectionTableGrid.SetFrozenColumns(2);
+			connectionTableGrid.RefreshView();
 		}
 		/// <summary>
 		/// クリック時の動き
@@ -181,8 +181,8 @@ namespace TalroRix.Contexer
 		bool connectionTableGrid_CellMouseClick(TableGrid sender, GridBase.GridSelection area, Point location)
 		{
 			if (area == GridBase.GridSelection.Cell) {
-				if (connectionTableGrid.GetRow(connectionTableGrid.FocusedPosition) != null) {
-					Context.ConnectionClass link = (connectionTableGrid.CurrentRow.row as Context).Connection;
+				if (connectionTableGrid.GetRow(connectionTableGrid.CurPosRow) != null) {
+					Context.ConnectionClass link = (connectionTableGrid.CurrentRow.Tag as Context).Connection;
 					miPosition.Visible = Context.ConnectionClass.IsTextFileType(link.Persistence.InputKind);
 					miAddFiles.Visible = link.Persistence.InputKind == Context.ConnectionClass.InputType.Awkvs;
 				}
@@ -265,7 +265,7 @@ namespace TalroRix.Contexer
 						continue;
 					}
 					var row = connectionTableGrid.AppendRow();
-					row.row = context;
+					row.Tag = context;
 					row[columnId] = context.Id;
 					row[columnCheck] = contextWritePermit;
 					row[columnPerType] = connection.Persistence.DisplayName;
@@ -299,16 +299,16 @@ namespace TalroRix.Contexer
 					else
 						result = "";
 					if (!connection.IsWritePermitted()) {
-						row.rowColor = Color.LightGray;
+						row.BackColor = Color.LightGray;
 						result = "書出し未許可";
 					}
 					else if (insert + update + delete > 0) {
-						row.rowColor = Color.Azure;
+						row.BackColor = Color.Azure;
 					}
 					row[columnResult] = result;
 				}
 			}
-			connectionTableGrid.Build();
+			connectionTableGrid.RefreshView();
 			BottomFlowPanel.Enabled = true;
 			icon.SetWaiting(false);
 			Cursor = Cursors.Default;
@@ -320,8 +320,8 @@ namespace TalroRix.Contexer
 		{
 			List<Context> contextList = new List<Context>();
 			foreach (TableGrid.GridRow row in connectionTableGrid.RowItems) {
-				if (row.ElementAsBoolean(columnCheck)) {
-					Context context = row.row as Context;
+				if (row.GetBoolean(columnCheck)) {
+					Context context = row.Tag as Context;
 					if (context != null) {
 						contextList.Add(context);
 					}
@@ -431,12 +431,12 @@ namespace TalroRix.Contexer
 		void SetCheck(bool check)
 		{
 			foreach (TableGrid.GridRow row in connectionTableGrid.RowItems) {
-				Context context = row.row as Context;
+				Context context = row.Tag as Context;
 				if (context == null || context.Connection.IsReadPermitted()) {
 					row["check"] = check;
 				}
 			}
-			connectionTableGrid.Build();
+			connectionTableGrid.RefreshView();
 		}
 		/// <summary>
 		/// 「閉じる」ボタン
@@ -495,7 +495,7 @@ namespace TalroRix.Contexer
 				return;
 			if (row == null)
 				return;
-			Context context = row.row as Context;
+			Context context = row.Tag as Context;
 			icon.TryOpenContext(context);
 		}
 		/// <summary>
@@ -617,13 +617,13 @@ namespace TalroRix.Contexer
 			connectionTableGrid.BackColor = Color.LightGray;
 			resources.ApplyResources(connectionTableGrid, "ConnectionTableGrid");
 			connectionTableGrid.FullRowSelect = true;
-			connectionTableGrid.HeaderVisible = true;
+			connectionTableGrid.ColumnHeaderVisible = true;
 			connectionTableGrid.RowHeaderVisible = true;
-			connectionTableGrid.Editable = false;
+			connectionTableGrid.EditEnabled = false;
 			connectionTableGrid.Name = "ConnectionTableGrid";
 			connectionTableGrid.TabStop = false;
 			connectionTableGrid.ContextMenuRequested += new TableGrid.ContextMenuRequestHandler(connectionTableGrid_CellMouseClick);
-			connectionTableGrid.CellActivated += new GridBase.CellEventHandler(connectionTableGrid_CellActivated);
+			connectionTableGrid.Selection += new GridBase.CellEventHandler(connectionTableGrid_CellActivated);
 			// BottomFlowPanel
 			BottomFlowPanel.Controls.Add(DoCancelButton);
 			BottomFlowPanel.Controls.Add(NoButton);

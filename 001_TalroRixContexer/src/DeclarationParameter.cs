@@ -3,7 +3,7 @@ namespace TalroRix.Contexer
     /// <summary>
     /// コマンド実行の引数に定数または変数名を直接指定するための構造体です。
     /// </summary>
-    struct DeclarationParameter : IActionParameter
+    struct DeclarationParameter : IUserActionParameter
     {
         internal IContexerDeclaration Declaration;
 

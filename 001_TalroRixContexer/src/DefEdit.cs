@@ -70,14 +70,14 @@ namespace TalroRix.Contexer
                 ContextData data = grid.AddData();
                 data.SetKeyValue(frame.Id);
                 data["名称"] = frame.Title;
-                data["メニュー"] = frame.MenuName;
+                data["メニュー"] = frame.GroupName;
                 data["説明"] = frame.NaviMessage;
-                data["タブ"] = frame.TabPos;
+                data["タブ"] = frame.SortOrder;
                 // The initial flag compares against the current project's first sheet, not the
                 // loaded one, so loaded sheets only match by object reference to
                 // mainpj.FirstFrame.
-                data["初期"] = (frame == mainpj.FirstFrame);
-                data["レイアウト固定"] = frame.LayoutFixed;
+                data["初期"] = (frame == mainpj.HomeFrame);
+                data["レイアウト固定"] = frame.IsLocked;
             }
             //-----------------------------------------------------------------
             // コンテキスト
@@ -90,12 +90,12 @@ namespace TalroRix.Contexer
                 data["名称"] = context.DisplayName;
                 data["エンティティ"] = context.EntityClass.Id;
                 // A view without a sheet gets null in the sheet column.
-                data["シート"] = (context.FrameData != null) ? context.FrameData.Id : null;
-                data["画面構成"] = context.Presentation.PresentType.ToString();
+                data["シート"] = (context.Frame != null) ? context.Frame.Id : null;
+                data["画面構成"] = context.StoreState.ViewMode.ToString();
                 data["種別"] = context.ContextType.ToString();
                 data["展開"] = context.IsExtended;
                 // Only whether a time axis exists is stored, not the axis itself.
-                data["時系列"] = (context.TimeAxis != null);
+                data["時系列"] = (context.PeriodInfo != null);
             }
             //-----------------------------------------------------------------
             // 項目
@@ -115,8 +115,8 @@ namespace TalroRix.Contexer
                         property.AttributeLink.Id : null;
                     data["表示"] = property.ShowColumn;
                     data["編集"] = property.IsEditable;
-                    data["区分"] = (property.EnumerationLink != null) ?
-                        property.EnumerationLink.Id : null;
+                    data["区分"] = (property.Enumeration != null) ?
+                        property.Enumeration.Id : null;
                 }
             }
             //-----------------------------------------------------------------
@@ -129,7 +129,7 @@ namespace TalroRix.Contexer
                 {
                     // Only conditions applied at acquisition are listed; conditions for other
                     // occasions are not shown in the filter table.
-                    if (condition.Occation == DataCondition.ConditionOccasion.Acquisition)
+                    if (condition.Occation == DataCondition.Occasion.Fixed)
                     {
                         // Filter rows get no key value; they are identified only by their context
                         // and field columns.
@@ -154,7 +154,7 @@ namespace TalroRix.Contexer
                 data["名称"] = entity.Id;
                 data["主キー"] = entity.PrimaryKey.Id;
                 data["カウンタ"] = entity.AutoNumberValue.ToString();
-                data["フォーマット"] = entity.FormatString;
+                data["フォーマット"] = entity.AutoNumberFormat;
             }
             //-----------------------------------------------------------------
             // 属性
@@ -169,7 +169,7 @@ namespace TalroRix.Contexer
                     data["名称"] = attribute.Id;
                     data["エンティティ"] = attribute.EntityClass.Id;
                     data["データ型"] = attribute.DataType.ToString();
-                    data["必須"] = attribute.IsNeed;
+                    data["必須"] = attribute.IsNotNull;
                 }
             }
             //-----------------------------------------------------------------
@@ -184,7 +184,7 @@ namespace TalroRix.Contexer
             grid4.ClearAllData();
             // The relation, relation-condition and relation-content tables are cleared together so
             // that child rows never refer to a relation that is no longer present.
-            foreach (Context.Relation relation in edtpj.RelationList)
+            foreach (Context.Relation relation in edtpj.contextRelations)
             {
                 ContextData data = grid.AddData();
                 data.SetKeyValue(relation.Id);
@@ -192,7 +192,7 @@ namespace TalroRix.Contexer
                 data["種別"] = relation.RelationType.ToString();
                 data["コンテキスト"] = relation.HomeContext.Id;
                 data["連携先"] = relation.AwayContext.Id;
-                foreach (Context.Relation.Correspondence cond in relation.ConditionList)
+                foreach (Context.Relation.Correspondence cond in relation.KeyCorrespondences)
                 {
                     ContextData data3 = grid3.AddData();
                     // Condition and content rows are linked to their parent by the relation Id
@@ -204,14 +204,14 @@ namespace TalroRix.Contexer
                     data3["連携先"] = (cond.Away != null) ? cond.Away.Id : null;
                     data3["制約"] = cond.Flag.ToString();
                 }
-                foreach (Context.Relation.Correspondence content in relation.Contentlist)
+                foreach (Context.Relation.Correspondence content in relation.ValueCorrespondences)
                 {
                     ContextData data4 = grid4.AddData();
                     data4["連携"] = relation.Id;
                     data4["項目"] = (content.Home != null) ? content.Home.Id : null;
                     data4["連携先"] = (content.Away != null) ? content.Away.Id : null;
                     data4["定数"] = content.IsConst;
-                    data4["定数値"] = content.OuterValue;
+                    data4["定数値"] = content.ValueExpr;
                     data4["逆向"] = content.Tracking;
                 }
             }
@@ -222,7 +222,7 @@ namespace TalroRix.Contexer
             grid5 = mainpj.GetContext("ct_アクション");
             grid.ClearAllData();
             grid5.ClearAllData();
-            foreach (UserCommand command in edtpj.CommandList)
+            foreach (UserCommand command in edtpj.userCommands)
             {
                 // System commands are skipped, so their actions are skipped too and only user
                 // commands reach the command and action tables.
@@ -232,16 +232,16 @@ namespace TalroRix.Contexer
                     // command name column.
                     ContextData data = grid.AddData();
                     data["名称"] = command.Id;
-                    data["実行方法"] = command.InvokeMethod;
-                    data["シート"] = (command.FrameTarget != null) ? command.FrameTarget.Id : null;
-                    data["コンテキスト"] = (command.ContextClass != null) ? command.ContextClass.Id : null;
+                    data["実行方法"] = command.TriggerDisplayName;
+                    data["シート"] = (command.TargetSheet != null) ? command.TargetSheet.Id : null;
+                    data["コンテキスト"] = (command.TargetContext != null) ? command.TargetContext.Id : null;
                     data["表示名"] = command.ButtonText;
                     foreach (UserAction action in command.ActionList)
                     {
                         ContextData data5 = grid5.AddData();
-                        data5["実行"] = action.Description;
+                        data5["実行"] = action.Comment;
                         data5["コマンド"] = action.Command.Id;
-                        data5["種別"] = action.TargetType;
+                        data5["種別"] = action.Info.DisplayName;
                         data5["指定内容"] = action.Modifier;
                         // ParameterList is read at indexes 0 to 2, so every action must carry at
                         // least three parameters or this indexing fails.

@@ -1,5 +1,3 @@
-using TalroRix.GeneratedModels;
-using applib;
 
 namespace TalroRix.Contexer
 {

@@ -32,6 +32,11 @@ public class EntityData
 
 	private ComparableEntityBase[] slots;
 
+	/// <summary>
+	/// 削除の印。エンティティの一括削除で取り除かれます。取り消し時は false に戻します。
+	/// </summary>
+	internal bool removed;
+
 	public Entity EntityClass => entity;
 
 	internal ulong Id => id;
@@ -90,6 +95,34 @@ public class EntityData
 
 	internal uint Version => version;
 
+	/// <summary>
+	/// 主キーの値が他のデータと重複しているかどうかを取得します。
+	/// </summary>
+	internal bool IsKeyDuplicated
+	{
+		get
+		{
+			object keyValue = GetKeyValue();
+			if (Model.IsNullOrEmpty(keyValue))
+			{
+				return false;
+			}
+			List<EntityData> dataList = entity.GetDataList(entity.PrimaryKey, keyValue);
+			if (dataList == null)
+			{
+				return false;
+			}
+			foreach (EntityData data in dataList)
+			{
+				if (data != this)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+	}
+
 	public object this[string key]
 	{
 		get
@@ -132,12 +165,12 @@ public class EntityData
 			// Attributes flagged rba are read through the related record rather than from this
 			// record's own slots; when no related record is found, the locally stored value is
 			// returned instead.
-			if (attribute.rba)
+			if (attribute.HasRelation)
 			{
-				EntityData entityData = GetRelated(attribute.rau);
+				EntityData entityData = GetRelated(attribute.Relation);
 				if (entityData != null)
 				{
-					return entityData[attribute.rav];
+					return entityData[attribute.LinkAttribute];
 				}
 			}
 			TryGetStoredValue(attribute, out var stored);
@@ -175,16 +208,16 @@ public class EntityData
 		}
 		// Related attributes are only forwarded once the record has an ordinal; before that the
 		// value is stored locally like any other attribute.
-		if (ordinal != -1 && attribute.rba)
+		if (ordinal != -1 && attribute.HasRelation)
 		{
-			if (!attribute.ray)
+			if (!attribute.IsRelationEditable)
 			{
 				return AssignResult.NotChanged;
 			}
-			EntityData entityData = GetRelated(attribute.rau);
+			EntityData entityData = GetRelated(attribute.Relation);
 			if (entityData != null)
 			{
-				return entityData.AssignValue(attribute.rav, value);
+				return entityData.AssignValue(attribute.LinkAttribute, value);
 			}
 		}
 		if (attribute.EntityClass != entity)
@@ -194,7 +227,7 @@ public class EntityData
 		object oldValue = null;
 		// The old value must be read before StoreValue overwrites it, because PropagateKeyChange
 		// looks up the linked records by that old value.
-		if (attribute.rax)
+		if (attribute.IsReferenced)
 		{
 			TryGetStoredValue(attribute, out oldValue);
 		}
@@ -207,7 +240,7 @@ public class EntityData
 		// CantNull and NotUnique leave version and listeners untouched.
 		IncrementVersion();
 		entity.feb(this, attribute);
-		if (attribute.rax)
+		if (attribute.IsReferenced)
 		{
 			PropagateKeyChange(value, oldValue, attribute);
 		}
@@ -245,7 +278,7 @@ public class EntityData
 		{
 			return AssignResult.CantNull;
 		}
-		if (entity.fdy(attribute, value, this) != null)
+		if (entity.FindIndex(attribute, value, this) != null)
 		{
 			return AssignResult.NotUnique;
 		}
@@ -304,7 +337,7 @@ public class EntityData
 		IncrementVersion();
 		entity.feb(this, primaryKey);
 		// Passing affectRelation false updates the key without rewriting the referencing records.
-		if (affectRelation && primaryKey.rax)
+		if (affectRelation && primaryKey.IsReferenced)
 		{
 			PropagateKeyChange(value, value2, primaryKey);
 		}
@@ -335,10 +368,19 @@ public class EntityData
 		CopyAll(source, create: false);
 	}
 
+	/// <summary>
+	/// データを確定済みにし、削除の印を外します。
+	/// </summary>
+	internal void Commit()
+	{
+		isFixed = true;
+		removed = false;
+	}
+
 	internal void MarkUpdated(ContextData owner, Entity.Attribute updateField, bool keepOwner)
 	{
 		object keyValue = GetKeyValue();
-		foreach (Context context in entity.qzo)
+		foreach (Context context in entity.Contexts)
 		{
 			if (context.ContextType != Context.UseType.Connect || !context.Connection.IsWritePermitted())
 			{
@@ -390,7 +432,7 @@ public class EntityData
 		{
 			return;
 		}
-		foreach (Context context in entity.qzo)
+		foreach (Context context in entity.Contexts)
 		{
 			if (context.ContextType != Context.UseType.Connect || !context.Connection.IsWritePermitted())
 			{
@@ -416,7 +458,7 @@ public class EntityData
 		{
 			// Key attributes (rbb) are skipped here; CopyAttribute is the path that routes a key
 			// through SetKeyValue.
-			if (!attribute.rbb)
+			if (!attribute.IsPrimaryKey)
 			{
 				CopyAttribute(source, attribute);
 			}
@@ -426,11 +468,11 @@ public class EntityData
 	internal void CopyAttribute(EntityData sourceData, Entity.Attribute attribute)
 	{
 		object value = sourceData[attribute];
-		if (attribute.rbb)
+		if (attribute.IsPrimaryKey)
 		{
 			SetKeyValue(value);
 		}
-		else if (!attribute.rba)
+		else if (!attribute.HasRelation)
 		{
 			StoreValue(attribute, value);
 		}
@@ -457,7 +499,7 @@ public class EntityData
 	{
 		StringBuilder stringBuilder = new StringBuilder();
 		object keyValue = GetKeyValue();
-		foreach (Context context in entity.qzo)
+		foreach (Context context in entity.Contexts)
 		{
 			if (Model.IsNullOrEmpty(keyValue))
 			{
@@ -503,7 +545,7 @@ public class EntityData
 		{
 			return;
 		}
-		foreach (Entity.Relation item in primaryAttribute.raw)
+		foreach (Entity.Relation item in primaryAttribute.Relations)
 		{
 			if (!item.AffectEdit)
 			{
@@ -529,9 +571,9 @@ public class EntityData
 			}
 			if (flag)
 			{
-				homeEntity.fdk();
-				homeEntity.fdu();
-				homeEntity.fei(null);
+				homeEntity.PrepareData();
+				homeEntity.NotifyChanged();
+				homeEntity.RefreshContexts();
 			}
 		}
 	}
@@ -540,7 +582,7 @@ public class EntityData
 	{
 		Entity.Index result = null;
 		int num = 0;
-		foreach (Entity.Index index in entity.qzp)
+		foreach (Entity.Index index in entity.IndexList)
 		{
 			// Index 0 is never chosen. An index is taken only if it has more keys than the best
 			// one so far and all its keys hold non-empty values, so the fullest index wins; for
@@ -571,7 +613,7 @@ public class EntityData
 
 	internal bool CanDelete()
 	{
-		foreach (Entity.Relation relation in entity.Project.qwr)
+		foreach (Entity.Relation relation in entity.Project.EntityRelationList)
 		{
 			if (!(relation.AwayEntity != entity) && relation.RestrictDelete)
 			{
@@ -588,7 +630,7 @@ public class EntityData
 
 	internal void CreateChainedData()
 	{
-		foreach (Entity.Relation relation in entity.Project.qwr)
+		foreach (Entity.Relation relation in entity.Project.EntityRelationList)
 		{
 			if (!(relation.HomeEntity != entity) && relation.KeepChain && GetRelated(relation) == null)
 			{
@@ -606,9 +648,9 @@ public class EntityData
 				{
 					foreach (Entity.Attribute attribute in relation.HomeEntity.AttributeList)
 					{
-						if (attribute.rau == relation)
+						if (attribute.Relation == relation)
 						{
-							entityData[attribute.rav] = this[attribute];
+							entityData[attribute.LinkAttribute] = this[attribute];
 						}
 					}
 				}
@@ -624,7 +666,7 @@ public class EntityData
 
 	internal void RemoveChainedData()
 	{
-		foreach (Entity.Relation relation in entity.Project.qwr)
+		foreach (Entity.Relation relation in entity.Project.EntityRelationList)
 		{
 			if (!(relation.AwayEntity != entity) && relation.KeepChain)
 			{
@@ -647,9 +689,9 @@ public class EntityData
 
 	internal EntityData GetRelatedData(Entity.Attribute attribute)
 	{
-		if (attribute.rba)
+		if (attribute.HasRelation)
 		{
-			return GetRelated(attribute.rau);
+			return GetRelated(attribute.Relation);
 		}
 		Entity.Relation relation = attribute.fny();
 		if (relation != null)
@@ -668,7 +710,7 @@ public class EntityData
 		}
 		// The cache is dropped when the away entity's tick is newer than the time the cache was
 		// last cleared.
-		if (relatedCacheTick < relation.AwayEntity.qzn)
+		if (relatedCacheTick < relation.AwayEntity.ChangeVersion)
 		{
 			ClearRelatedCache();
 		}
@@ -681,7 +723,7 @@ public class EntityData
 		{
 			relatedCache = new Dictionary<Entity.Relation, EntityData>();
 		}
-		else if (relatedCacheTick < relation.AwayEntity.qzn)
+		else if (relatedCacheTick < relation.AwayEntity.ChangeVersion)
 		{
 			ClearRelatedCache();
 		}
@@ -756,7 +798,7 @@ public class EntityData
 			return false;
 		}
 		// Attributes flagged raz always count as having a value, whatever their slot holds.
-		if (attribute.raz)
+		if (attribute.HasRelation)
 		{
 			return true;
 		}

@@ -275,9 +275,9 @@ namespace TalroRix.Contexer
             string id = old == null ? entity.Id : project.MakeUniqueEntityId(old);
 
             var dlg = new InputDialog("エンティティ名の入力");
-            dlg.CheckString += new InputDialog.NameValidator(InputEntityName_CheckString);
+            dlg.ValidateName += new InputDialog.NameValidator(InputEntityName_CheckString);
 
-            if (dlg.ShowSingleLineTextBoxDialog(ref id, (Form)this))
+            if (dlg.ShowInput(ref id, (Form)this))
             {
                 return id;
             }
@@ -353,7 +353,7 @@ namespace TalroRix.Contexer
             _entityCountTextBox.Text = entity.AutoNumberValue.ToString();
             _entityFormatTextBox.Text = entity.AutoNumberFormat;
             _entityCounterInitializeCheckBox.Checked = entity.IsClearAutoNumber;
-            bool isBold = entity.QueryList.Count > 0;
+            bool isBold = entity.IndexList.Count > 0;
             Font f = _indexLookupButton.Font;
             _indexLookupButton.Font = f.Bold == isBold ? f : new Font(f, isBold ? FontStyle.Bold : FontStyle.Regular);
             RefreshRelationComboBox();
@@ -465,7 +465,7 @@ namespace TalroRix.Contexer
                     {
                         node.ForeColor = Color.Green;
                     }
-                    else if (r.SrcModelEntity != null)
+                    else if (r.Template != null)
                     {
                         node.ForeColor = Color.Magenta;
                     }
@@ -593,7 +593,7 @@ namespace TalroRix.Contexer
             _relationIdColumn = _attributeTableGrid.AddColumn("relationId", "連結キー", Model.DataTypes.String, ContextLayout.ControlKind.ComboBox, 80, true);
             _relationAttributeColumn = _attributeTableGrid.AddColumn("relationAttr", "連結先属性", Model.DataTypes.String, ContextLayout.ControlKind.ComboBox, 80, true);
             _accessTypeColumn = _attributeTableGrid.AddColumn("accessType", "連結編集", Model.DataTypes.Boolean, ContextLayout.ControlKind.CheckBox, 60, true);
-            _attributeTableGrid.SetFixedColumns(1);
+            _attributeTableGrid.SetFrozenColumns(1);
             _attributeTableGrid.ScaleColumns(CurrentAutoScaleDimensions);
             SettingManager.RestoreObject<TableGrid>("EntityForm.Attributes", _attributeTableGrid);
         }
@@ -611,20 +611,20 @@ namespace TalroRix.Contexer
             foreach (TableGrid.GridRow row in _attributeTableGrid.RowItems)
             {
                 Entity.Attribute a = (Entity.Attribute)row.Tag;
-                string id = row.GetText(_attributeColumn);
+                string id = row.GetString(_attributeColumn);
                 if (!Model.IsStringClean(id, false))
                 {
                     id = entity.GetUniqueAttributeId(id);
                 }
                 a.Id = id;
-                a.DataType = Model.GetDataTypeByName(row.GetText(_dataTypeColumn));
-                a.IsNotNull = row.GetBool(_notNullColumn);
+                a.DataType = Model.GetDataTypeByName(row.GetString(_dataTypeColumn));
+                a.IsNotNull = row.GetBoolean(_notNullColumn);
                 if (a != entity.PrimaryKey)
                 {
-                    string relationId = row.GetText(_relationIdColumn);
-                    string relationAttrId = row.GetText(_relationAttributeColumn);
-                    bool editable = row.GetBool(_accessTypeColumn);
-                    Entity.Relation relation = project.GetEntityRelation(relationId);
+                    string relationId = row.GetString(_relationIdColumn);
+                    string relationAttrId = row.GetString(_relationAttributeColumn);
+                    bool editable = row.GetBoolean(_accessTypeColumn);
+                    Entity.Relation relation = project.FindEntityRelation(relationId);
                     if (relation != null)
                     {
                         Entity.Attribute relationAttr;
@@ -695,7 +695,7 @@ namespace TalroRix.Contexer
                 if (a.HasRelation)
                 {
                     cell.Editor = CreateCandidateEditor(a.Relation, a);
-                    row[_relationAttributeColumn] = a.RelationAttribute.Id;
+                    row[_relationAttributeColumn] = a.LinkAttribute.Id;
                     row[_relationIdColumn] = a.Relation.Id;
                     row[_accessTypeColumn] = a.IsRelationEditable;
                 }
@@ -788,7 +788,7 @@ namespace TalroRix.Contexer
             string onlyContextInfo = "";
 
             // コンテキスト側で使われているかチェック
-            foreach (Context c2 in entity.UsedInContextList)
+            foreach (Context c2 in entity.Contexts)
             {
                 Context.Property p = c2.GetProperty(a);
                 if (p != null)
@@ -875,10 +875,10 @@ namespace TalroRix.Contexer
             if (column == _relationIdColumn)
             {
                 // 連結キーのリレーションID
-                string relationId = row.GetText(_relationIdColumn);
+                string relationId = row.GetString(_relationIdColumn);
 
                 // 定義対象のリレーション
-                Entity.Relation r = project.GetEntityRelation(relationId);
+                Entity.Relation r = project.FindEntityRelation(relationId);
                 TableGrid.GridCell cell = row.GetCell(_relationAttributeColumn);
                 // リレーションあり
                 if (r != null && r.AwayEntity != null)
@@ -937,9 +937,9 @@ namespace TalroRix.Contexer
                 // 属性IDが入力されていない場合は、連結先属性から名前を決める
                 if (string.IsNullOrEmpty(a.Id))
                 {
-                    if (a.RelationAttribute != null)
+                    if (a.LinkAttribute != null)
                     {
-                        string id = entity.GetUniqueAttributeId(a.RelationAttribute.Id);
+                        string id = entity.GetUniqueAttributeId(a.LinkAttribute.Id);
                         a.Id = id;
                         attrList.Add(a);
                     }
@@ -1421,7 +1421,7 @@ namespace TalroRix.Contexer
         {
             ProjectImporter importer = project.DataHub.GetService<ProjectImporter>();
             this.Cursor = Cursors.WaitCursor;
-            Project importProject = importer.OpenProject(inputFile);
+            Project importProject = importer.ReadProject(inputFile);
             this.Cursor = Cursors.Default;
 
             if (importProject == null)
@@ -1563,8 +1563,8 @@ namespace TalroRix.Contexer
             TableGrid.GridRow row = _attributeTableGrid.CurrentRow;
             if (row != null)
             {
-                string relationId = row.GetText(_relationIdColumn);
-                Entity.Relation relation = project.GetEntityRelation(relationId);
+                string relationId = row.GetString(_relationIdColumn);
+                Entity.Relation relation = project.FindEntityRelation(relationId);
                 if (relation != null)
                 {
                     dialog.SetRelation(relation);
@@ -1700,10 +1700,10 @@ namespace TalroRix.Contexer
             {
                 prefix += "_";
             }
-            options.Prefix = prefix;
-            options.Overwrite = dialog.Overwrite;
-            options.ImportDepends = dialog.ImportDepends;
-            Dictionary<Entity, Entity> entityMap = options.EntityMap;
+            options.prefix = prefix;
+            options.overwrite = dialog.Overwrite;
+            options.importDepends = dialog.ImportDepends;
+            Dictionary<Entity, Entity> entityMap = options.entityMap;
             List<Entity> importList = new List<Entity>();
             foreach (string id in dialog.CheckedList)
             {
@@ -1711,7 +1711,7 @@ namespace TalroRix.Contexer
                 if (existing != null)
                 {
                     DialogResult result;
-                    if (options.Overwrite)
+                    if (options.overwrite)
                     {
                         result = DialogResult.Yes;
                     }
@@ -1753,7 +1753,7 @@ namespace TalroRix.Contexer
 
             foreach (Entity.Attribute a in entity.AttributeList)
             {
-                foreach (Context c in entity.UsedInContextList)
+                foreach (Context c in entity.Contexts)
                 {
                     if (c.ContextType == Context.UseType.Connect)
                     {
@@ -2246,7 +2246,7 @@ namespace TalroRix.Contexer
             _attributeTableGrid.Font = new Font("Meiryo UI", 10F);
             _attributeTableGrid.HideRowHeaderTooltip = true;
             _attributeTableGrid.ColumnHeaderHelp = true;
-            _attributeTableGrid.RowHeaderCellNumber = true;
+            _attributeTableGrid.ShowRowNumbers = true;
             _attributeTableGrid.Location = new Point(0, 42);
             _attributeTableGrid.Margin = new Padding(4);
             _attributeTableGrid.RowHeaderRowChange = true;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Model;
+using static TalroRix.Contexer.Model;
 
 namespace TalroRix.Contexer
 {
@@ -91,7 +91,7 @@ namespace TalroRix.Contexer
         private void CreateKeyColumns()
         {
             // The attribute column offers the entity's attribute ids as its choices.
-            col_Attribute = AttrListGrid.AddDataColumn("attr", "属性", DataTypes.String, ContextLayout.ControlKind.ComboBox, 200, true);
+            col_Attribute = AttrListGrid.AddColumn("attr", "属性", DataTypes.String, ContextLayout.ControlKind.ComboBox, 200, true);
 
             AttrListGrid.ScaleColumns(CurrentAutoScaleDimensions);
             List<string> list = new List<string>();
@@ -167,7 +167,7 @@ namespace TalroRix.Contexer
             {
                 // Blank rows and ids that match no attribute are skipped, and repeated attributes
                 // are kept once in the order they first appear.
-                string key_attr_id = row.GetText(col_Attribute);
+                string key_attr_id = row.GetString(col_Attribute);
                 if (!String.IsNullOrEmpty(key_attr_id))
                 {
                     Entity.Attribute attr = entity.GetAttribute(key_attr_id);
@@ -228,7 +228,7 @@ namespace TalroRix.Contexer
         /// </summary>
         private void LoadIndex()
         {
-            AttrListGrid.Clear();
+            AttrListGrid.ClearRows();
             if (index == null)
             {
                 // 新規時
@@ -251,7 +251,7 @@ namespace TalroRix.Contexer
                 UniqueCheckBox.Checked = index.IsUnique;
             }
             AttrListGrid.RefreshView();
-            UpdateRegisterButtonLock(AttrListGrid.RowCount > 0);
+            UpdateRegisterButtonLock(AttrListGrid.RowItems.Count > 0);
             // Template indexes cannot be deleted from this dialog.
             DeleteButton.Enabled = ((index == null || !index.IsTemplate));
         }
@@ -284,7 +284,7 @@ namespace TalroRix.Contexer
             {
                 index = null;
             }
-            entity.Project.SetDirty();
+            entity.Project.MarkDirty();
             InitializeIndexIdComboBoxItems();
             LoadIndex();
         }
@@ -330,7 +330,7 @@ namespace TalroRix.Contexer
         private void AttrListGrid_RowDeleting(TableGrid.GridRow row, CancelEventArgs e)
         {
             dirty = true;
-            UpdateRegisterButtonLock(AttrListGrid.RowCount > 0);
+            UpdateRegisterButtonLock(AttrListGrid.RowItems.Count > 0);
         }
 
         private void UpdateRegisterButtonLock(bool enabled)
@@ -534,7 +534,7 @@ namespace TalroRix.Contexer
             this.AttrListGrid.DeleteEnabled = true;
             this.AttrListGrid.BackColor = System.Drawing.Color.LightGray;
             this.AttrListGrid.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.AttrListGrid.ShowRowHeader = true;
+            this.AttrListGrid.RowHeaderVisible = true;
             this.AttrListGrid.CopyEnabled = true;
             this.AttrListGrid.PasteEnabled = true;
             this.AttrListGrid.Location = new System.Drawing.Point(0, 42);

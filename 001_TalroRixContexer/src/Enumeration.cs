@@ -176,7 +176,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		internal void CopyFrom(Enumeration source, CopyOptions options)
 		{
-			appTemplate = pProject.crd(source.pProject);
+			appTemplate = pProject.FindTemplate(source.pProject);
 			// originId is carried over only when crd yields a template for the source project.
 			if(appTemplate != null)
 				originId = source.originId;
@@ -185,7 +185,7 @@ namespace TalroRix.Contexer
 			{
 				// A linked source copies only its context link. Its data type and local elements
 				// are not copied.
-				options.nbi(source.enumContext, out enumContext);
+				options.TryGetCopiedContext(source.enumContext, out enumContext);
 				return;
 			}
 

@@ -117,8 +117,8 @@ namespace TalroRix.Contexer
 
 			// 名前入力ダイアログを表示
 			InputDialog inputDialog = new InputDialog("新しい区分名の入力");
-			inputDialog.Validation += ValidateEnumName;					// 手動で検証ルーチンを追加
-			if (inputDialog.GetString(ref enumName, this) == false)		// キャンセルされたらfalse
+			inputDialog.ValidateName += ValidateEnumName;					// 手動で検証ルーチンを追加
+			if (inputDialog.ShowInput(ref enumName, this) == false)		// キャンセルされたらfalse
 			{
 				return false;
 			}
@@ -246,13 +246,13 @@ namespace TalroRix.Contexer
 				if (!String.IsNullOrEmpty(name) || !String.IsNullOrEmpty(value))
 				{
 					Enumeration.Element element;
-					if (row.ProtoObject == null)
+					if (row.Tag == null)
 					{
 						element = new Enumeration.Element(name, value);
 					}
 					else
 					{
-						element = row.ProtoObject as Enumeration.Element;
+						element = row.Tag as Enumeration.Element;
 						element.Value = value;
 						element.Name = name;
 					}
@@ -290,7 +290,7 @@ namespace TalroRix.Contexer
 				TableGrid.GridRow row = ValuesTableGrid.AppendRow();
 				row[nameProperty] = element.Name;
 				row[valueProperty] = element.Value;
-				row.ProtoObject = element;
+				row.Tag = element;
 			}
 
 			ValuesTableGrid.EndUpdate();
@@ -317,7 +317,7 @@ namespace TalroRix.Contexer
 			}
 			if (Model.IsNumericType(_currentDataType))
 			{
-				int sn = ValuesTableGrid.RowCount;           // Noの初期値
+				int sn = ValuesTableGrid.RowItems.Count;           // Noの初期値
 				row[valueProperty] = sn;
 			}
 			isTouched = true;
@@ -328,7 +328,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		private void ValuesTableGrid_RowDeleting(TableGrid.GridRow row, System.ComponentModel.CancelEventArgs e)
 		{
-			Enumeration.Element element = row.ProtoObject as Enumeration.Element;
+			Enumeration.Element element = row.Tag as Enumeration.Element;
 			if (element == null) return;
 
 			if (_enumeration.Template != null)
@@ -555,7 +555,7 @@ namespace TalroRix.Contexer
 			}
 
 			// コンテキスト利用で使われていたら削除不許可
-			if (project.CheckEnumDeletable(_enumeration, true, null) == false) return;
+			if (project.CanRemove(_enumeration, true, null) == false) return;
 
 			// 確認ダイアログを表示
 			if (Startup.AskConfirmOrCancel("次の区分を削除しますか?", _enumeration.Id, this.Text, true, "削除") == false)
@@ -824,7 +824,7 @@ namespace TalroRix.Contexer
 		{
 			ProjectImporter importer = project.DataHub.GetService<ProjectImporter>();
 			this.Cursor = Cursors.WaitCursor;												// ウエイトに切り替え
-			Project importProject = importer.ImportSchema(fileName);						//インポート処理
+			Project importProject = importer.ReadProject(fileName);						//インポート処理
 			this.Cursor = Cursors.Default;													// ウィンドウ処理に戻る
 			if (importProject == null) return;
 			DoImport(importProject);
@@ -973,9 +973,9 @@ namespace TalroRix.Contexer
 			{
 				prefix += "_";
 			}
-			importOption.Prefix = prefix;
-			importOption.Overwrite = dialog.Overwrite;
-			importOption.ImportDepends = dialog.ImportDepends;
+			importOption.prefix = prefix;
+			importOption.overwrite = dialog.Overwrite;
+			importOption.importDepends = dialog.ImportDepends;
 
 			// IDのリストを見てインポート元プロジェクトの区分を集める
 			List<Enumeration> enumerations = new List<Enumeration>();
@@ -986,7 +986,7 @@ namespace TalroRix.Contexer
 				if (exists != null)
 				{
 					DialogResult res;
-					if (importOption.Overwrite)
+					if (importOption.overwrite)
 					{
 						// 上書き
 						res = DialogResult.Yes;
@@ -999,7 +999,7 @@ namespace TalroRix.Contexer
 					if (res == DialogResult.No)
 					{
 						// スキップしたら既存の区分を対応付ける
-						importOption.EnumMap.Add(importProject.GetEnumeration(id), exists);
+						importOption.enumerationMap.Add(importProject.GetEnumeration(id), exists);
 						continue;
 					}
 					if (res == DialogResult.Cancel)
@@ -1048,8 +1048,8 @@ namespace TalroRix.Contexer
 
 			// 名前入力ダイアログを表示
 			InputDialog inputDialog = new InputDialog("新しい区分名の入力");
-			inputDialog.Validation += InputEnum_ValidateName;					// 手動で検証ルーチンを追加
-			if (inputDialog.GetString(ref actualEnumName) == false)		// キャンセルされたらfalse
+			inputDialog.ValidateName += InputEnum_ValidateName;					// 手動で検証ルーチンを追加
+			if (inputDialog.ShowInput(ref actualEnumName) == false)		// キャンセルされたらfalse
 			{
 				return false;
 			}

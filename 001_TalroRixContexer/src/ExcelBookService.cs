@@ -103,7 +103,7 @@ namespace TalroRix.Contexer
                         break;
                     }
                     System.Windows.Forms.Application.DoEvents();
-                    if (commandService.IsCancelRequested)
+                    if (commandService.cancelRequested)
                     {
                         this.logger.Warn("CTU-07W", "連続印刷が中止されました。");
                         break;
@@ -343,7 +343,7 @@ namespace TalroRix.Contexer
             bool exportAll = frame.IsExportAll;
             if ((exportAll == false))
             {
-                frame.RefreshContextList(false);
+                frame.RebuildContextList(false);
             }
             contexts = frame.ContextList;
             this.progress.SetProgressStart((contexts.Count + 3));
@@ -686,12 +686,12 @@ namespace TalroRix.Contexer
                 this.progress.SetProgressStart(sheets.Count);
                 foreach (Excel._Worksheet sheet in sheets)
                 {
-                    LayoutTree layout = frame.LayoutRoot;
+                    LayoutTree layout = frame.Layout;
                     string contextId = targetProject.MakeUniqueContextId(sheet.Name);
                     Context context = targetProject.AddContext(contextId, Context.UseType.Panel);
                     context.Title = sheet.Name;
                     context.Frame = frame;
-                    context.StoreState.DisplayOrder = order;
+                    context.StoreState.FrameIndex = order;
                     if ((order > 1))
                     {
                         layout.Split(LayoutTree.NodeKind.Horizontal);
@@ -1307,7 +1307,7 @@ namespace TalroRix.Contexer
             }
             else
             {
-                ProgressTracker tracker = this.project.DataHub.GetService<NotificationService>().CreateProgressTracker();
+                ProgressTracker tracker = this.project.DataHub.GetService<NotificationService>().CreateReporter();
                 tracker.StartProgress(records.Length);
                 foreach (ContextData record in records)
                 {
@@ -1551,7 +1551,7 @@ namespace TalroRix.Contexer
                 {
                     table[row, 1] = attribute.Id;
                     table[row, 2] = Model.GetDataTypeKeyword(attribute.DataType);
-                    Entity.Relation relation = attribute.LinkedRelation;
+                    Entity.Relation relation = attribute.Relation;
                     if ((relation != null))
                     {
                         table[row, 3] = relation.Id;
@@ -1612,7 +1612,7 @@ namespace TalroRix.Contexer
                         if (frame.Contains(context))
                         {
                             table[row, 2] = frame.Id;
-                            table[row, 3] = frame.MenuName;
+                            table[row, 3] = frame.GroupName;
                             break;
                         }
                     }
@@ -1828,9 +1828,9 @@ namespace TalroRix.Contexer
             {
                 table[row, 0] = frame.Id;
                 table[row, 1] = frame.Title;
-                table[row, 2] = frame.MenuName;
+                table[row, 2] = frame.GroupName;
                 row = (row + 1);
-                frame.RefreshContextList(false);
+                frame.RebuildContextList(false);
                 foreach (Context context in frame.ContextList)
                 {
                     table[row, 3] = context.Id;
@@ -1924,7 +1924,7 @@ namespace TalroRix.Contexer
         {
             while ((string.IsNullOrEmpty(this.project.Name) == true))
             {
-                ColorNumberDialog dialog = new ColorNumberDialog("業務アプリ名の入力");
+                InputDialog dialog = new InputDialog("業務アプリ名の入力");
                 if ((dialog.ShowDialog() == DialogResult.OK))
                 {
                     this.project.Name = dialog.InputText;

@@ -316,19 +316,19 @@ namespace TalroRix.Contexer
             }
             else if (dateTimePeriodButton.Checked)
             {
-                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.Period));
+                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.DateTime));
             }
             else if (noneButton.Checked)
             {
-                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.Other));
+                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.Others));
             }
             else if (operationsButton.Checked)
             {
-                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.Adding));
+                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.Calculation));
             }
             else if (stringFuncsButton.Checked)
             {
-                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.String));
+                functionListBox.Items.AddRange(FormulaFunction.GetNamesInCategory(FunctionCategory.Strings));
             }
         }
 

@@ -3,7 +3,7 @@ namespace TalroRix.Contexer
     /// <summary>
     /// コマンド実行の引数に定数または変数を表す式を指定するための構造体です。
     /// </summary>
-    struct ExpressionParameter : IActionParameter
+    struct ExpressionParameter : IUserActionParameter
     {
         internal ExpressionSet Expressions;
 

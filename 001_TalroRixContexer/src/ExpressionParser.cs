@@ -44,11 +44,11 @@ namespace TalroRix.Contexer {
                 OperatorKind op;
                 switch (tokenizer.TokenText) {
                     case ">":
-                        op = OperatorKind.GreaterThan; break;
+                        op = OperatorKind.GT; break;
                     case "<":
-                        op = OperatorKind.LessThan; break;
+                        op = OperatorKind.LT; break;
                     case "=":
-                        op = OperatorKind.Equal; break;
+                        op = OperatorKind.EQ; break;
                     default:
                         // Another operator or a closing token belongs to an outer level, so the
                         // node built so far is handed back; any other token is an error.
@@ -63,14 +63,14 @@ namespace TalroRix.Contexer {
                 if (tokenizer.TokenText == "=") {
                     // "=" following ">" or "<" forms ">=" or "<="; after a plain "=" it is
                     // consumed without changing the operator.
-                    if (op == OperatorKind.GreaterThan)
-                        op = OperatorKind.GreaterThanOrEqual;
-                    else if (op == OperatorKind.LessThan)
-                        op = OperatorKind.LessThanOrEqual;
+                    if (op == OperatorKind.GT)
+                        op = OperatorKind.GE;
+                    else if (op == OperatorKind.LT)
+                        op = OperatorKind.LE;
                     tokenizer.Advance();
-                } else if (op == OperatorKind.LessThan && tokenizer.TokenText == ">") {
+                } else if (op == OperatorKind.LT && tokenizer.TokenText == ">") {
                     // "<>" is read as not-equal.
-                    op = OperatorKind.NotEqual;
+                    op = OperatorKind.NE;
                     tokenizer.Advance();
                 }
                 // This right operand is not checked for errors; an error node is kept inside the
@@ -94,7 +94,7 @@ namespace TalroRix.Contexer {
                 OperatorKind op;
                 switch (tokenizer.TokenText) {
                     case "&":
-                        op = OperatorKind.Concatenate; break;
+                        op = OperatorKind.CON; break;
                     default:
                         if (IsOperator(tokenizer.TokenText) || IsNestEnd(tokenizer.TokenText) || !tokenizer.HasToken)
                             return left;
@@ -142,7 +142,7 @@ namespace TalroRix.Contexer {
 
                 // Any other operand is negated as -1 times the operand.
                 if (left == null)
-                    left = new BinaryExpression(GenerateNodeNumberText("-1", Model.DataTypes.Decimal, tokenizer.TokenStart, rootForm), operand, OperatorKind.Mul);
+                    left = new BinaryExpression(GenerateNodeNumberText("-1", Model.DataTypes.Decimal, tokenizer.TokenStart, rootForm), operand, OperatorKind.MUL);
             }
 
             Expression2 right;
@@ -150,9 +150,9 @@ namespace TalroRix.Contexer {
                 OperatorKind op;
                 switch (tokenizer.TokenText) {
                     case "+":
-                        op = OperatorKind.Add; break;
+                        op = OperatorKind.ADD; break;
                     case "-":
-                        op = OperatorKind.Sub; break;
+                        op = OperatorKind.SUB; break;
                     default:
                         if (IsOperator(tokenizer.TokenText) || IsNestEnd(tokenizer.TokenText) || !tokenizer.HasToken)
                             return left;
@@ -179,9 +179,9 @@ namespace TalroRix.Contexer {
                 OperatorKind op;
                 switch (tokenizer.TokenText) {
                     case "*":
-                        op = OperatorKind.Mul; break;
+                        op = OperatorKind.MUL; break;
                     case "/":
-                        op = OperatorKind.Div; break;
+                        op = OperatorKind.DIV; break;
                     default:
                         if (IsOperator(tokenizer.TokenText) || IsNestEnd(tokenizer.TokenText) || !tokenizer.HasToken)
                             return left;
@@ -207,7 +207,7 @@ namespace TalroRix.Contexer {
                 OperatorKind op;
                 switch (tokenizer.TokenText) {
                     case "^":
-                        op = OperatorKind.Power; break;
+                        op = OperatorKind.POW; break;
                     default:
                         if (IsOperator(tokenizer.TokenText) || IsNestEnd(tokenizer.TokenText) || !tokenizer.HasToken)
                             return left;
@@ -266,7 +266,7 @@ namespace TalroRix.Contexer {
                         // that names no context is used as a relative record offset.
                         Expression2 target = GenerateTermNode(tokenizer, rootForm);
                         string ctxname = target.ToExpressionText();
-                        Context contex = rootForm.rsa.GetContext(ctxname);
+                        Context contex = rootForm.CurrentProject.GetContext(ctxname);
                         if (contex != null) {
                             string attrname = GetReferenceName(node);
                             Context.Property attr = contex.GetProperty(attrname);
@@ -323,7 +323,7 @@ namespace TalroRix.Contexer {
             if (node is ConstantExpression)
                 return (node as ConstantExpression).Text;
             if (node is IPropertyNode)
-                return (node as IPropertyNode).rxb.Id;
+                return (node as IPropertyNode).PropertyTarget.Id;
             return node.ToExpressionText();
         }
         /// <summary>括弧・項目名・文字列・値のノードを生成</summary>
@@ -393,7 +393,7 @@ namespace TalroRix.Contexer {
             int tokenIndex = tokenizer.TokenStart;
             Model.DataTypes dataType = tokenizer.TokenType;
             Expression2 node = null;
-            Project project = rootForm.rsa;
+            Project project = rootForm.CurrentProject;
             // "item@context" inside brackets names a property of another context; the full-width
             // marker is tried as well.
             for (int i = 0; i < ExpressionTokenizer.ContextMarkers.Length; i++) {
@@ -446,7 +446,7 @@ namespace TalroRix.Contexer {
         private Expression2 GenerateNodeNumberText(string token, Model.DataTypes dataType, int tokenIndex, IExecutionScope rootForm) {
             // Lookup order: current context, then its extended owner and axis context, then
             // builtins and parameters, then contexts and entities, and a literal last.
-            Context connector = rootForm.rrz;
+            Context connector = rootForm.CurrentContext;
             Context.Property column;
             if (connector != null) {
                 column = connector.GetProperty(token);
@@ -469,12 +469,12 @@ namespace TalroRix.Contexer {
             if (token.Length == 1 && char.IsPunctuation(token[0]))
                 return new ErrorExpression("「" + token + "」という記号は計算式で使用できません。", tokenIndex);
 
-            Context ctx = rootForm.rsa.GetContext(token);
+            Context ctx = rootForm.CurrentProject.GetContext(token);
             if (ctx != null) {
                 return new NodeContext(ctx);
             }
 
-            Entity entity = rootForm.rsa.GetEntity(token);
+            Entity entity = rootForm.CurrentProject.GetEntity(token);
             if (entity != null) {
                 return new NodeContext(entity);
             }
@@ -487,7 +487,7 @@ namespace TalroRix.Contexer {
                 node = new BuiltinFunction(token, func);
                 return true;
             }
-            if (rootForm.rsa.ContainsParameter(token)) {
+            if (rootForm.CurrentProject.ContainsParameter(token)) {
                 node = new ParameterReference(token);
                 return true;
             }

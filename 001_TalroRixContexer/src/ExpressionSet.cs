@@ -116,7 +116,7 @@ namespace TalroRix.Contexer
 		{
 			// Only string properties treat a text wrapped in double quotes as a quoted literal.
 			return property != null &&
-				property.DataType == Model.DataTypes.STRING &&
+				property.DataType == Model.DataTypes.String &&
 				exprString != null &&
 				exprString.StartsWith("\"") &&
 				exprString.EndsWith("\"");

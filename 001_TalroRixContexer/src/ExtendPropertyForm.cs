@@ -64,12 +64,12 @@ namespace TalroRix.Contexer
                     if ((object)att.Relation == (object)extendClass.BaseRelation)
                     {
                         // 展開元コンテキストに対して
-                        SelectedBaseProperties.Add(baseContext.GetProperty(att.ContextName));
+                        SelectedBaseProperties.Add(baseContext.GetProperty(att.LinkAttribute.Id));
                     }
                     else if ((object)att.Relation == (object)extendClass.AxisRelation)
                     {
                         // 展開軸コンテキストに対して
-                        SelectedAxisProperties.Add(axisContext.GetProperty(att.ContextName));
+                        SelectedAxisProperties.Add(axisContext.GetProperty(att.LinkAttribute.Id));
                     }
                 }
             }

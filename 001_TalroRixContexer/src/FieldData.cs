@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using Contexer.NorverixDesktop.GeneratedModels;
 
 namespace TalroRix.Contexer
 {

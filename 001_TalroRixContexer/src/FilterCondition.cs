@@ -6,6 +6,474 @@ using System.Text;
 namespace TalroRix.Contexer
 {
 	//----------------------------------------------------------------------------
+	// FilterCondition
+	//----------------------------------------------------------------------------
+	/// <summary>
+	/// 絞込み条件の基底クラスです。
+	/// 条件値の解析・文字列化と複製を受け持ち、照合は派生クラスが実装します。
+	/// </summary>
+	public abstract class FilterCondition : DataCondition
+	{
+		//------------------------------------------------------------------------
+		// コンストラクタ
+		//------------------------------------------------------------------------
+		protected FilterCondition(Context context) : base(context) { }
+		protected FilterCondition(Context context, FilterCondition.Occasion occasion) : base(context)
+		{
+			this.Occation = occasion;
+		}
+
+		#region フィールド
+
+		protected ConditionOper oper = ConditionOper.EQ;
+		protected bool ignoreCase = false;
+		private bool highlighting = false;
+		private bool isUserEditable = false;
+		private string originId = null;
+
+		#endregion
+
+		#region プロパティ
+
+		/// <summary>
+		/// 比較演算子のプロパティです。
+		/// </summary>
+		public virtual ConditionOper Operator
+		{
+			get
+			{
+				return oper;
+			}
+			set
+			{
+				oper = value;
+			}
+		}
+
+		/// <summary>
+		/// 画面に表示する条件値の文字列です。既定では ConstraintString と同じです。
+		/// </summary>
+		public virtual string ConstraintText
+		{
+			get
+			{
+				return ConstraintString;
+			}
+		}
+
+		/// <summary>
+		/// 大文字小文字を区別しないで比較するかどうかのプロパティです。
+		/// </summary>
+		public bool IgnoreCase
+		{
+			get
+			{
+				return ignoreCase;
+			}
+			set
+			{
+				ignoreCase = value;
+			}
+		}
+
+		/// <summary>
+		/// 強調表示用の条件かどうかのプロパティです。強調表示の条件は絞込みには使いません。
+		/// </summary>
+		public bool Highlighting
+		{
+			get
+			{
+				return highlighting;
+			}
+			set
+			{
+				highlighting = value;
+			}
+		}
+
+		/// <summary>
+		/// 利用者が条件バーで編集できる条件かどうかのプロパティです。
+		/// </summary>
+		public bool IsUserEditable
+		{
+			get
+			{
+				return isUserEditable;
+			}
+			set
+			{
+				isUserEditable = value;
+			}
+		}
+
+		/// <summary>
+		/// テンプレートとの対応付けに使う元の識別子です。
+		/// </summary>
+		public string rdn
+		{
+			get
+			{
+				return originId;
+			}
+			set
+			{
+				originId = value;
+			}
+		}
+
+		/// <summary>
+		/// 「項目 演算子 条件値」の形式の表示用文字列です。
+		/// </summary>
+		public string DisplayText
+		{
+			get
+			{
+				string name = (TargetProperty != null) ? TargetProperty.DisplayName : "";
+				string operText = GetConditionOperString(Operator);
+				// 未設定・入力済みは条件値を持たない
+				if (Operator == ConditionOper.Null || Operator == ConditionOper.NotNull)
+				{
+					return name + " " + operText;
+				}
+				return name + " " + operText + " " + ConstraintText;
+			}
+		}
+
+		#endregion
+
+		#region メソッド
+
+		// 複製
+		public virtual void Copy(FilterCondition source)
+		{
+			// 指定環境はコンストラクタで与えられたものを保ち、対象項目は自分のコンテクストの
+			// 範囲 (展開元を含む) から同じ ID で引き直す。
+			if (source.TargetProperty != null)
+			{
+				this.TargetProperty = this.Context.FindPropertyInScope(source.TargetProperty.Id);
+			}
+			this.Operator = source.Operator;
+			this.ignoreCase = source.ignoreCase;
+			this.highlighting = source.highlighting;
+			this.isUserEditable = source.isUserEditable;
+			this.Priority = source.Priority;
+			this.ErrorMessage = source.ErrorMessage;
+			this.ConstraintString = source.ConstraintString;
+		}
+
+		// 条件をクリア
+		internal virtual void ClearConstraints()
+		{
+			ConstraintString = null;
+		}
+
+		// 実値を取得
+		internal abstract void ResolveConstraints(ExpressionEvaluator evaluator);
+
+		// レコードが条件にあっているかを確認
+		internal abstract bool Matches(ExpressionEvaluator evaluator);
+
+		// 条件式を持っているか確認
+		internal abstract bool IsSameConstraint(Context.Property property, object value, ConditionOper oper);
+
+		// 条件値の文字列を取得
+		protected string GetConstraintString(PropertyExpressionSet expr, object value)
+		{
+			if (expr != null)
+			{
+				// 再解析で式と判定されるよう、先頭に "=" を付けて返す
+				if (expr.Text.StartsWith("="))
+				{
+					return expr.Text;
+				}
+				return "=" + expr.Text;
+			}
+			return GetValueToString(value);
+		}
+
+		// 固定値の文字列を取得
+		protected string GetValueToString(object value)
+		{
+			if (Model.IsNull(value))
+			{
+				return "";
+			}
+			return Model.CastString(value);
+		}
+
+		// 条件値の文字列を式か固定値に解析
+		protected void ParseConstraint(string text, out PropertyExpressionSet expr, out object value)
+		{
+			expr = null;
+			value = null;
+			if (string.IsNullOrEmpty(text) || TargetProperty == null)
+			{
+				return;
+			}
+			// "=" で始まるもの、引用符で囲まれた文字列、[項目] を含むものは式として扱う。
+			// それ以外は項目の型への変換を試み、変換できなければ式として扱う。
+			if (text.StartsWith("=") ||
+				ExpressionSet.IsQuotedString(TargetProperty, text) ||
+				(text.IndexOf('[') >= 0 && text.IndexOf(']') >= 0) ||
+				!Model.TryCastObject(TargetProperty, text, out value))
+			{
+				// 先頭の "=" は式の目印なので式の文字列には含めない
+				SetConstraintExprInternal(text.StartsWith("=") ? text.Substring(1) : text, out expr, out value);
+			}
+		}
+
+		// 条件式を設定
+		protected void SetConstraintExprInternal(string exprString, out PropertyExpressionSet expr, out object value)
+		{
+			value = null;
+			if (string.IsNullOrEmpty(exprString))
+			{
+				expr = null;
+				return;
+			}
+			expr = new PropertyExpressionSet(exprString, TargetProperty, Context);
+			// 解析に失敗した式もエラー式として保持し、評価時にエラー値を返す
+			expr.Resolve();
+		}
+
+		#endregion
+
+		#region 演算子
+
+		/// <summary>
+		/// 演算子に合った条件クラスを生成します。
+		/// </summary>
+		public static FilterCondition Create(Context context, ConditionOper oper, FilterCondition.Occasion occasion)
+		{
+			FilterCondition condition;
+			if (oper == ConditionOper.Range || oper == ConditionOper.RangeET)
+			{
+				condition = new RangeFilterCondition(context, occasion);
+			}
+			else if (IsListOperator(oper))
+			{
+				condition = new InFilterCondition(context, occasion);
+			}
+			else
+			{
+				condition = new ValueFilterCondition(context, occasion);
+			}
+			condition.Operator = oper;
+			return condition;
+		}
+
+		/// <summary>
+		/// 値の一覧と比べる演算子 (InFilterCondition で扱う演算子) かどうかを返します。
+		/// </summary>
+		public static bool IsListOperator(ConditionOper oper)
+		{
+			return oper == ConditionOper.IN || oper == ConditionOper.NotIN;
+		}
+
+		/// <summary>
+		/// 大文字小文字の区別を指定できる (文字列として比べる) 演算子かどうかを返します。
+		/// </summary>
+		public static bool gqv(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.EQ:
+				case ConditionOper.NE:
+				case ConditionOper.Like:
+				case ConditionOper.NotLike:
+				case ConditionOper.StartWith:
+				case ConditionOper.EndWith:
+				case ConditionOper.IN:
+				case ConditionOper.NotIN:
+					return true;
+				default:
+					return false;
+			}
+		}
+
+		/// <summary>
+		/// 同じ項目の他の条件と併用できない演算子かどうかを返します。
+		/// </summary>
+		public static bool IsExclusiveOperator(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.EQ:
+				case ConditionOper.Null:
+				case ConditionOper.NotNull:
+				case ConditionOper.IN:
+				case ConditionOper.NotIN:
+				case ConditionOper.Range:
+				case ConditionOper.RangeET:
+				case ConditionOper.False:
+					return true;
+				default:
+					return false;
+			}
+		}
+
+		/// <summary>
+		/// 同じ項目の他の条件と組み合わせられる演算子 (上限・下限や部分一致) かどうかを返します。
+		/// </summary>
+		public static bool IsCombinableOperator(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.GT:
+				case ConditionOper.GE:
+				case ConditionOper.LT:
+				case ConditionOper.LE:
+				case ConditionOper.NE:
+				case ConditionOper.Like:
+				case ConditionOper.NotLike:
+				case ConditionOper.StartWith:
+				case ConditionOper.EndWith:
+					return true;
+				default:
+					return false;
+			}
+		}
+
+		/// <summary>
+		/// 左右を入れ替えたときに同じ意味になる演算子を返します。例えば a &gt;= b は b &lt;= a です。
+		/// </summary>
+		public static ConditionOper TurnsOperator(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.GE:
+					return ConditionOper.LE;
+				case ConditionOper.GT:
+					return ConditionOper.LT;
+				case ConditionOper.LE:
+					return ConditionOper.GE;
+				case ConditionOper.LT:
+					return ConditionOper.GT;
+				default:
+					return oper;
+			}
+		}
+
+		/// <summary>
+		/// 演算子の表示名を返します。ConditionTypeListLong の項目と同じ文字列です。
+		/// </summary>
+		public static string GetConditionOperString(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.GT: return "より大きい";
+				case ConditionOper.GE: return "以上";
+				case ConditionOper.EQ: return "等しい";
+				case ConditionOper.NE: return "等しくない";
+				case ConditionOper.LE: return "以下";
+				case ConditionOper.LT: return "より小さい";
+				case ConditionOper.Like: return "含む";
+				case ConditionOper.NotLike: return "含まない";
+				case ConditionOper.StartWith: return "で始まる";
+				case ConditionOper.EndWith: return "で終わる";
+				case ConditionOper.Null: return "未設定";
+				case ConditionOper.NotNull: return "入力済み";
+				case ConditionOper.IN: return "いずれか";
+				case ConditionOper.NotIN: return "いずれでもない";
+				case ConditionOper.Range: return "= 範囲指定 =";
+				case ConditionOper.RangeET: return "= 範囲指定 =";
+				case ConditionOper.False: return "該当なし";
+				default: return "";
+			}
+		}
+
+		/// <summary>
+		/// 演算子の保存用の文字列を返します。DataCondition.ConditionTypeStringNormal と同じ綴りを使います。
+		/// </summary>
+		public static string GetConditionTypeStringNormal(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.GT: return "GT";
+				case ConditionOper.GE: return "GE";
+				case ConditionOper.EQ: return "EQ";
+				case ConditionOper.NE: return "NE";
+				case ConditionOper.LE: return "LE";
+				case ConditionOper.LT: return "LT";
+				case ConditionOper.Null: return "NULL";
+				case ConditionOper.NotNull: return "DEF";
+				case ConditionOper.Like: return "LIKE";
+				case ConditionOper.NotLike: return "NLIKE";
+				case ConditionOper.StartWith: return "SW";
+				case ConditionOper.EndWith: return "EW";
+				case ConditionOper.IN: return "IN";
+				case ConditionOper.NotIN: return "NI";
+				case ConditionOper.Range: return "BT";
+				case ConditionOper.RangeET: return "BE";
+				case ConditionOper.False: return "FALSE";
+				default: return "";
+			}
+		}
+
+		/// <summary>
+		/// 演算子の SQL の文字列を返します。範囲は " BETWEEN " で、値の位置は呼出し側が補います。
+		/// </summary>
+		public static string GetConditionTypeStringSql(ConditionOper oper)
+		{
+			switch (oper)
+			{
+				case ConditionOper.GT: return ">";
+				case ConditionOper.GE: return ">=";
+				case ConditionOper.EQ: return "=";
+				case ConditionOper.NE: return "<>";
+				case ConditionOper.LE: return "<=";
+				case ConditionOper.LT: return "<";
+				case ConditionOper.Null: return " IS NULL";
+				case ConditionOper.NotNull: return " IS NOT NULL";
+				case ConditionOper.Like: return " LIKE ";
+				case ConditionOper.NotLike: return " NOT LIKE ";
+				case ConditionOper.StartWith: return " LIKE ";
+				case ConditionOper.EndWith: return " LIKE ";
+				case ConditionOper.IN: return " IN ";
+				case ConditionOper.NotIN: return " NOT IN ";
+				case ConditionOper.Range: return " BETWEEN ";
+				case ConditionOper.RangeET: return " BETWEEN ";
+				default: return "";
+			}
+		}
+
+		/// <summary>
+		/// 保存用の文字列と表示名のどちらからも演算子を読み取ります。
+		/// null や不明な文字列は EQ として扱います。
+		/// </summary>
+		public static ConditionOper ParseConditionOper(string text)
+		{
+			if (text == null)
+			{
+				return ConditionOper.EQ;
+			}
+			switch (text)
+			{
+				case "GT": case "より大きい": return ConditionOper.GT;
+				case "GE": case "以上": return ConditionOper.GE;
+				case "EQ": case "等しい": return ConditionOper.EQ;
+				case "NE": case "等しくない": return ConditionOper.NE;
+				case "LE": case "以下": return ConditionOper.LE;
+				case "LT": case "より小さい": return ConditionOper.LT;
+				case "NULL": case "未設定": return ConditionOper.Null;
+				case "DEF": case "入力済み": return ConditionOper.NotNull;
+				case "LIKE": case "含む": return ConditionOper.Like;
+				case "NLIKE": case "含まない": return ConditionOper.NotLike;
+				case "SW": case "で始まる": return ConditionOper.StartWith;
+				case "EW": case "で終わる": return ConditionOper.EndWith;
+				case "IN": case "いずれか": return ConditionOper.IN;
+				case "NI": case "いずれでもない": return ConditionOper.NotIN;
+				case "BT": case "= 範囲指定 =": return ConditionOper.Range;
+				case "BE": return ConditionOper.RangeET;
+				case "FALSE": case "該当なし": return ConditionOper.False;
+				default: return ConditionOper.EQ;
+			}
+		}
+
+		#endregion
+	}
+
+	//----------------------------------------------------------------------------
 	// RangeFilterCondition
 	//----------------------------------------------------------------------------
 	public class RangeFilterCondition : ValueFilterCondition
@@ -211,7 +679,7 @@ namespace TalroRix.Contexer
 		{
 			// A fixed maximum replaces any maximum formula; the cast result is stored even when
 			// the cast fails.
-			Model.TryCastObject(targetProperty, maxValue, out this.maxValue);
+			Model.TryCastObject(TargetProperty, maxValue, out this.maxValue);
 			this.maxExpr = null;
 		}
 
@@ -258,7 +726,7 @@ namespace TalroRix.Contexer
 			ResolveConstraints(evaluator);
 			object constrainedValue;
 			// A record value that cannot be cast to the property's type never matches.
-			if (!Model.TryCastObject(targetProperty.DataType, evaluator.GetPropertyValue(targetProperty), out constrainedValue))
+			if (!Model.TryCastObject(TargetProperty.DataType, evaluator.GetPropertyValue(TargetProperty), out constrainedValue))
 			{
 				return false;
 			}
@@ -311,7 +779,7 @@ namespace TalroRix.Contexer
 			{
 				constraintString = value;
 				string svg = value;
-				if (ExpressionSet.IsQuotedString(this.targetProperty, this.constraintString))
+				if (ExpressionSet.IsQuotedString(this.TargetProperty, this.constraintString))
 				{
 					this.constraintString = this.constraintString.Substring(1, this.constraintString.Length - 2);
 				}
@@ -376,7 +844,7 @@ namespace TalroRix.Contexer
 		// 条件式を変更
 		internal void ConstrainExpr(Context.Property property, ConditionOper oper, string exprString)
 		{
-			this.targetProperty = property;
+			this.TargetProperty = property;
 			this.oper = oper;
 			ConstrainExpr(exprString);
 		}
@@ -397,7 +865,7 @@ namespace TalroRix.Contexer
 		// 条件値を変更
 		internal void ConstrainProperty(Context.Property property, ConditionOper oper, object constraintValue)
 		{
-			this.targetProperty = property;
+			this.TargetProperty = property;
 			this.oper = oper;
 			ConstrainValue(constraintValue);
 		}
@@ -407,11 +875,11 @@ namespace TalroRix.Contexer
 		{
 			// Without a target property there is no type to cast to, so the value is left
 			// unchanged.
-			if (targetProperty == null)
+			if (TargetProperty == null)
 			{
 				return;
 			}
-			Model.TryCastObject(this.targetProperty, constraintValue, out this.constraintValue);
+			Model.TryCastObject(this.TargetProperty, constraintValue, out this.constraintValue);
 			constraintExpr = null;
 		}
 
@@ -437,7 +905,7 @@ namespace TalroRix.Contexer
 		// レコードが条件にあっているかを確認
 		public bool Evaluate(ContextData record)
 		{
-			ExpressionEvaluator evaluator = ExpressionEvaluator.Create(context, record, null);
+			ExpressionEvaluator evaluator = ExpressionEvaluator.Create(Context, record, null);
 			return Matches(evaluator);
 		}
 
@@ -448,7 +916,7 @@ namespace TalroRix.Contexer
 			object constrainedValue;
 			// The cast is tried first; if it fails the comparison is skipped and the record does
 			// not match.
-			return Model.TryCastObject(this.targetProperty.DataType, evaluator.GetPropertyValue(this.targetProperty), out constrainedValue) &&
+			return Model.TryCastObject(this.TargetProperty.DataType, evaluator.GetPropertyValue(this.TargetProperty), out constrainedValue) &&
 				Model.EvaluateCondition(constrainedValue, this.constraintValue, this.oper, ignoreCase);
 		}
 
@@ -457,8 +925,8 @@ namespace TalroRix.Contexer
 		{
 			// Matches only when property, value under the property's type equality and operator
 			// all agree.
-			return (this.targetProperty == property) &&
-				Model.EqualsValue(this.constraintValue, value, this.targetProperty.DataType) &&
+			return (this.TargetProperty == property) &&
+				Model.EqualsValue(this.constraintValue, value, this.TargetProperty.DataType) &&
 				(this.oper == oper);
 		}
 
@@ -571,7 +1039,7 @@ namespace TalroRix.Contexer
 		// 条件値を変更
 		internal void ConstrainValues(Context.Property property, ConditionOper oper, ConditionOper ope, object[] constraintValues)
 		{
-			this.targetProperty = property;
+			this.TargetProperty = property;
 			this.Operator = oper;
 			this.ope = ope;
 			// Values set this way leave constraintStrings and constraintExprs as they were, so old
@@ -582,7 +1050,7 @@ namespace TalroRix.Contexer
 		// 条件式を変更
 		internal void ConstrainStrings(Context.Property property, ConditionOper ope, string constraintString)
 		{
-			this.targetProperty = property;
+			this.TargetProperty = property;
 			this.ope = ope;
 			this.ConstraintString = constraintString;
 		}
@@ -643,7 +1111,7 @@ namespace TalroRix.Contexer
 		{
 			ResolveConstraints(evaluator);
 			object constrainedValue;
-			if (!Model.TryCastObject(targetProperty.DataType, evaluator.GetPropertyValue(targetProperty), out constrainedValue))
+			if (!Model.TryCastObject(TargetProperty.DataType, evaluator.GetPropertyValue(TargetProperty), out constrainedValue))
 			{
 				return false;
 			}
@@ -699,7 +1167,7 @@ namespace TalroRix.Contexer
 		// 条件式を持っているか確認
 		internal override bool IsSameConstraint(Context.Property property, object value, ConditionOper oper)
 		{
-			return (this.targetProperty == property) && Model.EqualsValue(this.constraintValues, value, this.targetProperty.DataType) &&
+			return (this.TargetProperty == property) && Model.EqualsValue(this.constraintValues, value, this.TargetProperty.DataType) &&
 				(this.oper == oper);
 		}
 		#endregion

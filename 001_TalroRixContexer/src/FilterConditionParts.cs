@@ -43,7 +43,7 @@ namespace TalroRix.Contexer
 				// A new condition replaces the old one on every operator change, so the target
 				// property is carried over by hand.
 				Context.Property prevProperty = (fsCondition != null) ? fsCondition.TargetProperty : null;
-				fsCondition=FilterCondition.NewCondition(fsContext, co, FilterCondition.Occasion.ByUser);
+				fsCondition=FilterCondition.Create(fsContext, co, FilterCondition.Occasion.ByUser);
 				fsCondition.TargetProperty = prevProperty;
 			}
 			OnOperChanged(co);
@@ -57,7 +57,7 @@ namespace TalroRix.Contexer
 			bool bNotNull=!bNullOp;
 			// Multi-item operators take their values from the item list editor instead of the
 			// value box.
-			bool bMultiItem=FilterCondition.IsConditionOperMultiItem(co);
+			bool bMultiItem=FilterCondition.IsListOperator(co);
 			FilterValueBox.Visible=bNotNull && !bMultiItem;
 			FunctionButton.Visible=bNotNull && !bMultiItem;
 			FilterValueBox.Visible=!bNullOp && !bMultiItem;
@@ -66,12 +66,12 @@ namespace TalroRix.Contexer
 		private void InItemSelectButton_Click(object sender, EventArgs e)
 		{
 			string sConstraint= (InItemSelectButton.Tag == null) ? "" : InItemSelectButton.Tag.ToString();
-			TalroRix.Contexer.EditBox rd = new EditBox("値を一つずつ改行して入力してください。");
+			TalroRix.Contexer.InputDialog rd = new InputDialog("値を一つずつ改行して入力してください。");
 			// The dialog edits with CRLF line breaks, but the list is stored with LF only.
-			rd.EditText =sConstraint.Replace("\n","\r\n");
-			rd.CheckListMode =true;
+			rd.InputText =sConstraint.Replace("\n","\r\n");
+			rd.Multiline =true;
 			if ( rd.ShowDialog(this.ParentForm) == DialogResult.OK) {
-				sConstraint=rd.EditText.Replace("\r","");
+				sConstraint=rd.InputText.Replace("\r","");
 				InItemSelectButton.Tag = sConstraint;
 			}
 		}
@@ -96,7 +96,7 @@ namespace TalroRix.Contexer
 				if ( saParam.Length>1 ) {
 					FilterMaxTextBox.Text= saParam[1];
 				}
-			} else if ( co == ConditionOper.In || co == ConditionOper.NotIn ) {
+			} else if ( co == ConditionOper.IN || co == ConditionOper.NotIN ) {
 				InItemSelectButton.Tag =sConstraint;
 			} else {
 				FilterValueBox.Text=sConstraint;
@@ -108,7 +108,7 @@ namespace TalroRix.Contexer
 			var co = this.Operator;
 			if (co == ConditionOper.Range || co == ConditionOper.RangeET ) {
 				sConstraint=FilterValueBox.Text + "\n" + FilterMaxTextBox.Text;
-			} else if (co == ConditionOper.In || co == ConditionOper.NotIn ) {
+			} else if (co == ConditionOper.IN || co == ConditionOper.NotIN ) {
 				// This is the Tag last set by SetValues or the item dialog. It is null if neither
 				// has run.
 				sConstraint=(string)InItemSelectButton.Tag;
@@ -143,7 +143,7 @@ namespace TalroRix.Contexer
 				if ( fsContext != null ) {
 					// This has no effect until a context is set. It discards the current condition
 					// and keeps the selected operator.
-					fsCondition=FilterCondition.NewCondition(fsContext, co, FilterCondition.Occasion.ByUser);
+					fsCondition=FilterCondition.Create(fsContext, co, FilterCondition.Occasion.ByUser);
 					fsCondition.TargetProperty =value;
 				}
 			}
@@ -153,11 +153,11 @@ namespace TalroRix.Contexer
 			if (fsCondition == null) return;
 			Context.Property p=fsCondition.TargetProperty;
 			if ( p == null ) return;
-			SelectFunction fd=new SelectFunction(fsContext.Project, p);
+			ExpressionForm fd=new ExpressionForm(p);
 			string s=FilterValueBox.Text;
-			fd.FuncName=s;
+			fd.Expression=s;
 			if ( fd.ShowDialog() == DialogResult.OK ) {
-				FilterValueBox.Text=fd.FuncName;
+				FilterValueBox.Text=fd.Expression;
 				FilterValueBox.Select();
 			}
 		}

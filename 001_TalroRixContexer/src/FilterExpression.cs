@@ -458,7 +458,7 @@ namespace TalroRix.Contexer
         }
     }
 
-    struct TextParameter : IActionParameter
+    struct TextParameter : IUserActionParameter
     {
         private string _text;
 

@@ -723,8 +723,8 @@ namespace TalroRix.Contexer {
             designMenu.ImageScalingSize = new Size(16, 16);
 
             this.DoubleBuffered = true;
-            this.hitMargin = project.ScalePixels(HitMarginBase);
-            this.handleSize = project.ScalePixels(HandleSizeBase);
+            this.hitMargin = project.Scale(HitMarginBase);
+            this.handleSize = project.Scale(HandleSizeBase);
         }
 
         private void OnPanelLoad(object sender, System.EventArgs e) {
@@ -1220,7 +1220,7 @@ namespace TalroRix.Contexer {
         private void DeleteSelectedItems() {
             var items = layout.ExtractSelected();
             PartChangeCommand change = new PartBulkDeleteCommand(context, items.ToArray());
-            undoService.Execute(change);
+            undoService.AddAction(change);
             this.RefreshView();
         }
 
@@ -1432,7 +1432,7 @@ namespace TalroRix.Contexer {
                 structureTargets = context.GetStructureEditTargets(worker.record);
             }
             uint ticket = editTicket;
-            uint revision = worker.record.Element.Revision;
+            uint revision = worker.record.Element.Version;
             Dictionary<Context.Property, object> oldValues = new Dictionary<Context.Property, object>();
             Dictionary<Context.Property, bool> changed = new Dictionary<Context.Property, bool>();
             foreach (Context.Property property in context.PropertyList) {
@@ -1444,7 +1444,7 @@ namespace TalroRix.Contexer {
                     if (!Model.EqualsValue(current, value, property.DataType)) {
                         oldValues[property] = current;
                         AssignResult result = view.AssignValue(worker.record, property, value);
-                        if (result == AssignResult.Success) {
+                        if (result == AssignResult.Assigned) {
                             changed[property] = true;
                         } else if (result != AssignResult.NotChanged) {
                             break;
@@ -1467,7 +1467,7 @@ namespace TalroRix.Contexer {
             }
             bool saved;
             // No ticket and an unchanged revision means nothing was edited.
-            if (!IsEditing && revision == worker.record.Element.Revision) {
+            if (!IsEditing && revision == worker.record.Element.Version) {
                 saved = view.ConfirmRecord(worker.record);
                 if (saved) view.RefreshViews(false);
             } else {
@@ -1511,7 +1511,7 @@ namespace TalroRix.Contexer {
                 return;
             }
             bool editing = this.IsEditing;
-            uint version = context.EntityClass.DataVersion;
+            uint version = context.EntityClass.ChangeVersion;
             if (version < context.ViewVersion) {
                 version = context.ViewVersion;
             }
@@ -2275,7 +2275,7 @@ namespace TalroRix.Contexer {
                 System.Drawing.Font font = item.Font;
                 if (font == null) font = this.textFont;
                 var lineHeight = font.Height;
-                lineHeight += project.ScalePixels(SystemInformation.BorderSize.Height * 4);
+                lineHeight += project.Scale(SystemInformation.BorderSize.Height * 4);
                 System.Drawing.Pen shapePen;
                 switch (item.Kind) {
                     case ContextLayout.LayoutItem.ItemKind.TextBox:
@@ -3021,7 +3021,7 @@ namespace TalroRix.Contexer {
                 }
             }
             if (recreate) {
-                var height = project.ScalePixels(22);
+                var height = project.Scale(22);
                 System.Windows.Forms.Button button;
                 if (layout.IsBusy) {
                     RibbonMenuButton ribbonButton = new RibbonMenuButton();
@@ -3095,11 +3095,11 @@ namespace TalroRix.Contexer {
             runner.commandExecutor.PropagateCommand(runner.command, false);
             Action<bool> finished = new Action<bool>(runner.OnCommandFinished);
             if (view.IsSynchronous) {
-                bool result = commandService.Execute(runner.command);
+                bool result = commandService.ExecuteCommand(runner.command);
                 finished(result);
                 return;
             }
-            commandService.ExecuteAsync(runner.command, finished);
+            commandService.ExecuteCommandAsync(runner.command, finished);
         }
 
         private System.Windows.Forms.Control CreateTextBox(ContextLayout.PropertyItem item) {
@@ -3602,7 +3602,7 @@ namespace TalroRix.Contexer {
                 // aspect ratio. Example: 400x200 gives height 125. It stays unplaced until it is
                 // positioned.
                 var aspect = (float)picture.Thumbnail.Width / (float)picture.Thumbnail.Height;
-                item.Width = project.ScalePixels(250);
+                item.Width = project.Scale(250);
                 item.Height = (int)(item.Width / aspect);
             } else {
                 item.Size = layout.DefaultGroupSize();
@@ -3650,7 +3650,7 @@ namespace TalroRix.Contexer {
         private void AlignSelected(AlignmentKind alignment) {
             var items = layout.GetSelectedItems();
             PartChangeCommand change = MultiPartChange.Create(context, items);
-            undoService.Execute(change);
+            undoService.AddAction(change);
             var minimum = -1;
             var maximum = -1;
             foreach (ContextLayout.LayoutItem item in items) {
@@ -3712,7 +3712,7 @@ namespace TalroRix.Contexer {
             } else {
                 selected.Sort(CompareVerticalCenter);
             }
-            undoService.Execute(MultiPartChange.Create(context, selected));
+            undoService.AddAction(MultiPartChange.Create(context, selected));
             var start = -1;
             var end = -1;
             var space = 0;
@@ -3970,7 +3970,7 @@ namespace TalroRix.Contexer {
         }
 
         private void OnAddPropertyClick(object sender, System.EventArgs e) {
-            view.RunAction(ActionKind.AddProperty);
+            view.ExecuteAction(ActionKind.AddProperty);
         }
 
         private void OnAddCommandClick(object sender, System.EventArgs e) {
@@ -3993,7 +3993,7 @@ namespace TalroRix.Contexer {
                 defaultName = "機能ボタン1";
             }
             var id = project.MakeUniqueCommandId(defaultName);
-            ColorNumberDialog dialog = new ColorNumberDialog("ボタン名の入力");
+            InputDialog dialog = new InputDialog("ボタン名の入力");
             if (!dialog.ShowInput(ref id, mainForm)) return;
             var buttonText = id;
             id = project.MakeUniqueCommandId(id);
@@ -4001,7 +4001,7 @@ namespace TalroRix.Contexer {
             command.Trigger = UserCommand.TriggerType.Button;
             command.TargetSheet = project.SelectedFrame;
             command.TargetContext = project.SelectedContext;
-            command.ButtonWidth = project.ScalePixels(80);
+            command.ButtonWidth = project.Scale(80);
             command.ButtonText = buttonText;
             command.PlaceType = UserCommand.CommandButtonPlaceType.Panel;
             command.PresetType = UserCommand.PresetButtonType.FuncButton;
@@ -4123,10 +4123,10 @@ namespace TalroRix.Contexer {
                 if (string.IsNullOrEmpty(content)) {
                     content = "https://";
                 }
-                return ColorNumberDialog.Prompt("アドレス(URL)を入力してください。", ref content);
+                return InputDialog.Prompt("アドレス(URL)を入力してください。", ref content);
             }
             var multiline = property.CellEditor == ContextLayout.ControlKind.MultiLineTextBox;
-            return ColorNumberDialog.Prompt("内容を入力してください。", ref content, multiline);
+            return InputDialog.Prompt("内容を入力してください。", ref content, multiline);
         }
 
         private void OnResetValueClick(object sender, System.EventArgs e) {
@@ -4313,7 +4313,7 @@ namespace TalroRix.Contexer {
             } else {
                 id = item.Caption;
             }
-            ColorNumberDialog dialog = new ColorNumberDialog("見出しの入力" + (id == null ? "" : " [" + id + "]"));
+            InputDialog dialog = new InputDialog("見出しの入力" + (id == null ? "" : " [" + id + "]"));
             dialog.InputText = caption;
             dialog.AllowEmpty = true;
             if (dialog.ShowDialog(this.mainForm) != System.Windows.Forms.DialogResult.OK) return;
@@ -4351,7 +4351,7 @@ namespace TalroRix.Contexer {
             ContextLayout.PropertyItem item = this.menuTarget as ContextLayout.PropertyItem;
             if (item == null) return;
             if (SupportsPlaceHolder(item.Kind)) {
-                ColorNumberDialog dialog = new ColorNumberDialog("未入力時の説明の入力");
+                InputDialog dialog = new InputDialog("未入力時の説明の入力");
                 dialog.InputText = item.HintText;
                 if (dialog.ShowDialog(this.mainForm) != System.Windows.Forms.DialogResult.OK) return;
                 item.HintText = dialog.InputText;
@@ -4394,7 +4394,7 @@ namespace TalroRix.Contexer {
                 items.Add(item);
             }
             var change = MultiPartChange.Create(context, items);
-            undoService.Execute(change);
+            undoService.AddAction(change);
         }
 
         private System.Drawing.Rectangle HandleRect(System.Drawing.Point center) {
@@ -4766,7 +4766,7 @@ namespace TalroRix.Contexer {
                     }
                 }
                 if (pendingChange != null) {
-                    undoService.Execute(pendingChange);
+                    undoService.AddAction(pendingChange);
                     pendingChange = null;
                 }
                 if (dragItem.IsSelected) {
@@ -4776,7 +4776,7 @@ namespace TalroRix.Contexer {
                 }
             } else if (this.resizeItem != null) {
                 if (pendingChange != null) {
-                    undoService.Execute(pendingChange);
+                    undoService.AddAction(pendingChange);
                     pendingChange = null;
                 }
                 resizeItem.ComputePadding(this.GetCanvasSize());
@@ -5273,7 +5273,7 @@ namespace TalroRix.Contexer {
         /// <summary>
         /// Runs the action synchronously, marshalled to the UI thread when called from elsewhere.
         /// </summary>
-        void IUiInvoker.RunOnUiThread(System.Windows.Forms.MethodInvoker action) {
+        void IUiInvoker.InvokeOnUi(System.Windows.Forms.MethodInvoker action) {
             if (mainForm.InvokeRequired) {
                 mainForm.Invoke(action);
             } else {
@@ -5305,7 +5305,7 @@ namespace TalroRix.Contexer {
                 }
             }
             this.canvasPanel.Invalidate(true);
-            this.undoService.Execute(change);
+            this.undoService.AddAction(change);
         }
 
         private void OnCopyItemsClick(object sender, System.EventArgs e) {
@@ -5531,7 +5531,7 @@ namespace TalroRix.Contexer {
             } else
                 return;
 
-            ColorNumberDialog dialog = new ColorNumberDialog("説明文の編集" + (id == null ? "" : " [" + id + "]"));
+            InputDialog dialog = new InputDialog("説明文の編集" + (id == null ? "" : " [" + id + "]"));
             dialog.InputText = description;
             dialog.AllowEmpty = true;
             if (dialog.ShowDialog(this.mainForm) != System.Windows.Forms.DialogResult.OK) return;

@@ -265,14 +265,14 @@ namespace TalroRix.Contexer
 
         #region Expression2 の実装
 
-        public bool CheckProperties(List<Context.Property> result) {
+        public bool CollectProperties(List<Context.Property> result) {
             bool retbool = true;
 
             // Each argument gets its own copy of the incoming list, so additions made by one
             // argument are not seen by the next one.
             for (int i = 0; i < _funcs.Length; i++) {
                 List<Context.Property> tmpProps = new List<Context.Property>(result);
-                retbool = _funcs[i].CheckProperties(tmpProps);
+                retbool = _funcs[i].CollectProperties(tmpProps);
                 // Checking stops at the first argument that fails, and that failure is the result.
                 if (!retbool) {
                     break;
@@ -293,7 +293,7 @@ namespace TalroRix.Contexer
             }
         }
 
-        public string ToSignature() {
+        public string ToExpressionText() {
             StringBuilder strb = new StringBuilder();
 
             // With no arguments the signature is just "NAME()".
@@ -303,7 +303,7 @@ namespace TalroRix.Contexer
                     if (count > 0) {
                         strb.Append(",");
                     }
-                    strb.Append(_funcs[count].ToSignature());
+                    strb.Append(_funcs[count].ToExpressionText());
                 }
             }
 
@@ -312,16 +312,16 @@ namespace TalroRix.Contexer
 
         #endregion
 
-        public void Visit(IExpressionVisitor resolver,
+        public void Accept(IExpressionVisitor resolver,
             ExpressionSet expressionSet) {
             // Each argument expression is passed to the visitor in order.
             for (int i = 0; i < _funcs.Length; i++) {
-                resolver.IsProperty(_funcs[i], expressionSet);
+                resolver.Traverse(_funcs[i], expressionSet);
             }
         }
 
         public override string ToString() {
-            return string.Format("{0} ({1})", ToSignature(), GetType().Name);
+            return string.Format("{0} ({1})", ToExpressionText(), GetType().Name);
         }
 
 
@@ -1176,7 +1176,7 @@ namespace TalroRix.Contexer
             // Int64 and Double arguments are computed in double. All other types go through
             // decimal, which avoids binary rounding of decimal inputs.
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     return CellValue.FromValue(RoundDecimal(firstValue.GetValue<double>(current),
                         expr.GetArgument<int>(1, current)));
@@ -1204,7 +1204,7 @@ namespace TalroRix.Contexer
             CellValue firstValue = expr.GetArgument(0, current);
             Model.DataTypes type = firstValue.DataType;
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     return CellValue.FromValue(RoundUpDecimal(firstValue.GetValue<double>(current), 
                         expr.GetArgument<int>(1, current)));
@@ -1245,7 +1245,7 @@ namespace TalroRix.Contexer
             CellValue firstValue = expr.GetArgument(0, current);
             Model.DataTypes type = firstValue.DataType;
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     return CellValue.FromValue(TruncDecimal(firstValue.GetValue<double>(current),
                         expr.GetArgument<int>(1, current)));
@@ -1275,7 +1275,7 @@ namespace TalroRix.Contexer
             Model.DataTypes type = firstValue.DataType;
             // A missing base value reads as 0, and the helper then rounds up to a whole number.
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     return CellValue.FromValue(CeilingDecimal(firstValue.GetValue<double>(current),
                         expr.GetArgument<double>(1, current)));
@@ -1305,7 +1305,7 @@ namespace TalroRix.Contexer
             CellValue firstValue = expr.GetArgument(0, current);
             Model.DataTypes type = firstValue.DataType;
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     return CellValue.FromValue(FloorDecimal(firstValue.GetValue<double>(current),
                         expr.GetArgument<double>(1, current)));
@@ -1333,7 +1333,7 @@ namespace TalroRix.Contexer
             CellValue firstValue = expr.GetArgument(0, current);
             Model.DataTypes type = firstValue.DataType;
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     // Math.Floor rounds toward negative infinity, so INT(-1.5) is -2, not -1.
                     return CellValue.FromValue(Math.Floor(firstValue.GetValue<double>(current)));
@@ -1361,7 +1361,7 @@ namespace TalroRix.Contexer
             CellValue firstValue = expr.GetArgument(0, current);
             Model.DataTypes type = firstValue.DataType;
             switch (type) {
-                case Model.DataTypes.Int64:
+                case Model.DataTypes.Integer:
                 case Model.DataTypes.Double:
                     return CellValue.FromValue(ModDecimal(firstValue.GetValue<double>(current),
                         expr.GetArgument<double>(1, current)));

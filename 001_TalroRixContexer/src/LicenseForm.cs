@@ -151,7 +151,7 @@ namespace TalroRix.Contexer
 				{
 					succeeded = licenseManager.SetLicense();
 				}
-				MainForm.aqy();
+				MainForm.InitLicense();
                 this.Cursor = Cursors.Default;
                 OkButton.Enabled = true;
                 CloseButton.Enabled = true;
@@ -313,7 +313,7 @@ namespace TalroRix.Contexer
 			UpdateButton.Enabled = false;
 			UpdateManager.UpdateResult result = UpdateManager.RunUpdateCheck();
 			UpdateButton.Enabled = true;
-			if (result == UpdateManager.UpdateResult.Updated)
+			if (result == UpdateManager.UpdateResult.Restart)
             {
 				// After a successful update the application exits so the new version can run.
 				Startup.ExitApplication();

@@ -105,6 +105,34 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
+        /// バーの表示・非表示を切り替えます。
+        /// 表示したときはサービスに貯まったログから一覧を作り直します。
+        /// </summary>
+        internal void ToggleBarVisibility()
+        {
+            this.Visible = !this.Visible;
+            logging = this.Visible;
+            if (this.Visible)
+            {
+                this.UpdateListViewItems();
+                this.ScrollOnNextLog();
+            }
+            if (this.VisibilityChanged != null)
+            {
+                this.VisibilityChanged(this.Visible);
+            }
+        }
+
+        /// <summary>
+        /// エラーのみ表示の切り替えを一覧に反映します。
+        /// </summary>
+        internal void RefreshLogFilter()
+        {
+            this.UpdateListViewItems();
+            this.ScrollOnNextLog();
+        }
+
+        /// <summary>
         /// ログを消去します。
         /// </summary>
         internal void ResetLogs()
@@ -186,10 +214,10 @@ namespace TalroRix.Contexer
             values[1] = log.Message;
             // Column order is time, message, code, place; OnResize sizes the message column from
             // the other three.
-            values[2] = log.Type;
-            if (log.Target != null)
+            values[2] = log.Code;
+            if (log.Place != null)
             {
-                values[3] = log.Target.Id;
+                values[3] = log.Place.Id;
             }
 
             ListViewItem item = new ListViewItem(values);
@@ -307,7 +335,7 @@ namespace TalroRix.Contexer
 
             // Only the first selected entry is used; the target kind decides whether a context,
             // frame or relation is opened.
-            IContexerDeclaration target = (this.LogListView.SelectedItems[0].Tag as LogEntry).Target;
+            IContexerDeclaration target = (this.LogListView.SelectedItems[0].Tag as LogEntry).Place;
             if (target is Context)
                 Main.Popup(target as Context);
             else if (target is Context.Property)
@@ -330,7 +358,7 @@ namespace TalroRix.Contexer
             if (this.LogListView.SelectedItems.Count == 0)
                 return;
 
-            IContexerDeclaration target = (this.LogListView.SelectedItems[0].Tag as LogEntry).Target;
+            IContexerDeclaration target = (this.LogListView.SelectedItems[0].Tag as LogEntry).Place;
             Main.DispatchRelation(target, Main);
         }
 
@@ -339,7 +367,7 @@ namespace TalroRix.Contexer
             if (this.LogListView.SelectedItems.Count == 0)
                 return;
             LogEntry selectedLog = this.LogListView.SelectedItems[0].Tag as LogEntry;
-            Startup.OpenManualPage("Error", selectedLog.Type);
+            Startup.OpenManualPage("Error", selectedLog.Code);
         }
 
         private void CmsLogMenu_Opening(object sender, System.ComponentModel.CancelEventArgs e)

@@ -13,7 +13,7 @@ namespace TalroRix.Contexer;
 /// Sign-in dialog. It ends with OK when sign-in and the license checks pass, Abort after the third
 /// failed attempt or an unexpected error, and Cancel from CloseButton.
 /// </summary>
-internal class LoginForm : Form, IMessageHost
+internal class LoginForm : Form, FormBase
 {
 	private int loginFailureCount;
 
@@ -61,7 +61,7 @@ internal class LoginForm : Form, IMessageHost
 	private void LoginForm_Load(object sender, EventArgs e)
 	{
 		InitLoginWindow();
-		KeepLoginCheckBox.Checked = !string.IsNullOrEmpty(SiteContext.session.Serial);
+		KeepLoginCheckBox.Checked = !string.IsNullOrEmpty(SiteContext.session.company);
 		if (Startup.AppIcon != null)
 		{
 			base.Icon = Startup.AppIcon;
@@ -79,7 +79,7 @@ internal class LoginForm : Form, IMessageHost
 		}
 		SiteIdComboBox.BeginUpdate();
 		SiteIdComboBox.Items.Clear();
-		bool flag = Startup.LicenseMode == AccountMode.PERSONAL;
+		bool flag = Startup.LicenseMode == AccountMode.AwId;
 		if (flag)
 		{
 			SiteIdComboBox.Items.Add("(なし)");
@@ -87,7 +87,7 @@ internal class LoginForm : Form, IMessageHost
 		}
 		// A dealer license outside that OEM edition gets exactly one site ID in a disabled box.
 		// Disabling the box also stops the success path from rewriting the saved site list.
-		bool flag2 = Startup.LicenseMode == AccountMode.DEALER && !MainForm.IsOemEdition(ContextKind.PlayForTheater);
+		bool flag2 = Startup.LicenseMode == AccountMode.Dealer && !MainForm.IsOemEdition(ContextKind.PlayForTheater);
 		SiteIdComboBox.Enabled = !flag2;
 		if (flag2)
 		{
@@ -241,7 +241,7 @@ internal class LoginForm : Form, IMessageHost
 					string text5;
 					// Settings keys use "Personal" in personal mode no matter what the box holds,
 					// so they match what SiteIdComboBox_SelectedIndexChanged reads back.
-					if (Startup.LicenseMode == AccountMode.PERSONAL)
+					if (Startup.LicenseMode == AccountMode.AwId)
 					{
 						text5 = "Personal";
 					}
@@ -254,10 +254,10 @@ internal class LoginForm : Form, IMessageHost
 					// "X1" uses "abc@X1", so changing the user name makes the stored password
 					// unreadable.
 					SettingManager.SetEncryptedValue("AuthString." + text5, text3 + "@" + text5, text);
-					SettingManager.SetValue("MenuProfile." + text5, SiteContext.session.DealerId);
+					SettingManager.SetValue("MenuProfile." + text5, SiteContext.session.phone);
 					SettingManager.Save();
-					SiteContext.session.KeepLogin = !IsNullOrEmptyOrPersonalSiteId(text2) && KeepLoginCheckBox.Checked;
-					if (Startup.LicenseMode == AccountMode.PERSONAL)
+					SiteContext.session.isLoggedIn = !IsNullOrEmptyOrPersonalSiteId(text2) && KeepLoginCheckBox.Checked;
+					if (Startup.LicenseMode == AccountMode.AwId)
 					{
 						LicenseManager license = Startup.LicenseService;
 						license.SiteId = text2;
@@ -378,12 +378,12 @@ internal class LoginForm : Form, IMessageHost
 
 	private void SiteIdComboBox_Leave(object sender, EventArgs e)
 	{
-		if (Startup.LicenseMode != AccountMode.PERSONAL)
+		if (Startup.LicenseMode != AccountMode.AwId)
 		{
 			string text = SiteIdComboBox.Text;
 			// Fills in the saved user name for a site ID that was typed rather than picked,
 			// falling back to the session's ID.
-			string valueString = SettingManager.GetValue("UserId." + text, SiteContext.session.AuthenticationId);
+			string valueString = SettingManager.GetValue("UserId." + text, SiteContext.session.displayName);
 			UserIdTextBox.Text = valueString;
 		}
 	}
@@ -391,7 +391,7 @@ internal class LoginForm : Form, IMessageHost
 	private void SiteIdComboBox_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		string progId;
-		if (Startup.LicenseMode == AccountMode.PERSONAL)
+		if (Startup.LicenseMode == AccountMode.AwId)
 		{
 			progId = "Personal";
 		}
@@ -399,7 +399,7 @@ internal class LoginForm : Form, IMessageHost
 		{
 			progId = SiteIdComboBox.Text;
 		}
-		string valueString = SettingManager.GetValue("UserId." + progId, SiteContext.session.AuthenticationId);
+		string valueString = SettingManager.GetValue("UserId." + progId, SiteContext.session.displayName);
 		UserIdTextBox.Text = valueString;
 		// A stored password is filled in only when one decrypts with the current user name and
 		// site. Otherwise the password box is left as it was.
@@ -474,7 +474,7 @@ internal class LoginForm : Form, IMessageHost
 
 	private void ResetPasswordLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 	{
-		if (Startup.LicenseMode == AccountMode.PERSONAL)
+		if (Startup.LicenseMode == AccountMode.AwId)
 		{
 			Process.Start("https://secure.vendor-site.example/personal/forget");
 		}

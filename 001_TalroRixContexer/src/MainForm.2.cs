@@ -23,9 +23,9 @@ namespace TalroRix.Contexer
             // Line breaks are replaced with spaces so that a multi-line message stays on the
             // single status label line.
             message = message.Replace("\n", " ").Replace("\r", " ");
-            statusLabel.Text = message;
+            statusMessageLabel.Text = message;
             // An empty message hides the indicator next to the status label.
-            statusLabelVisible.Visible = message.Length > 0;
+            statusClearLabel.Visible = message.Length > 0;
         }
 
         /// <summary>
@@ -44,12 +44,12 @@ namespace TalroRix.Contexer
 
         public void ShowRecordCounter()
         {
-            if (Project2.SelectedContext == null)
+            if (Project.SelectedContext == null)
             {
                 SetRecordCounter(0);
                 return;
             }
-            SetRecordCounter(Project2.SelectedContext.ViewRecordList.Count);
+            SetRecordCounter(Project.SelectedContext.ViewRecordList.Count);
         }
 
         public void SetRecordCounter(int max)
@@ -77,7 +77,7 @@ namespace TalroRix.Contexer
             var messasge = "";
             if (x != 0 || x != y)
                 messasge = String.Format(" 座標 ({0},{1})", x, y);
-            statusLabel.Text = messasge;
+            statusMessageLabel.Text = messasge;
         }
 
         public void SetRecordLabel(string message)
@@ -97,9 +97,9 @@ namespace TalroRix.Contexer
         /// </summary>
         internal void ResetStatusBar()
         {
-            this.statusLabel.Text = "";
-            this.statusLabelVisible.Visible = false;
-            this.statusLabel.ForeColor = SystemColors.ControlText;
+            this.statusMessageLabel.Text = "";
+            this.statusClearLabel.Visible = false;
+            this.statusMessageLabel.ForeColor = SystemColors.ControlText;
             StartTimerHideCoodination();
             statusBusy = false;
         }
@@ -149,13 +149,13 @@ namespace TalroRix.Contexer
             DataSource firstErrorSource = null;
             ClearStatusBarMessage();
             SetWating(true);
-            foreach (var source in Project2.DataSourceList)
+            foreach (var source in Project.DataSourceList)
             {
                 if (!source.HasError)
                     continue;
                 notificationService.ShowProgress($"データソースの再接続を試みています。{source.Name}", null);
                 if (source.Retry())
-                    notificationService.HideProgress();
+                    notificationService.ClearProgress();
                 else if (firstErrorSource == null)
                     firstErrorSource = source;
             }
@@ -172,7 +172,7 @@ namespace TalroRix.Contexer
 
         private void OnDataSourceCheck(object sender, EventArgs e)
         {
-            if (PreferenceForm.ShowAppPreferences(Project2))
+            if (PreferenceForm.ShowAppPreferences(Project))
             {
                 ApplyPreferences();
             }
@@ -213,7 +213,7 @@ namespace TalroRix.Contexer
             // progress across nesting levels. With an outer range of 10 and an inner range of 20,
             // MaxValue becomes 200; while the inner bar is at 5, the taskbar shows 0 + 5/20*100 =
             // 25 of 200.
-            progressState.MaxValue += 100;
+            currentProgress.MaxValue += 100;
         }
 
         internal void SetProgressValue(int value)
@@ -234,7 +234,7 @@ namespace TalroRix.Contexer
                 progressBar.Value = value;
                 // The taskbar position is the completed ranges plus the current bar as a
                 // percentage of its own range, measured against MaxValue.
-                TaskbarProgress.SetValue(Handle, progressState.CurrentValue + (float)progressBar.Value / (float)progressBar.Maximum * 100, progressState.MaxValue);
+                TaskbarProgress.SetValue(Handle, currentProgress.CurrentValue + (float)progressBar.Value / (float)progressBar.Maximum * 100, currentProgress.MaxValue);
             }
         }
 
@@ -254,7 +254,7 @@ namespace TalroRix.Contexer
             if (progressBar.Value == progressBar.Maximum)
                 return;
             progressBar.Increment(1);
-            TaskbarProgress.SetValue(Handle, progressState.CurrentValue + (float)progressBar.Value / (float)progressBar.Maximum * 100, progressState.MaxValue);
+            TaskbarProgress.SetValue(Handle, currentProgress.CurrentValue + (float)progressBar.Value / (float)progressBar.Maximum * 100, currentProgress.MaxValue);
         }
 
         internal void PopProgressRange()
@@ -283,14 +283,14 @@ namespace TalroRix.Contexer
                 progressBar.Minimum = 0;
                 progressBar.Maximum = top.MaxValue;
                 progressBar.Value = top.CurrentValue;
-                progressState.CurrentValue += 100;
+                currentProgress.CurrentValue += 100;
             }
             else
             {
-                progressState.CurrentValue = 0;
-                progressState.MaxValue = 0;
+                currentProgress.CurrentValue = 0;
+                currentProgress.MaxValue = 0;
             }
-            TaskbarProgress.SetValue(this.Handle, progressState.CurrentValue, progressState.MaxValue);
+            TaskbarProgress.SetValue(this.Handle, currentProgress.CurrentValue, currentProgress.MaxValue);
         }
 
         private void SetSidePanelOpen(bool open)
@@ -344,13 +344,13 @@ namespace TalroRix.Contexer
             MethodInvoker action;
             if (value)
             {
-                waitCount++;
+                pendingTaskCount++;
                 action = ((MethodInvoker)(() => TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.Normal)));
             }
             else
             {
-                waitCount--;
-                if (waitCount == 0)
+                pendingTaskCount--;
+                if (pendingTaskCount == 0)
                     action = ((MethodInvoker)(() => TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.NoProgress)));
                 else
                     action = null;
@@ -368,7 +368,7 @@ namespace TalroRix.Contexer
 
         internal void UpdateTaskbarProgressState()
         {
-            if (waitCount > 0)
+            if (pendingTaskCount > 0)
             {
                 TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.Indeterminate);
             }
@@ -382,14 +382,14 @@ namespace TalroRix.Contexer
         {
             // Error and paused states are shown only while some caller is waiting; otherwise the
             // call does nothing.
-            if (waitCount == 0)
+            if (pendingTaskCount == 0)
                 return;
             TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.Error);
         }
 
         internal void TaskPausedProgress()
         {
-            if (waitCount == 0)
+            if (pendingTaskCount == 0)
                 return;
             TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.Paused);
         }
@@ -403,7 +403,7 @@ namespace TalroRix.Contexer
         /// </summary>
         internal RibbonButton CreateRibbonButton(uint cid)
         {
-            return new RibbonButton(this.ribbonFramework, cid);
+            return new RibbonButton(this.ribbon, cid);
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace TalroRix.Contexer
         /// </summary>
         internal RibbonToggleButton CreateRibbonToggleButton(uint cid)
         {
-            return new RibbonToggleButton(ribbonFramework, cid);
+            return new RibbonToggleButton(ribbon, cid);
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace TalroRix.Contexer
         /// </summary>
         internal RibbonCheckBox CreateRibbonCheckBox(uint cid)
         {
-            return new RibbonCheckBox(this.ribbonFramework, cid);
+            return new RibbonCheckBox(this.ribbon, cid);
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace TalroRix.Contexer
         /// </summary>
         internal RibbonComboBox CreateRibbonComboBox(uint cid)
         {
-            return new RibbonComboBox(this.ribbonFramework, cid);
+            return new RibbonComboBox(this.ribbon, cid);
         }
 
         /// <summary>
@@ -435,17 +435,17 @@ namespace TalroRix.Contexer
         /// </summary>
         internal RibbonSplitButtonGallery CreateRibbonSplitGallery(uint cid)
         {
-            return new RibbonSplitButtonGallery(this.ribbonFramework, cid);
+            return new RibbonSplitButtonGallery(this.ribbon, cid);
         }
 
         internal RibbonDropDownColorPicker CreateRibbonColorPicker(uint cid)
         {
-            return new RibbonDropDownColorPicker(this.ribbonFramework, cid);
+            return new RibbonDropDownColorPicker(this.ribbon, cid);
         }
 
         internal RibbonSpinner CreateRibbonSpinner(uint cid)
         {
-            return new RibbonSpinner(ribbonFramework, cid);
+            return new RibbonSpinner(ribbon, cid);
         }
 
         /// <summary>
@@ -455,7 +455,7 @@ namespace TalroRix.Contexer
         private IUIImage ConvertToUIImage(Bitmap bmp)
         {
             bmp.MakeTransparent(Color.Transparent);
-            return ribbonFramework.ConvertToUIImage(bmp);
+            return ribbon.ConvertToUIImage(bmp);
         }
         #endregion
 
@@ -481,9 +481,9 @@ namespace TalroRix.Contexer
             StartProject();
             // The welcome site is opened only after the new project has started, because the
             // command runs against the restarted project.
-            if (!String.IsNullOrEmpty(SiteContext.session.WelcomeSite))
+            if (!String.IsNullOrEmpty(SiteContext.session.phone))
             {
-                var openSiteCommand = AppRuntime.FromPath("site:" + SiteContext.session.WelcomeSite);
+                var openSiteCommand = AppRuntime.FromPath("site:" + SiteContext.session.phone);
                 ExecuteCommand(openSiteCommand);
             }
         }
@@ -515,20 +515,20 @@ namespace TalroRix.Contexer
 
         void mcDataSource_Click(object sender, EventArgs e)
         {
-            var dialog = new DataSourceForm(Project2, this);
+            var dialog = new DbSettingForm(Project, Context.ConnectionClass.InputType.RDB);
             dialog.ShowDialog();
         }
 
         void mcPreference_Click(object sender, EventArgs e)
         {
-            var dialog = new PreferenceForm(Project2, this);
+            var dialog = new PreferenceForm(Project, this);
             dialog.ShowDialog(this);
             OpenLastedFrame();
         }
 
         void mbAbout_Click(object sender, EventArgs e)
         {
-            var dialog = new AboutForm(this);
+            var dialog = new ProductInfo();
             dialog.ShowDialog(this);
         }
 
@@ -539,7 +539,7 @@ namespace TalroRix.Contexer
                 if (e.Value == tip_DataSource.Name)
                 {
                     var name = ActiveFrameHolder?.CurrentFrame?.Name ?? CompositionContext.ViewName;
-                    var names = Project2.DataSourceList
+                    var names = Project.DataSourceList
                         .Where(z => z.Alias != tip_DataSource.Name)
                         .Select(z => z.Name);
                     tip_DataSource_CaptionAdmin.Value = name;
@@ -614,7 +614,7 @@ namespace TalroRix.Contexer
 
         void fmFontSize_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
             ContextLayout.SizeLevel2 size;
@@ -630,7 +630,7 @@ namespace TalroRix.Contexer
                     size = ContextLayout.SizeLevel2.Big;
                     break;
                 case "特大":
-                    size = ContextLayout.SizeLevel2.Large;
+                    size = ContextLayout.SizeLevel2.Huge;
                     break;
                 // An unrecognized label falls back to the middle size.
                 default:
@@ -672,7 +672,7 @@ namespace TalroRix.Contexer
             Progress((string)LocalizedMessage.CreateSystemMessage(15, "画面を再表示しています..."), null);
             SetWating(true);
             MakeProcedures();
-            Project2.ReloadDataSources();
+            Project.ReloadDataSources();
             RefreshCurrentDoc();
             if (ActiveFrameHolder != null)
             {
@@ -695,19 +695,19 @@ namespace TalroRix.Contexer
 
         void fmVisiblePanel_Click(object sender, EventArgs e)
         {
-            TogglePanelSplitter(!sidePanelToggle.Visible);
-            fmVisiblePanel.BooleanValue = sidePanelToggle.Visible;
+            TogglePanelSplitter(!sideBarPanel.Visible);
+            sidePaneToggle.BooleanValue = sideBarPanel.Visible;
         }
 
         void fmFontSelect_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
             var dlg = new FontDialog();
-            dlg.Font = currentFont;
+            dlg.Font = projectFont;
 
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                currentFont = dlg.Font;
-                Project2.TextFontName = dlg.Font.Name;
+                projectFont = dlg.Font;
+                Project.TextFontName = dlg.Font.Name;
                 RefreshCurrentDoc();
             }
         }
@@ -717,7 +717,7 @@ namespace TalroRix.Contexer
             if (!developAllowed)
                 return;
 
-            if (!Project2.AllowDevelop)
+            if (!Project.AllowDevelop)
                 return;
 
             // A toggle that reads true here returns the mode to the default. Otherwise development
@@ -753,9 +753,9 @@ namespace TalroRix.Contexer
 
         private void SyncFontSizeSelection()
         {
-            if (Project2.SelectedContext == null)
+            if (Project.SelectedContext == null)
                 return;
-            switch (Project2.SelectedContext.GetCachedSource().FontSize)
+            switch (Project.SelectedContext.GetCachedSource().FontSize)
             {
                 case ContextLayout.SizeLevel2.Small:
                     // Each index must match the label order set in fmFontSize_InitializeComboData.
@@ -768,7 +768,7 @@ namespace TalroRix.Contexer
                 case ContextLayout.SizeLevel2.Big:
                     fontSizeCombo.SelectedItem = 2u;
                     break;
-                case ContextLayout.SizeLevel2.Large:
+                case ContextLayout.SizeLevel2.Huge:
                     fontSizeCombo.SelectedItem = 3u;
                     break;
             }
@@ -792,7 +792,7 @@ namespace TalroRix.Contexer
 
         void mcEditContext_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
             BeginInvoke((MethodInvoker)(() => EditContext(context)));
@@ -800,7 +800,7 @@ namespace TalroRix.Contexer
 
         void mcUserGroup_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            using (var dialog = new UserGroupForm(Project2))
+            using (var dialog = new UserGroupForm(Project))
             {
                 dialog.ShowDialog(this);
             }
@@ -808,7 +808,7 @@ namespace TalroRix.Contexer
 
         void mcSearchVolume_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            using (var dialog = new ResourceForm(Project2))
+            using (var dialog = new ResourceForm(Project))
             {
                 dialog.ShowDialog(this);
             }
@@ -820,7 +820,7 @@ namespace TalroRix.Contexer
             // Add throw before any test runs.
             var testIds = new SortedList<string, UserCommand>();
 
-            foreach (var cmd in Project2.UserCommandList)
+            foreach (var cmd in Project.UserCommandList)
             {
                 if (cmd.Trigger == UserCommand.TriggerType.Test)
                     testIds.Add(cmd.Id, cmd);
@@ -878,18 +878,18 @@ namespace TalroRix.Contexer
         {
             // A single panel instance is reused, and a new one is created only when none exists or
             // the previous one was closed and disposed.
-            if (PropertyPanelInstance == null || PropertyPanelInstance.IsDisposed)
-                PropertyPanelInstance = new EnumerationDialog(Project2);
-            if (PropertyPanelInstance.Visible)
-                PropertyPanelInstance.Activate();
+            if (sheetPanelController == null || sheetPanelController.IsDisposed)
+                sheetPanelController = new EnumerationDialog(Project);
+            if (sheetPanelController.Visible)
+                sheetPanelController.Activate();
             else
-                PropertyPanelInstance.Show(this);
+                sheetPanelController.Show(this);
             Context.Property property = panelRibbon.SelectedProperty;
             // The enumeration data is refreshed only when the selected property has one; otherwise
             // the panel keeps its earlier contents.
             if (property != null && property.Enumeration != null)
-                PropertyPanelInstance.UpdateDataSets(property.Enumeration);
-            return PropertyPanelInstance;
+                sheetPanelController.UpdateDataSets(property.Enumeration);
+            return sheetPanelController;
         }
 
         void mvSmallest_Click(object sender, EventArgs e)
@@ -942,14 +942,14 @@ namespace TalroRix.Contexer
 
         void mcAddChildren_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
             {
                 // With no panel selected, a resource column is created first. Because that may
                 // still leave no selection, the selection is checked again afterwards.
                 if (!NewResourceColumn())
                     return;
-                context = Project2.SelectedContext;
+                context = Project.SelectedContext;
                 if (context == null)
                 {
                     Startup.ShowWarning((LocalizedMessage)"親となるパネルを事前に作成する必要があります。", this);
@@ -963,7 +963,7 @@ namespace TalroRix.Contexer
 
         void mcAddAssist_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
             {
                 Startup.ShowWarning((LocalizedMessage)"補助入力の対象となるパネルを事前に作成する必要があります。", this);
@@ -994,7 +994,7 @@ namespace TalroRix.Contexer
 
         void mcAddSearch_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
             {
                 Startup.ShowWarning((LocalizedMessage)"検索の対象となるパネルを事前に作成する必要があります。", this);
@@ -1007,7 +1007,7 @@ namespace TalroRix.Contexer
 
         void mcAddSpecEntity_Click(object sender, EventArgs e)
         {
-            var dialog = new SpecEntityForm(Project2, this);
+            var dialog = new SpecEntityForm(Project, this);
             if (dialog.ShowDialog() == DialogResult.OK)
                 ShowFrame(null);
         }
@@ -1033,7 +1033,7 @@ namespace TalroRix.Contexer
             // opened. With no active frame it always opens.
             if (document != null && !document.IsFilterEditAvailabel())
                 return;
-            var dialog = new WriteContextDialog(Project2);
+            var dialog = new WriteContextDialog(Project);
             dialog.ShowDialog(this);
             dialog.Dispose();
         }
@@ -1048,13 +1048,13 @@ namespace TalroRix.Contexer
         #region DataSet(DB)
         private void OpenRdbConnection(object sender, EventArgs e)
         {
-            var dialog = new DbSettingForm(Project2, Context.ConnectionClass.InputType.RDB);
+            var dialog = new DbSettingForm(Project, Context.ConnectionClass.InputType.RDB);
             dialog.ShowDialog(this);
         }
 
         private void OpenAwkvsConnection(object sender, EventArgs e)
         {
-            var dialog = new DbSettingForm(Project2, Context.ConnectionClass.InputType.Awkvs);
+            var dialog = new DbSettingForm(Project, Context.ConnectionClass.InputType.Awkvs);
             dialog.ShowDialog(this);
         }
 
@@ -1094,8 +1094,8 @@ namespace TalroRix.Contexer
                 return;
             }
             var openDlg = new OpenFileDialog();
-            openDlg.FileName = Project2.ProjectInfoFilePath;
-            openDlg.InitialDirectory = Path.GetDirectoryName(Project2.ProjectInfoFilePath);
+            openDlg.FileName = Project.ProjectInfoFilePath;
+            openDlg.InitialDirectory = Path.GetDirectoryName(Project.ProjectInfoFilePath);
             openDlg.Filter = "XMLファイル(.xml)|*.xml|すべてのファイル|*.*";
             openDlg.RestoreDirectory = true;
 
@@ -1119,7 +1119,7 @@ namespace TalroRix.Contexer
             var counter = new TaskWorld(frame);
             try
             {
-                var book = new ExcelBookService(Project2);
+                var book = new ExcelBookService(Project);
                 book.ExportFrame(frame, null, null, counter, null);
             }
             catch (COMException exception)
@@ -1140,16 +1140,16 @@ namespace TalroRix.Contexer
 
         internal void ImportExcelFile()
         {
-            var excel = new ExcelBookService(Project2);
+            var excel = new ExcelBookService(Project);
             var openDlg = new OpenFileDialog();
             openDlg.Filter = "Excelブック|*.xlsx;*.xls;*.xlsm|すべてのファイル|*.*";
             openDlg.RestoreDirectory = true;
-            openDlg.InitialDirectory = Project2.GetWorkspaceFolder();
+            openDlg.InitialDirectory = Project.GetWorkspaceFolder();
             if (openDlg.ShowDialog() == DialogResult.OK)
             {
                 var source = openDlg.FileName;
                 var name = Path.GetFileNameWithoutExtension(source);
-                var frame = excel.ImportFrameFromFile(Project2, source);
+                var frame = excel.ImportFrameFromFile(Project, source);
                 // A null frame means nothing was imported. Otherwise the frame is saved before it
                 // is shown.
                 if (frame != null)
@@ -1182,7 +1182,7 @@ namespace TalroRix.Contexer
 
         private void OnFilterGalleryLoaded(object sender, EventArgs e)
         {
-            var cE = this.mtColumnItemList.Categories;
+            var cE = this.exportXmlGallery.Categories;
             cE.Clear();
             cE.Add(new GalleryItemPropertySet() { Label = "データソース", CategoryID = 1 });
             cE.Add(new GalleryItemPropertySet() { Label = "ファイル", CategoryID = 2 });
@@ -1190,7 +1190,7 @@ namespace TalroRix.Contexer
 
         private void OnPersistenceGalleryLoaded(object sender, EventArgs e)
         {
-            var cE = this.mtColumnItemList.ItemsSource;
+            var cE = this.exportXmlGallery.ItemsSource;
             if (cE == null)
                 return;
             // Command ids are assigned one after another, starting at 0x2008 + 1, in the order the
@@ -1199,13 +1199,13 @@ namespace TalroRix.Contexer
             uint cid = 1;
             foreach (DataPersistence p in DataPersistenceService.GetPersistences())
             {
-                var button = new RibbonButton(ribbonFramework, 0x2008 + cid);
+                var button = new RibbonButton(ribbon, 0x2008 + cid);
                 button.Label = p.DisplayName + "から";
                 button.TooltipTitle = p.DisplayName + "から";
                 button.Tag = p;
                 button.ExecuteEvent += new EventHandler<ExecuteEventArgs>(OnPersistenceButtonExecuted);
                 cid++;
-                cbaAddColumn.Add(button);
+                commandButtonList.Add(button);
                 uint category;
                 // Category 2 and category 1 refer to the "ファイル" and "データソース" groups added in
                 // OnFilterGalleryLoaded.
@@ -1276,7 +1276,7 @@ namespace TalroRix.Contexer
 
         void tsRecordUp_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
             var record = context.SelectedRecord;
@@ -1291,7 +1291,7 @@ namespace TalroRix.Contexer
 
         void tsRecordDown_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
             var builder = context.GetCachedSource();
@@ -1303,7 +1303,7 @@ namespace TalroRix.Contexer
 
         void tmAddIdColumn_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
             var builder = context.GetCachedSource();
@@ -1318,7 +1318,7 @@ namespace TalroRix.Contexer
         /// </summary>
         void tmUpdateData_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             // Bulk editing is allowed only for contexts that accept inserts.
             if (context == null || !context.AllowInsert)
                 return;
@@ -1341,7 +1341,7 @@ namespace TalroRix.Contexer
 
         void tsLineDelete_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
 
@@ -1377,7 +1377,7 @@ namespace TalroRix.Contexer
 
         void tsRecordUncheckAll_Click(object sender, EventArgs e)
         {
-            var context = Project2.SelectedContext;
+            var context = Project.SelectedContext;
             if (context == null)
                 return;
             context.GetCachedSource().TextFilter(true);

@@ -11,7 +11,6 @@ using RibbonLib;
 using RibbonLib.Controls;
 using RibbonLib.Controls.Events;
 using TalroRix.GuiHelper;
-using SrvcBroker;
 using System.Windows.Forms.Design;
 using RibbonLib.Interop;
 using System.Runtime.Remoting.Contexts;
@@ -21,7 +20,7 @@ namespace TalroRix.Contexer
   /// <summary>
   /// Contexerメインフォームクラス
   /// </summary>
-  public partial class MainForm : Form, IServiceHost, IAddinHost, IAddinBase, ILogSink, IMessageHost
+  public partial class MainForm : Form, IServiceHost, IAddinHost, IAddinBase, ILogSink, FormBase
   {
     /// <summary>
     /// 関係定義ダイアログ表示処理
@@ -153,7 +152,7 @@ namespace TalroRix.Contexer
 
       // This gallery is created with its own constructor rather than CreateRibbonSplitGallery, and
       // both its own selection and quitPanelButton run OnQuitPanelExecute.
-      this.panelGallery = new RibbonSplitButtonGallery(this.ribbonFramework, 2501u);
+      this.panelGallery = new RibbonSplitButtonGallery(this.ribbon, 2501u);
       panelGallery.CategoriesReady += this.OnPanelCategoriesReady;
       panelGallery.ItemsSourceReady += this.OnPanelItemsReady;
       panelGallery.ExecuteEvent += this.OnQuitPanelExecute;
@@ -229,7 +228,7 @@ namespace TalroRix.Contexer
       moveFileButton.ExecuteEvent += this.OnMoveFileExecute;
       this.reverseFileButton = this.CreateRibbonButton(2620u);
       reverseFileButton.ExecuteEvent += this.OnReverseFileExecute;
-      this.fixedSettingTabGroup = new RibbonTabGroup(this.ribbonFramework, 2616u);
+      this.fixedSettingTabGroup = new RibbonTabGroup(this.ribbon, 2616u);
       this.groupDisplayButton = this.CreateRibbonButton(2610u);
       groupDisplayButton.ExecuteEvent += this.OnGroupDisplayExecute;
       this.fixedKeyButton = this.CreateRibbonButton(2611u);
@@ -255,7 +254,7 @@ namespace TalroRix.Contexer
       panelFontGallery.CategoriesReady += this.PopulateSecondaryCategories;
       panelFontGallery.ItemsSourceReady += this.PopulateSecondaryItems;
       panelFontGallery.ExecuteEvent += this.OnPanelFontExecute;
-      this.menuGallery = new RibbonInRibbonGallery(this.ribbonFramework, 2704u);
+      this.menuGallery = new RibbonInRibbonGallery(this.ribbon, 2704u);
       menuGallery.CategoriesReady += this.PopulateUserCommandCategories;
       menuGallery.ItemsSourceReady += this.PopulateUserCommandItems;
       menuGallery.ExecuteEvent += this.OnUserCommandExecute;
@@ -286,9 +285,9 @@ namespace TalroRix.Contexer
       btnChangeCustom2ModeEx.ExecuteEvent += this.OnCustomMode2Execute;
       RibbonButton btnChangeIPSModeEx = this.CreateRibbonButton(2812u);
       btnChangeIPSModeEx.ExecuteEvent += this.OnProgressModeExecute;
-      this.panelNaviTabGroup = new RibbonTabGroup(this.ribbonFramework, 1101u);
-      this.systemTrendsTabGroup = new RibbonTabGroup(this.ribbonFramework, 1103u);
-      this.fontSetTabGroup = new RibbonTabGroup(this.ribbonFramework, 3100u);
+      this.panelNaviTabGroup = new RibbonTabGroup(this.ribbon, 1101u);
+      this.systemTrendsTabGroup = new RibbonTabGroup(this.ribbon, 1103u);
+      this.fontSetTabGroup = new RibbonTabGroup(this.ribbon, 3100u);
       this.languageCombo = this.CreateRibbonComboBox(3141u);
       languageCombo.RepresentativeString = "XXXXXXXXXXXXXX";
       languageCombo.ItemsSourceReady += this.OnLanguageItemsReady;
@@ -315,7 +314,7 @@ namespace TalroRix.Contexer
       fontSetCheckBox8.ExecuteEvent += this.OnFontSet8Execute;
       this.fontSetCheckBox9 = this.CreateRibbonCheckBox(3135u);
       fontSetCheckBox9.ExecuteEvent += this.OnFontSet9Execute;
-      this.webNaviTabGroup = new RibbonTabGroup(this.ribbonFramework, 1105u);
+      this.webNaviTabGroup = new RibbonTabGroup(this.ribbon, 1105u);
       this.upMessageButton = this.CreateRibbonButton(3205u);
       upMessageButton.ExecuteEvent += this.OnUpMessageExecute;
       this.downMessageButton = this.CreateRibbonButton(3206u);
@@ -339,7 +338,7 @@ namespace TalroRix.Contexer
       this.transactionProcessorGallery = this.CreateRibbonSplitGallery(3210u);
       transactionProcessorGallery.ItemsSourceReady += this.OnTransactionProcessorItemsReady;
 
-      this.layoutPalletGallery = new RibbonInRibbonGallery(this.ribbonFramework, 3215u);
+      this.layoutPalletGallery = new RibbonInRibbonGallery(this.ribbon, 3215u);
       layoutPalletGallery.ItemsSourceReady += this.OnLayoutPalletItemsReady;
       layoutPalletGallery.ExecuteEvent += this.OnLayoutPalletExecute;
 
@@ -378,7 +377,7 @@ namespace TalroRix.Contexer
     /// <param name="nPtr">nPtr</param>
     private RibbonTab CreateRibbonTab(uint nPtr)
     {
-      RibbonTab objRibbonTab = new RibbonTab(this.ribbonFramework, nPtr);
+      RibbonTab objRibbonTab = new RibbonTab(this.ribbon, nPtr);
       return objRibbonTab;
     }
 
@@ -392,13 +391,13 @@ namespace TalroRix.Contexer
       // The cast of Tag to CommandId throws if the sender is not a button whose Tag holds a
       // CommandId.
       RibbonButton ctl = sender as RibbonButton;
-      CommandDispatcher objHost = this.GetCommandDispatcher();
-      // Nothing happens when there is no command dispatcher.
+      AddinView objHost = this.GetActiveView();
+      // Nothing happens when there is no active view.
       if (objHost == null)
       {
         return;
       }
-      objHost.Dispatch((CommandId)ctl.Tag);
+      objHost.ExecuteCommand((CommandId)ctl.Tag);
     }
 
     /// <summary>
@@ -421,7 +420,7 @@ namespace TalroRix.Contexer
       // PopulateFrameItems resolves item categories through it.
       this.frameCategoryIds["業務"] = uIndex;
       items.Add(new GalleryItemPropertySet { Label = "業務", CategoryID = uIndex++ });
-      foreach (Category grp in this.Project2.Categories)
+      foreach (Category grp in this.Project.Categories)
       {
         // A project category with the same name as an earlier one overwrites the map entry, so
         // items resolve to the later ID while both categories are still added.
@@ -446,16 +445,16 @@ namespace TalroRix.Contexer
       // クリア
       items.Clear();
       // フォント群
-      foreach (Frame frame in this.Project2.Frames)
+      foreach (Frame frame in this.Project.Frames)
       {
         // Only frames that have at least one context and are both active and listed are offered.
-        if (frame.ContextCount > 0 && frame.IsActive() && frame.IsListed())
+        if (frame.ContextCount > 0 && frame.IsActive && frame.IsValid())
         {
           GalleryItemPropertySet set = new GalleryItemPropertySet { Label = frame.Id, Tag = frame };
           uint nIndex;
           // Frames with no category, or whose category name is not in the map, are added with no
           // category ID set.
-          if (frame.Category != null && this.frameCategoryIds.TryGetValue(frame.Category.Name, out nIndex))
+          if (frame.Group != null && this.frameCategoryIds.TryGetValue(frame.Group.Name, out nIndex))
           {
             set.CategoryID = nIndex;
           }
@@ -612,7 +611,7 @@ namespace TalroRix.Contexer
       // first-seen order; PopulateUserCommandItems filters the same way so every item finds its
       // ID.
       uint u = 1;
-      foreach (UserCommand cmd in this.Project2.UserCommands)
+      foreach (UserCommand cmd in this.Project.UserCommands)
       {
         if (cmd.ShowButton)
         {
@@ -656,7 +655,7 @@ namespace TalroRix.Contexer
       // クリア
       items.Clear();
       // コマンドボタン割当
-      foreach (UserCommand cmd in this.Project2.UserCommands)
+      foreach (UserCommand cmd in this.Project.UserCommands)
       {
         if (cmd.ShowButton)
         {
@@ -704,7 +703,7 @@ namespace TalroRix.Contexer
           this.panelNaviTabGroup.ContextAvailable = ContextAvailability.Active;
         }
       }
-      Context cxt = this.Project2.SelectedContext;
+      Context cxt = this.Project.SelectedContext;
       // The panel-only controls are enabled only when the selected context is a panel; with no
       // selection they are disabled and the panel state is reset.
       bool bContextEnable = cxt == null ? false : cxt.ContextType == Context.UseType.Panel;
@@ -724,13 +723,13 @@ namespace TalroRix.Contexer
     {
       // Only SpecEntity instances are refreshed; for each one the index is reset after Refresh and
       // before Recalculate.
-      foreach (Entity ent in this.Project2.Entities)
+      foreach (Entity ent in this.Project.Entities)
       {
         if (ent is SpecEntity)
         {
           (ent as SpecEntity).Refresh();
-          ent.ResetIndex();
-          ent.Recalculate();
+          ent.InvalidateIndex();
+          ent.GenerateElements();
         }
       }
     }
@@ -744,7 +743,7 @@ namespace TalroRix.Contexer
     {
       // Dictionary.Add throws ArgumentException if a service is already registered under T0, so
       // each type can be registered only once.
-      this.services.Add(typeof(T0), obj);
+      this.addinHostMap.Add(typeof(T0), obj);
     }
 
     /// <summary>
@@ -759,12 +758,12 @@ namespace TalroRix.Contexer
       // The exact registered type is looked up first; only when that misses are the registrations
       // scanned for any value assignable to T, so a value registered under an interface can still
       // be found by its concrete or base type.
-      if (this.services.TryGetValue(typeof(T), out obj))
+      if (this.addinHostMap.TryGetValue(typeof(T), out obj))
       {
         return (T)obj;
       }
       // 実装型での検索
-      foreach (KeyValuePair<Type, IAddinHost> pair in this.services)
+      foreach (KeyValuePair<Type, IAddinHost> pair in this.addinHostMap)
       {
         if (pair.Value is T)
         {
@@ -786,7 +785,7 @@ namespace TalroRix.Contexer
       // The name is compared against both the registration key's simple type name and the value's
       // runtime type name, without namespace; the first match in enumeration order wins and null
       // is returned when nothing matches.
-      foreach (KeyValuePair<Type, IAddinHost> pair in this.services)
+      foreach (KeyValuePair<Type, IAddinHost> pair in this.addinHostMap)
       {
         if (pair.Key.Name == name)
         {
@@ -812,10 +811,10 @@ namespace TalroRix.Contexer
         // フルパス
         string sName = Path.GetFileNameWithoutExtension(path);
         // The stored path is the XML file's directory and base name with no extension.
-        this.Project2.AppFullPath = Path.Combine(Path.GetDirectoryName(path), sName);
+        this.Project.AppFullPath = Path.Combine(Path.GetDirectoryName(path), sName);
         // 読み込み
         this.SetWating(true);
-        this.DataPersistenceService.XmlStore.Read(path, this.Project2);
+        this.DataPersistenceService.XmlStore.Read(path, this.Project);
         this.SetWating(false);
         this.ErrorReporter.Success("XMLファイルからのインポートが完了しました。");
         // タイトルバー表示の更新
@@ -832,7 +831,7 @@ namespace TalroRix.Contexer
     /// </summary>
     internal void ExportXmlFile()
     {
-      ContextSelectForm dlg = new ContextSelectForm(this.Project2, Context.UseType.Panel);
+      ContextSelectForm dlg = new ContextSelectForm(this.Project, Context.UseType.Panel);
       dlg.Text = "XMLファイル出力";
       if (dlg.ShowDialog() == DialogResult.OK)
       {
@@ -843,9 +842,9 @@ namespace TalroRix.Contexer
         if (sels.Count > 0)
         {
           // 出力
-          this.DataPersistenceService.XmlStore.Write(this.Project2.XmlFilePath, sels, this.Project2);
+          this.DataPersistenceService.XmlStore.Write(this.Project.XmlFilePath, sels, this.Project);
           Startup.ShowInformation((LocalizedMessage)"XMLファイルへ出力しました。", dlg.Text);
-          this.ErrorReporter.Success("XMLファイルへの出力しました。場所:" + this.Project2.XmlFilePath);
+          this.ErrorReporter.Success("XMLファイルへの出力しました。場所:" + this.Project.XmlFilePath);
         }
       }
       //表示の更新
@@ -858,19 +857,19 @@ namespace TalroRix.Contexer
     private void TryLoadCache()
     {
       // Restore is attempted only when caching is on and a cache path is set.
-      if (!this.Project2.UseCache)
+      if (!this.Project.UseCache)
       {
         return;
       }
-      if (string.IsNullOrEmpty(this.Project2.CacheFilePath))
+      if (string.IsNullOrEmpty(this.Project.CacheFilePath))
       {
         return;
       }
       this.SetWating(true);
       try
       {
-        CacheManager rle = new CacheManager(this.Project2);
-        rle.Restore(this.Project2.CacheFilePath, true);
+        CacheManager rle = new CacheManager(this.Project);
+        rle.Load(this.Project.CacheFilePath, true);
       }
       catch
       {
@@ -888,29 +887,29 @@ namespace TalroRix.Contexer
     /// </summary>
     private void LoadCache()
     {
-      if (!this.Project2.UseCache)
+      if (!this.Project.UseCache)
       {
         return;
       }
       // The configured cache file is tried first; when it is missing, the same path with a
       // ".cache" extension is tried and loaded with the flag set to true.
-      if (File.Exists(this.Project2.CacheFilePath))
+      if (File.Exists(this.Project.CacheFilePath))
       {
         // There is no try/finally here, so an exception in Load leaves the waiting state set.
         this.SetWating(true);
-        CacheManager rle = new CacheManager(this.Project2);
-        rle.Load(this.Project2.CacheFilePath, false);
+        CacheManager rle = new CacheManager(this.Project);
+        rle.Load(this.Project.CacheFilePath, false);
         this.SetWating(false);
       }
       else
       {
         // ファイル名を作る。
-        string sFile = Path.ChangeExtension(this.Project2.CacheFilePath, "cache");
+        string sFile = Path.ChangeExtension(this.Project.CacheFilePath, "cache");
         if (File.Exists(sFile))
         {
           // 情報を再取得する。
           this.SetWating(true);
-          CacheManager rle = new CacheManager(this.Project2);
+          CacheManager rle = new CacheManager(this.Project);
           rle.Load(sFile, true);
           this.SetWating(false);
         }
@@ -923,7 +922,7 @@ namespace TalroRix.Contexer
     /// <param name="vals">vals</param>
     internal void CloseConnections(params Context.ConnectionClass.InputType[] vals)
     {
-      foreach (Context cxt in this.Project2.ContextClassList)
+      foreach (Context cxt in this.Project.ContextClassList)
       {
         if (cxt.ContextType == Context.UseType.Connect)
         {
@@ -953,7 +952,7 @@ namespace TalroRix.Contexer
     /// <param name="vals">vals</param>
     internal void OpenConnections(params Context.ConnectionClass.InputType[] vals)
     {
-      foreach (Context cxt in this.Project2.ContextClassList)
+      foreach (Context cxt in this.Project.ContextClassList)
       {
         if (cxt.ContextType == Context.UseType.Connect)
         {
@@ -995,7 +994,7 @@ namespace TalroRix.Contexer
     {
       get
       {
-        foreach (Context cxt in this.Project2.ContextClassList)
+        foreach (Context cxt in this.Project.ContextClassList)
         {
           if (cxt.ContextType == Context.UseType.Connect)
           {
@@ -1021,7 +1020,7 @@ namespace TalroRix.Contexer
       {
         // The ribbon height plus 30 units run through ScaleHeight, plus the heights of the context
         // changer and header panel when they are visible.
-        int Height = this.ribbonFramework.Height + this.ScaleHeight(30);
+        int Height = this.ribbon.Height + this.ScaleHeight(30);
         if (this.ContextChanger.Visible)
         {
           Height += this.ContextChanger.Height;
@@ -1042,8 +1041,8 @@ namespace TalroRix.Contexer
     {
       // The control replaces whatever the side panel held and fills it.
       ctl.Dock = DockStyle.Fill;
-      this.sidePanelToggle.Controls.Clear();
-      this.sidePanelToggle.Controls.Add(ctl);
+      this.sideBarPanel.Controls.Clear();
+      this.sideBarPanel.Controls.Add(ctl);
       this.ShowSidePanel(true);
       ctl.Show();
     }

@@ -23,7 +23,7 @@ namespace TalroRix.Contexer
             this.sidePaneToggle.BooleanValue = false;
 
             // The current sheet is looked up only after the pane has been cleared and hidden.
-            SheetHistoryEntry currentView = this.GetSheetEntry(this.project.SelectedFrame);
+            FrameEditor currentView = this.GetSheetEntry(this.project.SelectedFrame);
 
             if (currentView != null && currentView.Panels.Count > 0)
             {
@@ -179,11 +179,11 @@ namespace TalroRix.Contexer
             }
 
             Context context = panel.Context;
-            ColorNumberDialog dialog = new ColorNumberDialog(context.DisplayName + "の行番号");
+            InputDialog dialog = new InputDialog(context.DisplayName + "の行番号");
             // The dialog works with 1-based numbers, so a record at Index 0 is offered as "1".
-            string input = context.SelectedRecord != null ? (context.SelectedRecord.Index + 1).ToString() : null;
+            string input = context.SelectedRecord != null ? (context.SelectedRecord.ViewIndex + 1).ToString() : null;
 
-            if (!dialog.Prompt(ref input, this))
+            if (!dialog.ShowInput(ref input, this))
             {
                 return;
             }

@@ -122,7 +122,7 @@ namespace TalroRix.Contexer
             SwitchButtonPanel.SuspendLayout();
             if (frameEditor != null)
             {
-                foreach (Frame.Relation relation in frameEditor.Frame.RelationList)
+                foreach (Frame.Relation relation in frameEditor.Frame.Relations)
                 {
                     Button button = AcquireRelButton(relation);
                     // Switch buttons are placed by hand left to right with a 6 pixel gap, because
@@ -179,13 +179,13 @@ namespace TalroRix.Contexer
             }
 
             // ボタンの設定
-            btn.Text = relation.DisplayName;
+            btn.Text = relation.Label;
 
             // ボタンの幅
-            if (relation.ButtonWidth < 1)
+            if (relation.Kind < 1)
             {
-                relation.ButtonWidth = (int)btnGraphics.MeasureString(
-                    relation.DisplayName, Font).Width;
+                relation.Kind = (int)btnGraphics.MeasureString(
+                    relation.Label, Font).Width;
             }
 
             // ボタンのサイズ
@@ -193,11 +193,11 @@ namespace TalroRix.Contexer
             // The margin is added twice on each axis. With a margin of 3 on every side and a width
             // of 60, the button is 60 + 6*2 = 72 wide.
             btn.Size = new Size(
-                relation.ButtonWidth + margin.Horizontal * 2,
+                relation.Kind + margin.Horizontal * 2,
                 textHeight + margin.Vertical * 2);
 
 
-            string tip = relation.HeadEntity?.NaviMessage;
+            string tip = relation.Target?.NaviMessage;
             if (string.IsNullOrEmpty(tip))
             {
                 // Setting null clears any tip left from an earlier rebuild of this cached button.
@@ -282,7 +282,7 @@ namespace TalroRix.Contexer
 
             Button btn = (Button)sender;
             Frame.Relation relation = (Frame.Relation)btn.Tag;
-            mainWin.ShowViewSheet(relation.HeadEntity, true);
+            mainWin.ShowViewSheet(relation.Target, true);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace TalroRix.Contexer
                 void OnExecuted(bool b) => btn.Enabled = true;
 
                 btn.Enabled = false;
-                mainWin.GetService<UserCommandService>().StartUserCommandAsync(cmd, OnExecuted);
+                mainWin.GetService<UserCommandService>().ExecuteCommandAsync(cmd, OnExecuted);
             }
         }
 
@@ -384,10 +384,10 @@ namespace TalroRix.Contexer
 
 
                 InputDialog box = new InputDialog("ボタン名の入力");
-                box.InputtedText = cmd.ButtonText;
+                box.InputText = cmd.ButtonText;
                 if (box.ShowDialog() == DialogResult.OK)
                 {
-                    string inputResult = box.InputtedText;
+                    string inputResult = box.InputText;
                     // Both the model and the visible button are updated, so no rebuild is needed.
                     // The stored width is not measured again.
                     cmd.ButtonText = inputResult;
@@ -399,11 +399,11 @@ namespace TalroRix.Contexer
                 Frame.Relation relation = target as Frame.Relation;
 
                 InputDialog box = new InputDialog("ボタン名の入力");
-                box.InputtedText = relation.DisplayName;
+                box.InputText = relation.Label;
                 if (box.ShowDialog() == DialogResult.OK)
                 {
-                    string inputResult = box.InputtedText;
-                    relation.DisplayName = inputResult;
+                    string inputResult = box.InputText;
+                    relation.Label = inputResult;
                     btn.Text = inputResult;
                 }
             }
@@ -427,7 +427,7 @@ namespace TalroRix.Contexer
             }
             if (btn.Tag is Frame.Relation)
             {
-                FrameSettingsForm dlg = new FrameSettingsForm((btn.Tag as Frame.Relation).SwitchingMap);
+                FrameSettingsForm dlg = new FrameSettingsForm((btn.Tag as Frame.Relation).Target);
                 dlg.ShowDialog(this);
             }
         }

@@ -38,7 +38,7 @@ namespace TalroRix.Contexer
         private SheetHistoryService sheetHistoryService;
 
         /// <summary>表示しているパネル</summary>
-        private SheetHistoryEntry currentSession;
+        private FrameEditor currentSession;
 
         /// <summary>
         /// Captured once when the type is first used, so later display changes are not reflected.
@@ -67,7 +67,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// フレームをキーに対応する画面を格納する辞書です。
         /// </summary>
-        private readonly Dictionary<Frame, SheetHistoryEntry> frameSessionMap = new Dictionary<Frame, SheetHistoryEntry>();
+        private readonly Dictionary<Frame, FrameEditor> frameSessionMap = new Dictionary<Frame, FrameEditor>();
 
         private readonly List<ToolStripMenuItem> menuItemList = new List<ToolStripMenuItem>();
 
@@ -107,8 +107,8 @@ namespace TalroRix.Contexer
         private Size previousSize;
         private bool isRestoring;
         private Dictionary<string, uint> sheetIndexMap = new Dictionary<string, uint>();
-        private SortedList<string, Context> primaryContextList = new SortedList<string, Context>();
-        private SortedList<string, Context> secondaryContextList = new SortedList<string, Context>();
+        private SortedList<string, Context> connectionContexts = new SortedList<string, Context>();
+        private SortedList<string, Context> panelContexts = new SortedList<string, Context>();
         private Form ownerForm;
         private bool isUpdating;
         private ProgressPair currentProgress = new ProgressPair(0, 0);
@@ -231,10 +231,10 @@ namespace TalroRix.Contexer
         private RibbonSplitButtonGallery glrLines;
         private RibbonSplitButtonGallery glrArrows;
         internal RibbonInRibbonGallery glrCanvas;
-        private Dictionary<string, uint> idMapA = new Dictionary<string, uint>();
-        private Dictionary<string, uint> idMapB = new Dictionary<string, uint>();
-        private Dictionary<string, uint> idMapC = new Dictionary<string, uint>();
-        private Dictionary<string, uint> idMapD = new Dictionary<string, uint>();
+        private Dictionary<string, uint> frameCategoryIds = new Dictionary<string, uint>();
+        private Dictionary<string, uint> connectionCategoryIds = new Dictionary<string, uint>();
+        private Dictionary<string, uint> descriptionCategoryIds = new Dictionary<string, uint>();
+        private Dictionary<string, uint> placeCategoryIds = new Dictionary<string, uint>();
         private AddinView activePanel;
         private bool isSidebarVisible;
         private System.ComponentModel.IContainer components;
@@ -293,7 +293,7 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>表示しているパネル</summary>
-        internal SheetHistoryEntry CurrentSession2
+        internal FrameEditor CurrentSession2
         {
             get
             {
@@ -375,7 +375,7 @@ namespace TalroRix.Contexer
         /// </summary>
         internal static LicenseLevel GetEffectiveLicense()
         {
-            if (Startup.LicenseService.IsGuarded) { return currentLicense; }
+            if (Startup.LicenseService.IsPersonalEdition) { return currentLicense; }
             if (selectedLicense == LicenseLevel.None) { return currentLicense; }
             if (currentLicense == LicenseLevel.Modeler) { return selectedLicense; }
             // Comparison by the enum's integer values, so the LicenseLevel members must stay
@@ -453,7 +453,7 @@ namespace TalroRix.Contexer
         {
             get
             {
-                return Startup.LicenseService.Region;
+                return Startup.LicenseService.SiteName;
             }
         }
 
@@ -466,7 +466,7 @@ namespace TalroRix.Contexer
         {
             // The key is "AgreeEula." followed by the product code. Any positive stored value
             // counts as agreed; nothing is stored here.
-            int status = SettingManager.GetValue(string.Concat(new object[] { "AgreeEula", ".", Startup.LicenseService.ProductCode }), 0);
+            int status = SettingManager.GetValue(string.Concat(new object[] { "AgreeEula", ".", Startup.LicenseService.SiteId }), 0);
             if (0 < status) { return; }
 
             using (EulaAgreeForm form = new EulaAgreeForm())
@@ -516,9 +516,9 @@ namespace TalroRix.Contexer
                 }
             }
 
-            if (!string.IsNullOrEmpty(SiteContext.session.Site))
+            if (!string.IsNullOrEmpty(SiteContext.session.phone))
             {
-                CurrentSession = AppRuntime.FromPath("site:" + SiteContext.session.Site);
+                CurrentSession = AppRuntime.FromPath("site:" + SiteContext.session.phone);
             }
 
             this.Text = AppTitle;
@@ -532,6 +532,7 @@ namespace TalroRix.Contexer
             RegisterService<UIInvokeService>(new UIInvokeService(this));
             RegisterService<TaskService>(new TaskService(this));
             RegisterService<MainFormService>(new MainFormService(this));
+            RegisterService<UndoService>(new UndoService(this));
             RegisterService<ProjectImporter>(new ProjectImporter(this));
             RegisterService<DialogService>(new DialogService(this));
 
@@ -724,9 +725,9 @@ namespace TalroRix.Contexer
 
                 // Guarded with account licensing shows a fixed label, and any other guarded mode
                 // hides it. Unguarded shows user(access id)@site.
-                if (Startup.LicenseService.IsGuarded)
+                if (Startup.LicenseService.IsPersonalEdition)
                 {
-                    if (Startup.LicenseMode == LicenseKind.Account)
+                    if (Startup.LicenseMode == AccountMode.AwId)
                     {
                         this.accountStatusLabel.Text = "AW-ID";
                     }
@@ -737,8 +738,8 @@ namespace TalroRix.Contexer
                 }
                 else
                 {
-                    this.accountStatusLabel.Text = SiteContext.session.UserName + "("
-                        + SiteContext.session.AccessId + ")@" + SiteContext.SiteId;
+                    this.accountStatusLabel.Text = SiteContext.session.displayName + "("
+                        + SiteContext.session.userName + ")@" + SiteContext.SiteId;
                 }
             }
             finally
@@ -753,12 +754,12 @@ namespace TalroRix.Contexer
                 }
             }
 
-            if (Startup.LicenseMode == LicenseKind.Demo)
+            if (Startup.LicenseService.isTrial)
             {
                 // Whole days between today and the expiry date, with any time part ignored. A
                 // warning appears only for 0 to 4 days; for example, expiry today gives 0 and
                 // warns, and expiry five days away or already past gives no warning.
-                TimeSpan lack = Startup.LicenseService.ExpirationDate.Date - DateTime.Today;
+                TimeSpan lack = Startup.LicenseService.ExpiryDate.Date - DateTime.Today;
                 if (-1 < lack.Days && lack.Days < 5)
                 {
                     loggingService.Warn("CTU-03W", string.Concat(new object[]
@@ -871,7 +872,7 @@ namespace TalroRix.Contexer
             if (enabled)
             {
                 bntOperations.Add(1);
-                if (!Startup.LicenseService.IsGuarded)
+                if (!Startup.LicenseService.IsPersonalEdition)
                 {
                     bntOperations.Add(2);
                 }
@@ -898,7 +899,7 @@ namespace TalroRix.Contexer
             bntDesignEdit.Enabled = enabled;
             // Applied after the general switch so that a guarded licence keeps Update off even
             // when design is allowed.
-            if (Startup.LicenseService.IsGuarded)
+            if (Startup.LicenseService.IsPersonalEdition)
             {
                 bntUpdate.Enabled = false;
             }
@@ -1037,7 +1038,7 @@ namespace TalroRix.Contexer
             {
                 SetSidebarDock(DockStyle.Bottom);
             }
-            bntNavigationFrameDll.Enabled = !Startup.LicenseService.IsGuarded;
+            bntNavigationFrameDll.Enabled = !Startup.LicenseService.IsPersonalEdition;
         }
 
         private void SetSidebarDock(DockStyle bindSide)

@@ -3,9 +3,7 @@ using System.Data.Common;
 using System.Windows.Forms;
 
 using TalroRix.Contexer;
-using Contexer.NorverixDesktop.GeneratedModels;
 
-using applib;
 
 namespace TalroRix.Contexer
 {
@@ -25,7 +23,7 @@ namespace TalroRix.Contexer
 		{
 			get { return mainForm.Designable; }
 		}
-		internal SheetHistoryEntry Sheet
+		internal FrameEditor Sheet
 		{
 			get { return mainForm.CurrentSheet; }
 		}
@@ -65,7 +63,7 @@ namespace TalroRix.Contexer
 				return;
 			}
 
-			foreach (AddinView view in mainForm.CurrentSheet.Views)
+			foreach (AddinView view in mainForm.CurrentSheet.Panels)
 			{
 				view.Apply();
 			}
@@ -81,7 +79,7 @@ namespace TalroRix.Contexer
 			mainForm.ShowFrame(frame);
 		}
 
-		internal SheetHistoryEntry GetSheetFor(Frame frame)
+		internal FrameEditor GetSheetFor(Frame frame)
 		{
 			return mainForm.GetSheet(frame);
 		}

@@ -57,7 +57,7 @@ namespace TalroRix.Contexer
 			NotAssignedSheetListBox.Items.Clear();
 			foreach (Frame sheet in project.FrameList)
 			{
-				if (sheet.flo() && sheet.rag == null)
+				if (sheet.IsValid() && sheet.Group == null)
 				{
 					NotAssignedSheetListBox.Items.Add(sheet.Title);
 				}
@@ -103,7 +103,7 @@ namespace TalroRix.Contexer
 
 			foreach (Frame sheet in project.FrameList)
 			{
-				if (sheet.flo() && !sheet.raj)
+				if (sheet.IsValid() && !sheet.IsActive)
 				{
 					NonTabSheetListBox.Items.Add(sheet.Title);
 				}
@@ -155,7 +155,7 @@ namespace TalroRix.Contexer
 			int i = 0;
 			foreach (Frame sheet in selectedCategory.rsx)
 			{
-				sheet.rai = i++;
+				sheet.Index = i++;
 			}
 
 			project.MarkDirty();
@@ -168,9 +168,9 @@ namespace TalroRix.Contexer
 		{
 			string name = "カテゴリ";
 			InputDialog inputName = new InputDialog("カテゴリ名の入力");
-			inputName.rae += ValidateCategoryName;
+			inputName.ValidateName += ValidateCategoryName;
 
-			if (!inputName.fii(ref name, this)) { return null; }
+			if (!inputName.ShowInput(ref name, this)) { return null; }
 
 			Category menu = new Category(name);
 			project.scripts.Add(menu);
@@ -238,7 +238,7 @@ namespace TalroRix.Contexer
 				// 念のため割当先を全検索して取り除く
 				foreach (Frame frame in project.FrameList)
 				{
-					if (frame.rag == menu) { frame.rag = null; }
+					if (frame.Group == menu) { frame.Group = null; }
 				}
 
 				project.RemoveScript(key);
@@ -362,7 +362,7 @@ namespace TalroRix.Contexer
 
 			// 割当先を設定する
 			string selectedMenu = (string)MainMenuListBox.SelectedItem;
-			frame.rag = project.FindScript(selectedMenu);
+			frame.Group = project.FindScript(selectedMenu);
 
 			RenumberSubMenu();
 			RefreshMenuTab();
@@ -381,7 +381,7 @@ namespace TalroRix.Contexer
 
 			selectedCategory.rsx.Remove(frame);
 
-			frame.rag = null;
+			frame.Group = null;
 
 			RenumberSubMenu();
 			RefreshMenuTab();
@@ -478,7 +478,7 @@ namespace TalroRix.Contexer
 			int i = 0;
 			foreach (Frame sheet in sheets)
 			{
-				sheet.rak = i++;
+				sheet.SortOrder = i++;
 			}
 
 			SheetTabListBox.BeginUpdate();
@@ -587,7 +587,7 @@ namespace TalroRix.Contexer
 			if (!frames.TryGetValue(selecteditem, out frame)) { return; }
 
 			// frameの表示非表示オプションを書き換え
-			frame.raj = visible;
+			frame.IsActive = visible;
 
 			ListBox.ObjectCollection items = SheetTabListBox.Items;
 			for (int i = 0; i < items.Count; i++)
@@ -598,7 +598,7 @@ namespace TalroRix.Contexer
 				Frame currentItemFrame;
 				if (frames.TryGetValue(item, out currentItemFrame))
 				{
-					currentItemFrame.rak = i;
+					currentItemFrame.SortOrder = i;
 				}
 			}
 

@@ -262,6 +262,10 @@ namespace TalroRix.Contexer
 			/// </summary>
 			None,
 			/// <summary>
+			/// 未設定（None と同じ値。既定値として遅延解析の判定に使います）
+			/// </summary>
+			__UNDEFIND__ = None,
+			/// <summary>
 			/// 不明
 			/// </summary>
 			Unknown,

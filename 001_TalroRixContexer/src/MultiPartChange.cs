@@ -11,7 +11,7 @@ namespace TalroRix.Contexer
 		public override string DisplayName => "部品一括変更";
 
 		/// <summary>
-		/// Targets are cloned now, so later edits to the items do not change what Apply2 writes.
+		/// Targets are cloned now, so later edits to the items do not change what Apply writes.
 		/// </summary>
 		protected MultiPartChange(Context context, ContextLayout.LayoutItem[] items)
 			: base(context, items)
@@ -23,7 +23,7 @@ namespace TalroRix.Contexer
 			}
 		}
 
-		internal override void Apply2()
+		internal override void Apply()
 		{
 			// The array is kept across redo, but the contents are cloned again each time so Revert
 			// restores the state just before this apply.
@@ -43,7 +43,7 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// Requires Apply2 to have run first; previousStates is null until then.
+		/// Requires Apply to have run first; previousStates is null until then.
 		/// </summary>
 		internal override void Revert()
 		{

@@ -302,7 +302,7 @@ namespace TalroRix.Contexer
             }
 
             bool needsArrow = false;
-            Font font = new Font(navi.FontInfo.TextFontName, 9f);
+            Font font = new Font(navi.Project.TextFontName, 9f);
             IconService iconService = frmMain.GetService<IconService>();
             this.SuspendLayout();
             workflowButtons.Clear();
@@ -311,7 +311,7 @@ namespace TalroRix.Contexer
             {
                 // Items without an available frame are skipped. Because needsArrow is set only
                 // after a button is added, arrows appear only between shown buttons.
-                if (item.Frame == null || !item.Frame.IsAvailable())
+                if (item.Frame == null || !item.Frame.IsValid())
                     continue;
 
                 // 2つ目以降のボタンの前には矢印を置く

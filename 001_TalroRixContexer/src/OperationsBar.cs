@@ -306,5 +306,126 @@ namespace TalroRix.Contexer
             toolStrip5.Items.AddRange(new ToolStripItem[]{ new ToolStripSeparator(),ウィザ,new ToolStripSeparator(),連携限,連携補,連携転} );
 
         }
+
+        // 各ボタンのクリックを、対応する要求イベントとして通知します。購読者がいなければ何もしません。
+        private void 読込_ボタン(object sender, EventArgs e)
+        {
+            if (読込要求 != null)
+            {
+                読込要求(this, e);
+            }
+        }
+        private void 書出し_ボタン(object sender, EventArgs e)
+        {
+            if (書出要求 != null)
+            {
+                書出要求(this, e);
+            }
+        }
+        private void シ再_ボタン(object sender, EventArgs e)
+        {
+            if (シート再描画要求 != null)
+            {
+                シート再描画要求(this, e);
+            }
+        }
+        private void デ構_ボタン(object sender, EventArgs e)
+        {
+            if (データ再構築要求 != null)
+            {
+                データ再構築要求(this, e);
+            }
+        }
+        private void コスト_ボタン(object sender, EventArgs e)
+        {
+            if (コンテキスト要求 != null)
+            {
+                コンテキスト要求(this, e);
+            }
+        }
+        private void エンテ_ボタン(object sender, EventArgs e)
+        {
+            if (エンティティ要求 != null)
+            {
+                エンティティ要求(this, e);
+            }
+        }
+        private void 区分リ_ボタン(object sender, EventArgs e)
+        {
+            if (区分リスト要求 != null)
+            {
+                区分リスト要求(this, e);
+            }
+        }
+        private void シ_ボタン(object sender, EventArgs e)
+        {
+            if (シート要求 != null)
+            {
+                シート要求(this, e);
+            }
+        }
+        private void コマンド_ボタン(object sender, EventArgs e)
+        {
+            if (コマンド要求 != null)
+            {
+                コマンド要求(this, e);
+            }
+        }
+        private void メニュー_ボタン(object sender, EventArgs e)
+        {
+            if (メニュー要求 != null)
+            {
+                メニュー要求(this, e);
+            }
+        }
+        private void ナビゲ_ボタン(object sender, EventArgs e)
+        {
+            if (ナビゲーション要求 != null)
+            {
+                ナビゲーション要求(this, e);
+            }
+        }
+        private void 項目一_ボタン(object sender, EventArgs e)
+        {
+            if (項目一覧要求 != null)
+            {
+                項目一覧要求(this, e);
+            }
+        }
+        private void 詳定義_ボタン(object sender, EventArgs e)
+        {
+            if (詳細定義要求 != null)
+            {
+                詳細定義要求(this, e);
+            }
+        }
+        private void ウィザ_ボタン(object sender, EventArgs e)
+        {
+            if (ウィザード要求 != null)
+            {
+                ウィザード要求(this, e);
+            }
+        }
+        private void 連携限_ボタン(object sender, EventArgs e)
+        {
+            if (連携限定要求 != null)
+            {
+                連携限定要求(this, e);
+            }
+        }
+        private void 連携補_ボタン(object sender, EventArgs e)
+        {
+            if (連携補助要求 != null)
+            {
+                連携補助要求(this, e);
+            }
+        }
+        private void 連携転_ボタン(object sender, EventArgs e)
+        {
+            if (連携転記要求 != null)
+            {
+                連携転記要求(this, e);
+            }
+        }
     }
 }

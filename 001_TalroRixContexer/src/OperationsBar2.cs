@@ -133,5 +133,35 @@ namespace TalroRix.Contexer
             toolStrip5.Items.AddRange(new ToolStripItem[] {
             読込, 書出, new ToolStripSeparator(), シ再, デ構});
         }
+
+        // 各ボタンのクリックを、対応する要求イベントとして通知します。購読者がいなければ何もしません。
+        private void 読込_ボタン(object sender, EventArgs e)
+        {
+            if (読込要求 != null)
+            {
+                読込要求(this, e);
+            }
+        }
+        private void 書出し_ボタン(object sender, EventArgs e)
+        {
+            if (書出要求 != null)
+            {
+                書出要求(this, e);
+            }
+        }
+        private void シ再_ボタン(object sender, EventArgs e)
+        {
+            if (シート再描画要求 != null)
+            {
+                シート再描画要求(this, e);
+            }
+        }
+        private void デ構_ボタン(object sender, EventArgs e)
+        {
+            if (データ再構築要求 != null)
+            {
+                データ再構築要求(this, e);
+            }
+        }
     }
 }

@@ -123,5 +123,28 @@ namespace TalroRix.Contexer
                     new ToolStripSeparator(), コスト, エンテ, 区分リ});
             }
         }
+
+        // 各ボタンのクリックを、対応する要求イベントとして通知します。購読者がいなければ何もしません。
+        private void コスト_ボタン(object sender, EventArgs e)
+        {
+            if (コンテキスト要求 != null)
+            {
+                コンテキスト要求(this, e);
+            }
+        }
+        private void エンテ_ボタン(object sender, EventArgs e)
+        {
+            if (エンティティ要求 != null)
+            {
+                エンティティ要求(this, e);
+            }
+        }
+        private void 区分リ_ボタン(object sender, EventArgs e)
+        {
+            if (区分リスト要求 != null)
+            {
+                区分リスト要求(this, e);
+            }
+        }
     }
 }

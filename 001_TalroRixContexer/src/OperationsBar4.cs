@@ -134,5 +134,35 @@ namespace TalroRix.Contexer
             });
 
         }
+
+        // 各ボタンのクリックを、対応する要求イベントとして通知します。購読者がいなければ何もしません。
+        private void シ_ボタン(object sender, EventArgs e)
+        {
+            if (シート要求 != null)
+            {
+                シート要求(this, e);
+            }
+        }
+        private void コマンド_ボタン(object sender, EventArgs e)
+        {
+            if (コマンド要求 != null)
+            {
+                コマンド要求(this, e);
+            }
+        }
+        private void メニュー_ボタン(object sender, EventArgs e)
+        {
+            if (メニュー要求 != null)
+            {
+                メニュー要求(this, e);
+            }
+        }
+        private void ナビゲ_ボタン(object sender, EventArgs e)
+        {
+            if (ナビゲーション要求 != null)
+            {
+                ナビゲーション要求(this, e);
+            }
+        }
     }
 }

@@ -120,5 +120,28 @@ namespace TalroRix.Contexer
             toolStrip5.Items.AddRange(new ToolStripItem[] {
                 new ToolStripSeparator(), 項目一, 詳定義, ウィザ});
         }
+
+        // 各ボタンのクリックを、対応する要求イベントとして通知します。購読者がいなければ何もしません。
+        private void 項目一_ボタン(object sender, EventArgs e)
+        {
+            if (項目一覧要求 != null)
+            {
+                項目一覧要求(this, e);
+            }
+        }
+        private void 詳定義_ボタン(object sender, EventArgs e)
+        {
+            if (詳細定義要求 != null)
+            {
+                詳細定義要求(this, e);
+            }
+        }
+        private void ウィザ_ボタン(object sender, EventArgs e)
+        {
+            if (ウィザード要求 != null)
+            {
+                ウィザード要求(this, e);
+            }
+        }
     }
 }

@@ -119,5 +119,28 @@ namespace TalroRix.Contexer
             // No separator is added, so the three buttons start at the strip's left edge.
             toolStrip5.Items.AddRange(new ToolStripItem[] {連携限 ,連携補 ,連携転 });
         }
+
+        // 各ボタンのクリックを、対応する要求イベントとして通知します。購読者がいなければ何もしません。
+        private void 連携限_ボタン(object sender, EventArgs e)
+        {
+            if (連携限定要求 != null)
+            {
+                連携限定要求(this, e);
+            }
+        }
+        private void 連携補_ボタン(object sender, EventArgs e)
+        {
+            if (連携補助要求 != null)
+            {
+                連携補助要求(this, e);
+            }
+        }
+        private void 連携転_ボタン(object sender, EventArgs e)
+        {
+            if (連携転記要求 != null)
+            {
+                連携転記要求(this, e);
+            }
+        }
     }
 }

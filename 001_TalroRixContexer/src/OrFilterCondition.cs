@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
-using Model;
+using static TalroRix.Contexer.Model;
 
 namespace TalroRix.Contexer
 {
@@ -17,7 +17,7 @@ namespace TalroRix.Contexer
         public OrFilterCondition(Context.Property property, Occasion occasion)
             : base(property.Context, occasion)
         {
-            targetProperty = property;
+            TargetProperty = property;
         }
 
         public override ConditionOper Operator
@@ -55,22 +55,22 @@ namespace TalroRix.Contexer
             }
         }
 
-        internal override void Prepare(ExpressionEvaluator evaluator)
+        internal override void ResolveConstraints(ExpressionEvaluator evaluator)
         {
             foreach (FilterCondition condition in conditions)
             {
-                condition.Prepare(evaluator);
+                condition.ResolveConstraints(evaluator);
             }
         }
 
-        internal override bool Evaluate(ExpressionEvaluator evaluator)
+        internal override bool Matches(ExpressionEvaluator evaluator)
         {
             // Children are prepared on every evaluation, so callers need not call Prepare first.
-            Prepare(evaluator);
+            ResolveConstraints(evaluator);
             bool ret = false;
             foreach (FilterCondition condition in conditions)
             {
-                if (condition.Evaluate(evaluator))
+                if (condition.Matches(evaluator))
                 {
                     ret = true;
                     // Stops at the first match; later children are not evaluated at all.
@@ -92,17 +92,17 @@ namespace TalroRix.Contexer
             conditions.Add(condition);
         }
 
-        internal override bool MatchesValue(Context.Property property, object value, ConditionOper oper)
+        internal override bool IsSameConstraint(Context.Property property, object value, ConditionOper oper)
         {
             // Reference comparison: only the exact property object this condition was built for
             // can match.
-            if ((object)targetProperty != (object)property)
+            if ((object)TargetProperty != (object)property)
             {
                 return false;
             }
             foreach (FilterCondition operand in conditions)
             {
-                if (operand.MatchesValue(property, value, oper))
+                if (operand.IsSameConstraint(property, value, oper))
                 {
                     return true;
                 }

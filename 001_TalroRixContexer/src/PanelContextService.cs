@@ -17,8 +17,8 @@ namespace TalroRix.Contexer
         // Fire event when record was added.
         public void NotifyAddedRecord(ContextData record)
         {
-            this.userCommandService.NotifyAddedRecord(record);
-            this.userCommandService.UpdateView(record.Context);
+            this.userCommandService.RunAddedCommands(record);
+            this.userCommandService.QueuePanelRefresh(record.Context);
         }
 
         // Fire event when record was edited.
@@ -27,7 +27,7 @@ namespace TalroRix.Contexer
             // The row's indexes and version are refreshed before the command service is told, so
             // handlers see current state.
             record.ApplyChanges();
-            this.userCommandService.ApplyChangedRecord(record);
+            this.userCommandService.RunRegisteredCommands(record);
         }
 
         // Remove record and refresh the view.
@@ -37,7 +37,7 @@ namespace TalroRix.Contexer
             // Only removes from the context, with no index unregistering as RemoveFromContext
             // does; the view is refreshed afterwards.
             context.RemoveData(record);
-            this.userCommandService.UpdateView(context);
+            this.userCommandService.QueuePanelRefresh(context);
         }
 
         public bool IsAllowInsert(Context context)

@@ -33,13 +33,13 @@ namespace TalroRix.Contexer
 		/// </summary>
 		public object GetProperty(IContexerAddin addin, string name)
 		{
-         Context cntx = _Mainform.nux.SelectedContext;
+         Context cntx = _Mainform.DbmPane.SelectedContext;
          if (cntx == null)
             return null;
-         ContextPanel panel = cntx.GetPanel();
+         AddinView panel = cntx.GetCachedSource();
          if (panel == null)
             return null;
-         NorverixPanel pnl = panel.NorverixPanel;
+         FormDesignerPanel pnl = panel.DesignerPanel;
          if (cntx.SelectedRecord == null)
             return null;
          Context.Property prop = cntx.GetProperty(name);
@@ -48,10 +48,10 @@ namespace TalroRix.Contexer
 
 		public void SetProperty(IContexerAddin addin, string name, object value)
 		{
-         Context cntx = _Mainform.nux.SelectedContext;
+         Context cntx = _Mainform.DbmPane.SelectedContext;
          if (cntx == null)
             return;
-         ContextPanel panel = cntx.GetPanel();
+         AddinView panel = cntx.GetCachedSource();
          if (panel == null)
             return;
          // Calls coming from a worker thread are re-run on the panel's UI thread, and the caller
@@ -61,13 +61,13 @@ namespace TalroRix.Contexer
             panel.Invoke(new Action(() => { SetProperty(addin,name,value); }));
             return;
          }
-         NorverixPanel pnl = panel.NorverixPanel;
+         FormDesignerPanel pnl = panel.DesignerPanel;
 			Context.Property prop = cntx.GetProperty(name);
          // When the panel holds a NorverixPanel, the write goes through it and the record is not
          // written directly here.
          if (pnl != null)
          {
-            pnl.SetProperty(prop, value);
+            pnl.SetFieldValue(prop, value);
             return;
          }
          // Without a panel and without a selected record, the value is silently dropped.

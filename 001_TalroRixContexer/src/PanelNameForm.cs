@@ -87,27 +87,27 @@ namespace TalroRix.Contexer
         {
             if (this.locationRadioButton1.Checked)
             {
-                this.panelLocation = dw.NewSheet;
+                this.panelLocation = FrameChoice.NEWSHEET;
             }
             else if (this.locationRadioButton2.Checked)
             {
-                this.panelLocation = dw.AboveSheet;
+                this.panelLocation = FrameChoice.BOTTOM;
             }
             else
             {
-                this.panelLocation = dw.RightOfSheet;
+                this.panelLocation = FrameChoice.RIGHT;
             }
             if (this.styleRadioButton1.Checked)
             {
-                this.panelStyle = ar.dx.Table;
+                this.panelStyle = ContextLayout.ViewMode2.Table;
             }
             else if (this.styleRadioButton2.Checked)
             {
-                this.panelStyle = ar.dx.Form;
+                this.panelStyle = ContextLayout.ViewMode2.Form;
             }
             else
             {
-                this.panelStyle = ar.dx.Both;
+                this.panelStyle = ContextLayout.ViewMode2.Both;
             }
             // The name is trimmed before the empty and duplicate checks, so a blank name counts as
             // empty.
@@ -115,13 +115,13 @@ namespace TalroRix.Contexer
             if (string.IsNullOrEmpty(this.panelName))
             {
                 this.nameTextBox.Select();
-                ax.doj("パネル名を指定してください。");
+                Startup.ShowWarning("パネル名を指定してください。");
                 DialogResult = DialogResult.None;
             }
             else if (project.GetContext(this.panelName) != null)
             {
                 this.nameTextBox.Select();
-                ax.doj("同一のパネル名が存在します。");
+                Startup.ShowWarning("同一のパネル名が存在します。");
                 DialogResult = DialogResult.None;
             }
         }
@@ -140,7 +140,7 @@ namespace TalroRix.Contexer
 
         private void PanelNameForm_HelpButtonClicked(object sender, CancelEventArgs e)
         {
-            ax.doo("PanelNameForm");
+            Startup.OpenManualPage("PanelNameForm");
             // Cancelling stops the help cursor mode after showing the help topic.
             e.Cancel = true;
         }
@@ -338,7 +338,7 @@ namespace TalroRix.Contexer
 
         // ////////////////////////////////////////////////////////////////////////////////
         // @ パネルの配置方法を取得または設定します。
-        internal dw nsk
+        internal FrameChoice nsk
         {
             get
             {
@@ -366,7 +366,7 @@ namespace TalroRix.Contexer
 
         // ////////////////////////////////////////////////////////////////////////////////
         // @ パネルの見た目を取得または設定します。
-        internal ar.dx nsl
+        internal ContextLayout.ViewMode2 nsl
         {
             get
             {
@@ -379,8 +379,8 @@ namespace TalroRix.Contexer
         }
 
         private string panelName;
-        private dw panelLocation;
-        private ar.dx panelStyle;
+        private FrameChoice panelLocation;
+        private ContextLayout.ViewMode2 panelStyle;
         private Project project;
         private static int lastLocationIndex;
         private static int lastStyleIndex;

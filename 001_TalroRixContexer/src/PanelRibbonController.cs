@@ -269,50 +269,50 @@ namespace TalroRix.Contexer {
 			// Command buttons keep their CommandId in Tag, and OnCommandButtonExecute forwards it
 			// to the active view, so any button wired to that handler must have a Tag.
 			bringToFrontButton = CreateButton(3001);
-			bringToFrontButton.Tag = CommandId.ToTop;
+			bringToFrontButton.Tag = CommandId.eSetBackLocation;
 			bringToFrontButton.SmallImage = ToUIImage(Properties.Resources.BringToFrontHS);
 			bringToFrontButton.ExecuteEvent += OnCommandButtonExecute;
 			sendToBackButton = CreateButton(3002);
-			sendToBackButton.Tag = CommandId.ToBottom;
+			sendToBackButton.Tag = CommandId.eSetForwardLocation;
 			sendToBackButton.SmallImage = ToUIImage(Properties.Resources.SendToBackHS);
 			sendToBackButton.ExecuteEvent += OnCommandButtonExecute;
 
 			alignDropDown = new RibbonLib.Controls.RibbonDropDownButton(ribbon, 3023);
 			RibbonLib.Controls.RibbonButton alignLeftButton = CreateButton(3003);
-			alignLeftButton.Tag = CommandId.Left;
+			alignLeftButton.Tag = CommandId.eAlignLeft;
 			alignLeftButton.SmallImage = ToUIImage(Properties.Resources.AlignObjectsLeftHS);
 			alignLeftButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton alignCenterVertButton = CreateButton(3004);
-			alignCenterVertButton.Tag = CommandId.CenterVerticaly;
+			alignCenterVertButton.Tag = CommandId.eAlignCenter;
 			alignCenterVertButton.SmallImage = ToUIImage(Properties.Resources.AlignObjectsCenteredVerticalHS);
 			alignCenterVertButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton alignRightButton = CreateButton(3005);
-			alignRightButton.Tag = CommandId.Right;
+			alignRightButton.Tag = CommandId.eAlignRight;
 			alignRightButton.SmallImage = ToUIImage(Properties.Resources.AlignObjectsRightHS);
 			alignRightButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton alignTopButton = CreateButton(3006);
-			alignTopButton.Tag = CommandId.Top;
+			alignTopButton.Tag = CommandId.eAlignTop;
 			alignTopButton.SmallImage = ToUIImage(Properties.Resources.AlignObjectsTopHS);
 			alignTopButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton alignCenterHorzButton = CreateButton(3007);
-			alignCenterHorzButton.Tag = CommandId.CenterHorizontaly;
+			alignCenterHorzButton.Tag = CommandId.eAlignMiddle;
 			alignCenterHorzButton.SmallImage = ToUIImage(Properties.Resources.AlignObjectsCenteredHorizontalHS);
 			alignCenterHorzButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton alignBottomButton = CreateButton(3008);
-			alignBottomButton.Tag = CommandId.Bottom;
+			alignBottomButton.Tag = CommandId.eAlignBottom;
 			alignBottomButton.SmallImage = ToUIImage(Properties.Resources.AlignObjectsBottomHS);
 			alignBottomButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton distributeHorzButton = CreateButton(3024);
-			distributeHorzButton.Tag = CommandId.DistributeHorz;
+			distributeHorzButton.Tag = CommandId.eSpaceHorizontal;
 			distributeHorzButton.ExecuteEvent += OnCommandButtonExecute;
 			RibbonLib.Controls.RibbonButton distributeVertButton = CreateButton(3025);
-			distributeVertButton.Tag = CommandId.DistributeVert;
+			distributeVertButton.Tag = CommandId.eSpaceVertical;
 			distributeVertButton.ExecuteEvent += OnCommandButtonExecute;
 
-			// This button sends CommandId.Decide through the same Tag dispatch as the align
+			// This button sends CommandId.eEditContext through the same Tag dispatch as the align
 			// buttons.
 			alignSelectedButton = CreateButton(3219);
-			alignSelectedButton.Tag = CommandId.Decide;
+			alignSelectedButton.Tag = CommandId.eEditContext;
 			alignSelectedButton.ExecuteEvent += OnCommandButtonExecute;
 
 			// The four anchor toggles share one image, so only their labels tell them apart.
@@ -415,7 +415,7 @@ namespace TalroRix.Contexer {
 		/// </summary>
 		private void ApplyAlignment(ContextLayout.TextAlignment paramAlignment) {
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			foreach(ContextLayout.LayoutItem item in list) {
 				item.Alignment = paramAlignment;
 			}
@@ -688,7 +688,7 @@ namespace TalroRix.Contexer {
 		internal void OnAddLinkedExecute(object paramObject, EventArgs paramEventArgs) {
 			ContextLayout.LayoutItem item = layout.AddBoxItem();
 			item.IsPlaced = true;
-			mainForm.GetService<UndoService>().Push(new PartAddCommand(item));
+			mainForm.GetService<UndoService>().AddAction(new PartAddCommand(item));
 			designer.SelectOnly(item);
 			designer.RefreshView();
 		}
@@ -717,7 +717,7 @@ namespace TalroRix.Contexer {
 			int num = (int) borderWidthSpinner.DecimalValue;
 			if(num > 20) num = 20;
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			foreach(ContextLayout.LayoutItem item in list) {
 				if(!item.IsGraphic)
 					continue;
@@ -816,7 +816,7 @@ namespace TalroRix.Contexer {
 					return;
 				}
 			} else if(designer != null) {
-				undoService.Push(MultiPartChange.Create(context, list));
+				undoService.AddAction(MultiPartChange.Create(context, list));
 				FontStyle fontStyle = FontStyle.Regular;
 				if(fontControl.Bold == RibbonLib.Interop.FontProperties.Set) {
 					fontStyle |= FontStyle.Bold;
@@ -875,7 +875,7 @@ namespace TalroRix.Contexer {
 		private void OnWidthExecute(object paramObject, RibbonLib.Controls.Events.ExecuteEventArgs paramExecuteEventArgs) {
 			int width = (int) widthSpinner.DecimalValue;
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			foreach(ContextLayout.LayoutItem item in list) {
 				item.Width = width;
 			}
@@ -884,7 +884,7 @@ namespace TalroRix.Contexer {
 		private void OnHeightExecute(object paramObject, RibbonLib.Controls.Events.ExecuteEventArgs paramExecuteEventArgs) {
 			int height = (int) heightSpinner.DecimalValue;
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			foreach(ContextLayout.LayoutItem item in list) {
 				item.Height = height;
 			}
@@ -893,7 +893,7 @@ namespace TalroRix.Contexer {
 		private void OnLeftExecute(object paramObject, RibbonLib.Controls.Events.ExecuteEventArgs paramExecuteEventArgs) {
 			int num = (int) leftSpinner.DecimalValue;
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			foreach(ContextLayout.LayoutItem item in list) {
 				item.Left = num;
 			}
@@ -902,7 +902,7 @@ namespace TalroRix.Contexer {
 		private void OnTopExecute(object paramObject, RibbonLib.Controls.Events.ExecuteEventArgs paramExecuteEventArgs) {
 			int num = (int) topSpinner.DecimalValue;
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			foreach(ContextLayout.LayoutItem item in list) {
 				item.Top = num;
 			}
@@ -934,7 +934,7 @@ namespace TalroRix.Contexer {
 			List<ContextLayout.LayoutItem> list = layout.GetSelectedItems();
 			// The undo snapshot is pushed even when the selection is empty and only the form
 			// background changes.
-			undoService.Push(MultiPartChange.Create(context, list));
+			undoService.AddAction(MultiPartChange.Create(context, list));
 			if(0 < list.Count) {
 				foreach(ContextLayout.LayoutItem item in list) {
 					item.BackColor = color;
@@ -1203,7 +1203,7 @@ namespace TalroRix.Contexer {
 			if(gpSelected == null) return;
 			if(gpSelected.Label == "(新規)") {
 				EnumerationDialog enumerationDialog = new EnumerationDialog(project);
-				if(enumerationDialog.EditEnumeration(SelectedProperty)) {
+				if(enumerationDialog.ShowForProperty(SelectedProperty)) {
 					SelectedProperty.Enumeration = enumerationDialog.SelectedEnumeration;
 					mainForm.BeginInvokeAction(new MethodInvoker(OnEnumerationCreated));
 				} else {
@@ -1329,7 +1329,7 @@ namespace TalroRix.Contexer {
 			// declining unchecks the box.
 			if((keyCheck.BooleanValue == true) && (property.IsKey != true)) {
 				if(Startup.AskYesNo((LocalizedMessage) "主キーを変更すると、キーが重複する行は削除されます。\nよろしいですか?", null, "項目設定", true, "変更")) {
-					EntityClass entityClass = property.Context.EntityClass;
+					Entity entityClass = property.Context.EntityClass;
 					property.SetAsPrimaryKey();
 					property.Context.MakeContextClass();
 				} else {

@@ -346,7 +346,7 @@ namespace TalroRix.Contexer
 			pictureFolderRow[pathCurrentColumn] = project.GetTextFolder();
 			excelFolderRow[pathCurrentColumn] = project.GetExcelFolder();
 			
-			pathTableGrid.eya();
+			pathTableGrid.RefreshView();
 			
 			enableCacheCheckBox.Checked = project.IsOffline;
 
@@ -360,11 +360,11 @@ namespace TalroRix.Contexer
 			
 			this.appEnvVariableTableGrid.Enabled = enabled;
 			this.appEnvVariableLabel.Enabled = enabled;
-			this.appNameColumn = this.appEnvVariableTableGrid.izz("name", "変数名", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 200, true);
-			this.appValueColumn = this.appEnvVariableTableGrid.izz("value", "値", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 300, true);
+			this.appNameColumn = this.appEnvVariableTableGrid.AddColumn("name", "変数名", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 200, true);
+			this.appValueColumn = this.appEnvVariableTableGrid.AddColumn("value", "値", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 300, true);
 
-			this.localNameColumn = this.localEnvVariableTableGrid.izz("name", "変数名", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 200, true);
-			this.localValueColumn = this.localEnvVariableTableGrid.izz("value", "値", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 300, true);
+			this.localNameColumn = this.localEnvVariableTableGrid.AddColumn("name", "変数名", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 200, true);
+			this.localValueColumn = this.localEnvVariableTableGrid.AddColumn("value", "値", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 300, true);
 		}
 		
 		private void SaveParameters()
@@ -373,13 +373,13 @@ namespace TalroRix.Contexer
 			this.project.appParameters.Clear();
 			foreach (TableGrid.GridRow row in this.appEnvVariableTableGrid.RowItems)
 			{
-				string key = row.jbb(this.appNameColumn);
-				string value = row.jbb(this.appValueColumn);
+				string key = row.GetString(this.appNameColumn);
+				string value = row.GetString(this.appValueColumn);
 				if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value))
 				{
 					// Rows loaded from the project carry their parameter object, so it is reused.
 					// New rows get a fresh one from the project.
-					AppParameter appParam = (AppParameter)row.rjm;
+					AppParameter appParam = (AppParameter)row.Tag;
 					if (appParam == null)
 					{
 						appParam = this.project.CreateAppParameter(key);
@@ -394,11 +394,11 @@ namespace TalroRix.Contexer
 			this.project.localParameters.Clear();
 			foreach (TableGrid.GridRow row in this.localEnvVariableTableGrid.RowItems)
 			{
-				string key = row.jbb(this.localNameColumn);
-				string value = row.jbb(this.localValueColumn);
+				string key = row.GetString(this.localNameColumn);
+				string value = row.GetString(this.localValueColumn);
 				if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value))
 				{
-					AppParameter appParam = (AppParameter)row.rjm;
+					AppParameter appParam = (AppParameter)row.Tag;
 					if (appParam == null)
 					{
 						appParam = this.project.CreateAppParameter(key);
@@ -412,31 +412,31 @@ namespace TalroRix.Contexer
 		
 		private void LoadParameters()
 		{
-			this.appEnvVariableTableGrid.hqh();
+			this.appEnvVariableTableGrid.ClearRows();
 			foreach (AppParameter appParam in project.appParameters.Values)
 			{
 				TableGrid.GridRow row = this.appEnvVariableTableGrid.AppendRow();
 				// Tag each row with its source object so that save and delete can find it.
-				row.rjm = appParam;
+				row.Tag = appParam;
 				row[this.appNameColumn] = appParam.Key;
 				row[this.appValueColumn] = appParam.Value;
 			}
-			this.appEnvVariableTableGrid.eya();
+			this.appEnvVariableTableGrid.RefreshView();
 			
-			this.localEnvVariableTableGrid.hqh();
+			this.localEnvVariableTableGrid.ClearRows();
 			foreach (AppParameter appParam in project.localParameters.Values)
 			{
 				TableGrid.GridRow row = this.localEnvVariableTableGrid.AppendRow();
-				row.rjm = appParam;
+				row.Tag = appParam;
 				row[this.localNameColumn] = appParam.Key;
 				row[this.localValueColumn] = appParam.Value;
 			}
-			this.localEnvVariableTableGrid.eya();
+			this.localEnvVariableTableGrid.RefreshView();
 		}
 		
 		private void OnAppParameterRowDeleting(TableGrid.GridRow row, CancelEventArgs e)
 		{
-			AppParameter appParam = row.rjm as AppParameter;
+			AppParameter appParam = row.Tag as AppParameter;
 			if (appParam != null)
 			{
 				// Deleting a row removes the entry at once, even before the user saves.
@@ -446,7 +446,7 @@ namespace TalroRix.Contexer
 		
 		private void OnLocalParameterRowDeleting(TableGrid.GridRow row, CancelEventArgs e)
 		{
-			AppParameter appParam = row.rjm as AppParameter;
+			AppParameter appParam = row.Tag as AppParameter;
 			if (appParam != null)
 			{
 				project.localParameters.Remove(appParam.Key);
@@ -924,13 +924,13 @@ namespace TalroRix.Contexer
 		/// </summary>
 		private void InitializePathGrid()
 		{
-			this.pathNameColumn = this.pathTableGrid.izz(
+			this.pathNameColumn = this.pathTableGrid.AddColumn(
 				"name", "名前", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 180, false);
 
-			this.pathCurrentColumn = this.pathTableGrid.izz(
+			this.pathCurrentColumn = this.pathTableGrid.AddColumn(
 				"current", "現在パス", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 300, false);
 			// The current-path column is set up differently from the name column.
-			this.pathCurrentColumn.rho = true;
+			this.pathCurrentColumn.IsFixedWidth = true;
 
 			this.ioFolderRow = this.pathTableGrid.AppendRow();
 			this.ioFolderRow[this.pathNameColumn] = "入出力フォルダ";
@@ -1605,10 +1605,10 @@ namespace TalroRix.Contexer
 			this.localEnvVariableTableGrid.DeleteEnabled = true;
 			resources.ApplyResources(this.localEnvVariableTableGrid, "LocalEnvVariableTableGrid");
 			this.localEnvVariableTableGrid.BackColor = System.Drawing.Color.LightGray;
-			this.localEnvVariableTableGrid.rge = true;
-			this.localEnvVariableTableGrid.rgc = true;
-			this.localEnvVariableTableGrid.rgd = false;
-			this.localEnvVariableTableGrid.rfl = true;
+			this.localEnvVariableTableGrid.FullRowSelect = true;
+			this.localEnvVariableTableGrid.ColumnHeaderVisible = true;
+			this.localEnvVariableTableGrid.ShowGridLines = false;
+			this.localEnvVariableTableGrid.RowHeaderVisible = true;
 			this.localEnvVariableTableGrid.Name = "LocalEnvVariableTableGrid";
 			this.localEnvVariableTableGrid.TabStop = false;
 			this.localEnvVariableTableGrid.RowDeleting += new TalroRix.Contexer.TableGrid.RowCancelEventHandler(this.OnLocalParameterRowDeleting);
@@ -1619,10 +1619,10 @@ namespace TalroRix.Contexer
 			this.appEnvVariableTableGrid.DeleteEnabled = true;
 			resources.ApplyResources(this.appEnvVariableTableGrid, "AppEnvVariableTableGrid");
 			this.appEnvVariableTableGrid.BackColor = System.Drawing.Color.LightGray;
-			this.appEnvVariableTableGrid.rge = true;
-			this.appEnvVariableTableGrid.rgc = true;
-			this.appEnvVariableTableGrid.rgd = false;
-			this.appEnvVariableTableGrid.rfl = true;
+			this.appEnvVariableTableGrid.FullRowSelect = true;
+			this.appEnvVariableTableGrid.ColumnHeaderVisible = true;
+			this.appEnvVariableTableGrid.ShowGridLines = false;
+			this.appEnvVariableTableGrid.RowHeaderVisible = true;
 			this.appEnvVariableTableGrid.Name = "AppEnvVariableTableGrid";
 			this.appEnvVariableTableGrid.TabStop = false;
 			this.appEnvVariableTableGrid.RowDeleting += new TalroRix.Contexer.TableGrid.RowCancelEventHandler(this.OnAppParameterRowDeleting);
@@ -1755,10 +1755,10 @@ namespace TalroRix.Contexer
 			((TalroRix.Contexer.GridBase)this.pathTableGrid).ReorderEnabled = false;
 			resources.ApplyResources(this.pathTableGrid, "PathTableGrid");
 			this.pathTableGrid.BackColor = System.Drawing.Color.LightGray;
-			this.pathTableGrid.rge = true;
-			this.pathTableGrid.rgc = true;
-			this.pathTableGrid.rgd = true;
-			this.pathTableGrid.rfl = false;
+			this.pathTableGrid.FullRowSelect = true;
+			this.pathTableGrid.ColumnHeaderVisible = true;
+			this.pathTableGrid.ShowGridLines = true;
+			this.pathTableGrid.RowHeaderVisible = false;
 			this.pathTableGrid.Name = "PathTableGrid";
 			this.pathTableGrid.TabStop = false;
 			// 

@@ -51,7 +51,7 @@ namespace TalroRix.Contexer
             ODBCCheckBox.Checked = Startup.HasBaseFeature;
             CloudDbCheckBox.Checked = Startup.HasExtendedFeature;
 
-            foreach (LicenseEntry e1 in Startup.LicenseService.LicenseData.Licenses)
+            foreach (LicenseEntry e1 in Startup.LicenseService.Store.Licenses)
             {
                 ListViewItem e2 = new ListViewItem(new string[] {
                      e1.Product,
@@ -103,7 +103,7 @@ namespace TalroRix.Contexer
             this.UpdateButton.Enabled = false;
             UpdateManager.UpdateResult res = UpdateManager.RunUpdateCheck();
             this.UpdateButton.Enabled = true;
-            if (res == UpdateManager.UpdateResult.Updated)
+            if (res == UpdateManager.UpdateResult.Restart)
             {
                 // The application exits only when the check reports Updated.
                 Startup.ExitApplication();

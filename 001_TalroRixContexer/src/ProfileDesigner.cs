@@ -22,7 +22,7 @@ namespace TalroRix.Contexer
     private void ProfileDesigner_Load( object sender, EventArgs e )
     {
       //位置とサイズを復元する
-      SettingManager.LoadLastRegion( "ProfileDesigner.Region", this );
+      SettingManager.RestoreObject<Form>( "ProfileDesigner.Region", this );
 
       // The combo box is still empty here, so only the check boxes are synced; the frame items are
       // added on the next line.
@@ -63,7 +63,7 @@ namespace TalroRix.Contexer
     private void ProfileDesigner_FormClosing( object sender, FormClosingEventArgs e )
     {
       //位置とサイズを保存する
-      SettingManager.SaveLastRegion( "ProfileDesigner.Region", this );
+      SettingManager.SaveObject<Form>( "ProfileDesigner.Region", this );
 
       // Pages are saved on every close, whether or not anything changed.
       mDesignPanel.mDiagram.Save();
@@ -179,9 +179,9 @@ namespace TalroRix.Contexer
       mSheetComboBox.BeginUpdate();
       mSheetComboBox.Items.Clear();
       mSheetComboBox.Items.Add( "すべて" );
-      foreach( Frame _Sheet in mProject.mFrames ) {
+      foreach( Frame _Sheet in mProject.FrameList ) {
         // Only frames whose GetRemark() is true are offered in the filter list.
-        if( _Sheet.GetRemark() == false ) {
+        if( _Sheet.IsValid() == false ) {
           continue;
         }
 

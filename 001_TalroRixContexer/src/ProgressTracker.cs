@@ -1,5 +1,3 @@
-using NorverixDotNet.APIService;
-
 namespace TalroRix.Contexer
 {
     internal class ProgressTracker

@@ -688,7 +688,7 @@ namespace TalroRix.Contexer
 		// アクティブユーザーのグループを決定する(既定のグループを使った場合は真)
 		internal bool EnsureDefaultUserGroup()
 		{
-			currentUserGroup = FindUserGroup(SiteContext.session.GroupName);
+			currentUserGroup = FindUserGroup(SiteContext.session.userName);
 			if (currentUserGroup == null)
 			{
 				if (MainForm.StartupKind == ContextKind.Admin
@@ -918,16 +918,16 @@ namespace TalroRix.Contexer
 		// 依存する定義も含めて取り込む
 		internal void MergeImport(Project source, CopyOptions options)
 		{
-			if (!options.IncludeDependencies) return;
+			if (!options.importDepends) return;
 			ProjectItemAdder _adder = new ProjectItemAdder(this, source, options);
 			foreach (UserCommand _command in source.userCommands.ToArray())
 			{
-				if (options.ShouldCopy(_command))
+				if (options.IsCopyTarget(_command))
 				{
 					_adder.PropagateCommand(_command, null);
 				}
 			}
-			foreach (KeyValuePair<Context, Context> _pair in options.ContextMap)
+			foreach (KeyValuePair<Context, Context> _pair in options.contextMap)
 			{
 				Context _source = _pair.Key;
 				Context _copy = _pair.Value;
@@ -935,24 +935,24 @@ namespace TalroRix.Contexer
 				if (_frame != null)
 				{
 					Frame _newFrame;
-					if (!options.FrameMap.TryGetValue(_frame, out _newFrame))
+					if (!options.frameMap.TryGetValue(_frame, out _newFrame))
 					{
-						if (options.OverwriteExisting)
+						if (options.overwrite)
 						{
-							_newFrame = GetFrame(options.IdPrefix + _frame.Id);
+							_newFrame = GetFrame(options.prefix + _frame.Id);
 						}
 						if (_newFrame == null)
 						{
-							_newFrame = AddFrameUnique(options.IdPrefix + _frame.Id);
-							options.FrameMap.Add(_frame, _newFrame);
+							_newFrame = AddFrameUnique(options.prefix + _frame.Id);
+							options.frameMap.Add(_frame, _newFrame);
 						}
 					}
 					_copy.Frame = _newFrame;
 				}
 			}
-			foreach (KeyValuePair<Frame, Frame> _pair in options.FrameMap)
+			foreach (KeyValuePair<Frame, Frame> _pair in options.frameMap)
 			{
-				_pair.Value.CopyLayout(_pair.Key);
+				_pair.Value.CopyLayout(_pair.Key.Layout);
 			}
 		}
 
@@ -1027,9 +1027,9 @@ namespace TalroRix.Contexer
 			}
 			foreach (Frame _frame in frames)
 			{
-				foreach (Frame.Relation _relation in _frame.RelationList.ToArray())
+				foreach (Frame.Relation _relation in _frame.Relations.ToArray())
 				{
-					if (_relation.TargetFrame == target) _frame.RelationList.Remove(_relation);
+					if (_relation.Target == target) _frame.Relations.Remove(_relation);
 				}
 			}
 			if (target == selectedFrame)
@@ -1056,14 +1056,14 @@ namespace TalroRix.Contexer
 		internal Frame ImportFrame(Frame source, CopyOptions options)
 		{
 			Frame _copy = null;
-			if (options.OverwriteExisting)
+			if (options.overwrite)
 			{
-				_copy = GetFrame(options.IdPrefix + source.Id);
+				_copy = GetFrame(options.prefix + source.Id);
 			}
 			if (_copy == null)
 			{
-				_copy = AddFrameUnique(options.IdPrefix + source.Id);
-				options.FrameMap.Add(source, _copy);
+				_copy = AddFrameUnique(options.prefix + source.Id);
+				options.frameMap.Add(source, _copy);
 			}
 			AppTemplate _template = FindTemplate(source.Project);
 			if (_template != null)
@@ -1083,11 +1083,11 @@ namespace TalroRix.Contexer
 					_layout.ControlSize = _sourceLayout.ControlSize;
 				}
 			}
-			options.CommitPending();
-			_copy.CopyLayout(source);
-			if (source.CategoryItem != null)
+			options.UpdateUserCodeReferences();
+			_copy.CopyLayout(source.Layout);
+			if (source.Group != null)
 			{
-				GetOrAddScript(source.CategoryName);
+				GetOrAddScript(source.GroupName);
 			}
 			return _copy;
 		}
@@ -1096,20 +1096,20 @@ namespace TalroRix.Contexer
 		internal UserCommand ImportCommand(UserCommand source, CopyOptions options)
 		{
 			UserCommand _copy;
-			if (options.CommandMap.TryGetValue(source, out _copy)) return _copy;
-			if (options.OverwriteExisting)
+			if (options.commandMap.TryGetValue(source, out _copy)) return _copy;
+			if (options.overwrite)
 			{
-				_copy = FindCommand(options.IdPrefix + source.Id);
+				_copy = FindCommand(options.prefix + source.Id);
 			}
 			if (_copy == null)
 			{
-				_copy = CreateUniqueCommand(options.IdPrefix + source.Id);
-				options.CommandMap.Add(source, _copy);
+				_copy = CreateUniqueCommand(options.prefix + source.Id);
+				options.commandMap.Add(source, _copy);
 			}
 			if (source.BelongsContext != null)
 			{
 				Context _context;
-				if (options.TryGetContext(source.BelongsContext, out _context))
+				if (options.TryGetCopiedContext(source.BelongsContext, out _context))
 				{
 					_copy.BelongsContext = _context;
 				}
@@ -1121,7 +1121,7 @@ namespace TalroRix.Contexer
 			if (source.TargetContext != null)
 			{
 				Context _context;
-				if (options.TryGetContext(source.TargetContext, out _context))
+				if (options.TryGetCopiedContext(source.TargetContext, out _context))
 				{
 					_copy.TargetContext = _context;
 				}
@@ -1133,7 +1133,7 @@ namespace TalroRix.Contexer
 			else if (source.TargetSheet != null)
 			{
 				Frame _frame;
-				if (options.FrameMap.TryGetValue(source.TargetSheet, out _frame))
+				if (options.frameMap.TryGetValue(source.TargetSheet, out _frame))
 				{
 					_copy.TargetSheet = _frame;
 				}
@@ -1241,9 +1241,9 @@ namespace TalroRix.Contexer
 			SortedList<int, Frame> _sorted = new SortedList<int, Frame>();
 			foreach (Frame _frame in frames)
 			{
-				if (_frame.IsValid() && _frame.InMenu && _frame.IsAccessible())
+				if (_frame.IsValid() && _frame.IsActive && _frame.IsPermitted())
 				{
-					if (_sorted.ContainsKey(_frame.MenuOrder))
+					if (_sorted.ContainsKey(_frame.SortOrder))
 					{
 						int _max = 0;
 						foreach (int _key in _sorted.Keys)
@@ -1255,7 +1255,7 @@ namespace TalroRix.Contexer
 					}
 					else
 					{
-						_sorted.Add(_frame.MenuOrder, _frame);
+						_sorted.Add(_frame.SortOrder, _frame);
 					}
 				}
 			}
@@ -1284,7 +1284,7 @@ namespace TalroRix.Contexer
 			}
 			foreach (KeyValuePair<string, Frame> _pair in _sorted)
 			{
-				CategoryComboBoxItem _item = new CategoryComboBoxItem(_pair.Value.CategoryName, _pair.Key);
+				CategoryComboBoxItem _item = new CategoryComboBoxItem(_pair.Value.GroupName, _pair.Key);
 				_item.Tag = _pair.Value;
 				_items.Add(_item);
 			}
@@ -1310,14 +1310,14 @@ namespace TalroRix.Contexer
 			foreach (Frame _frame in frames)
 			{
 				List<Frame.Relation> _relations = new List<Frame.Relation>();
-				foreach (Frame.Relation _relation in _frame.RelationList)
+				foreach (Frame.Relation _relation in _frame.Relations)
 				{
-					if (_relation.TargetFrame == null || frames.Contains(_relation.TargetFrame))
+					if (_relation.Target == null || frames.Contains(_relation.Target))
 					{
 						_relations.Add(_relation);
 					}
 				}
-				_frame.RelationList = _relations;
+				_frame.Relations = _relations;
 			}
 			dirty = true;
 		}
@@ -1425,7 +1425,7 @@ namespace TalroRix.Contexer
 		internal Context ImportContext(Context source, CopyOptions options)
 		{
 			Context _copy;
-			if (options.TryGetContext(source, out _copy)) return _copy;
+			if (options.TryGetCopiedContext(source, out _copy)) return _copy;
 			Entity _entity = ImportEntity(source.EntityClass, options);
 			foreach (Context.Property _property in source.PropertyList)
 			{
@@ -1434,15 +1434,15 @@ namespace TalroRix.Contexer
 					ImportEnumeration(_property.Enumeration, options);
 				}
 			}
-			string _prefix = options.IdPrefix;
-			if (options.OverwriteExisting)
+			string _prefix = options.prefix;
+			if (options.overwrite)
 			{
 				_copy = GetContext(_prefix + source.Id);
 			}
 			if (_copy == null)
 			{
 				_copy = AddContext(MakeUniqueContextId(_prefix + source.Id), source.ContextType, _entity);
-				options.ContextMap.Add(source, _copy);
+				options.contextMap.Add(source, _copy);
 			}
 			_copy.Copy(source, options);
 			if (source.IsExtended)
@@ -1581,7 +1581,7 @@ namespace TalroRix.Contexer
 				foreach (Context _context in filter.contexts)
 				{
 					Entity _entity = _context.EntityClass;
-					if (_entity.UsingContexts.Count == 0)
+					if (_entity.Contexts.Count == 0)
 					{
 						filter.AddEntity(_entity);
 					}
@@ -1636,7 +1636,7 @@ namespace TalroRix.Contexer
 		{
 			foreach (Entity _entity in entities)
 			{
-				_entity.UsingContexts.Clear();
+				_entity.Contexts.Clear();
 			}
 			foreach (Context _context in contextList)
 			{
@@ -1901,9 +1901,9 @@ namespace TalroRix.Contexer
 		internal Entity ImportEntity(Entity source, CopyOptions options)
 		{
 			Entity _copy;
-			if (options.EntityMap.TryGetValue(source, out _copy)) return _copy;
-			string _id = options.IdPrefix + source.Id;
-			if (options.OverwriteExisting)
+			if (options.entityMap.TryGetValue(source, out _copy)) return _copy;
+			string _id = options.prefix + source.Id;
+			if (options.overwrite)
 			{
 				_copy = GetEntity(_id);
 			}
@@ -1912,7 +1912,7 @@ namespace TalroRix.Contexer
 				_copy = AddEntityUnique(_id);
 			}
 			_copy.Copy(source, options);
-			options.EntityMap.Add(source, _copy);
+			options.entityMap.Add(source, _copy);
 			return _copy;
 		}
 
@@ -1968,18 +1968,18 @@ namespace TalroRix.Contexer
 			{
 				foreach (Entity.Attribute _attribute in _entity.AttributeList)
 				{
-					Entity.Relation _relation = _attribute.LinkRelation;
+					Entity.Relation _relation = _attribute.Relation;
 					if (entityRelations.Contains(_relation))
 					{
 						if (!_relation.AwayEntity.AttributeList.Contains(_relation.AwayAttribute))
 						{
-							_attribute.LinkRelation = null;
+							_attribute.Relation = null;
 							_attribute.LinkAttribute = null;
 						}
 					}
 					else
 					{
-						_attribute.LinkRelation = null;
+						_attribute.Relation = null;
 						_attribute.LinkAttribute = null;
 					}
 				}
@@ -2384,7 +2384,7 @@ namespace TalroRix.Contexer
 					_connection.ClearWritingTicks();
 					if (_connection.IsDataSync)
 					{
-						dataManager.GetService<NotificationService>().Notify("", _context);
+						dataManager.GetService<NotificationService>().ShowProgress("", _context);
 						if (dataManager.WriteData(_context)) continue;
 					}
 					_failed = true;
@@ -2526,7 +2526,7 @@ namespace TalroRix.Contexer
 				if (_context.ContextType == Context.UseType.Connect)
 				{
 					Context.ConnectionClass _connection = _context.Connection;
-					if (_connection.PersistenceInputType == Context.ConnectionClass.InputTypes.DataBase)
+					if (_connection.PersistenceInputType == Context.ConnectionClass.InputType.RDB)
 					{
 						DataBase _dataBase = _connection.DataBaseSource;
 						if (_dataBase == null)
@@ -2615,9 +2615,9 @@ namespace TalroRix.Contexer
 		internal Enumeration ImportEnumeration(Enumeration source, CopyOptions options)
 		{
 			Enumeration _copy;
-			if (options.EnumerationMap.TryGetValue(source, out _copy)) return _copy;
-			string _prefix = options.IdPrefix;
-			if (options.OverwriteExisting)
+			if (options.enumerationMap.TryGetValue(source, out _copy)) return _copy;
+			string _prefix = options.prefix;
+			if (options.overwrite)
 			{
 				_copy = GetEnumeration(_prefix + source.Id);
 			}
@@ -2627,8 +2627,8 @@ namespace TalroRix.Contexer
 				if (source.EnumContext != null)
 				{
 					Context _context;
-					_mapped = options.TryGetContext(source.EnumContext, out _context);
-					if (!_mapped && options.IncludeDependencies)
+					_mapped = options.TryGetCopiedContext(source.EnumContext, out _context);
+					if (!_mapped && options.importDepends)
 					{
 						ImportContext(source.EnumContext, options);
 						_mapped = true;
@@ -2642,7 +2642,7 @@ namespace TalroRix.Contexer
 			if (_copy != null)
 			{
 				_copy.CopyFrom(source, options);
-				options.EnumerationMap.Add(source, _copy);
+				options.enumerationMap.Add(source, _copy);
 			}
 			return _copy;
 		}
@@ -3264,7 +3264,7 @@ namespace TalroRix.Contexer
 			{
 				foreach (UserAction _action in _command.ActionList)
 				{
-					if (_action is IPropertyReference && ((IPropertyReference)_action).Property == property)
+					if (_action is IPropertyReference && ((IPropertyReference)_action).ReferencedProperty == property)
 					{
 						_actions = string.Concat(new object[] { _actions, "\n・「", _command.Id, "」コマンド ", _action.LineNo, "行目 ", _action.Info.DisplayName });
 						break;
@@ -3344,7 +3344,7 @@ namespace TalroRix.Contexer
 			string _attributes = "";
 			foreach (Entity.Attribute _attribute in relation.HomeEntity.AttributeList)
 			{
-				if (_attribute.LinkRelation == relation)
+				if (_attribute.Relation == relation)
 				{
 					if (_attributes.Length == 0) _attributes = "属性";
 					_attributes = _attributes + "\n・「" + _attribute.Id + "」";
@@ -3494,7 +3494,7 @@ namespace TalroRix.Contexer
 		// 取り込んだコマンドのアクションを複写する
 		internal void CopyCommandActions(Project source, CopyOptions options)
 		{
-			foreach (KeyValuePair<UserCommand, UserCommand> _pair in options.CommandMap)
+			foreach (KeyValuePair<UserCommand, UserCommand> _pair in options.commandMap)
 			{
 				UserCommand _sourceCommand = _pair.Key;
 				UserCommand _copy = _pair.Value;
@@ -3515,7 +3515,7 @@ namespace TalroRix.Contexer
 					{
 						Context _sourceContext = source.GetContext(_original.Modifier);
 						Context _context;
-						if (_sourceContext != null && options.TryGetContext(_sourceContext, out _context))
+						if (_sourceContext != null && options.TryGetCopiedContext(_sourceContext, out _context))
 						{
 							((ContextUserAction)_action).TargetContext = _context;
 						}
@@ -3524,7 +3524,7 @@ namespace TalroRix.Contexer
 					{
 						Navigation _sourceNavigation = source.FindNavigation(_original.Modifier);
 						Navigation _navigation;
-						if (_sourceNavigation != null && options.NavigationMap.TryGetValue(_sourceNavigation, out _navigation))
+						if (_sourceNavigation != null && options.navigationMap.TryGetValue(_sourceNavigation, out _navigation))
 						{
 							((NavigationUserAction)_action).Navigation = _navigation;
 						}
@@ -3533,7 +3533,7 @@ namespace TalroRix.Contexer
 					{
 						Frame _sourceFrame = source.GetFrame(_original.Modifier);
 						Frame _frame;
-						if (_sourceFrame != null && options.FrameMap.TryGetValue(_sourceFrame, out _frame))
+						if (_sourceFrame != null && options.frameMap.TryGetValue(_sourceFrame, out _frame))
 						{
 							((FrameAction)_action).TargetFrame = _frame;
 						}
@@ -3543,7 +3543,7 @@ namespace TalroRix.Contexer
 						RelationUserAction _relationAction = (RelationUserAction)_action;
 						Context.Relation _sourceRelation = source.FindContextRelation(_relationAction.Modifier);
 						Context.Relation _relation;
-						if (_sourceRelation != null && options.ContextRelationMap.TryGetValue(_sourceRelation, out _relation))
+						if (_sourceRelation != null && options.contextRelationMap.TryGetValue(_sourceRelation, out _relation))
 						{
 							_relationAction.Relation = _relation;
 						}
@@ -3553,7 +3553,7 @@ namespace TalroRix.Contexer
 						CommandAction _commandAction = (CommandAction)_action;
 						UserCommand _sourceTarget = source.FindCommand(_commandAction.Modifier);
 						UserCommand _target;
-						if (_sourceTarget != null && options.CommandMap.TryGetValue(_sourceTarget, out _target))
+						if (_sourceTarget != null && options.commandMap.TryGetValue(_sourceTarget, out _target))
 						{
 							_commandAction.TargetCommand = _target;
 						}
@@ -3568,7 +3568,7 @@ namespace TalroRix.Contexer
 		{
 			foreach (UserCommand _command in source.userCommands.ToArray())
 			{
-				if (_command.Trigger != UserCommand.TriggerType.Button && options.ShouldCopy(_command))
+				if (_command.Trigger != UserCommand.TriggerType.Button && options.IsCopyTarget(_command))
 				{
 					ImportCommand(_command, options);
 				}
@@ -3582,7 +3582,7 @@ namespace TalroRix.Contexer
 			foreach (Navigation _source in sources)
 			{
 				Navigation _navigation = new Navigation(this);
-				_navigation.Id = MakeUniqueNavigationId(options.IdPrefix + _source.Id);
+				_navigation.Id = MakeUniqueNavigationId(options.prefix + _source.Id);
 				_navigation.Style = _source.Style;
 				_navigation.MenuWidth = _source.MenuWidth;
 				_navigation.Name = _source.Name;
@@ -3591,7 +3591,7 @@ namespace TalroRix.Contexer
 				foreach (Navigation.Item _item in _source.ItemList)
 				{
 					Frame _frame;
-					if (options.FrameMap.TryGetValue(_item.Frame, out _frame))
+					if (options.frameMap.TryGetValue(_item.Frame, out _frame))
 					{
 						Navigation.Item _copy = new Navigation.Item(_frame, _item.Name);
 						_copy.Description = _item.Description;
@@ -3599,7 +3599,7 @@ namespace TalroRix.Contexer
 						_navigation.ItemList.Add(_copy);
 					}
 				}
-				options.NavigationMap.Add(_source, _navigation);
+				options.navigationMap.Add(_source, _navigation);
 				navigations.Add(_navigation);
 			}
 		}
@@ -3607,16 +3607,16 @@ namespace TalroRix.Contexer
 		// コンテキストリレーションを取り込む
 		private void ImportContextRelations(Project source, CopyOptions options)
 		{
-			Dictionary<Context, Context> _contextMap = options.ContextMap;
-			Dictionary<Context.Relation, Context.Relation> _relationMap = options.ContextRelationMap;
-			string _prefix = options.IdPrefix;
+			Dictionary<Context, Context> _contextMap = options.contextMap;
+			Dictionary<Context.Relation, Context.Relation> _relationMap = options.contextRelationMap;
+			string _prefix = options.prefix;
 			foreach (Context.Relation _source in source.contextRelations.ToArray())
 			{
 				Context _home, _away;
 				if (_contextMap.TryGetValue(_source.HomeContext, out _home) && _contextMap.TryGetValue(_source.AwayContext, out _away))
 				{
 					Context.Relation _copy = null;
-					if (options.OverwriteExisting)
+					if (options.overwrite)
 					{
 						_copy = FindContextRelation(_prefix + _source.Id);
 						if (_copy != null && _copy.HomeContext != _home && _copy.AwayContext != _away && _source.RelationType != _copy.RelationType)
@@ -3632,7 +3632,7 @@ namespace TalroRix.Contexer
 					_relationMap[_source] = _copy;
 				}
 			}
-			Dictionary<Entity, Entity> _entityMap = options.EntityMap;
+			Dictionary<Entity, Entity> _entityMap = options.entityMap;
 			foreach (KeyValuePair<Context, Context> _pair in _contextMap)
 			{
 				if (!_entityMap.ContainsKey(_pair.Key.EntityClass))
@@ -3653,18 +3653,18 @@ namespace TalroRix.Contexer
 		// エンティティリレーションを取り込む
 		internal void ImportEntityRelations(Project source, CopyOptions options)
 		{
-			Dictionary<Entity, Entity> _entityMap = options.EntityMap;
+			Dictionary<Entity, Entity> _entityMap = options.entityMap;
 			Entity.Relation[] _sources = source.EntityRelationList.ToArray();
 			List<Entity> _homeEntities = new List<Entity>();
-			Dictionary<Entity.Relation, Entity.Relation> _relationMap = options.EntityRelationMap;
-			string _prefix = options.IdPrefix;
+			Dictionary<Entity.Relation, Entity.Relation> _relationMap = options.entityRelationMap;
+			string _prefix = options.prefix;
 			foreach (Entity.Relation _source in _sources)
 			{
 				Entity _home, _away;
 				if (_entityMap.TryGetValue(_source.HomeEntity, out _home) && _entityMap.TryGetValue(_source.AwayEntity, out _away))
 				{
 					Entity.Relation _copy = null;
-					if (options.OverwriteExisting)
+					if (options.overwrite)
 					{
 						_copy = FindEntityRelation(_prefix + _source.Id);
 						if (_copy != null && _copy.HomeEntity != _home && _copy.AwayEntity != _away
@@ -3692,18 +3692,18 @@ namespace TalroRix.Contexer
 			{
 				foreach (Entity.Attribute _attribute in _entity.AttributeList)
 				{
-					if (_attribute.LinkRelation != null)
+					if (_attribute.Relation != null)
 					{
 						Entity.Relation _relation;
-						_relationMap.TryGetValue(_attribute.LinkRelation, out _relation);
+						_relationMap.TryGetValue(_attribute.Relation, out _relation);
 						if (_relation != null)
 						{
 							Entity.Attribute _homeAttribute = _relation.HomeEntity.GetAttribute(_attribute.Id);
 							Entity.Attribute _awayAttribute = _relation.AwayEntity.GetAttribute(_attribute.LinkAttribute.Id);
 							if (_homeAttribute != null && _awayAttribute != null)
 							{
-								_homeAttribute.SetLink(_relation, _awayAttribute);
-								_homeAttribute.LinkOption = _attribute.LinkOption;
+								_homeAttribute.SetRelation(_relation, _awayAttribute);
+								_homeAttribute.IsRelationEditable = _attribute.IsRelationEditable;
 							}
 						}
 					}

@@ -129,7 +129,7 @@ namespace TalroRix.Contexer {
                     writer.WriteAttributeString("データ型", Model.GetDataTypeKeyword(attribute.DataType));
                     // Only attributes that carry a link get the three link attributes; reading the
                     // far entity and attribute assumes both are set whenever the link is.
-                    Entity.Relation relation = attribute.LinkedRelation;
+                    Entity.Relation relation = attribute.Relation;
                     if (relation != null) {
                         writer.WriteAttributeString("連結ID", relation.Id);
                         writer.WriteAttributeString("連結先", relation.AwayEntity.Id);
@@ -190,7 +190,7 @@ namespace TalroRix.Contexer {
                 foreach (Frame frame in project.FrameList) {
                     if (frame.Contains(panel)) {
                         writer.WriteAttributeString("シート", frame.Id);
-                        writer.WriteAttributeString("メニュー", frame.MenuName);
+                        writer.WriteAttributeString("メニュー", frame.GroupName);
                         break;
                     }
                 }
@@ -345,17 +345,17 @@ namespace TalroRix.Contexer {
         private void WriteSheets(XmlWriter writer, Project project) {
             foreach (Frame frame in project.FrameList) {
                 // System sheets are left out of the export.
-                if (!frame.IsSystemFrame) {
+                if (!frame.IsVirtual) {
                     writer.WriteStartElement("シート");
                     writer.WriteAttributeString("ID", frame.Id);
                     writer.WriteAttributeString("タイトル", frame.Title);
-                    writer.WriteAttributeString("メニュー名", frame.MenuName);
+                    writer.WriteAttributeString("メニュー名", frame.GroupName);
                     if (frame.Template != null) {
                         WriteTemplate(writer, frame.Template);
                     }
                     // The sheet's context list is refreshed before it is listed, so the panels
                     // written reflect its current state.
-                    frame.UpdateContextList(false);
+                    frame.RebuildContextList(false);
                     foreach (Context context in frame.ContextList) {
                         writer.WriteStartElement("パネル");
                         writer.WriteAttributeString("コンテキスト", context.Id);

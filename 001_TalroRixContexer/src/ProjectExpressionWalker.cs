@@ -57,7 +57,7 @@ namespace TalroRix.Contexer
                     // properties.
                     if (actionType == UserAction.ActionTypes.CallIf || actionType == UserAction.ActionTypes.InquireOldData || actionType == UserAction.ActionTypes.NotExists)
                     {
-                        foreach (IActionParameter parameter in action.ActionParameters)
+                        foreach (IUserActionParameter parameter in action.ActionParameters)
                         {
                             if (parameter is ExpressionParameter)
                             {

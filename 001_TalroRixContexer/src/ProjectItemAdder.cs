@@ -34,7 +34,7 @@ namespace TalroRix.Contexer
 		{
 			UserCommand ucommand;
 			// Commands already in the mask are skipped, so each one is imported once.
-			if (element != null && !refer.userCommandsToMask.TryGetValue(element, out ucommand))
+			if (element != null && !refer.commandMap.TryGetValue(element, out ucommand))
 			{
 				project.ImportCommand(element, refer);
 			}
@@ -50,7 +50,7 @@ namespace TalroRix.Contexer
 			Context context;
 			// Contexts already in the copy options are skipped, so a context is not imported
 			// twice.
-			if (element != null && !refer.TryGetContext(element, out context))
+			if (element != null && !refer.TryGetCopiedContext(element, out context))
 			{
 				project.ImportContext(element, refer);
 			}

@@ -477,7 +477,7 @@ namespace TalroRix.Contexer
                     SectionFile importReader = SectionFile.Load(tmplPath);
                     Project prj = new Project(this.project.DataHub);
                     prj.IsTemporary = true;
-                    prj.cuv(this.project.ScaleFactor);
+                    prj.SetScaleFactor(this.project.ScaleFactor);
                     prj.AppFullPath = tmplPath;
                     prj.AppCode = tmpl.AppCode;
                     tmpl.ImportProject = prj;
@@ -660,7 +660,7 @@ namespace TalroRix.Contexer
                 this.Write(fs, 1, 0, 23, this.project.CurrentTime);
             }
 
-            string person = SiteContext.session.gxz + "@" + SiteContext.session.gxy;
+            string person = SiteContext.session.displayName + "@" + SiteContext.session.accountId;
             if (string.IsNullOrEmpty(this.project.OwnerName))
             {
                 this.project.OwnerName = person;
@@ -935,24 +935,24 @@ namespace TalroRix.Contexer
                 }
                 foreach (Entity.Attribute attribute in entity.AttributeList)
                 {
-                    if (attribute.rat == null)
+                    if (attribute.OriginId == null)
                     {
-                        attribute.rat = NewOriginId();
+                        attribute.OriginId = NewOriginId();
                     }
                 }
-                foreach (Entity.Index index in entity.qzp)
+                foreach (Entity.Index index in entity.IndexList)
                 {
-                    if (index.rua == null)
+                    if (index.OriginId == null)
                     {
-                        index.rua = NewOriginId();
+                        index.OriginId = NewOriginId();
                     }
                 }
             }
             foreach (Entity.Relation item2 in this.project.EntityRelationList)
             {
-                if (item2.rbr == null)
+                if (item2.OriginId == null)
                 {
-                    item2.rbr = NewOriginId();
+                    item2.OriginId = NewOriginId();
                 }
             }
             foreach (Context item3 in this.project.ContextClassList)
@@ -1020,7 +1020,7 @@ namespace TalroRix.Contexer
                 return;
             }
             CopyOptions options = new CopyOptions();
-            options.naw = true;
+            options.overwrite = true;
             foreach (Enumeration enum2 in this.project.enumerations)
             {
                 if (enum2.rdf == null)
@@ -1037,14 +1037,14 @@ namespace TalroRix.Contexer
                     }
                     else if (item2 != enum2)
                     {
-                        enum2.Id = this.project.MakeUniqueEnumerationId(options.nay + item.Id);
+                        enum2.Id = this.project.MakeUniqueEnumerationId(options.prefix + item.Id);
                     }
                     enum2.glv(item, options);
                 }
             }
             foreach (Entity item3 in this.project.EntityList)
             {
-                AppTemplate tmpl = item3.qzk;
+                AppTemplate tmpl = item3.Template;
                 if (tmpl == null)
                 {
                     continue;
@@ -1061,53 +1061,53 @@ namespace TalroRix.Contexer
                 }
                 else if (item2 != item3)
                 {
-                    item3.Id = this.project.MakeUniqueEntityId(options.nay + item4.Id);
+                    item3.Id = this.project.MakeUniqueEntityId(options.prefix + item4.Id);
                 }
                 foreach (Entity.Attribute attribute in item3.AttributeList)
                 {
-                    if (attribute.rat != null && tmpl.GetValue<Entity.Attribute>(attribute.rat) == null)
+                    if (attribute.OriginId != null && tmpl.GetValue<Entity.Attribute>(attribute.OriginId) == null)
                     {
-                        attribute.rat = null;
+                        attribute.OriginId = null;
                     }
                 }
                 item3.Copy(item4, options);
-                foreach (Entity.Index item5 in item3.qzp)
+                foreach (Entity.Index item5 in item3.IndexList)
                 {
-                    if (item5.rua == null)
+                    if (item5.OriginId == null)
                     {
                         continue;
                     }
-                    Entity.Index item6 = tmpl.GetValue<Entity.Index>(item5.rua);
+                    Entity.Index item6 = tmpl.GetValue<Entity.Index>(item5.OriginId);
                     if (item6 != null)
                     {
                         if (item3.fdp(item6.DisplayString) == null)
                         {
                             item5.Id = item6.Id;
                         }
-                        item5.nsy(item6);
+                        item5.CopyFrom(item6);
                     }
                 }
             }
             foreach (Entity.Relation item7 in this.project.EntityRelationList)
             {
-                AppTemplate tmpl = item7.HomeEntity.qzk;
+                AppTemplate tmpl = item7.HomeEntity.Template;
                 if (tmpl == null)
                 {
                     continue;
                 }
-                Entity.Relation item8 = tmpl.GetValue<Entity.Relation>(item7.rbr);
+                Entity.Relation item8 = tmpl.GetValue<Entity.Relation>(item7.OriginId);
                 if (item8 != null)
                 {
-                    Entity.Relation item = this.project.csq(item8.Id);
+                    Entity.Relation item = this.project.FindEntityRelation(item8.Id);
                     if (item == null)
                     {
                         item7.Id = item8.Id;
                     }
                     else if (item != item7)
                     {
-                        item7.Id = this.project.MakeUniqueRelationName(options.nay + item8.Id);
+                        item7.Id = this.project.MakeUniqueRelationName(options.prefix + item8.Id);
                     }
-                    item7.ftj(item8);
+                    item7.CopyFrom(item8);
                 }
             }
             foreach (Context item9 in this.project.ContextClassList)
@@ -1129,7 +1129,7 @@ namespace TalroRix.Contexer
                 }
                 else if (item != item9)
                 {
-                    this.project.RenameContext(item9, this.project.MakeUniqueRelationName(options.nay + item10.Id));
+                    this.project.RenameContext(item9, this.project.MakeUniqueRelationName(options.prefix + item10.Id));
                 }
                 foreach (Context.Property item11 in item9.PropertyList)
                 {
@@ -1152,14 +1152,14 @@ namespace TalroRix.Contexer
                 {
                     continue;
                 }
-                Context.Relation item = this.project.csf(item13.Id);
+                Context.Relation item = this.project.FindContextRelation(item13.Id);
                 if (item == null)
                 {
                     item12.Id = item13.Id;
                 }
                 else if (item != item12)
                 {
-                    item12.Id = this.project.MakeUniqueRelationName2(options.nay + item13.Id);
+                    item12.Id = this.project.MakeUniqueRelationName2(options.prefix + item13.Id);
                 }
                 item12.CopyFrom(item13);
             }
@@ -1179,9 +1179,9 @@ namespace TalroRix.Contexer
                     }
                     else if (item != item14)
                     {
-                        item14.Id = this.project.MakeUniqueRelationName2(options.nay + item15.Id);
+                        item14.Id = this.project.MakeUniqueRelationName2(options.prefix + item15.Id);
                     }
-                    item14.fly(item15);
+                    item14.CopyFrom(item15);
                 }
             }
             foreach (UserCommand item16 in this.project.userCommands)
@@ -1200,7 +1200,7 @@ namespace TalroRix.Contexer
                     }
                     else if (item != item16)
                     {
-                        item16.Id = this.project.MakeUniqueCommandId(options.nay + item17.Id);
+                        item16.Id = this.project.MakeUniqueCommandId(options.prefix + item17.Id);
                     }
                     item16.CopyFrom(item17);
                 }
@@ -1329,9 +1329,9 @@ namespace TalroRix.Contexer
                 {
                     continue;
                 }
-                if (entity.qzk != null)
+                if (entity.Template != null)
                 {
-                    this.Write(fs, kk, num, 5, entity.qzk);
+                    this.Write(fs, kk, num, 5, entity.Template);
                 }
                 this.WriteIfNotEmpty(fs, kk, num, 11, entity.OriginId);
                 if (entity.PrimaryKey == null)
@@ -1340,14 +1340,14 @@ namespace TalroRix.Contexer
                 }
                 this.Write(fs, kk, num, 1, entity.Id);
                 this.Write(fs, kk, num, 2, entity.PrimaryKey.Id);
-                Context context = entity.fdl(true);
+                Context context = entity.FindSyncContext(true);
                 if (context != null)
                 {
                     this.Write(fs, kk, num, 3, context);
                     this.Write(fs, kk, num, 4, context.Connection.TimeStampField.Attribute.Id);
                 }
                 this.Write(fs, kk, num, 6, entity.IsClearAutoNumber ? 0 : entity.AutoNumberValue);
-                this.Write(fs, kk, num, 7, entity.qzm);
+                this.Write(fs, kk, num, 7, entity.AutoNumberFormat);
                 this.Write(fs, kk, num, 9, entity.IsClearAutoNumber);
                 if (!string.IsNullOrEmpty(entity.SpecType))
                 {
@@ -1367,19 +1367,19 @@ namespace TalroRix.Contexer
                 }
                 foreach (Entity.Attribute att in entity.AttributeList)
                 {
-                    this.WriteIfNotEmpty(fs, kk2, num, 14, att.rat);
+                    this.WriteIfNotEmpty(fs, kk2, num, 14, att.OriginId);
                     this.Write(fs, kk2, num, 1, att.Id);
                     this.Write(fs, kk2, num, 2, entity, i);
                     this.Write(fs, kk2, num, 3, Model.GetDataTypeKeyword(att.DataType));
-                    if (att.rav != null)
+                    if (att.LinkAttribute != null)
                     {
-                        this.Write(fs, kk2, num, 5, att.rav.Id);
+                        this.Write(fs, kk2, num, 5, att.LinkAttribute.Id);
                     }
-                    if (att.rau != null)
+                    if (att.Relation != null)
                     {
-                        this.Write(fs, kk2, num, 4, att.rau.Id);
+                        this.Write(fs, kk2, num, 4, att.Relation.Id);
                     }
-                    this.Write(fs, kk2, num, 6, att.ray);
+                    this.Write(fs, kk2, num, 6, att.IsRelationEditable);
                     if (att.IsNotNull)
                     {
                         this.Write(fs, kk2, num, 13, att.IsNotNull);
@@ -1396,7 +1396,7 @@ namespace TalroRix.Contexer
                 {
                     continue;
                 }
-                foreach (Entity.Index index in entity2.qzp)
+                foreach (Entity.Index index in entity2.IndexList)
                 {
                     int count2 = index.Keys.Count;
                     if (count2 != 0)
@@ -1404,7 +1404,7 @@ namespace TalroRix.Contexer
                         this.Write(fs, kk3, num, 2, entity2, j);
                         this.Write(fs, kk3, num, 1, index.Id);
                         this.Write(fs, kk3, num, 5, index.IsUnique);
-                        this.WriteIfNotEmpty(fs, kk3, num, 6, index.rua);
+                        this.WriteIfNotEmpty(fs, kk3, num, 6, index.OriginId);
                         num++;
                         foreach (Entity.Attribute att2 in index.Keys)
                         {
@@ -1433,7 +1433,7 @@ namespace TalroRix.Contexer
                     this.Write(fs, kk4, num, 7, item.AffectEdit);
                     this.Write(fs, kk4, num, 8, item.RestrictDelete);
                     this.Write(fs, kk4, num, 9, item.KeepChain);
-                    this.WriteIfNotEmpty(fs, kk4, num, 10, item.rbr);
+                    this.WriteIfNotEmpty(fs, kk4, num, 10, item.OriginId);
                     num++;
                 }
             }
@@ -1449,9 +1449,9 @@ namespace TalroRix.Contexer
                 {
                     continue;
                 }
-                if (item.qzk != null)
+                if (item.Template != null)
                 {
-                    this.Write(fs, kk, num, 5, item.qzk);
+                    this.Write(fs, kk, num, 5, item.Template);
                 }
                 this.Write(fs, kk, num, 1, item.Id);
                 this.Write(fs, kk, num, 6, item.IsClearAutoNumber ? 0 : item.AutoNumberValue);
@@ -1481,7 +1481,7 @@ namespace TalroRix.Contexer
                     }
                     this.entityMap[text] = entity;
                 }
-                entity.qzk = this.ReadTemplate(reader, item, 5);
+                entity.Template = this.ReadTemplate(reader, item, 5);
                 entity.OriginId = item.GetString(11);
                 if (this.template != null)
                 {
@@ -1506,10 +1506,10 @@ namespace TalroRix.Contexer
                 string text4 = item2.GetString(3);
                 att.DataType = Model.GetDataTypeByName(text4);
                 att.IsNotNull = item2.GetBool(13);
-                att.rat = item2.GetString(14);
+                att.OriginId = item2.GetString(14);
                 if (this.template != null)
                 {
-                    this.template.SetValue(att.rat, att);
+                    this.template.SetValue(att.OriginId, att);
                 }
             }
             foreach (Record item3 in reader[kk].records)
@@ -1522,7 +1522,7 @@ namespace TalroRix.Contexer
                 }
                 string text5 = item3.GetString(2);
                 entity.SetPrimaryKey(entity.GetAttribute(text5));
-                entity.qzm = item3.GetString(7);
+                entity.AutoNumberFormat = item3.GetString(7);
                 if (item3.HasValue(9))
                 {
                     entity.IsClearAutoNumber = item3.GetBool(9);
@@ -1539,15 +1539,15 @@ namespace TalroRix.Contexer
                     continue;
                 }
                 string text6 = item4.GetString(1);
-                Entity.Relation relation = this.project.csq(text6);
+                Entity.Relation relation = this.project.FindEntityRelation(text6);
                 if (relation == null)
                 {
-                    relation = this.project.csr(text6);
+                    relation = this.project.AddEntityRelation(text6);
                 }
-                relation.rbr = item4.GetString(10);
+                relation.OriginId = item4.GetString(10);
                 if (this.template != null)
                 {
-                    this.template.SetValue(relation.rbr, relation);
+                    this.template.SetValue(relation.OriginId, relation);
                 }
                 string text7 = item4.GetString(4);
                 relation.HomeAttribute = entity3.GetAttribute(text7);
@@ -1574,16 +1574,16 @@ namespace TalroRix.Contexer
                 if (this.IsOlderThan("2.2.01") && att2 == entity5.PrimaryKey && item5.HasValue(8))
                 {
                     entity5.AutoNumberValue = item5.GetInt(8);
-                    entity5.qzm = item5.GetString(9);
+                    entity5.AutoNumberFormat = item5.GetString(9);
                 }
                 string id = item5.GetString(5);
                 string id2 = item5.GetString(4);
-                Entity.Relation relation2 = this.project.csq(id2);
+                Entity.Relation relation2 = this.project.FindEntityRelation(id2);
                 if (relation2 != null && relation2.AwayEntity != null)
                 {
-                    att2.rau = relation2;
-                    att2.rav = relation2.AwayEntity.GetAttribute(id);
-                    att2.ray = item5.GetBool(6);
+                    att2.Relation = relation2;
+                    att2.LinkAttribute = relation2.AwayEntity.GetAttribute(id);
+                    att2.IsRelationEditable = item5.GetBool(6);
                 }
             }
             Section section = reader[6];
@@ -1601,16 +1601,16 @@ namespace TalroRix.Contexer
                 if (!dictionary.TryGetValue(key, out index))
                 {
                     index = entity6.fdr(num);
-                    entity6.qzp.Add(index);
+                    entity6.IndexList.Add(index);
                     dictionary.Add(key, index);
                 }
                 if (!item6.HasValue(3))
                 {
                     index.IsUnique = item6.GetBool(5);
-                    index.rua = item6.GetString(6);
+                    index.OriginId = item6.GetString(6);
                     if (this.template != null)
                     {
-                        this.template.SetValue(index.rua, index);
+                        this.template.SetValue(index.OriginId, index);
                     }
                     continue;
                 }
@@ -1811,18 +1811,18 @@ namespace TalroRix.Contexer
                 this.Write(fs, kk4, num, 12, ContextLayout.ViewModeToName(layout.ViewMode));
                 this.Write(fs, kk4, num, 13, layout.ColumnCount);
                 this.Write(fs, kk4, num, 30, layout.IsBusy);
-                this.Write(fs, kk4, num, 14, this.project.cux(layout.DefaultWidth));
-                this.Write(fs, kk4, num, 15, this.project.cux(layout.InnerWidth));
-                this.Write(fs, kk4, num, 16, this.project.cux(layout.MinimumWidth));
+                this.Write(fs, kk4, num, 14, this.project.Unscale(layout.DefaultWidth));
+                this.Write(fs, kk4, num, 15, this.project.Unscale(layout.InnerWidth));
+                this.Write(fs, kk4, num, 16, this.project.Unscale(layout.MinimumWidth));
                 this.Write(fs, kk4, num, 17, layout.NamesText);
                 this.Write(fs, kk4, num, 18, ContextLayout.SizeLevelToName(layout.SizeLevel));
                 this.Write(fs, kk4, num, 19, layout.IsDirty);
                 this.Write(fs, kk4, num, 31, layout.IsAutoSize);
-                this.Write(fs, kk4, num, 20, this.project.cux(layout.GroupSize.Width));
-                this.Write(fs, kk4, num, 21, this.project.cux(layout.GroupSize.Height));
-                this.Write(fs, kk4, num, 22, this.project.cux(layout.ControlSize.Width));
-                this.Write(fs, kk4, num, 23, this.project.cux(layout.ControlSize.Height));
-                this.Write(fs, kk4, num, 32, this.project.cux(layout.CurrentIndex));
+                this.Write(fs, kk4, num, 20, this.project.Unscale(layout.GroupSize.Width));
+                this.Write(fs, kk4, num, 21, this.project.Unscale(layout.GroupSize.Height));
+                this.Write(fs, kk4, num, 22, this.project.Unscale(layout.ControlSize.Width));
+                this.Write(fs, kk4, num, 23, this.project.Unscale(layout.ControlSize.Height));
+                this.Write(fs, kk4, num, 32, this.project.Unscale(layout.CurrentIndex));
                 num++;
             }
             const int kk5 = 17;
@@ -1851,7 +1851,7 @@ namespace TalroRix.Contexer
                     {
                         this.Write(fs, kk5, num, 39, property.Context, l);
                     }
-                    this.Write(fs, kk5, num, 9, this.project.cux(property.Width));
+                    this.Write(fs, kk5, num, 9, this.project.Unscale(property.Width));
                     this.Write(fs, kk5, num, 11, property.Format);
                     this.Write(fs, kk5, num, 12, ContextLayout.KindToName(property.CellEditor));
                     this.Write(fs, kk5, num, 13, ContextLayout.AlignmentToName(property.CellStyle));
@@ -1876,7 +1876,7 @@ namespace TalroRix.Contexer
                         this.Write(fs, kk5, num, 28, property.ColumnIndex);
                         this.WriteIfNonZero(fs, kk5, num, 30, property.Order);
                     }
-                    this.WriteIfNonZero(fs, kk5, num, 31, this.project.cux(property.Sequence));
+                    this.WriteIfNonZero(fs, kk5, num, 31, this.project.Unscale(property.Sequence));
                     num++;
                 }
             }
@@ -1911,10 +1911,10 @@ namespace TalroRix.Contexer
                     this.Write(fs, kk6, num, 7, layoutItem.FontSize);
                     this.Write(fs, kk6, num, 21, layoutItem.FontName);
                     this.Write(fs, kk6, num, 9, layoutItem.Caption);
-                    this.Write(fs, kk6, num, 10, this.project.cux(layoutItem.Top));
-                    this.Write(fs, kk6, num, 11, this.project.cux(layoutItem.Left));
-                    this.Write(fs, kk6, num, 12, this.project.cux(layoutItem.Height));
-                    this.Write(fs, kk6, num, 13, this.project.cux(layoutItem.Width));
+                    this.Write(fs, kk6, num, 10, this.project.Unscale(layoutItem.Top));
+                    this.Write(fs, kk6, num, 11, this.project.Unscale(layoutItem.Left));
+                    this.Write(fs, kk6, num, 12, this.project.Unscale(layoutItem.Height));
+                    this.Write(fs, kk6, num, 13, this.project.Unscale(layoutItem.Width));
                     this.Write(fs, kk6, num, 14, layoutItem.IsActive);
                     this.Write(fs, kk6, num, 15, layoutItem.SortKey);
                     this.Write(fs, kk6, num, 18, layoutItem.HasValue);
@@ -2020,14 +2020,14 @@ namespace TalroRix.Contexer
                     continue;
                 }
                 this.Write(fs, kk, num, 1, context.Id);
-                this.Write(fs, kk, num, 14, this.project.cux(layout.DefaultWidth));
-                this.Write(fs, kk, num, 15, this.project.cux(layout.InnerWidth));
-                this.Write(fs, kk, num, 16, this.project.cux(layout.MinimumWidth));
+                this.Write(fs, kk, num, 14, this.project.Unscale(layout.DefaultWidth));
+                this.Write(fs, kk, num, 15, this.project.Unscale(layout.InnerWidth));
+                this.Write(fs, kk, num, 16, this.project.Unscale(layout.MinimumWidth));
                 this.Write(fs, kk, num, 18, ContextLayout.SizeLevelToName(layout.SizeLevel));
-                this.Write(fs, kk, num, 20, this.project.cux(layout.GroupSize.Width));
-                this.Write(fs, kk, num, 21, this.project.cux(layout.GroupSize.Height));
-                this.Write(fs, kk, num, 22, this.project.cux(layout.ControlSize.Width));
-                this.Write(fs, kk, num, 23, this.project.cux(layout.ControlSize.Height));
+                this.Write(fs, kk, num, 20, this.project.Unscale(layout.GroupSize.Width));
+                this.Write(fs, kk, num, 21, this.project.Unscale(layout.GroupSize.Height));
+                this.Write(fs, kk, num, 22, this.project.Unscale(layout.ControlSize.Width));
+                this.Write(fs, kk, num, 23, this.project.Unscale(layout.ControlSize.Height));
                 num++;
             }
             const int kk2 = 17;
@@ -2040,7 +2040,7 @@ namespace TalroRix.Contexer
                 {
                     this.Write(fs, kk2, num, 1, item.Id);
                     this.Write(fs, kk2, num, 3, context.Id);
-                    this.Write(fs, kk2, num, 9, this.project.cux(item.Width));
+                    this.Write(fs, kk2, num, 9, this.project.Unscale(item.Width));
                     num2++;
                     if (context.ContextType == Context.UseType.Panel)
                     {
@@ -2587,8 +2587,8 @@ namespace TalroRix.Contexer
             }
             foreach (Frame frame in this.project.FrameList)
             {
-                frame.fmd();
-                frame.flx(false);
+                frame.RecalculateLayout();
+                frame.RebuildContextList(false);
             }
         }
 
@@ -2624,7 +2624,7 @@ namespace TalroRix.Contexer
 
         private int ReadScaled(Record i, int n)
         {
-            return this.project.cuw(i.GetInt(n));
+            return this.project.Scale(i.GetInt(n));
         }
 
         private void LoadCacheContexts(SectionFile reader)
@@ -2731,10 +2731,10 @@ namespace TalroRix.Contexer
                     this.Write(fs, kk, num, 7, assistRelation.FlagB);
                     this.Write(fs, kk, num, 19, relation.IsDetail);
                     this.Write(fs, kk, num, 21, relation.IsLocked);
-                    this.Write(fs, kk, num, 22, this.project.cux(relation.Size2D.Width));
-                    this.Write(fs, kk, num, 23, this.project.cux(relation.Size2D.Height));
-                    this.Write(fs, kk, num, 24, this.project.cux(relation.Location2D.X));
-                    this.Write(fs, kk, num, 25, this.project.cux(relation.Location2D.Y));
+                    this.Write(fs, kk, num, 22, this.project.Unscale(relation.Size2D.Width));
+                    this.Write(fs, kk, num, 23, this.project.Unscale(relation.Size2D.Height));
+                    this.Write(fs, kk, num, 24, this.project.Unscale(relation.Location2D.X));
+                    this.Write(fs, kk, num, 25, this.project.Unscale(relation.Location2D.Y));
                     this.Write(fs, kk, num, 35, assistRelation.FlagD);
                     this.Write(fs, kk, num, 36, assistRelation.FlagC);
                 }
@@ -3018,12 +3018,12 @@ namespace TalroRix.Contexer
                 string id = item3.GetString(10);
                 if (id != null)
                 {
-                    extend.BaseRelation = this.project.csq(id);
+                    extend.BaseRelation = this.project.FindEntityRelation(id);
                 }
                 string id2 = item3.GetString(11);
                 if (id2 != null)
                 {
-                    extend.AxisRelation = this.project.csq(id2);
+                    extend.AxisRelation = this.project.FindEntityRelation(id2);
                 }
             }
         }
@@ -3042,10 +3042,10 @@ namespace TalroRix.Contexer
                 if (relation.RelationType == Context.Relation.RelationTypes.Assist)
                 {
                     this.Write(fs, kk, num, 21, relation.IsLocked);
-                    this.Write(fs, kk, num, 22, this.project.cux(relation.Size2D.Width));
-                    this.Write(fs, kk, num, 23, this.project.cux(relation.Size2D.Height));
-                    this.Write(fs, kk, num, 24, this.project.cux(relation.Location2D.X));
-                    this.Write(fs, kk, num, 25, this.project.cux(relation.Location2D.Y));
+                    this.Write(fs, kk, num, 22, this.project.Unscale(relation.Size2D.Width));
+                    this.Write(fs, kk, num, 23, this.project.Unscale(relation.Size2D.Height));
+                    this.Write(fs, kk, num, 24, this.project.Unscale(relation.Location2D.X));
+                    this.Write(fs, kk, num, 25, this.project.Unscale(relation.Location2D.Y));
                     flag = true;
                 }
                 if (flag)
@@ -3062,7 +3062,7 @@ namespace TalroRix.Contexer
             foreach (Record item in reader[kk].records)
             {
                 string text = item.GetString(1);
-                Context.Relation relation = this.project.csf(text);
+                Context.Relation relation = this.project.FindContextRelation(text);
                 if (relation != null && relation.RelationType == Context.Relation.RelationTypes.Assist)
                 {
                     relation.IsLocked = item.GetBool(21);
@@ -3088,7 +3088,7 @@ namespace TalroRix.Contexer
                 int num3 = 0;
                 foreach (FilterCondition member in context.ConditionList)
                 {
-                    if (member.Occation != ConstraintOccasion.Input)
+                    if (member.Occation != FilterCondition.Occasion.Fixed)
                     {
                         continue;
                     }
@@ -3247,11 +3247,11 @@ namespace TalroRix.Contexer
                     }
                 }
                 FilterCondition fc;
-                if (cnd == ConditionOper.BT || cnd == ConditionOper.BE)
+                if (cnd == ConditionOper.Range || cnd == ConditionOper.RangeET)
                 {
                     fc = new RangeFilterCondition(context);
                 }
-                else if (cnd == ConditionOper.IN || cnd == ConditionOper.NI)
+                else if (cnd == ConditionOper.IN || cnd == ConditionOper.NotIN)
                 {
                     fc = new InFilterCondition(context);
                 }
@@ -3465,7 +3465,7 @@ namespace TalroRix.Contexer
                 }
                 if (connection.PrimaryKey != null)
                 {
-                    this.Write(fs, kk, num, 12, connection.PrimaryKey.rva);
+                    this.Write(fs, kk, num, 12, connection.PrimaryKey.IdsByLine);
                 }
                 if (connection.IsDataSync)
                 {
@@ -3574,44 +3574,44 @@ namespace TalroRix.Contexer
             this.project.RemoveHiddenFrames();
             foreach (Frame frame in this.project.FrameList)
             {
-                if (frame.fkw)
+                if (frame.IsVirtual)
                 {
                     continue;
                 }
                 this.Write(fs, kk, num, 1, frame.Id);
                 this.Write(fs, kk, num, 2, frame.Title);
-                this.Write(fs, kk, num, 3, frame.rah);
-                this.Write(fs, kk, num, 4, frame.rai);
-                this.Write(fs, kk, num, 5, frame.rak);
+                this.Write(fs, kk, num, 3, frame.GroupName);
+                this.Write(fs, kk, num, 4, frame.Index);
+                this.Write(fs, kk, num, 5, frame.SortOrder);
                 if (project.HomeFrame == frame)
                 {
                     this.Write(fs, kk, num, 10, true);
                 }
-                this.Write(fs, kk, num, 6, frame.raq.nhb());
+                this.Write(fs, kk, num, 6, frame.Layout.nhb());
                 this.Write(fs, kk, num, 7, frame.NaviMessage);
-                this.Write(fs, kk, num, 8, frame.raq.ngw());
-                this.Write(fs, kk, num, 9, frame.raq.nha());
-                this.Write(fs, kk, num, 11, ColorToString(frame.rao));
-                this.Write(fs, kk, num, 12, Model.SizeToString(project.cux(frame.rap)));
+                this.Write(fs, kk, num, 8, frame.Layout.Serialize());
+                this.Write(fs, kk, num, 9, frame.Layout.SaveOffsets());
+                this.Write(fs, kk, num, 11, ColorToString(frame.BackColor));
+                this.Write(fs, kk, num, 12, Model.SizeToString(project.Unscale(frame.CellSize)));
                 if (frame.Template != null)
                 {
                     this.Write(fs, kk, num, 13, frame.Template);
                 }
                 this.WriteIfNotEmpty(fs, kk, num, 14, frame.OriginId);
-                this.Write(fs, kk, num, 15, frame.rar);
-                this.Write(fs, kk, num, 16, frame.ran);
+                this.Write(fs, kk, num, 15, frame.isPinned);
+                this.Write(fs, kk, num, 16, frame.ResourcePath);
                 num++;
             }
             num = 0;
             const int kk2 = 26;
             foreach (Frame frame2 in this.project.FrameList)
             {
-                foreach (Frame.Relation current in frame2.ral)
+                foreach (Frame.Relation current in frame2.Relations)
                 {
-                    this.Write(fs, kk2, num, 1, current.rso.Id);
-                    this.Write(fs, kk2, num, 2, (current.rsp == null) ? "" : current.rsp.Id);
-                    this.Write(fs, kk2, num, 3, current.rsq);
-                    this.Write(fs, kk2, num, 4, current.rsr);
+                    this.Write(fs, kk2, num, 1, current.Parent.Id);
+                    this.Write(fs, kk2, num, 2, (current.Target == null) ? "" : current.Target.Id);
+                    this.Write(fs, kk2, num, 3, current.Label);
+                    this.Write(fs, kk2, num, 4, current.Kind);
                     num++;
                 }
             }
@@ -3623,13 +3623,13 @@ namespace TalroRix.Contexer
             const int kk = 25;
             foreach (Frame frame in this.project.FrameList)
             {
-                if (frame.fkw)
+                if (frame.IsVirtual)
                 {
                     continue;
                 }
                 this.Write(fs, kk, num, 1, frame.Id);
-                this.Write(fs, kk, num, 8, frame.raq.ngw());
-                this.Write(fs, kk, num, 9, frame.raq.nha());
+                this.Write(fs, kk, num, 8, frame.Layout.Serialize());
+                this.Write(fs, kk, num, 9, frame.Layout.SaveOffsets());
                 num++;
             }
         }
@@ -3657,10 +3657,10 @@ namespace TalroRix.Contexer
                 if (key != null)
                 {
                     Category scrollMemo = project.GetOrAddScript(key);
-                    frame.rag = scrollMemo;
-                    frame.rai = item.GetInt(4);
+                    frame.Group = scrollMemo;
+                    frame.Index = item.GetInt(4);
                 }
-                frame.rak = item.GetInt(5);
+                frame.SortOrder = item.GetInt(5);
                 if (item.GetBool(10))
                 {
                     project.HomeFrame = frame;
@@ -3668,25 +3668,25 @@ namespace TalroRix.Contexer
                 frame.NaviMessage = item.GetString(7);
                 string layoutKey = item.GetString(8);
                 string layoutValue = item.GetString(9);
-                frame.raq.ngx(layoutKey);
-                frame.raq.ngy(layoutValue);
+                frame.Layout.Deserialize(layoutKey);
+                frame.Layout.LoadOffsets(layoutValue);
                 string layoutExtra = item.GetString(6);
                 if (layoutExtra != null)
                 {
-                    frame.raq.ngz(layoutExtra);
+                    frame.Layout.ngz(layoutExtra);
                 }
                 if (item.HasValue(11))
                 {
-                    frame.rao = ParseColor(item.GetString(11));
+                    frame.BackColor = ParseColor(item.GetString(11));
                 }
                 if (item.HasValue(12))
                 {
-                    frame.rap = this.project.cuw(Model.ParseSize(item.GetString(12)));
+                    frame.CellSize = this.project.Scale(Model.ParseSize(item.GetString(12)));
                 }
-                frame.rar = item.GetBool(15);
+                frame.isPinned = item.GetBool(15);
                 if (item.HasValue(16))
                 {
-                    frame.ran = item.GetString(16);
+                    frame.ResourcePath = item.GetString(16);
                 }
             }
             const int kk2 = 26;
@@ -3699,10 +3699,10 @@ namespace TalroRix.Contexer
                 {
                     Frame frame3 = this.FindFrame(text3);
                     Frame.Relation relation = new Frame.Relation(frame2);
-                    relation.rsp = frame3;
-                    relation.rsq = item2.GetString(3);
-                    relation.rsr = item2.GetInt(4);
-                    frame2.ral.Add(relation);
+                    relation.Target = frame3;
+                    relation.Label = item2.GetString(3);
+                    relation.Kind = item2.GetInt(4);
+                    frame2.Relations.Add(relation);
                 }
             }
         }
@@ -3717,20 +3717,20 @@ namespace TalroRix.Contexer
                 if (frame != null)
                 {
                     string a = item.GetString(8);
-                    if (frame.raq.ngw() == a)
+                    if (frame.Layout.Serialize() == a)
                     {
                         string layoutValue = item.GetString(9);
-                        frame.raq.ngy(layoutValue);
+                        frame.Layout.LoadOffsets(layoutValue);
                     }
                     else
                     {
-                        frame.fme();
+                        frame.ResetSizes();
                     }
                 }
             }
             foreach (Frame frame2 in this.project.FrameList)
             {
-                frame2.fmd();
+                frame2.RecalculateLayout();
             }
         }
 
@@ -3757,7 +3757,7 @@ namespace TalroRix.Contexer
                 }
                 this.Write(fs, kk, num, 13, userCommand.IsVisible);
                 this.Write(fs, kk, num, 5, userCommand.ButtonText);
-                this.Write(fs, kk, num, 7, this.project.cux(userCommand.ButtonWidth));
+                this.Write(fs, kk, num, 7, this.project.Unscale(userCommand.ButtonWidth));
                 this.Write(fs, kk, num, 6, userCommand.SortOrder);
                 this.Write(fs, kk, num, 10, userCommand.ShowButton);
                 this.Write(fs, kk, num, 8, userCommand.TriggerName);
@@ -3990,7 +3990,7 @@ namespace TalroRix.Contexer
                 object value = i.GetRaw(18);
                 if (value is bool)
                 {
-                    cmd.ActivationMode = ((bool)value) ? UserCommand.ActivationType.Common : UserCommand.ActivationType.None;
+                    cmd.ActivationMode = ((bool)value) ? UserCommand.ActivationType.Selection : UserCommand.ActivationType.None;
                 }
                 else if (value is int)
                 {
@@ -4012,7 +4012,7 @@ namespace TalroRix.Contexer
             {
                 return null;
             }
-            return this.project.crd(num);
+            return this.project.FindTemplate(num);
         }
 
         private void LoadLayoutItems(SectionFile reader)
@@ -4368,10 +4368,10 @@ namespace TalroRix.Contexer
             {
                 this.Write(fs, kk2, num, 1, navigation.Id);
                 this.Write(fs, kk2, num, 2, navigation.Name);
-                this.Write(fs, kk2, num, 3, this.project.cux(navigation.Width));
-                this.Write(fs, kk2, num, 5, navigation.rrv);
+                this.Write(fs, kk2, num, 3, this.project.Unscale(navigation.Width));
+                this.Write(fs, kk2, num, 5, navigation.Style);
                 this.Write(fs, kk2, num, 4, navigation.ColorNo);
-                this.Write(fs, kk2, num, 6, this.project.cux(navigation.MenuWidth));
+                this.Write(fs, kk2, num, 6, this.project.Unscale(navigation.MenuWidth));
                 num++;
             }
             num = 0;
@@ -4409,7 +4409,7 @@ namespace TalroRix.Contexer
                 navigation.Id = item2.GetString(1);
                 navigation.Name = item2.GetString(2);
                 navigation.Width = this.ReadScaled(item2, 3);
-                navigation.rrv = item2.GetBool(5);
+                navigation.Style = item2.GetBool(5);
                 navigation.ColorNo = item2.GetInt(4);
                 navigation.MenuWidth = this.ReadScaled(item2, 6);
             }

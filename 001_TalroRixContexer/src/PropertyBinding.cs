@@ -24,7 +24,7 @@ internal class PropertyBinding
 
 	internal const int Binary = 5;
 	internal const int Reference = 6;
-	private ContextLayout.SortOrder displayMode = ContextLayout.SortOrder.cby;
+	private ContextLayout.SortOrder displayMode = ContextLayout.SortOrder.Ascending;
 
 	public AppTemplate Template
 	{

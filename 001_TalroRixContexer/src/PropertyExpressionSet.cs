@@ -22,6 +22,19 @@ namespace TalroRix.Contexer
             this.property = property;
         }
 
+        /// <summary>
+        /// 項目の計算式を解析します。解析できない式は例外になります。
+        /// </summary>
+        internal static PropertyExpressionSet Parse(Context.Property property, string text)
+        {
+            PropertyExpressionSet set = new PropertyExpressionSet(text, property);
+            if (!set.Resolve())
+            {
+                throw new System.FormatException(set.ErrorMessage);
+            }
+            return set;
+        }
+
         internal CellValue ResolveValue(ExpressionEvaluator dataCarry)
         {
             Model.DataTypes type = property.DataType;

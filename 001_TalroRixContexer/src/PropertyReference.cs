@@ -113,14 +113,14 @@ namespace TalroRix.Contexer
             // Positions in the span are relative to the text before earlier rewrites, so the
             // running offset is added to find the current text.
             int offset = scope.CurrentOffset;
-            string oldText = expressionSet.Text.Substring(span.qer + offset, span.qes);
+            string oldText = expressionSet.Text.Substring(span.Start + offset, span.Length);
             string newText = property.Location;
             // The text is replaced only when the location changed; in both cases the span is moved
             // to the current coordinates.
             if (newText != oldText)
             {
                 expressionSet.ReplaceText(span, offset, newText);
-                span.qeu(span.qer + offset, newText.Length);
+                span.qeu(span.Start + offset, newText.Length);
                 // For example, replacing 4 characters with 6 shifts every later reference by 2.
                 scope.AddOffset(newText.Length - oldText.Length);
             }

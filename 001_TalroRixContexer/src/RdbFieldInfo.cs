@@ -1,5 +1,5 @@
 using System;
-using Model;
+using static TalroRix.Contexer.Model;
 
 namespace TalroRix.Contexer
 {

@@ -176,7 +176,7 @@ namespace TalroRix.Contexer
 				}
 				List<ContextData> records = context.ViewRecordList;
 				int count = records.Count;
-				ProgressTracker progress = manager.GetService<NotificationService>().CreateProgressState();
+				ProgressTracker progress = manager.GetService<NotificationService>().CreateReporter();
 				progress.StartProgress( count );
 				List<Context.Property> writeProperties = connection.GetWriteProperties();
 				Context.Property primaryKeyProperty = GetPrimaryKeyProperty( connection );
@@ -259,7 +259,7 @@ namespace TalroRix.Contexer
 				updateCount = 0;
 			}
 			int allCount = insertCount + updateCount;
-			ProgressTracker progress = manager.GetService<NotificationService>().CreateProgressState();
+			ProgressTracker progress = manager.GetService<NotificationService>().CreateReporter();
 			progress.StartProgress( allCount );
 			List<Context.Property> writeProperties = connection.GetWriteProperties();
 
@@ -618,7 +618,7 @@ namespace TalroRix.Contexer
 
 			List<ContextData> removedRecords = connection.RemovedList;
 			int removedCount = removedRecords.Count;
-			ProgressTracker progress = manager.GetService<NotificationService>().CreateProgressState();
+			ProgressTracker progress = manager.GetService<NotificationService>().CreateReporter();
 			progress.StartProgress( removedCount );
 
 			bool result = true;
@@ -984,7 +984,7 @@ namespace TalroRix.Contexer
 			string fieldList = GetFieldList( connection, property );
 
 			NotificationService service = manager.GetService<NotificationService>();
-			ProgressTracker progress = service.CreateProgressState();
+			ProgressTracker progress = service.CreateReporter();
 			GetMutex();
 			DbCommand command = CreateCommand( fieldList, connection, true, true, connection.PageSize, firstIndex );
 			try
@@ -992,7 +992,7 @@ namespace TalroRix.Contexer
 				using ( DbDataReader reader = command.ExecuteReader( CommandBehavior.SequentialAccess ) )
 				{
 					ResetRecords( connection );
-					service.BeginProgress( count );
+					service.SetRecordCount( count );
 					progress.StartProgress( count );
 					WriteProgress( (string)LocalizedMessage.CreateSystemMessage( 7001, "コンテキスト({place})のデータを取得しています..." ), context );
 
@@ -1032,7 +1032,7 @@ namespace TalroRix.Contexer
 							// a record id, so a new id is generated instead.
 							if ( keyValue == null || keyValue is object[] )
 							{
-								readKey = entity.NewId();
+								readKey = entity.GenerateUniqueKey();
 							}
 							else
 							{
@@ -1146,8 +1146,8 @@ namespace TalroRix.Contexer
 			}
 			else
 			{
-				AttributeKey attributeKey = entity.KeyIndex.GetKey( index.Keys, true );
-				IKeyedEntry seekValue = entity.CreateEntry( keyValues, attributeKey );
+				AttributeKey attributeKey = entity.KeyIndex.FindKey( index.Keys, true );
+				IKeyedEntry seekValue = entity.CreateQuery( keyValues, attributeKey );
 				record = context.FindFirstRecord( seekValue, true );
 			}
 			return record;
@@ -1777,7 +1777,7 @@ namespace TalroRix.Contexer
 							object readKey;
 							if ( keyValue == null || keyValue is object[] )
 							{
-								readKey = entity.NewId();
+								readKey = entity.GenerateUniqueKey();
 							}
 							else
 							{

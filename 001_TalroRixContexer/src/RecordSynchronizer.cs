@@ -69,11 +69,11 @@ namespace TalroRix.Contexer
             {
                 foreach(Entity.Attribute att in fromContext.EntityClass.AttributeList)
                 {
-                    if(att.refer != null)
+                    if(att.Relation != null)
                     {
                         object entityId = record.Element[att];
                         EntityData refEntData;
-                        if(record.Element.TryGetRelated(att.refer, out refEntData) && refEntData != null)
+                        if(record.Element.TryGetRelated(att.Relation, out refEntData) && refEntData != null)
                         {
                             Context refEntityContext = refEntData.EntityClass.GetSingleContextOrNull(false);
                             if (refEntityContext != null
@@ -109,7 +109,7 @@ namespace TalroRix.Contexer
 
             // データベースにアクセスするのはここにより集約
             NotificationService notification = dataManager.GetService<NotificationService>();
-            notification.BeginProgress("コンテキスト({place})のレコードを同期(修正)しています...", ctxConnect.Context);
+            notification.ShowProgress("コンテキスト({place})のレコードを同期(修正)しています...", ctxConnect.Context);
             try
             {
                 DataPersistence persistence = ctxConnect.Persistence;
@@ -126,7 +126,7 @@ namespace TalroRix.Contexer
             {
                 dataManager.NotifyConnectionFailure(ctxConnect, ex, "レコードの同期(修正)");
             }
-            notification.EndProgress();
+            notification.ClearProgress();
             dataManager.ReloadCancelledRecords(ctxConnect);
         }
 
@@ -177,7 +177,7 @@ namespace TalroRix.Contexer
             }
 
             NotificationService notification = dataManager.GetService<NotificationService>();
-            notification.BeginProgress("コンテキスト({place})のレコードを同期(" + updateProperty.Id + "の一括修正)しています...", context);
+            notification.ShowProgress("コンテキスト({place})のレコードを同期(" + updateProperty.Id + "の一括修正)しています...", context);
             try
             {
                 conn.Persistence.ChangeAllContextDataSync(conn, updateProperty);
@@ -186,7 +186,7 @@ namespace TalroRix.Contexer
             {
                 dataManager.NotifyConnectionFailure(conn, ex, "レコードの同期(" + touchedProperty.Id + "の一括修正)");
             }
-            notification.EndProgress();
+            notification.ClearProgress();
             dataManager.ReloadCancelledRecords(conn);
         }
 
@@ -208,7 +208,7 @@ namespace TalroRix.Contexer
             }
 
             NotificationService notification = dataManager.GetService<NotificationService>();
-            notification.BeginProgress("", context);
+            notification.ShowProgress("", context);
             ContextData removed = conn.FindRemovedByKey(record.GetKeyValue());
             try
             {
@@ -218,7 +218,7 @@ namespace TalroRix.Contexer
             {
                 dataManager.NotifyConnectionFailure(conn, ex, "レコードの同期(削除)");
             }
-            notification.EndProgress();
+            notification.ClearProgress();
         }
 
         public void AffectDeleteRecords()
@@ -239,7 +239,7 @@ namespace TalroRix.Contexer
             }
 
             NotificationService notification = dataManager.GetService<NotificationService>();
-            notification.BeginProgress("", context);
+            notification.ShowProgress("", context);
             try
             {
                 conn.Persistence.DeleteAllContextDataSync(conn);
@@ -248,7 +248,7 @@ namespace TalroRix.Contexer
             {
                 dataManager.NotifyConnectionFailure(conn, ex, "レコードの同期(一括削除)");
             }
-            notification.EndProgress();
+            notification.ClearProgress();
         }
     }
 }

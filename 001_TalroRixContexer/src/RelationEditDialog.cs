@@ -330,7 +330,7 @@ namespace TalroRix.Contexer {
 
 			// The project is asked first whether removal is allowed before the user is asked to
 			// confirm.
-			if (!project.RelationIsRemoved(_relation, true)) {
+			if (!project.CanRemove(_relation, true)) {
 				return;
 			}
 
@@ -344,7 +344,7 @@ namespace TalroRix.Contexer {
 			// Iterates a copy because RemoveRelation may change the attribute list being walked.
 			foreach (Entity.Attribute attr in _entity.AttributeList.ToArray()) {
 				if (attr.Relation == _relation) {
-					attr.RemoveRelation();
+					attr.ClearRelation();
 				}
 			}
 
@@ -417,14 +417,14 @@ namespace TalroRix.Contexer {
 			if (id == "") {
 				id = CreateNewRelationId();
 			}
-			var editor = new ColorNumberDialog("エンティティ連結名の入力");
+			var editor = new InputDialog("エンティティ連結名の入力");
 			// The name is accepted when it is non-empty and either unused or already this
 			// relation's own id.
-			editor.ValidateHandler += (s) => {
+			editor.ValidateName += (s) => {
 				if (string.IsNullOrEmpty(s)) {
 					Startup.ShowWarning((LocalizedMessage)"内部連結名を入力してください。", this);
 				} else {
-					var e2 = project.GetRelation(s);
+					var e2 = project.FindEntityRelation(s);
 					if (e2 != null && e2 != _relation) {
 						Startup.ShowWarning(LocalizedMessage.CreateMessage("{0}という内部連結名は、既に業務アプリで定義されています。", new object[] { s }), this);
 					} else {
@@ -434,7 +434,7 @@ namespace TalroRix.Contexer {
 				return false;
 			};
 
-			if (!editor.ShowDialog(ref id, this)) {
+			if (!editor.ShowInput(ref id, this)) {
 				return false;
 			}
 

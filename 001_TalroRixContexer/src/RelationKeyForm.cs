@@ -277,22 +277,22 @@ namespace TalroRix.Contexer
             }
 
             // Assumes there are at most three keys; a fourth would index past the combo lists.
-            for(i=0;i<this.relation.Key.Count;i++){
-                if(this.relation.Key[i].Home != null){
-                    this.homeContextCorrespondences[i].SelectedItem = this.relation.Key[i].Home.Id;
+            for(i=0;i<this.relation.KeyCorrespondences.Count;i++){
+                if(this.relation.KeyCorrespondences[i].Home != null){
+                    this.homeContextCorrespondences[i].SelectedItem = this.relation.KeyCorrespondences[i].Home.Id;
                 }
-                if(this.relation.Key[i].Away != null){
-                    this.awayContextCorrespondences[i].SelectedItem = this.relation.Key[i].Away.Id;
-                }else if(this.relation.Key[i].OuterValue != null){
-                    this.awayContextCorrespondences[i].Text = this.relation.Key[i].OuterValue;
+                if(this.relation.KeyCorrespondences[i].Away != null){
+                    this.awayContextCorrespondences[i].SelectedItem = this.relation.KeyCorrespondences[i].Away.Id;
+                }else if(this.relation.KeyCorrespondences[i].ValueExpr != null){
+                    this.awayContextCorrespondences[i].Text = this.relation.KeyCorrespondences[i].ValueExpr;
                 }
-                this.flagList[i].SelectedItem = DataCondition.ConditionTypeString(this.relation.Key[i].Flag);
+                this.flagList[i].SelectedItem = DataCondition.ConditionTypeString(this.relation.KeyCorrespondences[i].Flag);
             }
         }
         private void RegisterButton_Click(object sender, EventArgs e) {
             // Existing keys are replaced outright; rows whose home box is blank are skipped, so
             // gaps between rows close up.
-            this.relation.Key.Clear();
+            this.relation.KeyCorrespondences.Clear();
             for (int i = 0; i < this.baseKeyCount; i++) {
                 if (Model.IsNullOrEmpty(this.homeContextCorrespondences[i].SelectedItem))continue;
                 Context.Relation.Correspondence spair = new Context.Relation.Correspondence();
@@ -302,16 +302,16 @@ namespace TalroRix.Contexer
                 spair.Away = this.relation.AwayContext.GetProperty(T);
                 // Text that names no away property is stored as a literal outer value.
                 if (spair.Away == null) {
-                    spair.OuterValue = this.awayContextCorrespondences[i].Text;
+                    spair.ValueExpr = this.awayContextCorrespondences[i].Text;
                 } else {
-                    spair.OuterValue = null;
+                    spair.ValueExpr = null;
                 }
                 // With typed text and nothing selected, the flag keeps the default of a new
                 // Correspondence and the chosen flag is ignored.
                 if (this.awayContextCorrespondences[i].SelectedItem != null) {
                     spair.Flag = DataCondition.ParseConditionType((string)this.flagList[i].SelectedItem);
                 }
-                this.relation.Key.Add(spair);
+                this.relation.KeyCorrespondences.Add(spair);
             }
         }
         private void AutoButton_Click(object sender, EventArgs e) {

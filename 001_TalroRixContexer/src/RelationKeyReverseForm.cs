@@ -77,8 +77,8 @@ namespace TalroRix.Contexer {
     }
    }
    // Stored pair k fills row k, so rows come back in saved order.
-   for (int k = 0; k < relation.pcu.Count; k++) {
-    Context.Relation.Correspondence correspondence = relation.pcu[k];
+   for (int k = 0; k < relation.KeyCorrespondences.Count; k++) {
+    Context.Relation.Correspondence correspondence = relation.KeyCorrespondences[k];
     if (correspondence.Home != null) {
      baseKeyComboBoxes[k].SelectedItem = correspondence.Home.Id;
     }
@@ -95,7 +95,7 @@ namespace TalroRix.Contexer {
   private void RegisterButton_Click(object obj, EventArgs eventArgs_0) {
    // Pairs are rebuilt from scratch; rows missing either side are dropped, so later rows move up,
    // e.g. filled rows 1 and 3 are saved as pairs 0 and 1.
-   relation.pcu.Clear();
+   relation.KeyCorrespondences.Clear();
    for (int i = 0; i < keyCount; i++) {
     if (!Model.IsNullOrEmpty(baseKeyComboBoxes[i].SelectedItem) && !Model.IsNullOrEmpty(outerKeyComboBoxes[i].SelectedItem)) {
      Context.Relation.Correspondence correspondence = new Context.Relation.Correspondence();
@@ -111,7 +111,7 @@ namespace TalroRix.Contexer {
      if (outerKeyComboBoxes[i].SelectedItem != null) {
       correspondence.OperatorTurned = FilterCondition.ParseConditionOper((string)typeComboBoxes[i].SelectedItem);
      }
-     relation.pcu.Add(correspondence);
+     relation.KeyCorrespondences.Add(correspondence);
     }
    }
   }

@@ -131,7 +131,7 @@ namespace TalroRix.Contexer
                 return;
             }
 
-            this.context.axx(FilterCondition.Occasion.ByUser);
+            this.context.RemoveConditionsByOccasion(FilterCondition.Occasion.ByUser);
 
             int num = 0;
 
@@ -146,7 +146,7 @@ namespace TalroRix.Contexer
                     {
                         bar.nhs.Priority = num++;
 
-                        FilterCondition filterCondition = new FilterCondition(this.context, FilterCondition.Occasion.ByUser);
+                        FilterCondition filterCondition = FilterCondition.Create(this.context, bar.nhs.Operator, FilterCondition.Occasion.ByUser);
                         // Conditions are copied so later edits in a bar do not change the applied
                         // filter.
                         filterCondition.Copy(bar.nhs);
@@ -158,7 +158,7 @@ namespace TalroRix.Contexer
                         {
                             if (bar.nht != null)
                             {
-                                filterCondition = new FilterCondition(this.context, FilterCondition.Occasion.ByUser);
+                                filterCondition = FilterCondition.Create(this.context, bar.nht.Operator, FilterCondition.Occasion.ByUser);
                                 filterCondition.Copy(bar.nht);
                                 this.context.ConditionList.Add(filterCondition);
                             }
@@ -167,7 +167,7 @@ namespace TalroRix.Contexer
                 }
             }
 
-            this.context.axi();
+            this.context.ResetFilters();
             this.RefreshRecords();
         }
 
@@ -203,7 +203,7 @@ namespace TalroRix.Contexer
         private void ClearFilterButton_Click(object sender, EventArgs e)
         {
             // Drops only user conditions; conditions added by other occasions stay in place.
-            this.context.axx(FilterCondition.Occasion.ByUser);
+            this.context.RemoveConditionsByOccasion(FilterCondition.Occasion.ByUser);
             this.RefreshRecords();
         }
 

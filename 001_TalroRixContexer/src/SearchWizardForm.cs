@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Model;
+using static TalroRix.Contexer.Model;
 
 namespace TalroRix.Contexer {
 	internal class SearchWizardForm : ContexerDialog {
@@ -99,7 +99,7 @@ namespace TalroRix.Contexer {
 			Context searchContext = this.project.AddContext(contextId, Context.UseType.Panel);
 			searchContext.StoreState.ViewMode = ContextLayout.ViewMode2.Focus;
 			// A global frame is not shared; the search panel then keeps its own frame.
-			if(!this.baseContext.Frame.IsGlobal) {
+			if(!this.baseContext.Frame.IsVirtual) {
 				searchContext.Frame = this.baseContext.Frame;
 			}
 			searchContext.IsParameterContext = true;
@@ -126,7 +126,7 @@ namespace TalroRix.Contexer {
 			}
 			if(this.baseContext.ContextType == Context.UseType.Horizon) {
 				Frame frame = this.baseContext.Frame;
-				LayoutTree tree = frame.FlowList;
+				LayoutTree tree = frame.Layout;
 				int leafCount = tree.CountLeaves();
 				// With exactly two leaves the first one is split; with more the tree is split as a
 				// whole, and a single leaf is split with no node kind.
@@ -157,8 +157,8 @@ namespace TalroRix.Contexer {
 			ContextLayout layout = context.StoreState;
 			layout.FindPresetCommands(out UserCommand searchCommand, out var _, out UserCommand clearCommand, out var _);
 			Project ownerProject = this.baseContext.Project;
-			int searchWidth = ownerProject.GetScreenSize(100);
-			int clearWidth = ownerProject.GetScreenSize(50);
+			int searchWidth = ownerProject.Scale(100);
+			int clearWidth = ownerProject.Scale(50);
 			searchCommand.ButtonText = "検索";
 			searchCommand.ButtonWidth = searchWidth;
 			searchCommand.IsEditable = true;
@@ -205,7 +205,7 @@ namespace TalroRix.Contexer {
 				}
 				searchProperty.DisplayName = property.Id + " (" + suffixText + ")";
 			}
-			searchContext.StoreState.FindValueItemInCurrent(searchProperty).ButtonText = searchProperty.DisplayName;
+			searchContext.StoreState.FindValueItemInCurrent(searchProperty).Caption = searchProperty.DisplayName;
 			Context.Relation.Correspondence correspondence = relation.AddKeyPair(property, searchProperty);
 			correspondence.Operator = oper;
 			correspondence.IgnoreCase = state.ignoreCase;

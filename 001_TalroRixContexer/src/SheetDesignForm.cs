@@ -120,7 +120,7 @@ namespace TalroRix.Contexer {
             currentFrame = project.SelectedFrame;
             if (currentFrame == null || !(project.FrameList.Contains(currentFrame))) {
                 foreach (Frame f in project.FrameList) {
-                    if (f.flo()) {
+                    if (f.IsValid()) {
                         currentFrame = f;
                         break;
                     }
@@ -132,8 +132,8 @@ namespace TalroRix.Contexer {
             string str = project.MakeUniqueSheetId(_name);
 
             InputDialog dlg = new InputDialog("新しいシート名の入力");
-            dlg.rae += new InputDialog.NameValidator(ValidateSheetName);
-            if (!dlg.fii(ref str, this)) {
+            dlg.ValidateName += new InputDialog.NameValidator(ValidateSheetName);
+            if (!dlg.ShowInput(ref str, this)) {
                 return null;
             }
 
@@ -215,33 +215,33 @@ namespace TalroRix.Contexer {
             escapeChange = true;
 
             // Bold marks a sheet that already has relation entries in ral.
-            if (currentFrame.ral.Count == 0) {
+            if (currentFrame.Relations.Count == 0) {
                 RelationButton.Font = new Font(RelationButton.Font, FontStyle.Regular);
             } else {
                 RelationButton.Font = new Font(RelationButton.Font, FontStyle.Bold);
             }
 
             SheetNameTextBox.Text = currentFrame.Title;
-            LoadCategories(currentFrame.rah);
+            LoadCategories(currentFrame.GroupName);
 
             FirstSheetCheckBox.Checked = (currentFrame == project.HomeFrame);
-            InitialLoadCheckBox.Checked = currentFrame.rar;
-            TabEnableCheckBox.Checked = currentFrame.raj;
+            InitialLoadCheckBox.Checked = currentFrame.isPinned;
+            TabEnableCheckBox.Checked = currentFrame.IsActive;
 
             NaviMessageTextBox.Text = currentFrame.NaviMessage;
-            FixedCheckBox.Checked = currentFrame.fkv;
+            FixedCheckBox.Checked = currentFrame.IsLocked;
 
-            TabColorPictureBox.BackColor = currentFrame.rao;
+            TabColorPictureBox.BackColor = currentFrame.BackColor;
 
             IconService icon = mainForm.GetService<IconService>();
-            TabIconPictureBox.Image = icon.kfx(currentFrame.ran);
+            TabIconPictureBox.Image = icon.GetImage(currentFrame.ResourcePath);
 
             layoutDesignCtrl1.Invalidate();
 
-            if (currentFrame.rap.IsEmpty) {
+            if (currentFrame.CellSize.IsEmpty) {
                 MinimumSizeTextBox.Clear();
             } else {
-                MinimumSizeTextBox.Text = Model.SizeToString(currentFrame.rap);
+                MinimumSizeTextBox.Text = Model.SizeToString(currentFrame.CellSize);
             }
 
             Text = baseTitle + " [" + currentFrame.Id + "]";
@@ -281,10 +281,10 @@ namespace TalroRix.Contexer {
             foreach (Frame frame in project.FrameList) {
                 // The current frame is always listed even if it fails flo(), so a newly created
                 // sheet appears before it is saved.
-                if (currentFrame != frame && !(frame.flo())) {
+                if (currentFrame != frame && !(frame.IsValid())) {
                     continue;
                 }
-                if (frame.fkw) {
+                if (frame.IsVirtual) {
                     continue;
                 }
                 // The filter is a case-insensitive substring match on Id under the current
@@ -294,14 +294,14 @@ namespace TalroRix.Contexer {
                         continue;
                     }
                 }
-                Category category = frame.rag;
+                Category category = frame.Group;
 
                 TreeNode parent;
                 // Uncategorised sheets go to the tab-only group when raj is set, otherwise to the
                 // unassigned group. Those two groups are added only if non-empty, after the
                 // category groups, and Sort then orders all roots.
-                if (frame.rag == null) {
-                    if (frame.raj) {
+                if (frame.Group == null) {
+                    if (frame.IsActive) {
                         parent = tab;
                     } else {
                         parent = noNode;
@@ -376,9 +376,9 @@ namespace TalroRix.Contexer {
         private void NavigateHistory(bool correct) {
             Frame frame = null;
             if (correct) {
-                frame = history.ghz();
+                frame = history.Back();
             } else {
-                frame = history.gia();
+                frame = history.Forward();
             }
             if (frame != null) {
                 ChangeFrame(frame, true);
@@ -447,7 +447,7 @@ namespace TalroRix.Contexer {
             currentFrame = _frame;
             if (!_focus && currentFrame != null) {
                 // Back/forward (XButton1/XButton2 or Alt+Left/Alt+Right) pop from this history.
-                history.ghx(currentFrame);
+                history.Push(currentFrame);
             }
 
             UpdateFrameControls();
@@ -503,19 +503,19 @@ namespace TalroRix.Contexer {
         }
 
         private void TabIconPictureBox_DoubleClick(object sender, EventArgs e) {
-            string str = ResourceForm.kfj(project, currentFrame.ran);
-            currentFrame.ran = str;
+            string str = ResourceForm.SelectResource(project, currentFrame.ResourcePath);
+            currentFrame.ResourcePath = str;
 
             IconService icon = mainForm.GetService<IconService>();
-            TabIconPictureBox.Image = icon.kfx(str);
+            TabIconPictureBox.Image = icon.GetImage(str);
         }
 
         private void InitializePanelGrid() {
-            panelNoColumn = PanelTableGrid.izz("panelNo", "番号", Model.DataTypes.Integer, ContextLayout.ControlKind.qxp, 30, false);
-            panelIdColumn = PanelTableGrid.izz("panelId", "パネル名", Model.DataTypes.String, ContextLayout.ControlKind.qxp, 120, false);
-            widthColumn = PanelTableGrid.izz("width", "幅", Model.DataTypes.Integer, ContextLayout.ControlKind.qxp, 50, true);
-            heightColumn = PanelTableGrid.izz("height", "高さ", Model.DataTypes.Integer, ContextLayout.ControlKind.qxp, 50, true);
-            hiddenColumn = PanelTableGrid.izz("hidden", "非表示", Model.DataTypes.Boolean, ContextLayout.ControlKind.qxq, 45, false);
+            panelNoColumn = PanelTableGrid.AddColumn("panelNo", "番号", Model.DataTypes.Integer, ContextLayout.ControlKind.TextBox, 30, false);
+            panelIdColumn = PanelTableGrid.AddColumn("panelId", "パネル名", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 120, false);
+            widthColumn = PanelTableGrid.AddColumn("width", "幅", Model.DataTypes.Integer, ContextLayout.ControlKind.TextBox, 50, true);
+            heightColumn = PanelTableGrid.AddColumn("height", "高さ", Model.DataTypes.Integer, ContextLayout.ControlKind.TextBox, 50, true);
+            hiddenColumn = PanelTableGrid.AddColumn("hidden", "非表示", Model.DataTypes.Boolean, ContextLayout.ControlKind.CheckBox, 45, false);
 
             PanelTableGrid.ScaleColumns(CurrentAutoScaleDimensions);
             SettingManager.RestoreObject("SheetForm.PanelGrid", PanelTableGrid);
@@ -533,7 +533,7 @@ namespace TalroRix.Contexer {
             _row[heightColumn] = size.Height;
             // A panel counts as hidden when its number is 0 or larger than the number of leaf
             // areas. With 2 areas, panels numbered 3 or 0 are shown as hidden.
-            _row[hiddenColumn] = lp.ColumnCount > currentFrame.raq.CountLeaves() || lp.ColumnCount == 0;
+            _row[hiddenColumn] = lp.ColumnCount > currentFrame.Layout.CountLeaves() || lp.ColumnCount == 0;
         }
 
         /// <summary>
@@ -543,9 +543,9 @@ namespace TalroRix.Contexer {
         /// </summary>
         private void RenumberPanels() {
             int index = 1;
-            int max = currentFrame.raq.CountLeaves();
+            int max = currentFrame.Layout.CountLeaves();
             foreach (TableGrid.GridRow row in PanelTableGrid.RowItems) {
-                string panelId = row.jbb(panelIdColumn);
+                string panelId = row.GetString(panelIdColumn);
                 Context context = project.GetContext(panelId);
                 if (context == null) {
                     continue;
@@ -568,7 +568,7 @@ namespace TalroRix.Contexer {
             int index = 1;
 
             foreach (TableGrid.GridRow row in PanelTableGrid.RowItems) {
-                string panelId = row.jbb(panelIdColumn);
+                string panelId = row.GetString(panelIdColumn);
                 Context context = project.GetContext(panelId);
                 if (context == null) {
                     continue;
@@ -579,7 +579,7 @@ namespace TalroRix.Contexer {
                     lp.ControlSize = Size.Empty;
                 } else {
                     lp.ColumnCount = index++;
-                    lp.ControlSize = new Size(row.jbc(widthColumn), row.jbc(heightColumn));
+                    lp.ControlSize = new Size(row.GetInt(widthColumn), row.GetInt(heightColumn));
                 }
             }
 
@@ -603,8 +603,8 @@ namespace TalroRix.Contexer {
         /// </summary>
         private void LoadPanelGrid() {
             if (currentFrame == null) {
-                PanelTableGrid.hqh();
-                PanelTableGrid.eya();
+                PanelTableGrid.ClearRows();
+                PanelTableGrid.RefreshView();
                 return;
             }
 
@@ -613,22 +613,22 @@ namespace TalroRix.Contexer {
                 layoutDesignCtrl1.RestoreLayout("0-1-1", null);
                 layoutDesignCtrl1.Invalidate();
 
-                PanelTableGrid.hqh();
-                PanelTableGrid.eya();
+                PanelTableGrid.ClearRows();
+                PanelTableGrid.RefreshView();
                 return;
             }
 
             // flx(true) runs before ContextList is read for the rows.
-            currentFrame.flx(true);
+            currentFrame.RebuildContextList(true);
 
             List<Context> panels = currentFrame.ContextList;
 
             LayoutTree areaCollection = layoutDesignCtrl1.LayoutModel;
-            LayoutTree defTable = currentFrame.raq;
+            LayoutTree defTable = currentFrame.Layout;
 
             layoutDesignCtrl1.RestoreLayout(defTable.Serialize(), defTable.SaveOffsets());
 
-            PanelTableGrid.hqh();
+            PanelTableGrid.ClearRows();
             int count = areaCollection.CountLeaves();
             int maxIndex = panels.Count;
             // Area slots are trimmed from panels.Count upward so the preview has no more areas
@@ -641,7 +641,7 @@ namespace TalroRix.Contexer {
                 TableGrid.GridRow row = PanelTableGrid.AppendRow();
                 SetPanelRow(row, context);
             }
-            PanelTableGrid.eya();
+            PanelTableGrid.RefreshView();
         }
 
         private void SheetDesignForm_Load(object sender, EventArgs e) {
@@ -675,7 +675,7 @@ namespace TalroRix.Contexer {
             // at a dropped frame is detached, so it shows as unassigned next time.
             frameList.Clear();
             foreach (Frame frame in saveArray) {
-                if (frame.flo() || frame.fkw) {
+                if (frame.IsValid() || frame.IsVirtual) {
                     frameList.Add(frame);
                 }
             }
@@ -686,7 +686,7 @@ namespace TalroRix.Contexer {
                 Frame oldFrame = context.Frame;
                 if (oldFrame != null) {
                     if (!(frameList.Contains(oldFrame))) {
-                        oldFrame.rag = null;
+                        oldFrame.Group = null;
                         context.Frame = null;
                     }
                 }
@@ -772,44 +772,44 @@ namespace TalroRix.Contexer {
 
             string category = CategoryComboBox.Text.Trim();
             if (category.Length == 0) {
-                currentFrame.rag = null;
+                currentFrame.Group = null;
             } else if (!CategoryComboBox.Items.Contains(category)) {
                 if (Startup.AskYesNo((LocalizedMessage)("「" + category + "」というカテゴリを追加しますか?"), Text, "追加")) {
-                    currentFrame.rag = project.GetOrAddScript(category);
+                    currentFrame.Group = project.GetOrAddScript(category);
                     LoadCategories(category);
                 }
             } else {
-                currentFrame.rag = project.FindScript(category);
+                currentFrame.Group = project.FindScript(category);
             }
 
             currentFrame.Title = title;
-            currentFrame.raj = TabEnableCheckBox.Checked;
+            currentFrame.IsActive = TabEnableCheckBox.Checked;
             // Unchecking never clears HomeFrame; it moves only when another sheet is checked.
             if (FirstSheetCheckBox.Checked) {
                 project.HomeFrame = currentFrame;
             }
 
-            currentFrame.rar = InitialLoadCheckBox.Checked;
-            currentFrame.fkv = FixedCheckBox.Checked;
-            currentFrame.rao = TabColorPictureBox.BackColor;
+            currentFrame.isPinned = InitialLoadCheckBox.Checked;
+            currentFrame.IsLocked = FixedCheckBox.Checked;
+            currentFrame.BackColor = TabColorPictureBox.BackColor;
 
             // Empty text means no minimum size. Otherwise the text uses the same form as
             // MinimumSizeLabel_DoubleClick writes, "Width,Height", for example "800,600".
             if (string.IsNullOrEmpty(MinimumSizeTextBox.Text)) {
-                currentFrame.rap = Size.Empty;
+                currentFrame.CellSize = Size.Empty;
             } else {
-                currentFrame.rap = Model.ParseSize(MinimumSizeTextBox.Text);
+                currentFrame.CellSize = Model.ParseSize(MinimumSizeTextBox.Text);
             }
 
             currentFrame.NaviMessage = NaviMessageTextBox.Text;
 
-            currentFrame.flz(layoutDesignCtrl1.LayoutModel);
+            currentFrame.CopyLayout(layoutDesignCtrl1.LayoutModel);
 
             isTouched = false;
 
             FrameEditor canvas = formService.GetSheetFor(currentFrame);
             if (canvas != null) {
-                canvas.gjl();
+                canvas.PerformLayout();
             }
 
             project.MarkDirty();
@@ -928,13 +928,13 @@ namespace TalroRix.Contexer {
                 foreach (Context c in _frame.ContextList) {
                     // Deletion stops at the first panel the project refuses to delete. The frame
                     // itself is then kept.
-                    if (!(project.cun(c, true, undo))) {
+                    if (!(project.CanRemove(c, true, undo))) {
                         return false;
                     }
                 }
 
             } else {
-                if (!(project.cun(_frame, true))) {
+                if (!(project.CanRemove(_frame, true))) {
                     return false;
                 }
             }
@@ -949,15 +949,15 @@ namespace TalroRix.Contexer {
         }
 
         private void PanelRemoveButton_Click(object sender, EventArgs e) {
-            if (PanelTableGrid.rfm == -1) {
+            if (PanelTableGrid.CurPosRow == -1) {
                 return;
             }
-            string panelId = PanelTableGrid.CurrentRow.jbb(panelIdColumn);
+            string panelId = PanelTableGrid.CurrentRow.GetString(panelIdColumn);
             Context context = project.GetContext(panelId);
             if ((context != null) && (context.Frame != null)) {
                 // The frame's category is cleared and the panel is detached, then listed again as
                 // unassigned.
-                context.Frame.rag = null;
+                context.Frame.Group = null;
                 context.Frame = null;
 
                 PanelListBox.Items.Add(context.Id);
@@ -990,7 +990,7 @@ namespace TalroRix.Contexer {
                 RenumberPanels();
                 SetPanelRow(r, context);
             }
-            PanelTableGrid.eya();
+            PanelTableGrid.RefreshView();
 
             int count = PanelListBox.Items.Count;
             if ((0 < idx) && (idx < count)) {
@@ -1098,7 +1098,7 @@ namespace TalroRix.Contexer {
             if (e.Button == MouseButtons.Right) {
                 // Right-click resets the colour on the frame at once instead of waiting for a
                 // save, and does not set isTouched.
-                currentFrame.rao = Color.Transparent;
+                currentFrame.BackColor = Color.Transparent;
                 TabColorPictureBox.BackColor = Color.Transparent;
             }
         }
@@ -1124,7 +1124,7 @@ namespace TalroRix.Contexer {
 
             // The area count comes from the open editor's context count. Nothing happens without
             // an open editor.
-            int max = canvas.rda.ContextCount;
+            int max = canvas.Frame.ContextCount;
 
             layoutDesignCtrl1.FocusArea(max);
             layoutDesignCtrl1.Invalidate();
@@ -1144,7 +1144,7 @@ namespace TalroRix.Contexer {
             Cursor = Cursors.WaitCursor;
             CopyOptions options = new CopyOptions();
             // No prefix is given, so the copy's naming is left to ImportFrame.
-            options.nay = null;
+            options.prefix = null;
             project.ImportFrame(currentFrame, options);
             project.ImportProject(project, options);
             formService.ActivateFrame(null);
@@ -1192,7 +1192,7 @@ namespace TalroRix.Contexer {
             InputDialog dlg = new InputDialog("色番号の入力");
             Color color = TabColorPictureBox.BackColor;
             string str = "#" + Contexer.Project.ColorToHex(color);
-            if (dlg.fii(ref str)) {
+            if (dlg.ShowInput(ref str)) {
                 Color newColor = Contexer.Project.HexToColor(str);
                 TabColorPictureBox.BackColor = newColor;
             }
@@ -1232,9 +1232,9 @@ namespace TalroRix.Contexer {
                 prefix += "_";
             }
 
-            context.nay = prefix;
-            context.naw = dialog.Overwrite;
-            context.nax = dialog.ImportDepends;
+            context.prefix = prefix;
+            context.overwrite = dialog.Overwrite;
+            context.importDepends = dialog.ImportDepends;
 
             List<Frame> list = new List<Frame>();
             foreach (string id in dialog.CheckedList) {
@@ -1613,12 +1613,12 @@ namespace TalroRix.Contexer {
             PanelTableGrid.BackColor = System.Drawing.Color.LightGray;
             PanelTableGrid.Dock = System.Windows.Forms.DockStyle.Fill;
             PanelTableGrid.Font = new System.Drawing.Font("Meiryo UI", 10F);
-            PanelTableGrid.rge = true;
-            PanelTableGrid.rgc = true;
-            PanelTableGrid.rgd = true;
+            PanelTableGrid.FullRowSelect = true;
+            PanelTableGrid.ColumnHeaderVisible = true;
+            PanelTableGrid.ShowGridLines = true;
             PanelTableGrid.Location = new System.Drawing.Point(3, 274);
             PanelTableGrid.Margin = new System.Windows.Forms.Padding(4);
-            PanelTableGrid.rfl = false;
+            PanelTableGrid.RowHeaderVisible = false;
             PanelTableGrid.Name = "PanelTableGrid";
             PanelTableGrid.Size = new System.Drawing.Size(761, 163);
             PanelTableGrid.TabIndex = 1;

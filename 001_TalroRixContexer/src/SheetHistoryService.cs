@@ -11,7 +11,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		private int index = -1;
 
-		private List<SheetHistoryEntry> entries = new List<SheetHistoryEntry>();
+		private List<FrameEditor> entries = new List<FrameEditor>();
 
 		public bool CanBack => index > 0;
 
@@ -22,7 +22,7 @@ namespace TalroRix.Contexer
 			mainForm = b;
 		}
 
-		internal void Record(SheetHistoryEntry b)
+		internal void Record(FrameEditor b)
 		{
 			if (index > -1 && entries.Count > 0)
 			{
@@ -73,7 +73,7 @@ namespace TalroRix.Contexer
 				return;
 			}
 			index--;
-			SheetHistoryEntry entry = Current();
+			FrameEditor entry = Current();
 			if (entry != null)
 			{
 				mainForm.ShowHistoryEntry(entry);
@@ -89,7 +89,7 @@ namespace TalroRix.Contexer
 			}
 		}
 
-		internal SheetHistoryEntry Current()
+		internal FrameEditor Current()
 		{
 			if (entries.Count == 0)
 			{

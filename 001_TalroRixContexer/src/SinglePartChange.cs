@@ -12,7 +12,7 @@ namespace TalroRix.Contexer
 			targetState = item.CloneToContext(context);
 		}
 
-		internal override void Apply3()
+		internal override void Apply()
 		{
 			// Captured on each apply, so undo after a redo returns to the state just before that
 			// redo.

@@ -56,7 +56,7 @@ namespace TalroRix.Contexer
             }
             else if (context.ExtendInfo != null)
             {
-                ContextData sourceRecord = context.ExtendInfo.fvq(evaluator.CurrentRecord);
+                ContextData sourceRecord = context.ExtendInfo.GetBaseRecord(evaluator.CurrentRecord);
                 if (sourceRecord == null)
                 {
                     value = null;
@@ -117,12 +117,12 @@ namespace TalroRix.Contexer
         public void Rewrite(ContextScope scope, ExpressionSet expressionSet)
         {
             int offset = scope.CurrentOffset;
-            string oldText = expressionSet.Text.Substring(span.qer + offset, span.qes);
+            string oldText = expressionSet.Text.Substring(span.Start + offset, span.Length);
             string newText = property.Id;
             if (newText != oldText)
             {
                 expressionSet.ReplaceText(span, offset, newText);
-                span.qeu(span.qer + offset, newText.Length);
+                span.qeu(span.Start + offset, newText.Length);
                 scope.AddOffset(newText.Length - oldText.Length);
             }
             else

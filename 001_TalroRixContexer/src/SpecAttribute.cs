@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 
-using TalroRix.Contexer.Model;
+using static TalroRix.Contexer.Model;
 
 namespace TalroRix.Contexer
 {

@@ -133,7 +133,7 @@ namespace TalroRix.Contexer
 			LoadUserProfile();
 
 			// ライセンス情報を読み込む
-			if (LicenseMode == AccountMode.IDAW || CheckLicense()) {
+			if (LicenseMode == AccountMode.AwId || CheckLicense()) {
 				if (args.Length > 0 && args[0] == "/updatelicense") {
 					// ライセンス更新できたら、通常権限で再起動する
 					ShowInformation((LocalizedMessage)"ライセンスの更新が完了しました。\n一般権限でコンテキサーを再起動します。",
@@ -159,7 +159,7 @@ namespace TalroRix.Contexer
 					RestartAsNormalUser();
 					return;
 				}
-				if (LicenseMode == AccountMode.IDAW || !LicenseService.IsPersonalEdition) {
+				if (LicenseMode == AccountMode.AwId || !LicenseService.IsPersonalEdition) {
 					// ライセンスサーバ接続で認証
 					if (AuthenticateUser(args) == false) {
 						// ユーザ認証失敗で終了
@@ -172,26 +172,26 @@ namespace TalroRix.Contexer
 			bool shouldStart = true;
 			if (TryGetArguments(args, "/command", out string[] commandArgs)) {
 				// /command
-				MainForm.aiy = new CommandLineContext(AppRuntime.FromPath(args[0]), commandArgs);
+				MainForm.CurrentSession = new CommandLineContext(AppRuntime.FromPath(args[0]), commandArgs);
 			} else {
 				// アップデート対象を調査
 				try {
 					UpdateManager updater = new UpdateManager();
 					UpdateManager.UpdateResult result = updater.CheckCoreUpdate(false);
-					if (result == UpdateManager.UpdateResult.Cancel) {
+					if (result == UpdateManager.UpdateResult.Restart) {
 						// キャンセル
 						shouldStart = false;
-					} else if (result != UpdateManager.UpdateResult.UpdateOnly) {
-						if (result == UpdateManager.UpdateResult.Ok) {
+					} else if (result != UpdateManager.UpdateResult.Failed) {
+						if (result == UpdateManager.UpdateResult.None) {
 							// アップデート対象がある場合
 							result = updater.CheckAddinUpdates(false);
-							if (result == UpdateManager.UpdateResult.Cancel) {
+							if (result == UpdateManager.UpdateResult.Restart) {
 								shouldStart = false;
 							}
 							if (updater.InstallMissingAddins(false)) {
 								shouldStart = false;
 							}
-						} else if (LicenseMode == AccountMode.IDAW && LicenseService.IsPersonalEdition == true) {
+						} else if (LicenseMode == AccountMode.AwId && LicenseService.IsPersonalEdition == true) {
 							shouldStart = false;
 						}
 					}
@@ -199,7 +199,7 @@ namespace TalroRix.Contexer
 					ShowError("CTG-31X", "自動更新", ex);
 				}
 			}
-			if (LicenseMode == AccountMode.IDAW && LicenseService.Status != LicenseStatus.Licensed) {
+			if (LicenseMode == AccountMode.AwId && LicenseService.Status != LicenseStatus.Licensed) {
 				// AWID製品で、ライセンスが認められていないとき
 				shouldStart = false;
 			}
@@ -215,14 +215,14 @@ namespace TalroRix.Contexer
 				}
 
 				if (TryGetArgument(args, "/kiosk", out string kioskPath)) {
-					MainForm.aiy = new ConfirmedContext(AppRuntime.FromPath(kioskPath));
+					MainForm.CurrentSession = new ConfirmedContext(AppRuntime.FromPath(kioskPath));
 				}
-				if (MainForm.aiy == null) {
+				if (MainForm.CurrentSession == null) {
 					// エクスプローラからパスを指定して起動
 					if (args.Length > 0 && !string.IsNullOrEmpty(args[0]) && !args[0].StartsWith("/")) {
-						MainForm.aiy = AppRuntime.FromPath(args[0]);
+						MainForm.CurrentSession = AppRuntime.FromPath(args[0]);
 					} else if (!string.IsNullOrEmpty(AppConstants.ExtraText)) {
-						MainForm.aiy = AppRuntime.FromPath(AppConstants.ExtraText);
+						MainForm.CurrentSession = AppRuntime.FromPath(AppConstants.ExtraText);
 					}
 				}
 				mainWindow = new MainForm();
@@ -237,7 +237,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		static void LogoutSession()
 		{
-			if (SiteContext.session.gyl) {
+			if (SiteContext.session.isLoggedIn) {
 				return;
 			}
 			try {
@@ -266,12 +266,12 @@ namespace TalroRix.Contexer
 		{
 			string stringValue = SettingManager.GetValue("LicenseType", null);
 			if (stringValue == "AWID") {
-				LicenseMode = AccountMode.IDAW;
+				LicenseMode = AccountMode.AwId;
 			} else {
-				LicenseMode = AccountMode.Default;
+				LicenseMode = AccountMode.LicenseKey;
 			}
 			if (ActiveLicenseFileName == null) {
-				if (LicenseMode == AccountMode.IDAW) {
+				if (LicenseMode == AccountMode.AwId) {
 					ActiveLicenseFileName = AwLicenseFileName;
 				} else {
 					ActiveLicenseFileName = DefaultLicenseFileName;
@@ -315,7 +315,7 @@ namespace TalroRix.Contexer
 				} catch (WebRequestException ex) {
 					// サーバー接続不可などの場合
 					// オフライン認証する
-					if (SiteContext.VerifyCredentials(siteKey, userName, password, MainForm.qrw) == false) {
+					if (SiteContext.VerifyCredentials(siteKey, userName, password, MainForm.DeviceName) == false) {
 						ShowWarning((LocalizedMessage)("ログインできませんでした。\n最後にログインした際のユーザ名とパスワードを入力してください。\n\n詳細:" + ex.Message), "ログイン(オフライン)");
 						return false;
 					}
@@ -326,7 +326,7 @@ namespace TalroRix.Contexer
 					ShowWarning((LocalizedMessage)("ログインできませんでした。\n原因:" + ex2.Message), "サイトログイン");
 					return false;
 				}
-				if (LicenseMode == AccountMode.IDAW) {
+				if (LicenseMode == AccountMode.AwId) {
 					LicenseService.SiteId = siteKey;
 					if (LicenseService.RequestLicense(ModelerFeatureName) == false) {
 						ShowWarning((LocalizedMessage)LicenseService.LastMessage);
@@ -356,25 +356,25 @@ namespace TalroRix.Contexer
 				if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable()) {
 					Dictionary<string, string> info = LicenseService.GetProductInfo();
 					if (info != null) {
-						MainForm.aji = info;
+						MainForm.ResourceTable = info;
 					}
 				}
 				// 前回のログインと結びついた状態ではないなら、認証ログイン
 				if (!loggedIn) {
 					LoginForm loginForm = new LoginForm();
-					if (MainForm.aji != null) {
-						loginForm.ShowInfoMessage(MainForm.aji);
+					if (MainForm.ResourceTable != null) {
+						loginForm.ShowInfoMessage(MainForm.ResourceTable);
 					}
 
 					// ログイン画面を表示
 					if (loginForm.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
 						return false;
 					}
-					MainForm.ajg = System.Windows.Forms.Screen.FromControl(loginForm);
+					MainForm.PrimaryScreen = System.Windows.Forms.Screen.FromControl(loginForm);
 				}
 			}
 			if (CheckLicense()) {
-				MainForm.aqr(SiteContext.session.gyc);
+				MainForm.SetLicenseFromName(SiteContext.session.mailAddress);
 				return true;
 			}
 			return false;
@@ -431,16 +431,16 @@ namespace TalroRix.Contexer
 		{
 			// ライセンスファイル読み込み
 			bool loaded = LicenseService.LoadLicenseFile();
-			MainForm.aqy();
+			MainForm.InitLicense();
 
 			if (loaded && LicenseService.IsPersonalEdition == false) {
 				string siteKey = LicenseService.SiteId;
-				string userName = SiteContext.session.gxz;
-				SiteContext.session.gya = SettingManager.GetEncryptedValue("AuthString." + siteKey, userName + "@" + siteKey, null);
-				SiteContext.session.gyb = SettingManager.GetValue("GroupId." + siteKey, SiteContext.session.gyb);
-				SiteContext.session.gyh = SettingManager.GetValue("UserAuthHash." + siteKey, SiteContext.session.gyh);
-				SiteContext.session.gyc = SettingManager.GetValue("UserAuthEdition." + siteKey, null);
-				SiteContext.session.gyd = SettingManager.GetValue("MenuProfile." + siteKey, null);
+				string userName = SiteContext.session.displayName;
+				SiteContext.session.department = SettingManager.GetEncryptedValue("AuthString." + siteKey, userName + "@" + siteKey, null);
+				SiteContext.session.userName = SettingManager.GetValue("GroupId." + siteKey, SiteContext.session.userName);
+				SiteContext.session.serverName = SettingManager.GetValue("UserAuthHash." + siteKey, SiteContext.session.serverName);
+				SiteContext.session.mailAddress = SettingManager.GetValue("UserAuthEdition." + siteKey, null);
+				SiteContext.session.phone = SettingManager.GetValue("MenuProfile." + siteKey, null);
 			}
 		}
 		#endregion 起動時認証 ここまで
@@ -490,12 +490,12 @@ namespace TalroRix.Contexer
 			}
 
 			string title = ProductVersion;
-			ProductVendorInfo.otd.otj = title;
-			ProductVendorInfo.ote.otj = title;
-			ProductVendorInfo.otf.otj = title;
-			ProductVendorInfo.otg.otj = title;
+			ProductVendorInfo.otd.Version = title;
+			ProductVendorInfo.ote.Version = title;
+			ProductVendorInfo.otf.Version = title;
+			ProductVendorInfo.otg.Version = title;
 			SetLicensedFeatures();
-			MainForm.aqy();
+			MainForm.InitLicense();
 			return true;
 		}
 
@@ -544,7 +544,7 @@ namespace TalroRix.Contexer
 					LicenseForm licenseForm = new LicenseForm();
 					if (licenseForm.ShowLicenseDialog(LicenseService) == System.Windows.Forms.DialogResult.Cancel) {
 						result = false;
-					} else if (LicenseMode == AccountMode.IDAW) {
+					} else if (LicenseMode == AccountMode.AwId) {
 						return true;
 					} else {
 						result = (LicenseService.Status == LicenseStatus.Licensed);

@@ -89,7 +89,7 @@ namespace TalroRix.Contexer {
             AccountInfo userInfo = SiteContext.session;
 
             // Single-user licences show only the display name. Others append user@site.
-            if (Startup.LicenseService.IsSingleUser) {
+            if (Startup.LicenseService.IsPersonalEdition) {
                 // SingleUserにはユーザID表示をしない
                 this.AccountLabel.Text = (string)LocalizedMessage.CreateMessage (1027, "{0}さん", new object[] { userInfo.displayName });
             } else {
@@ -457,7 +457,7 @@ namespace TalroRix.Contexer {
             UpdateManager.UpdateResult rst = UpdateManager.RunUpdateCheck ();
             this.UpdateButton.Enabled = true;
             // After an update, the application exits.
-            if (rst == UpdateManager.UpdateResult.Updated) {
+            if (rst == UpdateManager.UpdateResult.Restart) {
                 // アップデートがあったら、アプリを終了する。
                 Startup.ExitApplication ();
             }

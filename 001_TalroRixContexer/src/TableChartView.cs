@@ -1378,7 +1378,7 @@ namespace TalroRix.Contexer
             {
                 return null;
             }
-            int margin = project.ScaleValue(6);
+            int margin = project.Scale(6);
             foreach (KeyValuePair<object, GanttBarInfo> pair in row.GanttBars)
             {
                 GanttBarInfo bar = pair.Value;
@@ -1873,7 +1873,7 @@ namespace TalroRix.Contexer
             // When the content version is newer, the check fails every time and the row is
             // refreshed on every paint.
             row.Version = context.ViewVersion;
-            bool ganttEnabled = !Startup.LicenseService.IsRestricted;
+            bool ganttEnabled = !Startup.LicenseService.isTrial;
             row.StatusMessage = null;
             bool isConnect = context.ContextType == Context.UseType.Connect;
             Color statusColor;
@@ -1885,10 +1885,10 @@ namespace TalroRix.Contexer
             {
                 statusColor = Color.LightGreen;
             }
-            else if (record.Element.HasError)
+            else if (record.Element.HasErrors)
             {
                 statusColor = Color.IndianRed;
-                row.StatusMessage = record.Element.GetErrorMessage();
+                row.StatusMessage = record.Element.GetErrorDetail();
             }
             else
             {
@@ -2254,7 +2254,7 @@ namespace TalroRix.Contexer
             {
                 cell.BackColorNumber = evaluator.CurrentRecord.HasChangedValue(property) ? 0 : -1;
             }
-            else if (property.IsKey && evaluator.CurrentRecord.Element.HasError)
+            else if (property.IsKey && evaluator.CurrentRecord.Element.HasErrors)
             {
                 cell.BackColorNumber = 0;
             }
@@ -2535,11 +2535,11 @@ namespace TalroRix.Contexer
                 }
                 if (inserted)
                 {
-                    undo.RecordInsert(record);
+                    undo.AddInsertAction(record);
                 }
                 else
                 {
-                    undo.RecordUpdate(record, oldValues);
+                    undo.RecordValues(record, oldValues);
                 }
             }
             context.Touch();
@@ -2624,7 +2624,7 @@ namespace TalroRix.Contexer
                 currentValue = property.Width;
                 caption = "列の幅";
             }
-            ColorNumberDialog dialog = new ColorNumberDialog(caption + "(ピクセル単位)の入力");
+            InputDialog dialog = new InputDialog(caption + "(ピクセル単位)の入力");
             dialog.InputText = currentValue.ToString();
             if (dialog.ShowDialog(this) != DialogResult.OK)
             {
@@ -2918,7 +2918,7 @@ namespace TalroRix.Contexer
             Enumeration enumeration = property.Enumeration;
             if (enumeration.EnumContext == null)
             {
-                EnumerationDialog.CurrentEnumeration = enumeration;
+                EnumerationDialog.rememberedEnumeration = enumeration;
                 mainForm.ShowPropertyPanel();
                 return;
             }
@@ -2999,7 +2999,7 @@ namespace TalroRix.Contexer
             {
                 return;
             }
-            ColorNumberDialog dialog = new ColorNumberDialog("統合する列の数の入力");
+            InputDialog dialog = new InputDialog("統合する列の数の入力");
             dialog.InputText = propertyField.ColumnProperty.Order.ToString();
             if (dialog.ShowDialog(this) != DialogResult.OK)
             {
@@ -3218,7 +3218,7 @@ namespace TalroRix.Contexer
         /// </summary>
         private void SetHeightMenuItem_Click(object sender, EventArgs e)
         {
-            ColorNumberDialog dialog = new ColorNumberDialog("行の縦幅(ピクセル単位)の入力");
+            InputDialog dialog = new InputDialog("行の縦幅(ピクセル単位)の入力");
             ContextLayout layout = context.StoreState;
             dialog.InputText = layout != null ? layout.CurrentIndex.ToString() : "";
             if (dialog.ShowDialog(this) != DialogResult.OK)
@@ -4392,7 +4392,7 @@ namespace TalroRix.Contexer
             private readonly bool enabled;
             internal OverlayHandler(TableChartView view)
             {
-                enabled = Startup.LicenseService != null && !Startup.LicenseService.IsRestricted;
+                enabled = Startup.LicenseService != null && !Startup.LicenseService.isTrial;
                 owner = view;
             }
             internal override bool HitTest(GridBase grid, RowPaintArgs rowArgs, CellContext cellArgs, int line, Point point)

@@ -974,6 +974,119 @@ namespace TalroRix.Contexer
             DataChanged = true;
         }
 
+        #region 行の確定と通知
+
+        /// <summary>
+        /// 利用者の操作で加えた行を、値が入るまで未確定として扱う
+        /// </summary>
+        internal void AddRowCore(GridRow row)
+        {
+            row.IsPending = true;
+            ResetAllRow();
+            RePaint();
+        }
+
+        /// <summary>
+        /// 複製・貼り付けで値の入った行に結び付けるオブジェクトを設定し、行を確定する
+        /// </summary>
+        internal void SetIndeterminateRowValue(GridRow row, object tag)
+        {
+            row.Tag = tag;
+            ActivateRow(row);
+        }
+
+        /// <summary>
+        /// 未確定の行を確定し、RowActivatedで知らせる
+        /// </summary>
+        private void ActivateRow(GridRow row)
+        {
+            row.IsPending = false;
+            if (RowActivated != null)
+                RowActivated(row);
+            NotifyDataChanged();
+        }
+
+        /// <summary>
+        /// 行を削除する（RowDeletingで取り消されたらfalse）
+        /// </summary>
+        internal bool RemoveRow(GridRow row)
+        {
+            if (row == null || !Rows.Contains(row))
+                return false;
+            if (RowDeleting != null)
+            {
+                CancelEventArgs e = new CancelEventArgs();
+                RowDeleting(row, e);
+                if (e.Cancel)
+                    return false;
+            }
+            return RemoveRowAt(Rows.IndexOf(row));
+        }
+
+        /// <summary>
+        /// 列の値をまとめて変えたことを知らせる
+        /// </summary>
+        internal void ValueChanged(GridColumn column)
+        {
+            if (column == null)
+                return;
+            NotifyDataChanged();
+        }
+
+        protected override void OnCellValueChanged(int row, int column, int line)
+        {
+            base.OnCellValueChanged(row, column, line);
+            GridRow target = GetRow(row);
+            if (target == null)
+                return;
+            if (target.IsPending)
+            {
+                ActivateRow(target);
+                // RowActivatedの処理で行が削除されたときは値の変更を知らせない
+                if (!Rows.Contains(target))
+                    return;
+            }
+            if (CellActivated != null)
+                CellActivated(target, GetColumn(column));
+        }
+
+        protected override void OnDataChanged()
+        {
+            base.OnDataChanged();
+            if (Changed != null)
+                Changed();
+        }
+
+        /// <summary>
+        /// 右クリックの位置に合ったメニューを表示する。ContextMenuRequestedがtrueを返したら追加メニューを表示する。
+        /// </summary>
+        protected override void OnContextMenuRequested(GridSelection selection, Point location)
+        {
+            if (ContextMenuRequested != null && ContextMenuRequested(this, selection, location))
+            {
+                ShowPostionMenu(location);
+                return;
+            }
+            switch (selection)
+            {
+                case GridSelection.Row:
+                case GridSelection.Cell:
+                    if (CurPosRow >= 0)
+                        ShowRowPostionMenu(location);
+                    break;
+                case GridSelection.Column:
+                    ShowColumnPostionMenu(location);
+                    break;
+                case GridSelection.Background:
+                case GridSelection.Corner:
+                case GridSelection.Title:
+                    ShowBasePostionMenu(location);
+                    break;
+            }
+        }
+
+        #endregion
+
         /// <summary>
         /// テーブルグリッドの行
         /// </summary>

@@ -1204,6 +1204,8 @@ namespace TalroRix.Contexer
             Maximum = 4,
             Last = 5,
             First = 6,
+            FIRST_HAS_VALUE = 7,
+            LAST_HAS_VALUE_STRICT = 8,
         }
     }
 }

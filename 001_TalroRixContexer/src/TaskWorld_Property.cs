@@ -1,7 +1,5 @@
 using System;
 
-using TalroRix.GeneratedModels;
-using applib;
 
 namespace TalroRix.Contexer
 {
@@ -72,7 +70,7 @@ namespace TalroRix.Contexer
 			{
 				if (set.Compiled != null)
 				{
-					return set.Compiled.Calc(this, type);
+					return set.Compiled.Evaluate(this, type);
 				}
 				return CellValue.FromDataType(type);
 			}
@@ -80,7 +78,7 @@ namespace TalroRix.Contexer
 			CellValue result;
 			try
 			{
-				result = set.Compiled.Calc(this, type);
+				result = set.Compiled.Evaluate(this, type);
 			}
 			catch (Exception ex)
 			{
@@ -140,17 +138,17 @@ namespace TalroRix.Contexer
 		internal override object GetKeyValue()
 		{
 			// Returns null when there is no axis record at this index.
-			ContextData record = sourceData.GetAxisRecord(recordIndex, false);
-			if (null == record)
+			ContextData axisRecord = record.GetAxisRecord(recordIndex, false);
+			if (null == axisRecord)
 			{
 				return null;
 			}
-			return record.GetKeyValue();
+			return axisRecord.GetKeyValue();
 		}
 
 		internal override object GetPropertyValue(Context.Property property)
 		{
-			return sourceData[property, recordIndex];
+			return record[property, recordIndex];
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace TalroRix.Contexer
 		public override Project CurrentProject { get { return proj; } }
 	}
 
-	class FormulaParameter : IActionParameter
+	class FormulaParameter : IUserActionParameter
 	{
 		private string text;					//このままではExpParserでこける文字コード
 		internal string Formula;				//変換済みの文字コード
@@ -239,7 +239,7 @@ namespace TalroRix.Contexer
 				if (prop == null || prop.IsKey == true) continue;
 				// The state is refreshed only when the value was accepted, and changes are applied
 				// once after the whole loop.
-				if (rec.SetPropertyValue(this.prop[i], next[i], true) == ErrorCode.OK) rec.RefreshPropertyState(prop);
+				if (rec.SetPropertyValue(this.prop[i], next[i], true) == AssignResult.Assigned) rec.RefreshPropertyState(prop);
 			}
 			rec.ApplyChanges();
 		}
@@ -253,7 +253,7 @@ namespace TalroRix.Contexer
 			{
 				var prop = this.prop[i];
 				if (prop == null || prop.IsKey == true) continue;
-				if (rec.SetPropertyValue(this.prop[i], prev[i],true) == ErrorCode.OK)rec.RefreshPropertyState(prop);
+				if (rec.SetPropertyValue(this.prop[i], prev[i],true) == AssignResult.Assigned)rec.RefreshPropertyState(prop);
 			}
 			rec.ApplyChanges();
 		}
@@ -285,7 +285,7 @@ namespace TalroRix.Contexer
 			EntityData ed = Data.Element;
 			// The element is added back to the entity and the append cache is flushed so that the
 			// row becomes visible.
-			ent.Add(ed); ent.FlashAppendCash();
+			ent.AddData(ed); ent.RefreshContexts();
 		}
 
 		public override string DisplayName { get { return "行追加"; } }
@@ -354,6 +354,22 @@ namespace TalroRix.Contexer
 		protected ContextData[] dataRows;
 
 		public MultiRowCommand(Context targ, ContextData[] dataRows) : base(targ) { this.dataRows = dataRows; }
+
+		//記録した行の状態を書き戻す
+		internal abstract void Apply();
+
+		//Applyで書き戻す前の状態に戻す
+		internal abstract void Revert();
+
+		//取り消し
+		internal override void Undo() { Apply(); }
+
+		//再実行
+		internal override void Redo() { Revert(); }
+
+		public abstract string Description { get; }
+
+		public override string DisplayName { get { return Description; } }
 
 		internal override ContextData Data
 		{

@@ -149,6 +149,10 @@ namespace TalroRix.Contexer
 			BalloonTips = 57,
 			/// <summary>パネルダイアログを表示します。</summary>
 			ShowPanelDialog = 58,
+			/// <summary>変更前の文脈情報を式で照会します。</summary>
+			InquireOldData = 59,
+			/// <summary>式の条件を満たす文脈情報が存在しないことを確認します。</summary>
+			NotExists = 60,
 		}
 
 
@@ -196,7 +200,7 @@ namespace TalroRix.Contexer
 		/// <seealso cref="TalroRix.Contexer.UserAction.Modifier" />
 		/// <seealso cref="TalroRix.Contexer.UserAction.SetParameters(string[])" />
 		/// <seealso cref="TalroRix.Contexer.UserAction.SetParameter(int, string)" />
-		/// <seealso cref="TalroRix.Contexer.UserAction.SetParameter(int, IActionParameter)" />
+		/// <seealso cref="TalroRix.Contexer.UserAction.SetParameter(int, IUserActionParameter)" />
 		/// <seealso cref="TalroRix.Contexer.UserAction.SetParameter(int, string, ModifierTypes)" />
 		internal enum ModifierTypes
 		{
@@ -243,7 +247,7 @@ namespace TalroRix.Contexer
 		/// パラメータの中で文脈情報やユーザインタフェースオブジェクトは参照系で記憶される。
 		/// TEXTのパラメータはString型として記憶される。
 		/// </remarks>
-		protected List<IActionParameter> parameterList = new List<IActionParameter>();
+		protected List<IUserActionParameter> parameterList = new List<IUserActionParameter>();
 		/// <summary>行コメントの内部記憶領域。</summary>
 		private string comment = null;
 
@@ -515,7 +519,7 @@ namespace TalroRix.Contexer
 				// A new list is built on every read, so changing it does not change the action.
 				// Empty slots stay null to keep indexes aligned with the parameters.
 				List<string> list = new List<string>();
-				foreach (IActionParameter parameter in this.parameterList) {
+				foreach (IUserActionParameter parameter in this.parameterList) {
 					if (parameter != null) {
 						list.Add(parameter.Text);
 					} else {
@@ -535,7 +539,7 @@ namespace TalroRix.Contexer
 		}
 		/// <summary>動作の内部表現。</summary>
 		/// <value>パラメータのリストを含む内部表現の仮想プロパティ。</value>
-		internal List<IActionParameter> ActionParameters {
+		internal List<IUserActionParameter> ActionParameters {
 			get { return this.parameterList; }
 		}
 
@@ -552,7 +556,7 @@ namespace TalroRix.Contexer
 		/// </returns>
 		public string GetParameterString(int index)
 		{
-			IActionParameter parameter = this.GetParameter(index);
+			IUserActionParameter parameter = this.GetParameter(index);
 			if (parameter == null) {
 				return null;
 			}
@@ -572,7 +576,7 @@ namespace TalroRix.Contexer
 		/// </returns>
 		public string[] GetParameterArray(int index)
 		{
-			IActionParameter parameter = this.GetParameter(index);
+			IUserActionParameter parameter = this.GetParameter(index);
 			string str;
 			if (parameter != null) {
 				str = parameter.Text;
@@ -595,7 +599,7 @@ namespace TalroRix.Contexer
 		/// 記述上のインデックスが0から、記述の数 -1 の範囲にある場合には、インデックス上の記述のテキストを返す。
 		/// それ以外の場合、またはパラメータが設定されていないインデックスだった場合には nothing を返す。
 		/// </returns>
-		public virtual IActionParameter GetParameter(int n)
+		public virtual IUserActionParameter GetParameter(int n)
 		{
 			// Indexes at or past the end return null instead of throwing, so optional trailing
 			// parameters can be read freely.
@@ -684,7 +688,7 @@ namespace TalroRix.Contexer
 							ContextUserAction action = this as ContextUserAction;
 							// The Validate condition is compiled against the context the
 							// ContextUserAction holds, not the command's target context.
-							SetExpressionParameter(n, values[n], Model.DataTypes.Boolean, action.rrt);
+							SetExpressionParameter(n, values[n], Model.DataTypes.Boolean, action.TargetContext);
 						} else {
 							this.SetParameter(n, values[n]);
 						}
@@ -724,7 +728,7 @@ namespace TalroRix.Contexer
 			// If the name does not resolve to a declaration of the given kind, the raw text is
 			// kept so the parameter is not lost.
 			IContexerDeclaration ref_info = UserCommand.FindTarget(this.Project, modifierType, value);
-			IActionParameter parameter;
+			IUserActionParameter parameter;
 			if (ref_info != null) {
 				parameter = new DeclarationParameter(ref_info);
 			} else {
@@ -741,7 +745,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		/// <param name="n">記述上のインデックス。</param>
 		/// <param name="value">設定するパラメータ。</param>
-		public virtual void SetParameter(int n, IActionParameter value)
+		public virtual void SetParameter(int n, IUserActionParameter value)
 		{
 			// Pads with null up to index n, so parameters can be set out of order. With Count 1
 			// and n 3, the list gets nulls at 1, 2 and 3, then slot 3 is set.
@@ -830,7 +834,7 @@ namespace TalroRix.Contexer
 			// with the mapped object. Text parameters and unmapped declarations leave this
 			// action's existing slot unchanged. A slot added only for padding stays null.
 			for (int n = 0; n < baseAction.parameterList.Count; n++) {
-				IActionParameter parameter = baseAction.parameterList[n];
+				IUserActionParameter parameter = baseAction.parameterList[n];
 				if (parameterList.Count <= n) {
 					parameterList.Add(null);
 				}
@@ -840,27 +844,27 @@ namespace TalroRix.Contexer
 						Context baseContext;
 						// Contexts are looked up through a method call rather than a dictionary,
 						// unlike the other kinds.
-						if (modifier.nbi((Context)baseCommon, out baseContext) == true) {
+						if (modifier.TryGetCopiedContext((Context)baseCommon, out baseContext) == true) {
 							parameterList[n] = new DeclarationParameter(baseContext);
 						}
 					} else if (baseCommon is Frame) {
 						Frame baseFrame;
-						if (modifier.nbc.TryGetValue((Frame)baseCommon, out baseFrame) == true) {
+						if (modifier.frameMap.TryGetValue((Frame)baseCommon, out baseFrame) == true) {
 							parameterList[n] = new DeclarationParameter(baseFrame);
 						}
 					} else if (baseCommon is Navigation) {
 						Navigation baseNavigation;
-						if (modifier.nbd.TryGetValue((Navigation)baseCommon, out baseNavigation) == true) {
+						if (modifier.navigationMap.TryGetValue((Navigation)baseCommon, out baseNavigation) == true) {
 							parameterList[n] = new DeclarationParameter(baseNavigation);
 						}
 					} else if (baseCommon is UserCommand) {
 						UserCommand baseUserCommand;
-						if (modifier.nbb.TryGetValue((UserCommand)baseCommon, out baseUserCommand) == true) {
+						if (modifier.commandMap.TryGetValue((UserCommand)baseCommon, out baseUserCommand) == true) {
 							parameterList[n] = new DeclarationParameter(baseUserCommand);
 						}
 					} else if (baseCommon is Context.Relation) {
 						Context.Relation baseRelation;
-						if (modifier.nbg.TryGetValue((Context.Relation)baseCommon, out baseRelation) == true) {
+						if (modifier.contextRelationMap.TryGetValue((Context.Relation)baseCommon, out baseRelation) == true) {
 							parameterList[n] = new DeclarationParameter(baseRelation);
 						}
 					}

@@ -554,7 +554,7 @@ namespace TalroRix.Contexer
 				case FuncButtonType.Navigation:
 					return project.FindNavigation( contextId );
 				case FuncButtonType.AssistForm:
-					return project.FindRelation( contextId );
+					return project.FindContextRelation( contextId );
 				case FuncButtonType.Panel:
 				case FuncButtonType.PanelForm:
 				case FuncButtonType.PanelDialog:
@@ -599,7 +599,7 @@ namespace TalroRix.Contexer
 					result = project.GetFrame( name );
 					break;
 				case UserAction.ModifierTypes.Relation:
-					result = project.FindRelation( name );
+					result = project.FindContextRelation( name );
 					break;
 				case UserAction.ModifierTypes.Command:
 					result = project.FindCommand( name );

@@ -507,7 +507,7 @@ namespace TalroRix.Contexer
             // RelationUserAction. That exception reaches the catch in ExecuteActions and becomes
             // Failed there; the same applies to the casts in the other handlers.
             var actionUnit = (RelationUserAction)(UserAction)action;
-            var transcription = actionUnit.rrm;
+            var transcription = actionUnit.Relation;
 
             if (transcription == null)
             {
@@ -614,7 +614,7 @@ namespace TalroRix.Contexer
         private ActionResult CallAssist(UserAction action, TaskWorld world)
         {
             var actionUnit = (RelationUserAction)(UserAction)action;
-            var assist = actionUnit.rrm;
+            var assist = actionUnit.Relation;
 
             if (assist == null)
             {
@@ -671,7 +671,7 @@ namespace TalroRix.Contexer
         private ActionResult CallSelection(UserAction action, TaskWorld world)
         {
             var actionUnit = (RelationUserAction)(UserAction)action;
-            var selection = actionUnit.rrm;
+            var selection = actionUnit.Relation;
             if (selection == null)
             {
                 LogError(action, "CTL03-1E", "指定された連携が見つかりません。[" + action.Modifier + "]");
@@ -747,7 +747,7 @@ namespace TalroRix.Contexer
         private ActionResult Combine(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -777,7 +777,7 @@ namespace TalroRix.Contexer
         private ActionResult SelectPrevious(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -824,7 +824,7 @@ namespace TalroRix.Contexer
         private ActionResult SelectNext(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -889,7 +889,7 @@ namespace TalroRix.Contexer
         private ActionResult SelectFirst(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -917,7 +917,7 @@ namespace TalroRix.Contexer
         private ActionResult SelectLast(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -949,7 +949,7 @@ namespace TalroRix.Contexer
         private ActionResult SelectLastAdded(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -981,7 +981,7 @@ namespace TalroRix.Contexer
         private ActionResult UnSelect(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
             if (context == null)
             {
                 LogError(action, "CTL11-1E", "次のコンテキストが見つかりません。[" + action.Modifier + "]");
@@ -1004,7 +1004,7 @@ namespace TalroRix.Contexer
         private ActionResult ShowSelection(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1044,7 +1044,7 @@ namespace TalroRix.Contexer
         private ActionResult SetFocus(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1098,7 +1098,7 @@ namespace TalroRix.Contexer
             // "True" but not "1" or "yes".
             bool.TryParse(action.GetParameterString(2), out wait);
 
-            string fullPath = project.ResolveResourcePath(processPath, ContextLayout.ControlKind.AB);
+            string fullPath = project.ResolveResourcePath(processPath, ContextLayout.ControlKind.None);
             var psi = new ProcessStartInfo(fullPath);
             psi.WorkingDirectory = project.GetProjectFolder();
             if (!string.IsNullOrEmpty(arguments))
@@ -1135,7 +1135,7 @@ namespace TalroRix.Contexer
         private ActionResult DisposeEntity(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1151,7 +1151,7 @@ namespace TalroRix.Contexer
         private ActionResult SetTitle(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1177,7 +1177,7 @@ namespace TalroRix.Contexer
         private ActionResult ApplyFilter(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1216,7 +1216,7 @@ namespace TalroRix.Contexer
         private ActionResult ApplySort(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1250,7 +1250,7 @@ namespace TalroRix.Contexer
         private ActionResult CancelFilter(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1285,7 +1285,7 @@ namespace TalroRix.Contexer
         private ActionResult AddRow(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1326,7 +1326,7 @@ namespace TalroRix.Contexer
         private ActionResult DuplicateRow(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1361,7 +1361,7 @@ namespace TalroRix.Contexer
         private ActionResult UpdateRow(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1401,7 +1401,7 @@ namespace TalroRix.Contexer
                 record.PropagateToRelatedRecords(property);
 
                 var succeeded = record.SetPropertyValueSafe(property, newValue, false);
-                if (succeeded == ValueSettingResult.Succeed)
+                if (succeeded == AssignResult.Assigned)
                 {
                     record.RefreshPropertyState(property);
                     record.ApplyChanges();
@@ -1427,7 +1427,7 @@ namespace TalroRix.Contexer
         private ActionResult DeleteRow(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1461,7 +1461,7 @@ namespace TalroRix.Contexer
         private ActionResult StructureCopy(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1491,7 +1491,7 @@ namespace TalroRix.Contexer
         private ActionResult StructureDelete(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1499,15 +1499,15 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            // ebj and ebk are called around the removal and the selection reset.
-            var profile = dataManager.GetService<ProfileService>();
-            profile.ebj();
+            // The removal and the selection reset are grouped into one undo step.
+            var profile = dataManager.GetService<UndoService>();
+            profile.BeginGroup();
 
             ContextState cs = world.GetState(context);
             contextLogic.RemoveLinkedRecords(cs.SelectedRecord);
             cs.SelectedRecord = null;
 
-            profile.ebk();
+            profile.EndGroup();
 
             QueueFrameRefresh();
             LogSuccess(action, LocalizedMessage.CreateSystemMessage(261, "親コンテキストで選択された行と、その子コンテキストの行を削除しました。[{0}]", action.Modifier));
@@ -1522,7 +1522,7 @@ namespace TalroRix.Contexer
         private ActionResult UpdateAll(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1578,7 +1578,7 @@ namespace TalroRix.Contexer
         private ActionResult DeleteAll(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1605,7 +1605,7 @@ namespace TalroRix.Contexer
         private ActionResult ClearValues(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -1664,7 +1664,7 @@ namespace TalroRix.Contexer
         private ActionResult SwitchPanel(UserAction action, TaskWorld world)
         {
             var panelAction = (ContextUserAction)(UserAction)action;
-            var context = panelAction.rrt;
+            var context = panelAction.TargetContext;
 
             if (context != null)
             {
@@ -1687,7 +1687,7 @@ namespace TalroRix.Contexer
 
             if (navigation != null)
             {
-                mainForm.asn(navigation);
+                mainForm.CallNavigation(navigation);
 
                 LogSuccess(action, LocalizedMessage.CreateSystemMessage(301, "ナビゲーションを表示しました。[{0}]", action.Modifier));
                 return ActionResult.Success;
@@ -1707,7 +1707,7 @@ namespace TalroRix.Contexer
         private ActionResult ToggleRelationPopup(UserAction action, TaskWorld world)
         {
             var actionUnit = (RelationUserAction)(UserAction)action;
-            var relation = actionUnit.rrm;
+            var relation = actionUnit.Relation;
 
             if (relation == null)
             {
@@ -1748,7 +1748,7 @@ namespace TalroRix.Contexer
         private ActionResult ShowPanelDialog(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var panelCnt = actionUnit.rrt;
+            var panelCnt = actionUnit.TargetContext;
 
             if (panelCnt == null)
             {
@@ -1782,7 +1782,7 @@ namespace TalroRix.Contexer
         private ActionResult ReadConnection(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1878,7 +1878,7 @@ namespace TalroRix.Contexer
         private ActionResult WriteConnection(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -1949,7 +1949,7 @@ namespace TalroRix.Contexer
         private ActionResult UpdateConnection(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var context = actionUnit.rrt;
+            var context = actionUnit.TargetContext;
 
             if (context == null)
             {
@@ -2029,7 +2029,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// Parameter 0 is an array of output path and optional template path. Parameter 1 names a
         /// parent context for batch printing, and parameter 2 lists the print sources. With no
-        /// target frame, CurrentSession2.rda is used. Cancelling the file dialog returns Failed,
+        /// target frame, CurrentSession2.Frame is used. Cancelling the file dialog returns Failed,
         /// while answering No to the batch question returns Cancel.
         /// </summary>
         [CtAction("Excel", "PrintSheet", "Excel出力", UserAction.ActionTypes.ExcelPrintSheet, UserAction.ModifierTypes.Sheet, UserAction.ModifierSelections.Sheet, OnUIThread = true, Description = "対象シートの内容をExcelに転送します。対象シートにあるそれぞれのパネルがExcelのワークシートとして出力されます。\r\nファイル名を省略するとシート名がExcelのブック名となります。「*」と指定すると担当者が任意選択できます。\r\n親コンテキストを指定すると連続印刷します。\r\nExcel処理方法を指定すると、Excelを開いた後の処理方法を指定できます")]
@@ -2040,7 +2040,7 @@ namespace TalroRix.Contexer
 
             if (frame == null)
             {
-                frame = mainForm.CurrentSession2.rda;
+                frame = mainForm.CurrentSession2.Frame;
             }
             if (frame == null) // 実行SHEETがNULLになる可能性が有るため
             {
@@ -2233,7 +2233,7 @@ namespace TalroRix.Contexer
 
             if (frame == null)
             {
-                frame = mainForm.CurrentSession2.rda;
+                frame = mainForm.CurrentSession2.Frame;
             }
             var ok = false;
             if (frame != null)
@@ -2531,7 +2531,7 @@ namespace TalroRix.Contexer
         private ActionResult AddListValue(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -2587,7 +2587,7 @@ namespace TalroRix.Contexer
         private ActionResult RemoveListValue(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -2661,7 +2661,7 @@ namespace TalroRix.Contexer
         private ActionResult AddValues(UserAction action, TaskWorld world)
         {
             var propertyAction = (ContextPropertyUserAction)(UserAction)action;
-            var context = propertyAction.rrt;
+            var context = propertyAction.TargetContext;
 
             if (context == null)
             {
@@ -3033,7 +3033,7 @@ namespace TalroRix.Contexer
                 // SetTargetRecords runs only when the value was actually set; other results leave
                 // the row unchanged.
                 var succeeded = record.SetPropertyValueSafe(property, newValue, false);
-                if (succeeded == ValueSettingResult.Succeed)
+                if (succeeded == AssignResult.Assigned)
                 {
                     record.RefreshPropertyState(property);
                     record.ApplyChanges();
@@ -3063,7 +3063,7 @@ namespace TalroRix.Contexer
         private ActionResult Validate(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var targetContext = actionUnit.rrt;
+            var targetContext = actionUnit.TargetContext;
             if (targetContext == null)
             {
                 LogError(action, "CTL42-1E", "次のコンテキストが見つかりません。[" + action.Modifier + "]");
@@ -3118,12 +3118,12 @@ namespace TalroRix.Contexer
         /// Uses the expressions already held by an ExpressionParameter when present. Otherwise it
         /// parses the parameter text with the given scope and result type on every call.
         /// </summary>
-        private ExpressionSet BuildExpression(IActionParameter parameter, Model.DataTypes dataType, IExecutionScope scope)
+        private ExpressionSet BuildExpression(IUserActionParameter parameter, Model.DataTypes dataType, IExecutionScope scope)
         {
-            var expressionParameter = parameter as ExpressionParameter;
+            var expressionParameter = parameter as ExpressionParameter?;
             if (expressionParameter != null)
             {
-                var expression = expressionParameter.Expressions;
+                var expression = expressionParameter.Value.Expressions;
                 if (expression != null)
                 {
                     return expression;
@@ -3143,7 +3143,7 @@ namespace TalroRix.Contexer
         private ActionResult TestCompare(UserAction action, TaskWorld world)
         {
             var actionUnit = (ContextUserAction)(UserAction)action;
-            var homeContext = actionUnit.rrt;
+            var homeContext = actionUnit.TargetContext;
             if (homeContext == null)
             {
                 LogError(action, "CTL43-1E", "次のコンテキストが見つかりません。[" + action.Modifier + "]");
@@ -3452,12 +3452,12 @@ namespace TalroRix.Contexer
         /// A DeclarationParameter that holds a Context wins. Otherwise the text is looked up in the
         /// current project, which may return null.
         /// </summary>
-        private Context ResolveContext(IActionParameter parameter)
+        private Context ResolveContext(IUserActionParameter parameter)
         {            
-            var contextParameter = parameter as DeclarationParameter;
+            var contextParameter = parameter as DeclarationParameter?;
             if (contextParameter != null)
             {
-                var declaredContext = contextParameter.Declaration as Context;
+                var declaredContext = contextParameter.Value.Declaration as Context;
                 if (declaredContext != null)
                 {
                     return declaredContext;
@@ -3471,7 +3471,7 @@ namespace TalroRix.Contexer
         /// The panel is captured now and cbn runs later through QueueUITask. Nothing is queued when
         /// the context has no cached panel.
         /// </summary>
-        private void QueuePanelRefresh(Context context)
+        internal void QueuePanelRefresh(Context context)
         {
             var panel = context.GetCachedSource();
             if (panel == null)
@@ -3496,7 +3496,7 @@ namespace TalroRix.Contexer
             {
                 mainForm.GetService<UIInvokeService>().QueueUITask(() =>
                 {
-                    view.gjq();
+                    view.Refresh();
                 });
             }
         }

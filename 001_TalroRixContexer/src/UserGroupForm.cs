@@ -182,8 +182,8 @@ namespace TalroRix.Contexer
             InputDialog dialog = new InputDialog("グループ名の入力");
             // The dialog stays open until ValidateGroupName accepts the text. Null is returned on
             // cancel.
-            dialog.NameValidating += new InputDialog.NameValidator(this.ValidateGroupName);
-            if (!dialog.InputText(ref name, this))
+            dialog.ValidateName += new InputDialog.NameValidator(this.ValidateGroupName);
+            if (!dialog.ShowInput(ref name, this))
             {
                 return null;
             }
@@ -242,7 +242,7 @@ namespace TalroRix.Contexer
             this.deleteColumn = this.ConnectionTableGrid.AddColumn("delete", "削除", Model.DataTypes.Boolean, ContextLayout.ControlKind.CheckBox, 32, true);
             this.dbTypeColumn = this.ConnectionTableGrid.AddColumn("dbType", "種類", Model.DataTypes.String, ContextLayout.ControlKind.TextBox, 80, false);
             // Keeps the context Id column in view while scrolling horizontally.
-            this.ConnectionTableGrid.FreezeColumns(1);
+            this.ConnectionTableGrid.SetFrozenColumns(1);
             this.ConnectionTableGrid.ScaleColumns(this.CurrentAutoScaleDimensions);
         }
         
@@ -315,7 +315,7 @@ namespace TalroRix.Contexer
             SortedList<string, Frame> frameList = new SortedList<string, Frame>();
             foreach (Frame frame in this.project.FrameList)
             {
-                if (frame.IsSheet())
+                if (frame.IsValid())
                 {
                     // SortedList.Add throws ArgumentException on a duplicate Id, so sheet Ids must
                     // be unique. Rows come out sorted by Id, not in project order.
@@ -334,7 +334,7 @@ namespace TalroRix.Contexer
                 // currentGroup is null.
                 row[this.sheetVisibleColumn] = this.currentGroup.CanViewSheet(sheet);
                 row[this.sheetIdColumn] = sheet.Id;
-                row[this.sheetTabColumn] = sheet.ShowSheetTab;
+                row[this.sheetTabColumn] = sheet.IsActive;
                 Frame lastSheet = this.currentGroup.InitialSheet;
                 if ((((lastSheet == null) 
                             && (lastSheet == sheet)) 
@@ -343,7 +343,7 @@ namespace TalroRix.Contexer
                     row[this.startSheetColumn] = true;
                 }
             }
-            this.SheetTableGrid.UpdateRows();
+            this.SheetTableGrid.RefreshView();
 
             // ナビゲーション
             SortedList<string, Navigation> navigationList = new SortedList<string, Navigation>();
@@ -363,7 +363,7 @@ namespace TalroRix.Contexer
                 row[this.navigationVisibleColumn] = this.currentGroup.CanViewNavigation(nav);
                 row[this.navigationIdColumn] = nav.Id;
             }
-            this.NavigationTableGrid.UpdateRows();
+            this.NavigationTableGrid.RefreshView();
 
             // IO 情報
             SortedList<string, Context> connectionList = new SortedList<string, Context>();
@@ -419,7 +419,7 @@ namespace TalroRix.Contexer
                 row[this.updateColumn] = this.currentGroup.CanDeleteConnection(info);
                 row[this.deleteColumn] = this.currentGroup.CanExecuteConnection(info);
             }
-            this.ConnectionTableGrid.UpdateRows();
+            this.ConnectionTableGrid.RefreshView();
         }
         
         private void UpdateControls()
@@ -974,7 +974,7 @@ namespace TalroRix.Contexer
             this.SheetTableGrid.Font = new System.Drawing.Font("Meiryo UI", 10F);
             this.SheetTableGrid.FullRowSelect = true;
             this.SheetTableGrid.ColumnHeaderVisible = true;
-            this.SheetTableGrid.GridLinesVisible = true;
+            this.SheetTableGrid.ShowGridLines = true;
             this.SheetTableGrid.Location = new Point(4, 4);
             this.SheetTableGrid.Margin = new Padding(4);
             this.SheetTableGrid.RowHeaderVisible = false;
@@ -1003,7 +1003,7 @@ namespace TalroRix.Contexer
             this.NavigationTableGrid.Font = new System.Drawing.Font("Meiryo UI", 10F);
             this.NavigationTableGrid.FullRowSelect = true;
             this.NavigationTableGrid.ColumnHeaderVisible = true;
-            this.NavigationTableGrid.GridLinesVisible = true;
+            this.NavigationTableGrid.ShowGridLines = true;
             this.NavigationTableGrid.Location = new Point(4, 4);
             this.NavigationTableGrid.Margin = new Padding(4);
             this.NavigationTableGrid.RowHeaderVisible = false;
@@ -1032,7 +1032,7 @@ namespace TalroRix.Contexer
             this.ConnectionTableGrid.Font = new System.Drawing.Font("Meiryo UI", 10F);
             this.ConnectionTableGrid.FullRowSelect = true;
             this.ConnectionTableGrid.ColumnHeaderVisible = true;
-            this.ConnectionTableGrid.GridLinesVisible = true;
+            this.ConnectionTableGrid.ShowGridLines = true;
             this.ConnectionTableGrid.Location = new Point(4, 4);
             this.ConnectionTableGrid.Margin = new Padding(4);
             this.ConnectionTableGrid.RowHeaderVisible = false;

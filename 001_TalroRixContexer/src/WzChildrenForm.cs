@@ -359,7 +359,7 @@ namespace TalroRix.Contexer
 				
 				// 明細パネルのコンテキスト クラス作成
 				this.awayContext = this.project.AddContext(
-					this.project.cuh(childContextId),
+					this.project.MakeUniqueContextId(childContextId),
 					Context.UseType.Panel);  // パネル固定
 				this.awayContext.MakeContextClass();
 				this.awayContext.Remark = AutoRemark;
@@ -386,7 +386,7 @@ namespace TalroRix.Contexer
 						sourceFrame.Remove(this.awayContext);
 					}
 					destinationFrame.Add(this.awayContext);
-                    this.project.crq();
+                    this.project.MarkDirty();
 				}
 			}
 			else
@@ -449,7 +449,7 @@ namespace TalroRix.Contexer
 
 			// リレーションを作っておく
 			// 子パネルが作成されたことで、シートないリレーション操作の選択肢が広がる
-            destinationPropertyId = this.project.cui(this.homeContext.Id + "の明細だけに限定する");
+            destinationPropertyId = this.project.MakeUniqueRelationName2(this.homeContext.Id + "の明細だけに限定する");
             Context.SelectRelation selectionRelation = new Context.SelectRelation(
 				this.awayContext,
                 this.homeContext,
@@ -511,7 +511,7 @@ namespace TalroRix.Contexer
 				}
 
                 // リレーション名称
-                string aSumTranscriptionId = this.project.cui(this.awayContext.Id + "から集計する");
+                string aSumTranscriptionId = this.project.MakeUniqueRelationName2(this.awayContext.Id + "から集計する");
                 Context.TranscriptRelation aTranscriptionRelation = new Context.TranscriptRelation(
 					this.homeContext, this.awayContext,
 					aSumTranscriptionId);
@@ -536,12 +536,12 @@ namespace TalroRix.Contexer
 				aTranscriptionRelation.AddValuePair(destinationProperty, sourceProperty);
 
 				// 確定時の集計
-				this.CreateCountCommand(this.project.cuj(this.homeContext.Id + "_確定時の集計"), aTranscriptionRelation, UserCommand.TriggerType.Registered).Remark = AutoRemark;
+				this.CreateCountCommand(this.project.MakeUniqueCommandId(this.homeContext.Id + "_確定時の集計"), aTranscriptionRelation, UserCommand.TriggerType.Registered).Remark = AutoRemark;
 
 				// 行増減時の集計(新規行、削除行、追番の変更)
-				this.CreateCountCommand(this.project.cuj(this.homeContext.Id + "_行増減時の集計"), aTranscriptionRelation, UserCommand.TriggerType.TouchedRecords).Remark = AutoRemark;
+				this.CreateCountCommand(this.project.MakeUniqueCommandId(this.homeContext.Id + "_行増減時の集計"), aTranscriptionRelation, UserCommand.TriggerType.TouchedRecords).Remark = AutoRemark;
 			}
-			this.project.cqu();
+			this.project.RefreshContexts();
 			return true;
 		}
 
@@ -561,7 +561,7 @@ namespace TalroRix.Contexer
 			UserAction aUserAction = UserAction.Create(aUserCommand, UserAction.ActionTypes.CallTranscription);
 			aUserAction.Modifier = countRelation.Id;
 			aUserCommand.ActionList.Add(aUserAction);
-            this.project.csw(aUserCommand);
+            this.project.RegisterCommand(aUserCommand);
 			return aUserCommand;
 		}
 

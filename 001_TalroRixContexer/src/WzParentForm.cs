@@ -374,7 +374,7 @@ namespace TalroRix.Contexer
 				string name = (this.TargetTextBox.TextLength > 0)
 					? this.TargetTextBox.Text.Trim()
 					: this.contextHome.Id + "_明細";
-				this.targetContext = targetProject.AddContext(targetProject.VerifyContextId(name), Context.UseType.Panel);
+				this.targetContext = targetProject.AddContext(targetProject.MakeUniqueContextId(name), Context.UseType.Panel);
 				this.targetContext.MakeContextClass();
 			}
 			// パネルページの共用化
@@ -389,14 +389,14 @@ namespace TalroRix.Contexer
 				{
 					Frame frameExplorer2 = this.targetContext.Frame;
 					if (frameExplorer2 != null)
-						frameExplorer2.RemoveContext(this.targetContext);
-					frameExplorer.AddContext(this.targetContext);
-					targetProject.MovedContext();
+						frameExplorer2.Remove(this.targetContext);
+					frameExplorer.Add(this.targetContext);
+					targetProject.MarkDirty();
 				}
 			}
 			else
 			{
-				this.targetContext.ResetFrame();
+				this.targetContext.EnsureFrame();
 			}
 			// 明細ターゲット項目、追加
 			if (this.NewPropertyCheckBox.Checked)
@@ -407,12 +407,12 @@ namespace TalroRix.Contexer
 					? this.TargetTextBox1.Text.Trim()
 					: this.homeProperty.Id;
 				this.targetProperty = this.targetContext.AddProperty(name, this.homeProperty.DataType);
-				this.targetProperty.SetMappingContext();
+				this.targetProperty.EnsureMapping();
 			}
 			// 明細用のリレーションを作成、親子コンテキストの関連付け
-			string id = targetProject.VerifyRelationId("明細");
+			string id = targetProject.MakeUniqueRelationName2("明細");
 			Context.Relation relation
-				= new Context.Relation(
+				= Context.Relation.Create(
 					this.targetContext,
 					this.contextHome,
 					id,
@@ -422,8 +422,8 @@ namespace TalroRix.Contexer
 				= new Context.Relation.Correspondence();
 			nc.Home = this.targetProperty; // ターゲット項目
 			nc.Away = this.homeProperty; // ホーム項目
-			relation.Correspondences.Add(nc);
-			targetProject.AddRelation(relation);
+			relation.KeyCorrespondences.Add(nc);
+			targetProject.AddContextRelation(relation);
 			// カウンタプロパティを作成
 			if (this.CounterCheckBox.Checked)
 			{
@@ -431,7 +431,7 @@ namespace TalroRix.Contexer
 					= this.targetContext.AddProperty(
 						"追番",
 						Model.DataTypes.Integer);
-				counterProperty.SetMappingContext();
+				counterProperty.EnsureMapping();
 				counterProperty.IsCounter = true;
 			}
 			// 集計処理
@@ -447,7 +447,7 @@ namespace TalroRix.Contexer
 					propertyContext2
 						= this.contextHome.AddProperty(name,
 						Model.DataTypes.Decimal);
-					propertyContext2.SetMappingContext();
+					propertyContext2.EnsureMapping();
 				}
 				if (propertyTarget2 == null)
 				{
@@ -457,13 +457,13 @@ namespace TalroRix.Contexer
 					propertyTarget2
 						= this.targetContext.AddProperty(name,
 						Model.DataTypes.Decimal);
-					propertyTarget2.SetMappingContext();
+					propertyTarget2.EnsureMapping();
 				}
 				// 集計用のリレーションを作成；再計算は「明細」の残り処理（手続き）
 				// 対象コンテキスト→明細コンテキスト
-				id = targetProject.VerifyRelationId("集計");
+				id = targetProject.MakeUniqueRelationName2("集計");
 				relation
-					= new Context.Relation(
+					= Context.Relation.Create(
 						this.contextHome,
 						this.targetContext,
 						id,
@@ -471,33 +471,33 @@ namespace TalroRix.Contexer
 				relation.MakeLast = true;
 				relation.RunPreUpdating = true;
 				relation.IsRelease = true;
-				targetProject.AddRelation(relation);
+				targetProject.AddContextRelation(relation);
 				nc = new Context.Relation.Correspondence();
 				nc.Home = this.homeProperty; // 連携項目
 				nc.Away = this.targetProperty; // ターゲット項目
-				relation.Correspondences.Add(nc);
+				relation.KeyCorrespondences.Add(nc);
 				nc = new Context.Relation.Correspondence();
 				nc.Home = propertyContext2; // 対象項目
 				nc.Away = propertyTarget2; // 明細項目
-				relation.Valuecorrespondences.Add(nc);
+				relation.ValueCorrespondences.Add(nc);
 				// Command that runs Recalculation on the relation named in Modifier. It must be
 				// built after AddRelation, because it refers to relation.Id.
-				UserCommand command = new UserCommand(targetProject);
-				command.Id = targetProject.VerifyCommandId(
+				UserCommand command = new UserCommand(targetProject, null);
+				command.Id = targetProject.MakeUniqueCommandId(
 					this.contextHome.Id + "_集計");
 				command.TargetContext = this.targetContext;
 				command.TargetSheet = this.targetContext.Frame;
-				command.TriggerKind = UserCommand.TriggerType.Registered;
+				command.Trigger = UserCommand.TriggerType.Registered;
 				UserAction action
 					= UserAction.Create(
-						command, UserAction.ActionInfo.Recalculation);
+						command, UserAction.ActionTypes.CallTranscription);
 				action.Modifier = relation.Id;
 				command.ActionList.Add(action);
-				targetProject.AddCommand(command, true);
+				targetProject.RegisterCommand(command);
 			}
 			// This is reached only after every step above succeeded. The warnings all return
 			// before any project change is made.
-			targetProject.UpdateRepository();
+			targetProject.RefreshContexts();
 		}
 
 		/// <summary>

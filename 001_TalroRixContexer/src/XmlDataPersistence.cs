@@ -171,7 +171,7 @@ namespace TalroRix.Contexer
         protected int ReadRecords(XmlReader reader, Context context, int count, bool silent)
         {
             NotificationService service = manager.GetService<NotificationService>();
-            ProgressTracker progress = silent ? null : service.CreateProgressTracker();
+            ProgressTracker progress = silent ? null : service.CreateReporter();
             if (progress != null)
             {
                 progress.StartProgress(count);

@@ -30,7 +30,7 @@ namespace TalroRix.Contexer
         /// All send and receive work files live under this folder in the user app-data path. It is
         /// fixed once, when the type is first used.
         /// </summary>
-        internal static string zaltavioFolder = Project.UserAppDataPath + "\\zaltavio";
+        internal static string zaltavioFolder = Startup.DataFolder + "\\zaltavio";
 
         #region +++++ コンストラクタ (1) +++++
         /// <summary>
@@ -159,7 +159,7 @@ namespace TalroRix.Contexer
             project = (Project)Host.GetProperty(this, "Database");
             form = new ZaltavioForm(this, project);
             user = new TalroRix.Zaltavio.ZaltavioAPIClient();
-            form.SetUser(user);
+            form.SetClient(user);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace TalroRix.Contexer
                 {
                     form = new ZaltavioForm(this, project);
                 }
-                form.direction = ZaltavioForm.LoadDirection.Upload;
+                form.LoadModeDirection = ZaltavioForm.LoadDirection.Upload;
                 form.ShowDialog();
                 return null;
             }
@@ -199,7 +199,7 @@ namespace TalroRix.Contexer
                 {
                     form = new ZaltavioForm(this, project);
                 }
-                form.direction = ZaltavioForm.LoadDirection.Download;
+                form.LoadModeDirection = ZaltavioForm.LoadDirection.Download;
                 form.ShowDialog();
                 return null;
             }
@@ -216,7 +216,7 @@ namespace TalroRix.Contexer
                 string path = MakeSendFilePath();
                 // The context is written to a fresh, unique file, so earlier sends are not
                 // overwritten.
-                context.Connection.Path = path;
+                context.Connection.FullPath = path;
 
                 //ファイル出力
                 host.InvokeMethod(this, "WriteText", new object[] { context.Connection });
@@ -336,7 +336,7 @@ namespace TalroRix.Contexer
                 return false;
 
             string path = MakeReceiveFilePath();
-            context.Connection.Path = path;
+            context.Connection.FullPath = path;
 
             // Must be reset before the request starts. Otherwise a flag left from an earlier
             // download would end the wait at once.
@@ -396,9 +396,9 @@ namespace TalroRix.Contexer
         internal Context SetDownloadContext(string url, string path)
         {
             // The id is made unique from the URL, and the entity is looked up under that same id.
-            string id = project.uniqueContextID(url);
-            Entity et = project.lookupEntity(id);
-            Context context = project.AddContext(id, et);
+            string id = project.MakeUniqueContextId(url);
+            Entity et = project.GetEntity(id);
+            Context context = project.AddContext(id, Context.UseType.Connect, et);
             context.Title = id + "（Simaru受信用）";
             context.ContextType = Context.UseType.Connect;
             Context.ConnectionClass conn = context.Connection;
@@ -407,12 +407,12 @@ namespace TalroRix.Contexer
             conn.IsFilled = true;
             // Together with CSV input and a specific folder, this points the connection at exactly
             // the given file.
-            conn.RecordForm = 1;
+            conn.Offset = 1;
             conn.FolderType = Context.ConnectionClass.FolderTypeType.Specific;
-            context.FrameData = null;
+            context.Frame = null;
             conn.Name = System.IO.Path.GetFileName(path);
-            conn.Path = path;
-            context.RefreshContext();
+            conn.FullPath = path;
+            context.RefreshConnectionState();
             return context;
         }
 
@@ -420,9 +420,9 @@ namespace TalroRix.Contexer
         {
             // The "_zaltavio" suffix, made unique, keeps the send copy from clashing with the source
             // context.
-            string id = project.uniqueContextID(context.Id + "_zaltavio");
+            string id = project.MakeUniqueContextId(context.Id + "_zaltavio");
             Entity et = context.EntityClass;
-            Context res = project.AddContext(id, et);
+            Context res = project.AddContext(id, Context.UseType.Connect, et);
             // Copy also overwrites the id, so the unique id is assigned again right after.
             res.Copy(context);
             res.Id = id;
@@ -433,12 +433,12 @@ namespace TalroRix.Contexer
             c.IsPermissionWrite = true;
             c.FolderType = Context.ConnectionClass.FolderTypeType.Specific;
             c.Name = System.IO.Path.GetFileName(path);
-            c.Path = path;
+            c.FullPath = path;
             c.IsFilled = true;
-            c.RecordForm = 1;
-            res.FrameData = null;
-            res.ReeditCC();
-            res.RefreshContext();
+            c.Offset = 1;
+            res.Frame = null;
+            res.SyncAttributes();
+            res.RefreshConnectionState();
             res.DataSelected = null;
             // The send file is written with CRLF record delimiters.
             res.TextParam.RDelType = RecordDelimiterType.CrLf;
@@ -448,17 +448,17 @@ namespace TalroRix.Contexer
 
         internal Context SetSendPanelContext(Context context, string panelId)
         {
-            string id = project.uniqueContextID(panelId);
-            Context res = new Context(project);
+            string id = project.MakeUniqueContextId(panelId);
+            Context res = new Context(project, Context.UseType.Panel);
             // Registered in the project's context list before Copy fills it in.
             project.ContextClassList.Add(res);
             res.Id = id;
             res.Copy(context);
             res.Title = res.Id;
             res.ContextType = Context.UseType.Panel;
-            res.FrameData = null;
-            res.ReeditCC();
-            res.RefreshContext();
+            res.Frame = null;
+            res.SyncAttributes();
+            res.RefreshConnectionState();
             res.MakeContextClass();
             return res;
         }
@@ -473,9 +473,9 @@ namespace TalroRix.Contexer
             panel.Id = p_id;
             panel.Title = p_title;
             panel.ContextType = Context.UseType.Panel;
-            panel.FrameData = null;
-            panel.ReeditCC();
-            panel.RefreshContext();
+            panel.Frame = null;
+            panel.SyncAttributes();
+            panel.RefreshConnectionState();
             panel.MakeContextClass();
             return panel;
         }
@@ -484,13 +484,13 @@ namespace TalroRix.Contexer
         {
             // 登録済みのチェック
             UserCommand target = null;
-            foreach (UserCommand uc in project.UserCommands)
+            foreach (UserCommand uc in project.userCommands)
             {
                 foreach (UserAction ua in uc.ActionList)
                 {
                     // A GetFile action already bound to this context id counts as registered, so a
                     // second download button is not added.
-                    if (ua.ActionType == UserAction.ActionTypes.AddIn && ua.Modifier == name && ua.GetParameter(0) == "GetFile" && ua.GetParameter(2) == context_id)
+                    if (ua.Info.Type == UserAction.ActionTypes.AddIn && ua.Modifier == name && ua.GetParameterString(0) == "GetFile" && ua.GetParameterString(2) == context_id)
                     {
                         target = uc;
                         break;
@@ -503,14 +503,13 @@ namespace TalroRix.Contexer
             //　パネルが紐付いている場合だけ登録
             if (target == null && panel != null)
             {
-                UserCommand un = project.newUserCommand("ZaltavioGetFile");
-                un.ContextClass = null;
-                un.FrameTarget = targetFrame;
-                un.ButtonSize = 80;
+                UserCommand un = project.CreateUniqueCommand("ZaltavioGetFile");
+                un.TargetContext = null;
+                un.TargetSheet = targetFrame;
+                un.ButtonWidth = 80;
                 un.ButtonText = "ダウンロード";
-                un.ButtonLocation = UserCommand.CommandButtonLocationType.Sheet;
-                UserAction ua = new UserAction(un);
-                ua.ActionType = UserAction.ActionTypes.AddIn;
+                un.PlaceType = UserCommand.CommandButtonPlaceType.Sheet;
+                UserAction ua = UserAction.Create(un, UserAction.ActionTypes.AddIn);
                 ua.Modifier = name;
                 ua.SetParameter(0, "GetFile");
                 ua.SetParameter(1, panel.Id);
@@ -522,12 +521,12 @@ namespace TalroRix.Contexer
         {
             // 登録済みのチェック
             UserCommand target = null;
-            foreach (UserCommand uc in project.UserCommands)
+            foreach (UserCommand uc in project.userCommands)
             {
                 foreach (UserAction ua in uc.ActionList)
                 {
                     // Same duplicate check as for receiving, but for SendFile actions.
-                    if (ua.ActionType == UserAction.ActionTypes.AddIn && ua.Modifier == name && ua.GetParameter(0) == "SendFile" && ua.GetParameter(2) == context_id)
+                    if (ua.Info.Type == UserAction.ActionTypes.AddIn && ua.Modifier == name && ua.GetParameterString(0) == "SendFile" && ua.GetParameterString(2) == context_id)
                     {
                         target = uc;
                         break;
@@ -540,14 +539,13 @@ namespace TalroRix.Contexer
             //　パネルが紐付いている場合だけ登録
             if (target == null && panel != null)
             {
-                UserCommand un = project.newUserCommand("ZaltavioSendFile");
-                un.ContextClass = null;
-                un.FrameTarget = targetFrame;
-                un.ButtonSize = 80;
+                UserCommand un = project.CreateUniqueCommand("ZaltavioSendFile");
+                un.TargetContext = null;
+                un.TargetSheet = targetFrame;
+                un.ButtonWidth = 80;
                 un.ButtonText = "アップロード";
-                un.ButtonLocation = UserCommand.CommandButtonLocationType.Sheet;
-                UserAction ua = new UserAction(un);
-                ua.ActionType = UserAction.ActionTypes.AddIn;
+                un.PlaceType = UserCommand.CommandButtonPlaceType.Sheet;
+                UserAction ua = UserAction.Create(un, UserAction.ActionTypes.AddIn);
                 ua.Modifier = name;
                 ua.SetParameter(0, "SendFile");
                 ua.SetParameter(1, panel.Id);

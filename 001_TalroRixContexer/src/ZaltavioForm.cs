@@ -72,16 +72,16 @@ namespace TalroRix.Contexer
 
         private Context SearchDataContext(string accessCode)
         {
-            foreach (UserCommand _command in _database.UserCommandList)
+            foreach (UserCommand _command in _database.userCommands)
             {
                 foreach (UserAction _action in _command.ActionList)
                 {
-                    if (_action.ActionType != UserAction.ActionTypes.AddIn || _action.Modifier != "Zaltavio" || _action.GetParameter(2) != accessCode)
+                    if (_action.Info.Type != UserAction.ActionTypes.AddIn || _action.Modifier != "Zaltavio" || _action.GetParameterString(2) != accessCode)
                     {
                         continue;
                     }
 
-                    Context context = _database.GetContext(_action.GetParameter(1));
+                    Context context = _database.GetContext(_action.GetParameterString(1));
 
                     if (context != null && context.Connection != null)
                     {
@@ -96,7 +96,7 @@ namespace TalroRix.Contexer
 
             foreach (Context context in _database.ContextClassList)
             {
-                if (context.ContextType != Context.UseType.Connect || context.Connection.ConnectionType != Context.ConnectionClass.InputType.CSV)
+                if (context.ContextType != Context.UseType.Connect || context.Connection.PersistenceInputType != Context.ConnectionClass.InputType.CSV)
                 {
                     continue;
                 }
@@ -122,7 +122,7 @@ namespace TalroRix.Contexer
 
         private void OnFormLoad(object sender, EventArgs e)
         {
-            _context = _database.ContextSelected;
+            _context = _database.SelectedContext;
 
             if (_context == null)
             {
@@ -207,7 +207,7 @@ namespace TalroRix.Contexer
                 string accessMemberId;
 
                 string accessCode = accessCoceTextBox.Text;
-                _taskAddin.GetAccessId(accessCode, out accessSiteId, out accessMemberId);
+                _taskAddin.AnalysisAccessCode(accessCode, out accessSiteId, out accessMemberId);
 
                 if (accessSiteId == 0)
                 {
@@ -215,11 +215,11 @@ namespace TalroRix.Contexer
                     return;
                 }
 
-                string fileNameNew = _taskAddin.GetExportFileName();
+                string fileNameNew = _taskAddin.MakeSendFilePath();
 
                 if (_dataContext == null)
                 {
-                    _dataContext = _taskAddin.ExportDataFile(_context, fileNameNew);
+                    _dataContext = _taskAddin.SetSendContext(_context, fileNameNew);
                     _dataContext.Connection.ParameterString = accessCode;
                 }
 
@@ -250,7 +250,7 @@ namespace TalroRix.Contexer
                 int accessSiteId;
                 string accessMemberId;
                 string accessCode = accessCoceTextBox.Text;
-                _taskAddin.GetAccessId(accessCode, out accessSiteId, out accessMemberId);
+                _taskAddin.AnalysisAccessCode(accessCode, out accessSiteId, out accessMemberId);
 
                 if (accessSiteId == 0)
                 {
@@ -258,7 +258,7 @@ namespace TalroRix.Contexer
                     return;
                 }
 
-                string fileNameNew = _taskAddin.GetImportFileFullPath();
+                string fileNameNew = _taskAddin.MakeReceiveFilePath();
 
                 string fileNameOld = null;
 
@@ -283,7 +283,7 @@ namespace TalroRix.Contexer
                 if (_dataContext == null)
                 {
 
-                    _dataContext = _taskAddin.ImportDataFile(fileNameOld, fileNameNew);
+                    _dataContext = _taskAddin.SetDownloadContext(fileNameOld, fileNameNew);
                     _dataContext.Connection.ParameterString = accessCode;
 
                     Context context = CreateContextMemberData(fileNameOld, fileNameNew);
@@ -293,7 +293,7 @@ namespace TalroRix.Contexer
                         return;
                     }
 
-                    _taskAddin.InvokeMethod("CreateSheets", new object[] { context.FrameData.Id });
+                    _taskAddin.InvokeMethod("CreateSheets", new object[] { context.Frame.Id });
                 }
 
                 _taskAddin.InvokeMethod("ReadText", new object[] { _dataContext.Connection });
@@ -313,7 +313,7 @@ namespace TalroRix.Contexer
             try
             {
                 _database.TaskMenu.MemberData.InputCsvFile(fileNameNew, _dataContext, false);
-                _dataContext.BlankCheck();
+                _dataContext.SyncAttributes();
                 _dataContext.MakeContextClass();
             }
             catch (Exception ex)
@@ -325,12 +325,12 @@ namespace TalroRix.Contexer
             context = null;
             if (_context != null && _context.PropertyList.Count == 0)
             {
-                context = _taskAddin.CreateNewDataContext(_dataContext, _context);
+                context = _taskAddin.SetReceivePanelContext(_dataContext, _context);
             }
             else
             {
                 string fileName = Path.GetFileNameWithoutExtension(fileNameOld);
-                context = _taskAddin.CreateNewContext(_dataContext, fileName);
+                context = _taskAddin.SetSendPanelContext(_dataContext, fileName);
             }
 
             return context;
@@ -358,7 +358,7 @@ namespace TalroRix.Contexer
 
                 int accessSiteId;
                 string accessMemberId;
-                _taskAddin.GetAccessId(accessCode, out accessSiteId, out accessMemberId);
+                _taskAddin.AnalysisAccessCode(accessCode, out accessSiteId, out accessMemberId);
 
                 if (accessSiteId == 0)
                 {
@@ -373,16 +373,16 @@ namespace TalroRix.Contexer
 
                 if (LoadModeDirection == LoadDirection.Upload)
                 {
-                    string fileName = _taskAddin.GetExportFileName();
+                    string fileName = _taskAddin.MakeSendFilePath();
 
                     if (_dataContext == null)
                     {
-                        _dataContext = _taskAddin.ExportDataFile(_context, fileName);
+                        _dataContext = _taskAddin.SetSendContext(_context, fileName);
                         _dataContext.Connection.ParameterString = accessCode;
                     }
 
-                    _taskAddin.UpdateDataFrame(accessCode, _context.FrameData, _dataContext);
-                    _taskAddin.InvokeMethod("CreateSheets", new object[] { _context.FrameData.Id });
+                    _taskAddin.SetSendAddInAction(accessCode, _context.Frame, _dataContext);
+                    _taskAddin.InvokeMethod("CreateSheets", new object[] { _context.Frame.Id });
 
                     DialogResult = DialogResult.OK;
                     return;
@@ -390,7 +390,7 @@ namespace TalroRix.Contexer
 
                 if (LoadModeDirection == LoadDirection.Download)
                 {
-                    string fileName = _taskAddin.GetImportFileFullPath();
+                    string fileName = _taskAddin.MakeReceiveFilePath();
                     string accessFileName = null;
 
                     if (_dataContext == null)
@@ -413,7 +413,7 @@ namespace TalroRix.Contexer
                             accessFileName = fileName;
                         }
 
-                        _dataContext = _taskAddin.ImportDataFile(accessFileName, fileName);
+                        _dataContext = _taskAddin.SetDownloadContext(accessFileName, fileName);
                         _dataContext.Connection.ParameterString = accessCode;
 
                         context = CreateContextMemberData(accessFileName, fileName);
@@ -423,8 +423,8 @@ namespace TalroRix.Contexer
                         }
                     }
 
-                    Frame contextData = (context != null) ? context.FrameData : _context.FrameData;
-                    _taskAddin.SynchroDataFrame(accessCode, contextData, _dataContext);
+                    Frame contextData = (context != null) ? context.Frame : _context.Frame;
+                    _taskAddin.SetReceiveAddInAction(accessCode, contextData, _dataContext);
 
                     _taskAddin.InvokeMethod("CreateSheets", new object[] { contextData.Id });
 

@@ -25,15 +25,28 @@ namespace TalroRix.Contexer {
 		protected ICanvasContainer parent;
 		bool _IsSelected;
 		int _Priority;
+		ShapeType shapeType;
+		//図形を読み込んだときの項目の対応 (RefreshShapes で読み直すため)
+		ModelBuilder builder;
 
 
 		public キャンバス図形(ICanvasContainer parent) {
 			this.parent = parent;
 			this.size = new Size(80, 50);
 		}
+
+		public キャンバス図形(ShapeType shapeType, ICanvasContainer parent) : this(parent) {
+			this.shapeType = shapeType;
+		}
 		
 		public abstract void Paint(Graphics g, System.Drawing.Point offset);
 		public abstract キャンバス図形 複製();
+
+		//図形を描く。入れ物はこれを呼ぶ。表示しない図形は描かない。
+		public virtual void Render(Graphics g, System.Drawing.Point offset) {
+			if(visible)
+				Paint(g, offset);
+		}
 
 
 		//ヒットテスト
@@ -94,7 +107,7 @@ namespace TalroRix.Contexer {
 
 		//部品編集メニューの「消す」メソッド
 		public void 消す() {
-			parent.図形一覧.Remove(this);
+			parent.Remove(this);
 		}
 
 		//部品編集メニューの「表示しない」メソッド
@@ -206,6 +219,14 @@ namespace TalroRix.Contexer {
 				this.location = location;
 			}
 		}
+		public int X {
+			get { return 横; }
+			set { 横 = value; }
+		}
+		public int Y {
+			get { return 縦; }
+			set { 縦 = value; }
+		}
 
 		public virtual bool 表示 {
 			get { return visible; }
@@ -222,6 +243,9 @@ namespace TalroRix.Contexer {
 
 		public ICanvasContainer 親 {
 			get { return parent; }
+		}
+		public ShapeType ShapeType {
+			get { return shapeType; }
 		}
 		public object タグ {
 			get { return _Object; }
@@ -309,7 +333,7 @@ namespace TalroRix.Contexer {
 		}
 
 		protected void Zooming (ref int x, ref int y, ref int width, ref int height) {
-			float zoomFactor = parent.ZoomFactor;
+			float zoomFactor = parent.ZoomFactor.Width;
 			// Only this overload skips work at zoom 1.0; the overloads with an offset always add
 			// the offset.
 			if (zoomFactor == 1.0f) return;
@@ -319,33 +343,33 @@ namespace TalroRix.Contexer {
 			height = CanvasChart.Zooming (height, zoomFactor);
 		}
 		protected void Zooming (ref int x, ref int y, ref int width, ref int height, Point offset) {
-			float zoomFactor = parent.ZoomFactor;
+			float zoomFactor = parent.ZoomFactor.Width;
 			x = CanvasChart.Zooming (x, zoomFactor) + offset.X;
 			y = CanvasChart.Zooming (y, zoomFactor) + offset.Y;
 			width = CanvasChart.Zooming (width, zoomFactor);
 			height = CanvasChart.Zooming (height, zoomFactor);
 		}
 		protected void Zooming (ref Rectangle rect, Point offset) {
-			float zoomFactor = parent.ZoomFactor;
+			float zoomFactor = parent.ZoomFactor.Width;
 			rect.X = CanvasChart.Zooming (rect.X, zoomFactor) + offset.X;
 			rect.Y = CanvasChart.Zooming (rect.Y, zoomFactor) + offset.Y;
 			rect.Width = CanvasChart.Zooming (rect.Width, zoomFactor);
 			rect.Height = CanvasChart.Zooming (rect.Height, zoomFactor);
 		}
 		protected void Zooming (ref RectangleF rect, Point offset) {
-			float zoomFactor = parent.ZoomFactor;
+			float zoomFactor = parent.ZoomFactor.Width;
 			rect.X = rect.X * zoomFactor + offset.X;
 			rect.Y = rect.Y * zoomFactor + offset.Y;
 			rect.Width = rect.Width * zoomFactor;
 			rect.Height = rect.Height * zoomFactor;
 		}
 		protected void Zooming (ref Point point, Point offset) {
-			float zoomFactor = parent.ZoomFactor;
+			float zoomFactor = parent.ZoomFactor.Width;
 			point.X = CanvasChart.Zooming (point.X, zoomFactor) + offset.X;
 			point.Y = CanvasChart.Zooming (point.Y, zoomFactor) + offset.Y;
 		}
 		protected void Zooming (ref PointF point, Point offset) {
-			float zoomFactor = parent.ZoomFactor;
+			float zoomFactor = parent.ZoomFactor.Width;
 			point.X = point.X * zoomFactor + offset.X;
 			point.Y = point.Y * zoomFactor + offset.Y;
 		}
@@ -439,6 +463,64 @@ namespace TalroRix.Contexer {
 		internal virtual bool IntersectsWith (Rectangle rect) {
 			Rectangle r = 位置と大きさ;
 			return r.IntersectsWith (rect);
+		}
+
+		//図形データ (レコード) から項目の値を読み込む。
+		internal void AfterParse(ModelBuilder builder) {
+			this.builder = builder;
+			LoadProperties(builder);
+		}
+
+		//レコードの位置・大きさ・線・背景・角度を図形に設定する。値のない項目はそのまま。
+		internal virtual void LoadProperties(ModelBuilder data) {
+			if(Record == null)	return;
+			object value;
+			if(TryGetValue(data.diagramX, out value) && TryGetValue(data.diagramY, out object y))
+				位置 = new Point(Model.CastInt(value), Model.CastInt(y));
+			if(TryGetValue(data.diagramWidth, out value) && TryGetValue(data.diagramHeight, out object height))
+				大きさ = new Size(Model.CastInt(value), Model.CastInt(height));
+			if(TryGetValue(data.diagramLineColor, out value))
+				線色 = ColorTranslator.FromHtml(Model.CastString(value));
+			if(TryGetValue(data.diagramFillColor, out value))
+				背景色 = ColorTranslator.FromHtml(Model.CastString(value));
+			if(TryGetValue(data.diagramLineWidth, out value))
+				太さ = Model.CastFloat(value);
+			if(TryGetValue(data.diagramAngle, out value))
+				角度 = Model.CastFloat(value);
+		}
+
+		//レコードの値を読み直す。
+		internal virtual void RefreshShapes() {
+			if(Record != null && builder != null)
+				LoadProperties(builder);
+		}
+
+		//レコードの項目の値を文字列で返す。レコードがないか値がなければnull。
+		public string GetStringValue(Context.Property property) {
+			object value;
+			if(!TryGetValue(property, out value))	return null;
+			return Model.CastString(value);
+		}
+
+		bool TryGetValue(Context.Property property, out object value) {
+			value = null;
+			if(Record == null || property == null)	return false;
+			value = Record[property];
+			return value != null && !(value is DBNull) && !(value is string && ((string)value).Length == 0);
+		}
+
+		//点 point を center を中心に angle 度回転した点を返す。
+		internal static Point TurnPoint(Point center, Point point, float angle) {
+			double rad = angle * System.Math.PI / 180;
+			double cos = System.Math.Cos(rad), sin = System.Math.Sin(rad);
+			int dx = point.X - center.X, dy = point.Y - center.Y;
+			return new Point(center.X + (int)System.Math.Round(dx * cos - dy * sin), center.Y + (int)System.Math.Round(dx * sin + dy * cos));
+		}
+
+		//表示倍率をかけた値を元の大きさに戻す (CanvasChart.Zooming の逆)。
+		internal static int dyp(int value, float zoomFactor) {
+			if(zoomFactor == 0)	return value;
+			return (int)System.Math.Round(value / zoomFactor);
 		}
 
 		protected static bool IsTransparent(Color color) {

@@ -182,7 +182,7 @@ namespace TalroRix.Connector
 				LoadSettings();
 			}
 
-			Context.Project project = connection.Project;
+			Project project = connection.Project;
 
 			// The dialog can be closed with OK and still leave a value empty, so both values are
 			// checked again here.
@@ -291,7 +291,7 @@ namespace TalroRix.Connector
 				contextData.SetInsertFlag(false);
 				contextData.SetUpdateFlag(false);
 
-				contextData.ReadTimeStamp = recordInput.ReadTimeStamp;
+				contextData.UpdateTimeStamp = recordInput.UpdateTimeStamp;
 			}
 			catch (Exception ex)
 			{
@@ -646,17 +646,17 @@ namespace TalroRix.Connector
 		/// </summary>
 		/// <param name="data"></param>
 		/// <param name="syncConnection"></param>
-		public override void AddContextDataSync(ContextData data, Context.ConnectionClass syncConnection)
+		public override bool AddContextDataSync(ContextData data, Context.ConnectionClass syncConnection)
 		{
 			object key = data.GetKeyValue();
 			if (key == null)
-				return;
+				return false;
 
 			// The record is looked up by key in the sync target's context. A null key or a missing
 			// record sends nothing.
 			ContextData t = syncConnection.Context[key];
 			if (t == null)
-				return;
+				return false;
 
 			List<ContextData> records = new List<ContextData>();
 			records.Add(t);
@@ -666,11 +666,11 @@ namespace TalroRix.Connector
 			if (!client.RequestPOST(syncConnection.Name, commandLine, out xml))
 			{
 				HasError(xml, "登録", syncConnection);
-				return;
+				return false;
 			}
 
 			int tempInsertCount = 0;
-			ParseResultInsert(xml, records, syncConnection, ref tempInsertCount);
+			return ParseResultInsert(xml, records, syncConnection, ref tempInsertCount);
 		}
 
 		/// <summary>

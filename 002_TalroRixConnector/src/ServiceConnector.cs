@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.IO;
 using System.Xml;
-using Contexer;
 using System.Collections.Generic;
 using System.Text;
 

@@ -190,7 +190,7 @@ public abstract class 子キャンバス : キャンバス図形, ICanvasContain
 		{
 			shape.親.Remove(shape);
 			Point point = shape.絶対位置;
-			shape.dyg(this);
+			shape.SetCanvasChart(this);
 			if (!shapes.Contains(shape))
 			{
 				shapes.Add(shape);
@@ -271,7 +271,7 @@ public abstract class 子キャンバス : キャンバス図形, ICanvasContain
 
 	protected virtual Point GetRelative(Point point)
 	{
-		SizeF kEISUU = キャンバス図形.dxx;
+		SizeF kEISUU = ZoomFactor;
 		return new Point(キャンバス図形.dyp(point.X - X, kEISUU.Width), キャンバス図形.dyp(point.Y - Y, kEISUU.Height));
 	}
 
@@ -279,10 +279,10 @@ public abstract class 子キャンバス : キャンバス図形, ICanvasContain
 	{
 	}
 
-	internal override void LoadProperties(ax data)
+	internal override void LoadProperties(ModelBuilder data)
 	{
 		base.LoadProperties(data);
-		if (Model.TryCastBoolean(record[data.eck], out var value))
+		if (Model.TryCastBoolean(Record[data.diagramAcceptChildren], out var value))
 		{
 			IsAcceptChildren = value;
 		}

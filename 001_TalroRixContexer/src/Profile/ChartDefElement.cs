@@ -16,6 +16,8 @@ namespace TalroRix.Contexer.Profile
 		private object startObj; // 対象項目への枝の開始要素
 		private object endObj; // 対象値への枝の終了要素または終了集合
 		private object group; // 同一枝を含む要素の所属
+		private string caption; // 要素の見出し
+		private string font; // 要素内文字列のフォント指定
 
 		/// <summary>
 		///		オートレイアウト定義内の個々の要素を初期化する。</summary>
@@ -117,6 +119,34 @@ namespace TalroRix.Contexer.Profile
 			set
 			{
 				this.group = value;
+			}
+		}
+
+		/// <summary>
+		///		要素の見出しを設定または参照する。</summary>
+		public string 見出し
+		{
+			get
+			{
+				return this.caption;
+			}
+			set
+			{
+				this.caption = value;
+			}
+		}
+
+		/// <summary>
+		///		要素内文字列のフォント指定（名前・サイズ・スタイルを改行で区切る）を設定または参照する。</summary>
+		public string フォント
+		{
+			get
+			{
+				return this.font;
+			}
+			set
+			{
+				this.font = value;
 			}
 		}
 

@@ -35,7 +35,7 @@ namespace TalroRix.Contexer.Profile
         /// </summary>
         public System.DateTime 時間
         {
-            get { return log.Time; }
+            get { return log.TimeStamp; }
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace TalroRix.Contexer.Profile
         /// </summary>
         public object 種類
         {
-            get { return log.Type.ToString(); }
+            get { return log.Category.ToString(); }
         }
 
         /// <summary>

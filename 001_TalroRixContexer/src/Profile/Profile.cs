@@ -81,7 +81,7 @@ namespace TalroRix.Contexer.Profile
                 {
                     return null;
                 }
-                return Context.StoreState.ScreenLayout.ToString();
+                return Context.StoreState.ViewMode.ToString();
             }
         }
 
@@ -291,7 +291,7 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.frame.MenuName;
+                return this.frame.GroupName;
             }
         }
 
@@ -307,7 +307,7 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.frame.ShowAsTab;
+                return this.frame.IsActive;
             }
         }
 
@@ -315,7 +315,7 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.frame.FixedLayout;
+                return this.frame.IsLocked;
             }
         }
 
