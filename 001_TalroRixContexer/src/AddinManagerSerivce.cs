@@ -137,7 +137,7 @@ namespace TalroRix.Contexer
 					dllFile.Types = types;
 					// Assembly resolution is registered only for assemblies whose types could be
 					// read.
-					MainForm.SetAssemblyResolve(asm);
+					MainForm.RegisterAssembly(asm);
 				}
 			}
 			// Files in a folder are handled before its subfolders, depth first.

@@ -51,7 +51,7 @@ namespace TalroRix.Contexer
 
 
             // 現在アクティブなフレームを開いてから
-            var cf = main.GetFrame(context.Frame);
+            var cf = main.GetSheetEntry(context.Frame);
             cf.Show();
             var grid = context.GetCachedSource();
             this.grid = grid.TableView;

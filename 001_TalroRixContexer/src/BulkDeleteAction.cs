@@ -17,7 +17,7 @@ namespace TalroRix.Contexer
             foreach (var sl in dataRows)
             {
                 var d = this.context.FindRecord(sl.Element);
-                d.Element.removed = false;
+                d.Element.IsFixed = false;
                 this.context.AddData(d);
             }
             entity.Fix();

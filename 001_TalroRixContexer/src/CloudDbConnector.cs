@@ -1859,7 +1859,7 @@ namespace TalroRix.Contexer
                 if ( primaryKey != null && primaryKey.Contains( prop ) && !changed )
                     continue;
 
-                // Sends only formula properties, raz properties, the timestamp field and values
+                // Sends only formula properties, related (HasRelation) properties, the timestamp field and values
                 // that changed, which keeps update requests small.
                 if ( prop.Formula != null || prop.Attribute?.HasRelation == true || prop == connection.TimeStampField || record.HasChangedValue( prop ) )
                 {
@@ -3093,7 +3093,7 @@ namespace TalroRix.Contexer
             headers.Add( "Content-Type", contentType );
             headers.Add( "Accept-Language", "ja" );
 
-            string projectName = this.mainFormService.mainForm.qru.Name;
+            string projectName = this.mainFormService.mainForm.Project.Name;
             if ( !string.IsNullOrEmpty( projectName ) )
             {
                 // The project name is Base64 of its UTF-8 bytes, so non-ASCII names fit in a
@@ -3161,7 +3161,7 @@ namespace TalroRix.Contexer
             Context.ConnectionClass cc = c.Connection;
             cc.DataSource = dataSource;
             cc.Persistence = this;
-            cc.IsPermissionWrite = MainForm.aqt( ContextKind.Project );
+            cc.IsPermissionWrite = MainForm.IsLicensed( ContextKind.Project );
             cc.Name = tableName;
             c.Frame = null;
             string dsid = GetSourceName( project );

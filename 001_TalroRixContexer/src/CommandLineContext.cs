@@ -45,7 +45,7 @@ namespace TalroRix.Contexer
 			// stops the remaining ones.
 			foreach (string commandName in args)
 			{
-				UserCommand userCommand = applicationService.ApView.FindCommand(commandName);
+				UserCommand userCommand = applicationService.Project.FindCommand(commandName);
 				if (userCommand == null)
 				{
 					applicationService.GetService<LoggingService>().Fail("CTB-01E", commandName + "というコマンドが定義されていません。");

@@ -941,9 +941,9 @@ namespace TalroRix.Contexer
             // and NotNull show no value.
             bool showValue = (!isProperty && !isNull) | isRange;
             // The value-type combo is shown only in these modes. In Search mode it also depends on
-            // MainForm.aqt(ContextKind.Master). Transcription never shows it, and
+            // MainForm.IsLicensed(ContextKind.Master). Transcription never shows it, and
             // GetValueSourceKind then always returns Property.
-            this.SetControlVisible(this.AwayValueTypeComboBox, !isNull && (this.panelMode == ConditionPanelMode.Correspondence || this.panelMode == ConditionPanelMode.FilterList || this.panelMode == ConditionPanelMode.Emphasize || (this.panelMode == ConditionPanelMode.Search && MainForm.aqt(ContextKind.Master))));
+            this.SetControlVisible(this.AwayValueTypeComboBox, !isNull && (this.panelMode == ConditionPanelMode.Correspondence || this.panelMode == ConditionPanelMode.FilterList || this.panelMode == ConditionPanelMode.Emphasize || (this.panelMode == ConditionPanelMode.Search && MainForm.IsLicensed(ContextKind.Master))));
             this.SetControlVisible(this.ValueBox, showValue && !isInOper);
             this.SetControlVisible(this.MaxValueBox, isRange);
             this.SetControlVisible(this.FunctionButton, valueType == ConditionBar.ValueSourceKind.Expression && !isInOper);
@@ -1299,7 +1299,7 @@ namespace TalroRix.Contexer
             {
                 // The width is the extent of the laid-out items plus 17 units scaled by
                 // MainForm.are. The height is the tallest item plus 2.
-                int width = point.X + MainForm.are(17);
+                int width = point.X + MainForm.ScaleValue(17);
                 base.Size = new Size(width, num + 2);
             }
             CustomPanel.EndControlUpdate(this.panel1);

@@ -261,7 +261,7 @@ namespace TalroRix.Contexer
         {
             // The license check comes before the busy check, so a missing license throws even when
             // a read is already in progress.
-            if (!MainForm.HasLicense(connection.PersistenceInputType))
+            if (!MainForm.SupportsInputType(connection.PersistenceInputType))
             {
                 throw new Exception("データソース「" + connection.Persistence.DisplayName + "」を利用するためのライセンスがありません。");
             }
@@ -309,7 +309,7 @@ namespace TalroRix.Contexer
             // Write-triggered user commands run before the write so their changes are included in
             // it.
             Context.ConnectionClass connection = context.Connection;
-            if (!MainForm.HasLicense(connection.PersistenceInputType))
+            if (!MainForm.SupportsInputType(connection.PersistenceInputType))
             {
                 throw new Exception("データソース「" + connection.Persistence.DisplayName + "」を利用するためのライセンスがありません。");
             }
@@ -382,7 +382,7 @@ namespace TalroRix.Contexer
             List<DataPersistence> list = new List<DataPersistence>();
             foreach (DataPersistence persistence in this.persistences.Values)
             {
-                if (MainForm.HasLicense(persistence.InputKind))
+                if (MainForm.SupportsInputType(persistence.InputKind))
                 {
                     if (persistence.CanCreatePanel || persistence.CanGetDefinition)
                     {

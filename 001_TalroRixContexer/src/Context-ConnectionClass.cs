@@ -77,7 +77,7 @@ namespace TalroRix.Contexer
 				label = source.label;
 				if (source.persistence != null)
 				{
-					persistence = project.DataHub.bgn(source.PersistenceName);
+					persistence = project.DataHub.GetOrAddPersistence(source.PersistenceName);
 				}
 				if (source.dataSource != null)
 				{

@@ -29,6 +29,18 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
+		/// 指定のレコードと同じ値を持つレコードを追加し、対象レコードを更新して変更を確定します。
+		/// </summary>
+		internal ContextData DuplicateRecord( ContextData record )
+		{
+			if( record == null ){ return null; }
+			ContextData copy = AddRecord( new RecordInitializer( ( target ) => target.Copy( record ) ) );
+			SetTargetRecords();
+			copy.ApplyChanges();
+			return copy;
+		}
+
+		/// <summary>
 		/// 新しいレコードを作り、初期値を設定してからコンテキストへ追加します。
 		/// </summary>
 		internal ContextData AddRecord( RecordInitializer setValueAction )
@@ -1554,7 +1566,7 @@ namespace TalroRix.Contexer
 				// H:Connect
 				property.EnsureMapping();
 				if( null!=connection.Persistence ){
-					connection.Persistence.RegisterProperty( property );
+					connection.Persistence.ApplyKeyMapping( property );
 				}
 			}
 			return property;

@@ -343,9 +343,9 @@ namespace TalroRix.Contexer
 			{
 				return;
 			}
-			if (view.Worksheet != null)
+			if (view.DesignerPanel != null)
 			{
-				view.Worksheet.UpdateDisplay();
+				view.DesignerPanel.RefreshView();
 			}
 		}
 

@@ -805,7 +805,7 @@ namespace TalroRix.Contexer
 				this.connection = new ConnectionClass(this.project, this);
 			}
 			this.ContextType = UseType.Connect;
-			this.connection.Persistence = this.project.DataHub.GetPersistence(persistenceName);
+			this.connection.Persistence = this.project.DataHub.GetOrAddPersistence(persistenceName);
 			return this.connection;
 		}
 		#endregion

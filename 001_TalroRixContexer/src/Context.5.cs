@@ -664,7 +664,11 @@ namespace TalroRix.Contexer
             /// <summary>
             /// 展開用に集計する作業データ(Intermediary の別名)
             /// </summary>
-            Summarize = Intermediary
+            Summarize = Intermediary,
+            /// <summary>
+            /// サイドペインに表示する情報の作業データ(Intermediary の別名)
+            /// </summary>
+            Information = Intermediary
         }
 
 

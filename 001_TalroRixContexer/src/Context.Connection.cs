@@ -35,15 +35,15 @@ public partial class Context
 			// feature taking precedence over the extended one and CSV as the last resort.
 			if (Startup.HasBaseFeature)
 			{
-				this.persistence = project.DataHub.GetPersistence<RdbPersistence>();
+				this.persistence = project.DataHub.FindPersistence<RdbPersistence>();
 			}
 			else if (Startup.HasExtendedFeature)
 			{
-				this.persistence = project.DataHub.GetPersistence<CloudDbConnector>();
+				this.persistence = project.DataHub.FindPersistence<CloudDbConnector>();
 			}
 			else
 			{
-				this.persistence = project.DataHub.GetPersistence<CsvContextProvider>();
+				this.persistence = project.DataHub.FindPersistence<CsvContextProvider>();
 			}
 		}
 
@@ -986,7 +986,7 @@ public partial class Context
 		{
 			WriteCommand h = new WriteCommand();
 			h.connection = this;
-			bool permission = MainForm.IsInputTypePermitted(this.persistence.InputKind);
+			bool permission = MainForm.SupportsInputType(this.persistence.InputKind);
 			if (!permission) return false;
 			if (!IsWritePermitted()) return false;
 			// The write depth is incremented before writing. On the main-thread path it is not
@@ -1019,7 +1019,7 @@ public partial class Context
 		{
 			ReadCommand h = new ReadCommand();
 			h.connection = this;
-			bool permission = MainForm.IsInputTypePermitted(this.persistence.InputKind);
+			bool permission = MainForm.SupportsInputType(this.persistence.InputKind);
 			if (!permission) return false;
 			if (!IsReadPermitted()) return false;
 			this.context.SetRelatedConditions();

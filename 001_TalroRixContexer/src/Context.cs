@@ -1038,7 +1038,7 @@ namespace TalroRix.Contexer
 
         internal void RebuildEntityData(uint version)
         {
-            project.DataHub.Rebuild(entity, version);
+            project.DataHub.ReadEntityConnections(entity, version);
             SetTargetRecords();
         }
 

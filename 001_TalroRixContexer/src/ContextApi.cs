@@ -324,8 +324,8 @@ namespace TalroRix.Contexer
         /// published only when the record was actually in the selection.
         /// </summary>
         internal void DeselectRecord(ContextData rd) {
-            if ((cachedSource != null) && object.ReferenceEquals(cachedSource.RecordTarget, rd)) {
-                cachedSource.RecordTarget = null;
+            if ((cachedSource != null) && object.ReferenceEquals(cachedSource.EditingRecord, rd)) {
+                cachedSource.EditingRecord = null;
             }
             if (object.ReferenceEquals(currentRecord, rd)) {
                 currentRecord = null;
@@ -1179,7 +1179,7 @@ namespace TalroRix.Contexer
 
                 ConnectionClass connection = context.Connection;
                 if (connection != null && connection.Persistence != null) {
-                    connection.Persistence.bhf(this);
+                    connection.Persistence.ApplyKeyMapping(this);
                 }
 
                 if (context.Template != null) {

@@ -358,7 +358,7 @@ namespace TalroRix.Contexer
                     // display text and the stored value compare as equal.
                     if (property.IsComboBox && v is string)
                     {
-                        v = property.Enumeration.GetValue((string)v);
+                        v = property.Enumeration.FindValue((string)v);
                     }
                     else
                     {

@@ -534,12 +534,12 @@ namespace TalroRix.Contexer
 					if (dispatcher != null)
 					{
 						this.selectedContext.EnsureFrame();
-						dispatcher.FixControl( mainForm.RefreshPage( this.selectedContext.Frame ) );
+						dispatcher.FixControl( mainForm.GetSheetEntry( this.selectedContext.Frame ) );
 					}
 				}
 				FrameEditor sheet = manager.Sheet;
 				if (sheet != null)		// 最後に表示していたシートへ戻る
-					mainForm.ExecuteUiDispatcher( new MethodInvoker( delegate
+					mainForm.InvokeOnUi( new MethodInvoker( delegate
 					    {	mainForm.ExecuteContextPageOperation();
 							manager.ShowFrame( sheet.Frame );
 					    } ) );
@@ -1294,7 +1294,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		private void ImportContextCsv(string filename)
 		{
-			using(TextFieldParser parser = TextFileOpener.CreateCsvFieldParser(filename))
+			using(TextFieldParser parser = CsvReader.OpenCsvParser(filename))
 			{
 				Context lastClass = null;
 				while (!parser.EndOfData)

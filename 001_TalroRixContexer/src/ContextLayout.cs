@@ -54,6 +54,7 @@ namespace TalroRix.Contexer
 		internal const int InnerSpacing = 10;
 
 		private const char RecordSeparator = '\u001E';
+		private const string FrameIndexKey = "FrameIndex";
 		#endregion
 
 		#region "クラス変数"
@@ -85,7 +86,6 @@ namespace TalroRix.Contexer
 		private int innerWidth = 200;
 		private int minimumWidth = 50;
 		private int currentIndex;
-		private int frameIndex;
 		private Size panelSize = Size.Empty;
 		private int position;
 		private List<string> names = new List<string>();
@@ -702,11 +702,27 @@ namespace TalroRix.Contexer
 
 		/// <summary>
 		/// シートの中での位置(LayoutTreeのスロット番号)。0はまだ置かれていないことを表す。
+		/// ExtraSettingsTextと一緒に保存されるよう、追加設定の "FrameIndex" に持つ。
 		/// </summary>
 		internal int FrameIndex
 		{
-			get { return frameIndex; }
-			set { frameIndex = value; }
+			get
+			{
+				int value;
+				if (extraSettings != null && int.TryParse(GetExtraValue(FrameIndexKey), out value))
+				{
+					return value;
+				}
+				return 0;
+			}
+			set
+			{
+				if (extraSettings == null)
+				{
+					extraSettings = new Dictionary<string, string>();
+				}
+				SetExtraValue(FrameIndexKey, value.ToString());
+			}
 		}
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace TalroRix.Contexer
 				if (pair.Key.EnumContext != null) {
 					// Only enumerations tied to a context are updated, with this options object
 					// supplied for resolving copies.
-					pair.Value.glv( pair.Key, this );
+					pair.Value.CopyFrom( pair.Key, this );
 				}
 			}
 		}

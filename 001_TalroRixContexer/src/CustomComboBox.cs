@@ -131,6 +131,7 @@ namespace TalroRix.Contexer
 			}
 			this.popup.Size = size;
 			this.popup.Show(this, new Point(0, this.Height));
+			this.dropDownControl.Focus();
 		}
 
 		/// <summary>
@@ -149,6 +150,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		private void Popup_Closed(object sender, ToolStripDropDownClosedEventArgs e)
 		{
+			this.closedTick = Environment.TickCount;
 			Size size = this.popup.Size;
 			if (this.allowResizeDropDown)
 			{
@@ -187,7 +189,11 @@ namespace TalroRix.Contexer
 			if (this.popup != null && (m.Msg == WM_LBUTTONDOWN || m.Msg == WM_LBUTTONDBLCLK))
 			{
 				this.Focus();
-				this.ShowDropDown();
+				// 開いているドロップダウンをこのクリックで閉じた直後なら、開き直さずに閉じたままにします。
+				if (Environment.TickCount - this.closedTick > ReopenInterval)
+				{
+					this.ShowDropDown();
+				}
 				return;
 			}
 			base.WndProc(ref m);
@@ -205,10 +211,12 @@ namespace TalroRix.Contexer
 
 		private const int WM_LBUTTONDOWN = 0x0201;
 		private const int WM_LBUTTONDBLCLK = 0x0203;
+		private const int ReopenInterval = 200;
 		private Control dropDownControl;
 		private CustomPopupDropDown popup;
 		private bool allowResizeDropDown;
 		private Size controlSize;
 		private Size dropSize;
+		private int closedTick;
 	}
 }

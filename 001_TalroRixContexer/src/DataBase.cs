@@ -13,6 +13,7 @@ namespace TalroRix.Contexer
 		private DataBaseEngine engine;
 		private string rawConnectionString;
 		private bool isSyncId;
+		private string keyTableName;
 
 		/// <summary>
 		/// データベースデータソースクラスの新しいインスタンスを初期化します。
@@ -84,6 +85,40 @@ namespace TalroRix.Contexer
 			get => isSyncId;
 			set {
 				isSyncId = value;
+			}
+		}
+
+		/// <summary>
+		/// 主キー採番管理テーブルの名前を取得または設定します。使わない場合は null です。
+		/// </summary>
+		internal string KeyTableName {
+			get => keyTableName;
+			set {
+				keyTableName = value;
+			}
+		}
+
+		/// <summary>
+		/// データベースエンジンの種類を取得します。
+		/// </summary>
+		internal DbmsEngineType EngineType {
+			get {
+				if (engine is MdbEngine) {
+					return DbmsEngineType.AccessMdb;
+				}
+				if (engine is AccDbEngine) {
+					return DbmsEngineType.Access2007;
+				}
+				if (engine is MySqlEngine) {
+					return DbmsEngineType.MySQL;
+				}
+				if (engine is SqlServerEngine) {
+					return DbmsEngineType.SQLServer;
+				}
+				if (engine is OracleEngine) {
+					return DbmsEngineType.Oracle;
+				}
+				return DbmsEngineType.StandardSQL;
 			}
 		}
 

@@ -287,6 +287,29 @@ namespace TalroRix.Contexer
 			this.transaction = null;
 		}
 
+		/// <summary>
+		/// 接続を開き、トランザクションを開始・確定できることを確かめます。接続は開いたままにします。
+		/// 接続やトランザクションに失敗した場合は接続を閉じて例外を投げます。
+		/// </summary>
+		internal void SetTransaction()
+		{
+			try
+			{
+				if (!EnsureOpen())
+				{
+					throw new InvalidOperationException("データベースに接続できません。");
+				}
+				BeginTransaction();
+				CommitTransaction();
+			}
+			catch
+			{
+				RollbackTransaction();
+				CloseConnection();
+				throw;
+			}
+		}
+
 		internal void RollbackTransaction()
 		{
 			// A transaction whose Connection is already null is skipped rather than rolled back.

@@ -180,9 +180,9 @@ namespace TalroRix.Contexer {
 			this.DataBaseNameTextBox.Text = this.selectDataSource.Name;
 
 			this.KeyTableNameTextBox.Text = database.KeyTableName;
-			this.EngineComboBox.Text = database.RdbEngineInfo.DisplayName;
+			this.EngineComboBox.Text = database.Engine.DisplayName;
 
-			this.FileSelectButton.Enabled = database.RdbEngineInfo.IsFileDataBase;
+			this.FileSelectButton.Enabled = database.Engine.IsFileDataBase;
 
 			if(database.IsSyncId) {
 				this.KeySyncCheckBox.Checked = true;
@@ -233,7 +233,7 @@ namespace TalroRix.Contexer {
 			}
 
 			try {
-				string extention = ((DataBase)this.selectDataSource).RdbEngineInfo.FileExtention;
+				string extention = ((DataBase)this.selectDataSource).Engine.FileExtention;
 
 				OpenFileDialog fileDlg = new OpenFileDialog();
 				fileDlg.RestoreDirectory = true;
@@ -288,7 +288,7 @@ namespace TalroRix.Contexer {
 			this.project.UpdateContextStates();
 
 			if(this.EngineComboBox.SelectedItem != null) {
-				database.ChangeEngine(((DataBaseEngine.RdbEngineInfo)EngineComboBox.SelectedItem).EngineId);
+				database.SetEngine(((DataBaseEngine.RdbEngineInfo)EngineComboBox.SelectedItem).EngineId);
 			}
 
 			database.IsSyncId = this.KeySyncCheckBox.Checked;
@@ -304,7 +304,7 @@ namespace TalroRix.Contexer {
 
 				try {
 					database.Engine.SetTransaction();
-					if(!database.Engine.CheckTableName(tableName)) {
+					if(!database.Engine.ExistsTable(tableName, database)) {
 						if(Startup.AskYesNo((LocalizedMessage)("主キー採番管理テーブル「" + tableName + "」が存在しません。生成しますか?"), "主キー採番管理テーブル", "生成")) {
 							this.CreateKeyTable(tableName);
 						}
@@ -370,7 +370,7 @@ namespace TalroRix.Contexer {
 
 			try {
 				DataBase database = this.selectDataSource as DataBase;
-				dataManager.entityPersistence.CreateKeyTable(database, name);
+				dataManager.entityPersistence.CreateKeyManagementTable(database, name);
 				Startup.ShowInformation((LocalizedMessage)"主キー採番管理テーブルを生成しました。", this.Text);
 
 			} catch(Exception ex) {
@@ -492,7 +492,7 @@ namespace TalroRix.Contexer {
 			DataBase.DbmsEngineType engineType = GetEngineType(changingName);
 
 			DataBase newDataBase = this.project.CreateDataBase(changingName, engineType);
-			this.EngineComboBox.SelectedItem = newDataBase.RdbEngineInfo.DisplayName;
+			this.EngineComboBox.SelectedItem = newDataBase.Engine.DisplayName;
 
 			this.selectDataSource = newDataBase;
 
@@ -628,8 +628,8 @@ namespace TalroRix.Contexer {
 
 				DataBase database = this.selectDataSource as DataBase;
 				DataBase.DbmsEngineType type = DbSettingForm.GetEngineType(newName);
-				database.ChangeEngine(DataBaseEngine.CreateEngine(type));
-				EngineComboBox.SelectedItem = database.RdbEngineInfo.DisplayName;
+				database.SetEngine(DataBaseEngine.CreateEngine(type));
+				EngineComboBox.SelectedItem = database.Engine.DisplayName;
 
 			} else if(this.selectDataSource as CloudDbDataSource != null) {
 				CloudDbDataSource cdb = this.selectDataSource as CloudDbDataSource;
@@ -775,7 +775,7 @@ namespace TalroRix.Contexer {
 					Name = this.DataBaseNameTextBox.Text,
 				};
 
-				database.ChangeEngine(engine);
+				database.SetEngine(engine);
 
 				database.Engine.SetTransaction();
 
@@ -868,14 +868,14 @@ namespace TalroRix.Contexer {
 			DataBase database = this.selectDataSource as DataBase;
 			if(!this.escapeChange) {
 				try {
-					database.ChangeEngine(((DataBaseEngine.RdbEngineInfo)EngineComboBox.SelectedItem).EngineId);
+					database.SetEngine(((DataBaseEngine.RdbEngineInfo)EngineComboBox.SelectedItem).EngineId);
 				} catch(Exception) {
 
 				}
 			}
 
 
-			bool fileDataBase = (this.selectDataSource != null && database.RdbEngineInfo.IsFileDataBase);
+			bool fileDataBase = (this.selectDataSource != null && database.Engine.IsFileDataBase);
 
 			if(fileDataBase) {
 				this.dataSourceLabel.Text = "データソース";

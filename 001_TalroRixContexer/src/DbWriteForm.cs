@@ -256,7 +256,7 @@ namespace TalroRix.Contexer
 				Context.ConnectionClass connection = context.Connection;
 				if (connection.IsPermissionWrite) {
 					Context.ConnectionClass.InputType type = connection.PersistenceInputType;
-					if (!MainForm.GetIsSupportedDBType(type))
+					if (!MainForm.SupportsInputType(type))
 						continue;
 					connection.RefreshTargets();
 					connection.RemoveStaleItems();

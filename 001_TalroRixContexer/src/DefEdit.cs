@@ -32,7 +32,7 @@ namespace TalroRix.Contexer
                 {
                     // A fresh project is built for each import, so a failed open still replaces
                     // the previously loaded definition.
-                    edtpj = new Project(backme.MyUser);
+                    edtpj = new Project(backme.DataManager);
                     // The result of MainForm.FileOpen is returned as the import result.
                     return backme.FileOpen(dlg.FileName, edtpj);
                 }

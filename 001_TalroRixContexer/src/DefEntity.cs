@@ -34,8 +34,10 @@ namespace TalroRix.Contexer
 		{
 			if (PrimaryKey == null)
 			{
-				SetPrimaryKey(null);
-				PrimaryKey.DataType = Model.DataTypes.Integer;
+				// 行のクラスのプロパティとは別に、採番用の整数の属性を主キーとして加えます。
+				Attribute key = AddAttribute(GetUniqueAttributeId("ID"));
+				key.DataType = Model.DataTypes.Integer;
+				SetPrimaryKey(key);
 			}
 			if (Model.IsNullOrEmpty(data.GetKeyValue()))
 			{

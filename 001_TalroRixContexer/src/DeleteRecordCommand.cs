@@ -15,7 +15,7 @@ namespace TalroRix.Contexer
 		{
 			// 削除済みの印を外してから行を戻し、エンティティを確定させる
 			ContextData rec = Data;
-			rec.Element.removed = false;
+			rec.Element.IsFixed = false;
 			context.AddData(rec);
 			context.EntityClass.Fix();
 		}

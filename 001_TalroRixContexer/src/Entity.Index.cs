@@ -11,7 +11,7 @@ namespace TalroRix.Contexer
 		public class Index
 		{
 			private readonly Entity entity;
-			private readonly List<Attribute> keys = new List<Attribute>();
+			private List<Attribute> keys = new List<Attribute>();
 			private int id;
 			private bool isUnique;
 			private string originId;
@@ -33,11 +33,12 @@ namespace TalroRix.Contexer
 			}
 
 			/// <summary>
-			/// キーとなる属性の一覧を取得します。
+			/// キーとなる属性の一覧を取得・設定します。
 			/// </summary>
 			public List<Attribute> Keys
 			{
 				get { return keys; }
+				set { keys = value; }
 			}
 
 			/// <summary>

@@ -7,7 +7,7 @@ namespace TalroRix.Contexer
 	/// <summary>
 	/// エンティティ（レコードの定義）を表します。属性・関連・インデックスと、その実データを保持します。
 	/// </summary>
-	public partial class Entity
+	public partial class Entity : IContexerDeclaration
 	{
 		/// <summary>
 		/// 所属するプロジェクト。
@@ -66,6 +66,14 @@ namespace TalroRix.Contexer
 		{
 			get { return id; }
 			set { id = value; }
+		}
+
+		/// <summary>
+		/// 場所を示す文字列（識別子）を取得します。
+		/// </summary>
+		public string Location
+		{
+			get { return id; }
 		}
 
 		/// <summary>
@@ -595,11 +603,19 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// コンテキストのレコードの実データを登録します。
+		/// コンテキストのレコードの実データを登録します。登録済みなら、設定された値でインデックスを更新します。
 		/// </summary>
 		internal void RegisterRecord(ContextData record)
 		{
-			AddData(record.Element);
+			EntityData data = record.Element;
+			if (data.Ordinal == -1)
+			{
+				AddData(data);
+			}
+			else if (!indexDirty)
+			{
+				keyIndex.RaiseChanged(data, null);
+			}
 		}
 
 		/// <summary>
@@ -612,9 +628,9 @@ namespace TalroRix.Contexer
 				return;
 			}
 			deletedList.Remove(data);
+			keyIndex.RaiseAfterUpdate(data);
 			data.Ordinal = -1;
 			RenumberData();
-			indexDirty = true;
 			NotifyChanged(false);
 		}
 
@@ -627,13 +643,17 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// データに削除の印を付けます。実際の削除は <see cref="RemoveDeletedData"/> で行います。
+		/// データに削除の印（<see cref="EntityData.IsFixed"/>）を付けます。実際の削除は <see cref="RemoveDeletedData"/> で行います。
 		/// </summary>
 		internal void SetDelected(EntityData data)
 		{
-			if (data != null && !deletedList.Contains(data))
+			if (data == null)
 			{
-				data.removed = true;
+				return;
+			}
+			data.IsFixed = true;
+			if (!deletedList.Contains(data))
+			{
 				deletedList.Add(data);
 			}
 		}
@@ -652,7 +672,7 @@ namespace TalroRix.Contexer
 			HashSet<EntityData> deleted = new HashSet<EntityData>();
 			foreach (EntityData data in deletedList)
 			{
-				if (data.removed)
+				if (data.IsFixed)
 				{
 					deleted.Add(data);
 				}
@@ -661,10 +681,10 @@ namespace TalroRix.Contexer
 			dataList.RemoveAll(deleted.Contains);
 			foreach (EntityData data in deleted)
 			{
+				keyIndex.RaiseAfterUpdate(data);
 				data.Ordinal = -1;
 			}
 			RenumberData();
-			indexDirty = true;
 			NotifyChanged(notify);
 		}
 
@@ -694,19 +714,29 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// データの保存を確定します。値の変化をインデックスへ反映し、接続中の他のコンテキストに更新を知らせます。
+		/// データの値を確定します。一覧になければ加え、あればインデックスへ値を反映して、
+		/// 利用中のコンテキスト（owner のコンテキストを除く）に再計算を要求します。
 		/// </summary>
+		/// <param name="data">確定するデータ。</param>
+		/// <param name="owner">保存を求めたレコード。null なら全てのコンテキストに要求します。</param>
 		internal void SaveElement(EntityData data, ContextData owner)
 		{
 			if (data.Ordinal == -1)
 			{
 				AddData(data);
-				data.MarkInserted(owner);
-				return;
 			}
-			keyIndex.RaiseChanged(data, null);
-			data.MarkUpdated(owner, null, owner != null);
+			else if (!indexDirty)
+			{
+				keyIndex.RaiseChanged(data, null);
+			}
 			NotifyChanged(false);
+			foreach (Context context in contexts.ToArray())
+			{
+				if (owner == null || context != owner.Context)
+				{
+					context.Touch();
+				}
+			}
 		}
 
 		/// <summary>
@@ -720,15 +750,12 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// データを全て確定済みにします。
+		/// 削除や取り消しの結果を確定します。削除の印が残るデータを取り除き、インデックスを作り直します。
 		/// </summary>
 		internal void Fix()
 		{
 			RemoveDeletedData(true);
-			foreach (EntityData data in dataList)
-			{
-				data.IsFixed = true;
-			}
+			RebuildIndex();
 		}
 
 		/// <summary>
@@ -803,11 +830,12 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// 定義済みのインデックスと主キーで検索キーを登録し、全データを登録し直します。
+		/// 定義済みのインデックスと主キーの検索キーを登録し、全データを登録し直します。
+		/// 作成済みの検索キーは保持するため、呼び出し側が持つキーもそのまま使えます。
 		/// </summary>
 		internal void RebuildIndex()
 		{
-			keyIndex.Clear();
+			keyIndex.ResetAll();
 			if (primaryKey != null)
 			{
 				keyIndex.GetOrAddKey(primaryKey);
@@ -839,7 +867,7 @@ namespace TalroRix.Contexer
 		internal void UnregisterIndex(ContextData record)
 		{
 			EntityData data = record.Element;
-			if (data != null && data.Ordinal != -1)
+			if (data != null)
 			{
 				keyIndex.RaiseAfterUpdate(data);
 			}
@@ -987,15 +1015,12 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// インデックスを削除します。
+		/// インデックスの定義を削除します。
+		/// 検索キーは登録順の番号でデータのスロットを使うため、番号が重ならないよう登録したまま残します。
 		/// </summary>
 		public void DeleteIndex(Index index)
 		{
-			if (indexList.Remove(index))
-			{
-				keyIndex.RemoveIndexKey(index);
-				indexDirty = true;
-			}
+			indexList.Remove(index);
 		}
 
 		/// <summary>
@@ -1011,7 +1036,8 @@ namespace TalroRix.Contexer
 				}
 				foreach (EntityData other in dataList)
 				{
-					if (other == data)
+					// 削除の印が付いたデータとは重複とみなしません。
+					if (other == data || other.IsFixed)
 					{
 						continue;
 					}

@@ -32,11 +32,6 @@ public class EntityData
 
 	private ComparableEntityBase[] slots;
 
-	/// <summary>
-	/// 削除の印。エンティティの一括削除で取り除かれます。取り消し時は false に戻します。
-	/// </summary>
-	internal bool removed;
-
 	public Entity EntityClass => entity;
 
 	internal ulong Id => id;
@@ -162,7 +157,7 @@ public class EntityData
 			{
 				return DBNull.Value;
 			}
-			// Attributes flagged rba are read through the related record rather than from this
+			// Attributes with HasRelation are read through the related record rather than from this
 			// record's own slots; when no related record is found, the locally stored value is
 			// returned instead.
 			if (attribute.HasRelation)
@@ -369,12 +364,15 @@ public class EntityData
 	}
 
 	/// <summary>
-	/// データを確定済みにし、削除の印を外します。
+	/// 追加後に設定した値を確定し、エンティティのインデックスへ反映します。
 	/// </summary>
 	internal void Commit()
 	{
-		isFixed = true;
-		removed = false;
+		IncrementVersion();
+		if (ordinal != -1)
+		{
+			entity.KeyIndex.RaiseChanged(this, null);
+		}
 	}
 
 	internal void MarkUpdated(ContextData owner, Entity.Attribute updateField, bool keepOwner)
@@ -456,7 +454,7 @@ public class EntityData
 	{
 		foreach (Entity.Attribute attribute in entity.AttributeList)
 		{
-			// Key attributes (rbb) are skipped here; CopyAttribute is the path that routes a key
+			// Key attributes (IsPrimaryKey) are skipped here; CopyAttribute is the path that routes a key
 			// through SetKeyValue.
 			if (!attribute.IsPrimaryKey)
 			{
@@ -797,7 +795,7 @@ public class EntityData
 		{
 			return false;
 		}
-		// Attributes flagged raz always count as having a value, whatever their slot holds.
+		// Attributes with HasRelation always count as having a value, whatever their slot holds.
 		if (attribute.HasRelation)
 		{
 			return true;

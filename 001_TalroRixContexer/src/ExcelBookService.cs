@@ -1279,7 +1279,7 @@ namespace TalroRix.Contexer
                     if (((withEnumName == true) 
                                 && (property.Enumeration != null)))
                     {
-                        string elementName = property.Enumeration.GetElementName(value);
+                        string elementName = property.Enumeration.GetDisplayText(value);
                         cells[rowIndex, col++] = this.ToCellText(elementName);
                     }
                 }
@@ -1321,7 +1321,7 @@ namespace TalroRix.Contexer
                         if (((withEnumName == true) 
                                     && (property.Enumeration != null)))
                         {
-                            string elementName = property.Enumeration.GetElementName(value);
+                            string elementName = property.Enumeration.GetDisplayText(value);
                             cells[rowIndex, col++] = this.ToCellText(elementName);
                         }
                     }

@@ -780,10 +780,10 @@ namespace TalroRix.Contexer {
                 return;
             }
             if (hasRecord) {
-                ApplyButtonStates(hasRecord, view.CanAddNew, context.AllowInsert, context.AllowDelete, context.AllowInsert);
+                ApplyButtonStates(hasRecord, view.CanInsert, context.AllowInsert, context.AllowDelete, context.AllowInsert);
                 return;
             }
-            ApplyButtonStates(hasRecord, view.CanAddNew, false, false, false);
+            ApplyButtonStates(hasRecord, view.CanInsert, false, false, false);
         }
 
         private void ApplyButtonStates(bool hasRecord, bool canNew, bool canRegister, bool canDelete, bool canCancel) {
@@ -1816,7 +1816,7 @@ namespace TalroRix.Contexer {
                         var button = control as System.Windows.Forms.Button;
                         DisplayFileButton(item, binding.value, binding.property, button);
                     } else if (control is System.Windows.Forms.ListBox) {
-                        AddinView.SetListValue(control as System.Windows.Forms.ListBox, binding.property, binding.value);
+                        AddinView.FillListBox(control as System.Windows.Forms.ListBox, binding.property, binding.value);
                         item.EnumName = Model.CastString(binding.value);
                     }
                     break;
@@ -1898,7 +1898,7 @@ namespace TalroRix.Contexer {
                     break;
                 case ContextLayout.ControlKind.CheckedListBox:
                     if (control is System.Windows.Forms.ListBox) {
-                        AddinView.SetListValue(control as System.Windows.Forms.ListBox, binding.property, binding.value);
+                        AddinView.FillListBox(control as System.Windows.Forms.ListBox, binding.property, binding.value);
                     }
                     break;
                 case ContextLayout.ControlKind.RadioButton:
@@ -2035,7 +2035,7 @@ namespace TalroRix.Contexer {
             }
 
             if (reload) {
-                Enumeration.IComboBoxItem[] entries = enumeration.GetComboBoxItems();
+                Enumeration.IComboBoxItem[] entries = enumeration.CreateComboBoxItems();
                 combo.BeginUpdate();
                 combo.Items.Clear();
                 combo.Items.AddRange(entries);
@@ -4157,7 +4157,7 @@ namespace TalroRix.Contexer {
             } else {
                 value = context.SelectedRecord[property];
             }
-            view.SaveFile(property, value);
+            view.SaveFileAs(property, value);
         }
 
         private void OnCopyClick(object sender, System.EventArgs e) {
@@ -4882,7 +4882,7 @@ namespace TalroRix.Contexer {
         /// </summary>
         private static Rectangle GetCheckBoxRect(float x, float y, float width, float height) {
             int size = (int)((width > height ? height : width) / 1.5F);
-            var minimum = MainForm.ScalePixels(8);
+            var minimum = MainForm.ScaleValue(8);
             if (size < minimum) size = minimum;
             var offsetX = 0; var offsetY = 0;
             if ((int)width > size) offsetX += ((int)width - size) / 2;
@@ -5035,7 +5035,7 @@ namespace TalroRix.Contexer {
             // are ignored, and larger ones are cut toward zero. Example: step 5 and delta 13 move
             // by 10.
             if (!IsAltDown()) {
-                int step = MainForm.ScalePixels(AppConstants.MaxRetries);
+                int step = MainForm.ScaleValue(AppConstants.MaxRetries);
                 if (Math.Abs(deltaX) < step && Math.Abs(deltaY) < step) {
                     return;
                 }

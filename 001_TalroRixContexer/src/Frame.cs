@@ -457,7 +457,7 @@ namespace TalroRix.Contexer {
     }
 
     internal bool IsPermitted() {
-      return this.project.CurrentUserGroup.CanAccess(this);
+      return this.project.CurrentUserGroup.CanViewSheet(this);
     }
 
     internal void SyncLayoutCount() {

@@ -66,7 +66,6 @@ namespace TalroRix.Contexer
 					return;
 				case ContextLayout.ControlKind.Combo:
 				case ContextLayout.ControlKind.ComboList:
-				case ContextLayout.ControlKind.EditableComboBox:
 					{
 						comboEditor.Items.Clear();
 						foreach (object item in GetOptions(cell, args.Column))

@@ -62,7 +62,7 @@ namespace TalroRix.Contexer
             this.SetStyle(ControlStyles.UserPaint, true);
             this.SetStyle(ControlStyles.AllPaintingInWmPaint, true);
             this.LogListView.Columns[0].Width
-                = MainForm.DpiAdjusted(this.LogListView.Columns[0].Width);
+                = MainForm.ScaleValue(this.LogListView.Columns[0].Width);
 
             CmShowDeclearMenuItem.Visible = main.Designable;
         }
@@ -140,7 +140,7 @@ namespace TalroRix.Contexer
             this.Main.GetService<LoggingService>().Reset();
             this.ClearLogs();
 
-            Project project = this.Main.GlobalProjectAccess;
+            Project project = this.Main.Project;
             if (project != null)
             {
                 this.CmSaveLogMenuItem.Checked = project.Logging;
@@ -285,7 +285,7 @@ namespace TalroRix.Contexer
                             - this.columnHeader1.Width
                             - columnHeader4.Width
                             - columnHeader5.Width
-                            - MainForm.DpiAdjusted(20);
+                            - MainForm.ScaleValue(20);
 
         }
 
@@ -320,7 +320,7 @@ namespace TalroRix.Contexer
 
         private void CmSaveLogMenuItem_Click(object sender, EventArgs e)
         {
-            Project project = Main.GlobalProjectAccess;
+            Project project = Main.Project;
             if (project != null)
             {
                 project.Logging = !project.Logging;
@@ -341,7 +341,7 @@ namespace TalroRix.Contexer
             else if (target is Context.Property)
                 Main.Popup((target as Context.Property).Context);
             else if (target is Frame)
-                Main.OpenFrame(target as Frame, true);
+                Main.ShowWindow(target as Frame, true);
             else if (target is Context.Relation)
             {
                 Main.Popup((target as Context.Relation).HomeContext);

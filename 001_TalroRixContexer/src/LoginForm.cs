@@ -87,7 +87,7 @@ internal class LoginForm : Form, FormBase
 		}
 		// A dealer license outside that OEM edition gets exactly one site ID in a disabled box.
 		// Disabling the box also stops the success path from rewriting the saved site list.
-		bool flag2 = Startup.LicenseMode == AccountMode.Dealer && !MainForm.IsOemEdition(ContextKind.PlayForTheater);
+		bool flag2 = Startup.LicenseMode == AccountMode.Dealer && !MainForm.IsLicensed(ContextKind.PlayForTheater);
 		SiteIdComboBox.Enabled = !flag2;
 		if (flag2)
 		{

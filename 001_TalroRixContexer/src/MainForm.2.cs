@@ -101,7 +101,7 @@ namespace TalroRix.Contexer
             this.statusClearLabel.Visible = false;
             this.statusMessageLabel.ForeColor = SystemColors.ControlText;
             StartTimerHideCoodination();
-            statusBusy = false;
+            isBusy = false;
         }
 
         private void StopTimerHideMessage(object sender, EventArgs e)
@@ -119,7 +119,7 @@ namespace TalroRix.Contexer
             if (InvokeRequired)
                 Invoke((MethodInvoker)(() => SetToolbarGroupAVisible(enable)));
             else
-                this.toolbarGroupA.Visible = enable;
+                this.commandStopLabel.Visible = enable;
         }
 
         internal void SetToolbarGroupBVisible(bool enable)
@@ -127,7 +127,7 @@ namespace TalroRix.Contexer
             if (InvokeRequired)
                 Invoke((MethodInvoker)(() => SetToolbarGroupBVisible(enable)));
             else
-                this.toolbarGroupB.Visible = enable;
+                this.dataSyncLabel.Visible = enable;
         }
 
         internal void SetToolbarGroupCVisible(bool enable)
@@ -135,7 +135,7 @@ namespace TalroRix.Contexer
             if (InvokeRequired)
                 Invoke((MethodInvoker)(() => SetToolbarGroupCVisible(enable)));
             else
-                this.toolbarGroupC.Visible = enable;
+                this.errorStatusLabel.Visible = enable;
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace TalroRix.Contexer
 
         internal void RefreshRelatedContexts(Context context)
         {
-            ContextChanger.Notify(context);
+            logPanel.RefreshContext(context);
             var visited = new Dictionary<Context, bool>();
             foreach (ButtonEmphasizeConstraint constraint in context.ButtonEmphasizeConstraints)
             {
@@ -309,8 +309,8 @@ namespace TalroRix.Contexer
                 {
                     visited[target] = true;
                     var source = target.GetCachedSource();
-                    if (source.RecordListener != null)
-                        source.RecordListener.OnContextAffected(context);
+                    if (source.DesignerPanel != null)
+                        source.DesignerPanel.RefreshContextButtons(context);
                 }
             }
         }
@@ -477,7 +477,7 @@ namespace TalroRix.Contexer
             // rebuilt.
             if (!CloseProject())
                 return;
-            InitRibbon();
+            ApplyRibbonModes();
             StartProject();
             // The welcome site is opened only after the new project has started, because the
             // command runs against the restarted project.
@@ -538,7 +538,7 @@ namespace TalroRix.Contexer
             {
                 if (e.Value == tip_DataSource.Name)
                 {
-                    var name = ActiveFrameHolder?.CurrentFrame?.Name ?? CompositionContext.ViewName;
+                    var name = currentSession?.Frame?.Title ?? CompositionContext.ViewName;
                     var names = Project.DataSourceList
                         .Where(z => z.Alias != tip_DataSource.Name)
                         .Select(z => z.Name);
@@ -565,11 +565,11 @@ namespace TalroRix.Contexer
 
         void mbContextHelp_Click(object sender, EventArgs e)
         {
-            if (tabFormDesign.ContextAvailable == ContextAvailability.Active)
+            if (tabGroupGeneral.ContextAvailable == ContextAvailability.Active)
                 Startup.OpenManualPage("tabFormDesign");
-            else if (tabProperty.ContextAvailable == ContextAvailability.Active)
+            else if (contextTabGroup.ContextAvailable == ContextAvailability.Active)
                 Startup.OpenManualPage("tabGroupProperty");
-            else if (tabConnect.ContextAvailable == ContextAvailability.Active)
+            else if (tabGroupConnection.ContextAvailable == ContextAvailability.Active)
                 Startup.OpenManualPage("tabConnect");
             else
                 Startup.OpenManualPage("");
@@ -595,9 +595,9 @@ namespace TalroRix.Contexer
                     Startup.ShowInformation((LocalizedMessage)"ライセンスを取得しました。", "すべての機能を利用するには、" + Startup.ProductName + "を再起動してください。", "ライセンス認証");
                 // The license is applied before the enable states are recalculated and the ribbon
                 // is rebuilt, so the rebuild sees the new license.
-                ApplyLicense();
-                UpdateRibbonEnable();
-                InitRibbon();
+                InitLicense();
+                UpdateRibbonState();
+                ApplyRibbonModes();
             }
         }
 
@@ -652,7 +652,7 @@ namespace TalroRix.Contexer
 
         void mcDetachPanel_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            var frame = GetActiveFrame();
+            var frame = GetActiveView();
             if (frame == null)
                 return;
             frame.Context.ReleaseUserFilters();
@@ -672,12 +672,12 @@ namespace TalroRix.Contexer
             Progress((string)LocalizedMessage.CreateSystemMessage(15, "画面を再表示しています..."), null);
             SetWating(true);
             MakeProcedures();
-            Project.ReloadDataSources();
+            Project.ValidateConnections();
             RefreshCurrentDoc();
-            if (ActiveFrameHolder != null)
+            if (currentSession != null)
             {
-                var worker = new ParameterizedThreadStart(ContexticBuilding);
-                StartThread(worker);
+                var worker = new ParameterizedThreadStart(ReloadSheetDataSafely);
+                RunInBackground(worker);
             }
             SetWating(false);
             ProgressClear();
@@ -685,17 +685,17 @@ namespace TalroRix.Contexer
 
         void fmShowStatusbar_Click(object sender, EventArgs e)
         {
-            panelFlagB = !_isVisibleStatusbar;
+            IsStatusBarVisible = !IsStatusBarVisible;
         }
 
         void fmShowRibbon_Click(object sender, EventArgs e)
         {
-            panelFlagA = !_isVisibleTabMenu;
+            IsRibbonExpanded = !IsRibbonExpanded;
         }
 
         void fmVisiblePanel_Click(object sender, EventArgs e)
         {
-            TogglePanelSplitter(!sideBarPanel.Visible);
+            SetSidePaneVisible(!sideBarPanel.Visible);
             sidePaneToggle.BooleanValue = sideBarPanel.Visible;
         }
 
@@ -714,7 +714,7 @@ namespace TalroRix.Contexer
 
         void fmDevelop_ExecuteEvent(object sender, ExecuteEventArgs e)
         {
-            if (!developAllowed)
+            if (!IsDesignable)
                 return;
 
             if (!Project.AllowDevelop)
@@ -724,7 +724,7 @@ namespace TalroRix.Contexer
             // mode is entered only if the lock succeeds.
             if (developModeToggle.BooleanValue)
             {
-                developModeValue = developModeDefault;
+                StartupKind = developModeDefault;
             }
             else
             {
@@ -735,15 +735,15 @@ namespace TalroRix.Contexer
                     developModeToggle.BooleanValue = true;
                     return;
                 }
-                developModeValue = ContextKind.LocalDevelop;
+                StartupKind = ContextKind.LocalDevelop;
                 UnlockDataProtect();
                 VisibleDavelopTab();
             }
             //ロック状態の表示反映
-            UpdateRibbonEnable();
-            InitRibbon();
-            if (ActiveFrameHolder != null)
-                ShowFrame(ActiveFrameHolder.CurrentFrame);
+            UpdateRibbonState();
+            ApplyRibbonModes();
+            if (currentSession != null)
+                ShowFrame(currentSession.Frame);
         }
 
         void fmsCheckVersion_ExecuteEvent(object sender, ExecuteEventArgs e)
@@ -820,7 +820,7 @@ namespace TalroRix.Contexer
             // Add throw before any test runs.
             var testIds = new SortedList<string, UserCommand>();
 
-            foreach (var cmd in Project.UserCommandList)
+            foreach (var cmd in Project.userCommands)
             {
                 if (cmd.Trigger == UserCommand.TriggerType.Test)
                     testIds.Add(cmd.Id, cmd);
@@ -842,7 +842,7 @@ namespace TalroRix.Contexer
                 // A test that throws is recorded as failed and the remaining tests still run.
                 try
                 {
-                    result[command] = CommandExecutor.ExecuteCommand(command);
+                    result[command] = userCommandService.ExecuteCommand(command);
                 }
                 catch (Exception ex)
                 {
@@ -884,11 +884,11 @@ namespace TalroRix.Contexer
                 sheetPanelController.Activate();
             else
                 sheetPanelController.Show(this);
-            Context.Property property = panelRibbon.SelectedProperty;
+            Context.Property property = ribbonController.SelectedProperty;
             // The enumeration data is refreshed only when the selected property has one; otherwise
             // the panel keeps its earlier contents.
             if (property != null && property.Enumeration != null)
-                sheetPanelController.UpdateDataSets(property.Enumeration);
+                sheetPanelController.SelectEnumeration(property.Enumeration);
             return sheetPanelController;
         }
 
@@ -934,7 +934,7 @@ namespace TalroRix.Contexer
 
         private void SetViewSize(ActionKind kind)
         {
-            var frame = GetActiveFrame();
+            var frame = GetActiveView();
             if (frame == null)
                 return;
             frame.ApplyViewSize(kind);
@@ -1014,7 +1014,7 @@ namespace TalroRix.Contexer
 
         void mcTools_Click(object sender, EventArgs e)
         {
-            var dialog = new ToolsForm(this);
+            var dialog = new PreferenceForm(Project, this);
             dialog.ShowDialog(this);
             // The dialog is disposed explicitly because ShowDialog does not dispose a modal form.
             dialog.Dispose();
@@ -1028,7 +1028,7 @@ namespace TalroRix.Contexer
 
         private void OpenContextOptions()
         {
-            var document = GetActiveFrame();
+            var document = GetActiveView();
             // When the active frame does not allow filter editing, the options dialog is not
             // opened. With no active frame it always opens.
             if (document != null && !document.IsFilterEditAvailabel())
@@ -1060,7 +1060,7 @@ namespace TalroRix.Contexer
 
         void tss_DataSourceReload_Click(object sender, EventArgs e)
         {
-            var frame = GetActiveFrame();
+            var frame = GetActiveView();
             if (frame == null)
                 return;
             frame.ReloadDataSource();
@@ -1069,7 +1069,7 @@ namespace TalroRix.Contexer
 
         void tss_DataSourceUpdate_Click(object sender, EventArgs e)
         {
-            var frame = GetActiveFrame();
+            var frame = GetActiveView();
             if (frame == null)
                 return;
             frame.UpdateDataSource();
@@ -1094,8 +1094,8 @@ namespace TalroRix.Contexer
                 return;
             }
             var openDlg = new OpenFileDialog();
-            openDlg.FileName = Project.ProjectInfoFilePath;
-            openDlg.InitialDirectory = Path.GetDirectoryName(Project.ProjectInfoFilePath);
+            openDlg.FileName = Project.XmlPath;
+            openDlg.InitialDirectory = Path.GetDirectoryName(Project.XmlPath);
             openDlg.Filter = "XMLファイル(.xml)|*.xml|すべてのファイル|*.*";
             openDlg.RestoreDirectory = true;
 
@@ -1113,7 +1113,7 @@ namespace TalroRix.Contexer
 
         private void ExportToExcel(object sender, EventArgs e)
         {
-            var frame = ActiveFrameHolder?.CurrentFrame;
+            var frame = currentSession?.Frame;
             if (frame == null)
                 return;
             var counter = new TaskWorld(frame);
@@ -1124,11 +1124,11 @@ namespace TalroRix.Contexer
             }
             catch (COMException exception)
             {
-                ErrorReporter.Alart("CTX-19X", "Excel出力に失敗しました。", "Excel", frame, exception);
+                loggingService.Alart("CTX-19X", "Excel出力に失敗しました。", "Excel", frame, exception);
             }
             catch (Exception exception)
             {
-                ErrorReporter.Fail("CTX-08X", "Excelエクスポートに失敗しました。\nExcelを完全に終了するかPCを再起動して下さい。", (IContexerDeclaration)frame, exception);
+                loggingService.Fail("CTX-08X", "Excelエクスポートに失敗しました。\nExcelを完全に終了するかPCを再起動して下さい。", (IContexerDeclaration)frame, exception);
             }
             StartTimerHideCoodination();
         }
@@ -1144,7 +1144,7 @@ namespace TalroRix.Contexer
             var openDlg = new OpenFileDialog();
             openDlg.Filter = "Excelブック|*.xlsx;*.xls;*.xlsm|すべてのファイル|*.*";
             openDlg.RestoreDirectory = true;
-            openDlg.InitialDirectory = Project.GetWorkspaceFolder();
+            openDlg.InitialDirectory = Project.GetExcelFolder();
             if (openDlg.ShowDialog() == DialogResult.OK)
             {
                 var source = openDlg.FileName;
@@ -1170,7 +1170,7 @@ namespace TalroRix.Contexer
 
         void orbSaveAs_Click(object sender, EventArgs e)
         {
-            var document = GetActiveFrame();
+            var document = GetActiveView();
             if (document == null)
                 return;
 
@@ -1197,7 +1197,7 @@ namespace TalroRix.Contexer
             // persistences are returned; the third one gets 0x200B. The ids must not collide with
             // other ribbon commands.
             uint cid = 1;
-            foreach (DataPersistence p in DataPersistenceService.GetPersistences())
+            foreach (DataPersistence p in dataManager.GetAllPersistences())
             {
                 var button = new RibbonButton(ribbon, 0x2008 + cid);
                 button.Label = p.DisplayName + "から";
@@ -1241,15 +1241,15 @@ namespace TalroRix.Contexer
 
         private void OnPanelCommandA(object sender, EventArgs e)
         {
-            var currentPanel = GetActiveFrame();
+            var currentPanel = GetActiveView();
             if (currentPanel == null)
                 return;
-            BeginInvoke((MethodInvoker)(() => ColumnEditForm.Open(currentPanel.Context, null)));
+            BeginInvoke((MethodInvoker)(() => ShowContextPage(currentPanel.Context, null)));
         }
 
         private void OnPanelCommandB(object sender, EventArgs e)
         {
-            var currentPanel = GetActiveFrame();
+            var currentPanel = GetActiveView();
             if (currentPanel == null)
                 return;
             BeginInvoke((MethodInvoker)(() => CurrentCellEditFormOpen(currentPanel)));
@@ -1257,18 +1257,18 @@ namespace TalroRix.Contexer
 
         private void OnPanelCommandC(object sender, EventArgs e)
         {
-            var currentPanel = GetActiveFrame();
+            var currentPanel = GetActiveView();
             if (currentPanel == null)
                 return;
-            BeginInvoke((MethodInvoker)(() => BindingComponentAction(currentPanel)));
+            BeginInvoke((MethodInvoker)(() => ribbonController.OnAddLabelExecute(currentPanel, EventArgs.Empty)));
         }
 
         private void OnPanelCommandD(object sender, EventArgs e)
         {
-            var currentPanel = GetActiveFrame();
+            var currentPanel = GetActiveView();
             if (currentPanel == null)
                 return;
-            BeginInvoke((MethodInvoker)(() => AddTextbox(currentPanel)));
+            BeginInvoke((MethodInvoker)(() => ribbonController.OnAddLinkedExecute(currentPanel, EventArgs.Empty)));
         }
         #endregion
 
@@ -1286,7 +1286,7 @@ namespace TalroRix.Contexer
             if (builder == null)
                 return;
             builder.MoveRecord(record);
-            UpdateRibbonEnable();
+            UpdateRibbonState();
         }
 
         void tsRecordDown_Click(object sender, EventArgs e)
@@ -1298,7 +1298,7 @@ namespace TalroRix.Contexer
             if (builder == null)
                 return;
             builder.MoveNextRecord();
-            UpdateRibbonEnable();
+            UpdateRibbonState();
         }
 
         void tmAddIdColumn_Click(object sender, EventArgs e)
@@ -1310,7 +1310,7 @@ namespace TalroRix.Contexer
             if (builder == null)
                 return;
             builder.AddIdColumn();
-            UpdateRibbonEnable();
+            UpdateRibbonState();
         }
 
         /// <summary>
@@ -1323,14 +1323,14 @@ namespace TalroRix.Contexer
             if (context == null || !context.AllowInsert)
                 return;
 
-            var builder = context.GetCachedSource().TableChart;
+            var builder = context.GetCachedSource().TableView;
             // Bulk editing works only in table form and needs a selected field; each missing
             // condition gets its own warning.
             if (builder != null)
             {
                 if (builder.HasCurrentField)
                 {
-                    propertyEditEngine.EditProperty((builder.CurrentFieldData as PropertyField).ColumnProperty);
+                    contextLogicService.BulkUpdateProperty((builder.CurrentFieldData as PropertyField).ColumnProperty);
                     return;
                 }
                 Startup.ShowWarning((LocalizedMessage)"一括修正する項目を選択してください。", this);
@@ -1350,8 +1350,8 @@ namespace TalroRix.Contexer
             if (!Startup.AskYesNo(LocalizedMessage.CreateMessage(1204, "「{0}」に表示されている行をすべて削除しますか?", context.DisplayName), this.Text, "削除"))
                 return;
 
-            propertyEditEngine.DeleteContextData(context);
-            UpdateRibbonEnable();
+            contextLogicService.DeleteAllRecords(context);
+            UpdateRibbonState();
         }
 
         void fmDocFind_Click(object sender, EventArgs e)
@@ -1370,8 +1370,8 @@ namespace TalroRix.Contexer
         void SwitchorFindMenu()
         {
             // Both find and replace are disabled while an incremental search is running.
-            this.fmDocFind.Enabled = false;
-            this.fmDocReplace.Enabled = false;
+            this.searchNextButton.Enabled = false;
+            this.storeValueButton.Enabled = false;
         }
 
 
@@ -1385,7 +1385,7 @@ namespace TalroRix.Contexer
 
         void tsRecordResetFilter_Click(object sender, EventArgs e)
         {
-            var frame = GetActiveFrame();
+            var frame = GetActiveView();
             if (frame == null)
                 return;
             frame.Context.ResetFilters();
@@ -1417,7 +1417,7 @@ namespace TalroRix.Contexer
 
         void tm_ReloadAllTemplate_Click(object sender, EventArgs e)
         {
-            var panel = GetActiveFrame();
+            var panel = GetActiveView();
             if (panel == null)
                 return;
             panel.RebuildFrame();

@@ -6,11 +6,9 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel.Design.Serialization;
 
-using TalroRix.TranslatorLib;
 using RibbonLib;
 using RibbonLib.Controls;
 using RibbonLib.Controls.Events;
-using TalroRix.GuiHelper;
 using System.Windows.Forms.Design;
 using RibbonLib.Interop;
 using System.Runtime.Remoting.Contexts;
@@ -420,7 +418,7 @@ namespace TalroRix.Contexer
       // PopulateFrameItems resolves item categories through it.
       this.frameCategoryIds["業務"] = uIndex;
       items.Add(new GalleryItemPropertySet { Label = "業務", CategoryID = uIndex++ });
-      foreach (Category grp in this.Project.Categories)
+      foreach (Category grp in this.Project.scripts)
       {
         // A project category with the same name as an earlier one overwrites the map entry, so
         // items resolve to the later ID while both categories are still added.
@@ -445,7 +443,7 @@ namespace TalroRix.Contexer
       // クリア
       items.Clear();
       // フォント群
-      foreach (Frame frame in this.Project.Frames)
+      foreach (Frame frame in this.Project.FrameList)
       {
         // Only frames that have at least one context and are both active and listed are offered.
         if (frame.ContextCount > 0 && frame.IsActive && frame.IsValid())
@@ -611,7 +609,7 @@ namespace TalroRix.Contexer
       // first-seen order; PopulateUserCommandItems filters the same way so every item finds its
       // ID.
       uint u = 1;
-      foreach (UserCommand cmd in this.Project.UserCommands)
+      foreach (UserCommand cmd in this.Project.userCommands)
       {
         if (cmd.ShowButton)
         {
@@ -655,7 +653,7 @@ namespace TalroRix.Contexer
       // クリア
       items.Clear();
       // コマンドボタン割当
-      foreach (UserCommand cmd in this.Project.UserCommands)
+      foreach (UserCommand cmd in this.Project.userCommands)
       {
         if (cmd.ShowButton)
         {
@@ -682,7 +680,7 @@ namespace TalroRix.Contexer
         return;
       }
       UserCommand cmd = (UserCommand)set.Tag;
-      this.CommandExecutor.Execute(cmd, null);
+      this.userCommandService.ExecuteCommand(cmd, null);
       // 変更によるリセット
       this.menuGallery.SelectedItem = uint.MaxValue;
       this.menuGallery.RefreshGallery();
@@ -713,7 +711,7 @@ namespace TalroRix.Contexer
       {
         this.ResetPanelState();
       }
-      this.panelController.RefreshState();
+      this.ribbonController.RefreshFromContext();
     }
 
     /// <summary>
@@ -723,7 +721,7 @@ namespace TalroRix.Contexer
     {
       // Only SpecEntity instances are refreshed; for each one the index is reset after Refresh and
       // before Recalculate.
-      foreach (Entity ent in this.Project.Entities)
+      foreach (Entity ent in this.Project.EntityList)
       {
         if (ent is SpecEntity)
         {
@@ -814,16 +812,16 @@ namespace TalroRix.Contexer
         this.Project.AppFullPath = Path.Combine(Path.GetDirectoryName(path), sName);
         // 読み込み
         this.SetWating(true);
-        this.DataPersistenceService.XmlStore.Read(path, this.Project);
+        this.dataManager.FindPersistence<XmlDataPersistence>().Read(path, this.Project);
         this.SetWating(false);
-        this.ErrorReporter.Success("XMLファイルからのインポートが完了しました。");
+        this.loggingService.Success("XMLファイルからのインポートが完了しました。");
         // タイトルバー表示の更新
-        this.UpdateTitle();
+        this.RefreshTitle();
       }
       // The view and title are refreshed even when the file does not exist.
       this.RefreshView();
       //表示の更新
-      this.UpdateTitle();
+      this.RefreshTitle();
     }
 
     /// <summary>
@@ -842,13 +840,13 @@ namespace TalroRix.Contexer
         if (sels.Count > 0)
         {
           // 出力
-          this.DataPersistenceService.XmlStore.Write(this.Project.XmlFilePath, sels, this.Project);
+          this.dataManager.FindPersistence<XmlDataPersistence>().Write(this.Project.XmlPath, sels, this.Project);
           Startup.ShowInformation((LocalizedMessage)"XMLファイルへ出力しました。", dlg.Text);
-          this.ErrorReporter.Success("XMLファイルへの出力しました。場所:" + this.Project.XmlFilePath);
+          this.loggingService.Success("XMLファイルへの出力しました。場所:" + this.Project.XmlPath);
         }
       }
       //表示の更新
-      this.UpdateTitle();
+      this.RefreshTitle();
     }
 
     /// <summary>
@@ -857,11 +855,11 @@ namespace TalroRix.Contexer
     private void TryLoadCache()
     {
       // Restore is attempted only when caching is on and a cache path is set.
-      if (!this.Project.UseCache)
+      if (!this.Project.IsOffline)
       {
         return;
       }
-      if (string.IsNullOrEmpty(this.Project.CacheFilePath))
+      if (string.IsNullOrEmpty(this.Project.CachePath))
       {
         return;
       }
@@ -869,7 +867,7 @@ namespace TalroRix.Contexer
       try
       {
         CacheManager rle = new CacheManager(this.Project);
-        rle.Load(this.Project.CacheFilePath, true);
+        rle.Load(this.Project.CachePath, true);
       }
       catch
       {
@@ -887,24 +885,24 @@ namespace TalroRix.Contexer
     /// </summary>
     private void LoadCache()
     {
-      if (!this.Project.UseCache)
+      if (!this.Project.IsOffline)
       {
         return;
       }
       // The configured cache file is tried first; when it is missing, the same path with a
       // ".cache" extension is tried and loaded with the flag set to true.
-      if (File.Exists(this.Project.CacheFilePath))
+      if (File.Exists(this.Project.CachePath))
       {
         // There is no try/finally here, so an exception in Load leaves the waiting state set.
         this.SetWating(true);
         CacheManager rle = new CacheManager(this.Project);
-        rle.Load(this.Project.CacheFilePath, false);
+        rle.Load(this.Project.CachePath, false);
         this.SetWating(false);
       }
       else
       {
         // ファイル名を作る。
-        string sFile = Path.ChangeExtension(this.Project.CacheFilePath, "cache");
+        string sFile = Path.ChangeExtension(this.Project.CachePath, "cache");
         if (File.Exists(sFile))
         {
           // 情報を再取得する。
@@ -1020,10 +1018,10 @@ namespace TalroRix.Contexer
       {
         // The ribbon height plus 30 units run through ScaleHeight, plus the heights of the context
         // changer and header panel when they are visible.
-        int Height = this.ribbon.Height + this.ScaleHeight(30);
-        if (this.ContextChanger.Visible)
+        int Height = this.ribbon.Height + ScaleValue(30);
+        if (this.logPanel.Visible)
         {
-          Height += this.ContextChanger.Height;
+          Height += this.logPanel.Height;
         }
         if (this.headerPanel.Visible)
         {
@@ -1043,7 +1041,7 @@ namespace TalroRix.Contexer
       ctl.Dock = DockStyle.Fill;
       this.sideBarPanel.Controls.Clear();
       this.sideBarPanel.Controls.Add(ctl);
-      this.ShowSidePanel(true);
+      this.SetSidePaneVisible(true);
       ctl.Show();
     }
 

@@ -62,7 +62,7 @@ namespace TalroRix.Contexer
                     {
                         Context context = canvasPanel.Context;
 
-                        if (context.ContextType == ContextType.Information && context.StoreState.Level == 0)
+                        if (context.ContextType == Context.UseType.Information && context.StoreState.Level == 0)
                         {
                             this.ViewCanvas(context);
                             break;
@@ -171,7 +171,7 @@ namespace TalroRix.Contexer
 
         private void GoToRecordNumber(object sender, System.EventArgs e)
         {
-            AddinView panel = this.GetCurrentPanel();
+            AddinView panel = this.GetActiveView();
 
             if (panel == null)
             {
@@ -824,6 +824,20 @@ namespace TalroRix.Contexer
             {
                 this.Begin = begin;
                 this.End = end;
+            }
+
+            /// <summary>範囲の最大値(Begin に保持)</summary>
+            internal int MaxValue
+            {
+                get { return this.Begin; }
+                set { this.Begin = value; }
+            }
+
+            /// <summary>範囲の現在値(End に保持)</summary>
+            internal int CurrentValue
+            {
+                get { return this.End; }
+                set { this.End = value; }
             }
         }
 

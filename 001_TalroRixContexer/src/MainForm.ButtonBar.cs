@@ -282,7 +282,7 @@ namespace TalroRix.Contexer
 
             Button btn = (Button)sender;
             Frame.Relation relation = (Frame.Relation)btn.Tag;
-            mainWin.ShowViewSheet(relation.Target, true);
+            mainWin.ShowWindow(relation.Target, true);
         }
 
         /// <summary>
@@ -350,13 +350,13 @@ namespace TalroRix.Contexer
             // If the command is used nowhere else it is removed from the database after
             // confirmation; otherwise only its trigger is cleared, which hides the button but
             // keeps the command.
-            if (mainWin.userCommandDB.RemoveCommandIfNotUsedAnywhere(cmd, false, null))
+            if (mainWin.Project.CanRemove(cmd, false, null))
             {
                 if (Startup.AskYesNo((LocalizedMessage)$"コマンド「{cmd.Id}」を削除しますか?", "コマンドの削除", "削除")==false )
                 {
                     return;
                 }
-                mainWin.userCommandDB.RemoveCommand(cmd);
+                mainWin.Project.RemoveCommand(cmd);
             }
             else
             {
@@ -412,7 +412,7 @@ namespace TalroRix.Contexer
         private void Cm_ButtonOrderMenuItem_Click(object sender, EventArgs e)
         {
             if (CommandDialogs.ShowCommandDeclearDialogByDescripteOrder(
-                mainWin.scWin.Frame))
+                mainWin.CurrentSession2.Frame))
             {
                 mainWin.RefreshScreen();
             }
@@ -465,12 +465,12 @@ namespace TalroRix.Contexer
 
         private void This_MouseUp(object sender, MouseEventArgs e)
         {
-            mainWin.HandleMouseMove_CommandButtonBar(e);
+            mainWin.HandleMouseNavigation(e);
         }
 
         private void This_ClickOnCmdButtonBar(object sender, MouseEventArgs e)
         {
-            mainWin.HandleMouseMove_CommandButtonBar(e);
+            mainWin.HandleMouseNavigation(e);
         }
 
         //ボタンの有効化無効化を行う。
@@ -526,7 +526,7 @@ namespace TalroRix.Contexer
                     {
                         // Editing also needs the cached source view to exist and to be accepting
                         // input.
-                        isEditSheet = selected && ((activeSheet != null) && activeSheet.InputInvitation);
+                        isEditSheet = selected && ((activeSheet != null) && activeSheet.IsEditing);
                         break;
                     }
                 case UserCommand.ActivationType.ExistRows:

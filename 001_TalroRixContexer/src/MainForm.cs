@@ -717,9 +717,9 @@ namespace TalroRix.Contexer
                 }
                 else
                 {
-                    InstalInformation();
-                    SetProductCodeBy();
-                    SetLicenseBy();
+                    CheckEula();
+                    InitLicense();
+                    ApplyRibbonModes();
                     addinManager.StartAddins();
                 }
 
@@ -785,7 +785,7 @@ namespace TalroRix.Contexer
 
             if (!e.IsAvailable) { return; }
 
-            OperationInvoked(new MethodInvoker(ReloadCurrentSheet));
+            BeginInvokeOnUi(new MethodInvoker(ReloadCurrentSheet));
         }
 
         /// <summary>
@@ -797,7 +797,7 @@ namespace TalroRix.Contexer
 
             if (e.Mode != PowerModes.Resume) { return; }
 
-            OperationInvoked(new MethodInvoker(ReloadSheetData));
+            BeginInvokeOnUi(new MethodInvoker(ReloadSheetData));
         }
 
         internal void RefreshAll()

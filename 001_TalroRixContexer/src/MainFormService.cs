@@ -25,7 +25,7 @@ namespace TalroRix.Contexer
 		}
 		internal FrameEditor Sheet
 		{
-			get { return mainForm.CurrentSheet; }
+			get { return mainForm.CurrentSession2; }
 		}
 		internal bool IsBusy
 		{
@@ -49,23 +49,23 @@ namespace TalroRix.Contexer
 		internal void RefreshSheet()
 		{
 			// Does nothing when no sheet is open.
-			if (null == mainForm.CurrentSheet)
+			if (null == mainForm.CurrentSession2)
 			{
 				return;
 			}
-			mainForm.CurrentSheet.Refresh();
+			mainForm.CurrentSession2.Refresh();
 		}
 
 		internal void ApplyAll()
 		{
-			if (null == mainForm.CurrentSheet)
+			if (null == mainForm.CurrentSession2)
 			{
 				return;
 			}
 
-			foreach (AddinView view in mainForm.CurrentSheet.Panels)
+			foreach (AddinView view in mainForm.CurrentSession2.Panels)
 			{
-				view.Apply();
+				view.EndCurrentEdit();
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace TalroRix.Contexer
 
 		internal FrameEditor GetSheetFor(Frame frame)
 		{
-			return mainForm.GetSheet(frame);
+			return mainForm.GetSheetEntry(frame);
 		}
 
 		internal bool TryOpenContext(Context context)
@@ -95,7 +95,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		internal void RunOnUiThread(Context context)
 		{
-			mainForm.InvokeOnUiThread(new MethodInvoker(() =>
+			mainForm.InvokeOnUi(new MethodInvoker(() =>
 			{
 				AddinView view = context.GetCachedSource();
 				if (view != null && view.ActiveEditor != null)

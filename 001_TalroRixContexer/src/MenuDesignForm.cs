@@ -49,7 +49,7 @@ namespace TalroRix.Contexer
 			MainMenuListBox.Items.Clear();
 			foreach (Category menu in project.scripts)
 			{
-				MainMenuListBox.Items.Add(menu.rsw);
+				MainMenuListBox.Items.Add(menu.Name);
 			}
 			MainMenuListBox.EndUpdate();
 
@@ -84,7 +84,7 @@ namespace TalroRix.Contexer
 			SheetListBox.Items.Clear();
 			if (selectedMenu != null)
 			{
-				foreach (Frame sheet in selectedMenu.rsx)
+				foreach (Frame sheet in selectedMenu.Frames)
 				{
 					SheetListBox.Items.Add(sheet.Title);
 				}
@@ -119,15 +119,15 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// Replaces the contents of the category's rsx list in place, then rebuilds SheetListBox
+		/// Replaces the contents of the category's Frames list in place, then rebuilds SheetListBox
 		/// from the same list and reselects the previously selected title. Renumbering runs last so
 		/// rai follows the new order.
 		/// </summary>
 		void ApplySubMenuOrder(List<Frame> sheets)
 		{
 			// プロジェクトに登録されているメインメニューを差し替え
-			selectedCategory.rsx.Clear();
-			selectedCategory.rsx.AddRange(sheets);
+			selectedCategory.Frames.Clear();
+			selectedCategory.Frames.AddRange(sheets);
 
 			string selectedItem = (string)SheetListBox.SelectedItem;
 
@@ -153,7 +153,7 @@ namespace TalroRix.Contexer
 		{
 			// 並びを割り当てた順に整理しなおす
 			int i = 0;
-			foreach (Frame sheet in selectedCategory.rsx)
+			foreach (Frame sheet in selectedCategory.Frames)
 			{
 				sheet.Index = i++;
 			}
@@ -263,7 +263,7 @@ namespace TalroRix.Contexer
 
 			SheetListBox.BeginUpdate();
 			SheetListBox.Items.Clear();
-			foreach (Frame sheet in selectedCategory.rsx)
+			foreach (Frame sheet in selectedCategory.Frames)
 			{
 				SheetListBox.Items.Add(sheet.Title);
 			}
@@ -345,7 +345,7 @@ namespace TalroRix.Contexer
 		}
 		/// <summary>
 		/// Also reached by double-clicking the unassigned list. A category must be selected, and
-		/// the sheet is added to rsx and linked through rag before the lists are rebuilt.
+		/// the sheet is added to Frames and linked through rag before the lists are rebuilt.
 		/// </summary>
 		void SubAddButton_Click(object sender, EventArgs e)
 		{
@@ -358,7 +358,7 @@ namespace TalroRix.Contexer
 			Frame frame;
 			if (!frames.TryGetValue(selectedSheet, out frame)) { return; }
 
-			selectedCategory.rsx.Add(frame);
+			selectedCategory.Frames.Add(frame);
 
 			// 割当先を設定する
 			string selectedMenu = (string)MainMenuListBox.SelectedItem;
@@ -368,7 +368,7 @@ namespace TalroRix.Contexer
 			RefreshMenuTab();
 		}
 		/// <summary>
-		/// Unlinks the sheet from both sides: it is removed from rsx, and rag is cleared so the
+		/// Unlinks the sheet from both sides: it is removed from Frames, and rag is cleared so the
 		/// sheet shows up as unassigned again.
 		/// </summary>
 		void RemoveSubButton_Click(object sender, EventArgs e)
@@ -379,7 +379,7 @@ namespace TalroRix.Contexer
 			Frame frame;
 			if (!frames.TryGetValue(selectedSheet, out frame)) { return; }
 
-			selectedCategory.rsx.Remove(frame);
+			selectedCategory.Frames.Remove(frame);
 
 			frame.Group = null;
 
@@ -505,16 +505,16 @@ namespace TalroRix.Contexer
 			// メインメニューにサブメニューの割当がゼロのものは許可しない
 			foreach (Category menu in project.scripts)
 			{
-				if (menu.rsx.Count == 0)
+				if (menu.Frames.Count == 0)
 				{
-					Startup.ShowWarning(LocalizedMessage.CreateMessage("トップメニュー({0})にシートを割り当ててください。", menu.rsw));
+					Startup.ShowWarning(LocalizedMessage.CreateMessage("トップメニュー({0})にシートを割り当ててください。", menu.Name));
 					DialogResult = DialogResult.None;
 					return;
 				}
 			}
 
 			// メニュー以下はシートデザイン直結なので画面再構築してから閉じる
-			mainFormService.mainForm.atn();
+			mainFormService.mainForm.RebuildLayout();
 		}
 
 		/// <summary>

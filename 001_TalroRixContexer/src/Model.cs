@@ -782,7 +782,7 @@ namespace TalroRix.Contexer
 			if (!string.IsNullOrEmpty(property.Format))
 				TryCastString(value, property.Format, out text);
 			else if (property.Enumeration != null)
-				text = property.Enumeration.OutputValueOf(value);
+				text = property.Enumeration.GetDisplayText(value);
 			else
 				text = CastString(value);
 			return text;
@@ -2808,7 +2808,7 @@ namespace TalroRix.Contexer
                 {
                     if (enumeration != null)
                     {
-                        object item = enumeration.ValueOfForSet(tails[i]);
+                        object item = enumeration.FindValue(tails[i]);
                         if (item == null)
                             list.Add(tails[i]);
                         else

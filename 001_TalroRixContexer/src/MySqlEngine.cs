@@ -19,7 +19,7 @@ namespace TalroRix.Contexer
 			
 		}
 
-		internal override DbCommand BuildSelectCommand(string table, string fields, string filter, string optionClause,
+		internal override DbCommand CreateSelectCommand(string table, string fields, string filter, string optionClause,
 			int limit, int offset, params DbParameterPair[] values)
 		{
 			StringBuilder sql = new StringBuilder();

@@ -135,8 +135,7 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// ナビゲーションバーにワークフローとして表示するときtrueです。
-		/// falseのナビゲーションはアクションからだけ表示されます。
+		/// ナビゲーションの表示スタイルを取得、設定します。
 		/// </summary>
 		public bool Style
 		{
@@ -153,11 +152,18 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// ナビゲーションバーにワークフローとして表示するナビゲーションのときtrueを返します。
+		/// シートを切り替える手順を持ち、ワークフローとして表示できるときtrueを返します。
 		/// </summary>
 		internal bool IsNaviFrame()
 		{
-			return this.style;
+			foreach (Item item in this.items)
+			{
+				if (item.Frame != null)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		/// <summary>

@@ -213,7 +213,7 @@ namespace TalroRix.Contexer
             // Nothing is updated until a page is active.
             if (frmMain.ActivePage == null)
                 return;
-            Frame frame = frmMain.ActivePage.Frame;
+            Frame frame = frmMain.ActivePage;
             this.SuspendLayout();
             Navigation.Item naviNow = null;
             if ((object)currentNavi != null)
@@ -254,7 +254,7 @@ namespace TalroRix.Contexer
             }
 
             LabelDescription.Text = description;
-            LabelDescription.ForeColor = ColorHelper.GetContrastColor(this.BackColor, Color.White,
+            LabelDescription.ForeColor = GridBase.GetContrastColor(this.BackColor, Color.White,
                 Color.Black);
             TitleLabel.Text = (naviNow != null) ? naviNow.Name : "";
             LabelDescription.Visible = !string.IsNullOrEmpty(description);
@@ -349,7 +349,7 @@ namespace TalroRix.Contexer
         private void WorkflowButton_Click(object sender, EventArgs e)
         {
             Navigation.Item item = (Navigation.Item)((Button)sender).Tag;
-            frmMain.OpenFrame(item.Frame, true);
+            frmMain.ShowWindow(item.Frame, true);
             // Refreshes after opening so the highlight and text follow the new frame.
             UpdateDisplay();
         }
@@ -364,7 +364,7 @@ namespace TalroRix.Contexer
             if (currentNavi == null)
                 return;
 
-            Frame frame = frmMain.ActivePage.Frame;
+            Frame frame = frmMain.ActivePage;
             Color activeColor = frmMain.Project.GetPanelColor(currentNavi.ColorNo);
             foreach (Button btn in workflowButtons)
             {
@@ -373,7 +373,7 @@ namespace TalroRix.Contexer
                 if ((object)((Navigation.Item)btn.Tag).Frame == (object)frame)
                 {
                     btn.BackColor = activeColor;
-                    btn.ForeColor = ColorHelper.GetContrastColor(activeColor, Color.White, Color.Black);
+                    btn.ForeColor = GridBase.GetContrastColor(activeColor, Color.White, Color.Black);
                 }
                 else
                 {

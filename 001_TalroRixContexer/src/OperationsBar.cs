@@ -287,9 +287,9 @@ namespace TalroRix.Contexer
             読込, 書出, new ToolStripSeparator(), シ再, デ構});
 
             // コスト, エンテ and 区分リ are always created and wired, but they go onto the strip only when
-            // MainForm.志以上(3) returns true. It is checked once here, so a later change in its
+            // MainForm.HasLicenseAtLeast(LicenseLevel.Standard) returns true. It is checked once here, so a later change in its
             // result does not add or remove them.
-            if (MainForm.志以上(3))
+            if (MainForm.HasLicenseAtLeast(LicenseLevel.Standard))
             {
                 toolStrip5.Items.AddRange(new ToolStripItem[] {
                 new ToolStripSeparator(), コスト, エンテ, 区分リ});

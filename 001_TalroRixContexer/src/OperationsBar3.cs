@@ -115,9 +115,9 @@ namespace TalroRix.Contexer
             区分リ.Text = "区分リスト";
             区分リ.Click += new System.EventHandler(this.区分リ_ボタン);
 
-            // When MainForm.志以上(3) is false, nothing is added and the strip stays empty. The
+            // When MainForm.HasLicenseAtLeast(LicenseLevel.Standard) is false, nothing is added and the strip stays empty. The
             // result is read once, so a later change does not show the buttons.
-            if (MainForm.志以上(3))
+            if (MainForm.HasLicenseAtLeast(LicenseLevel.Standard))
             {
                 toolStrip5.Items.AddRange(new ToolStripItem[] {
                     new ToolStripSeparator(), コスト, エンテ, 区分リ});

@@ -33,7 +33,7 @@ namespace TalroRix.Contexer
 		/// </summary>
 		public object GetProperty(IContexerAddin addin, string name)
 		{
-         Context cntx = _Mainform.DbmPane.SelectedContext;
+         Context cntx = _Mainform.Project.SelectedContext;
          if (cntx == null)
             return null;
          AddinView panel = cntx.GetCachedSource();
@@ -48,7 +48,7 @@ namespace TalroRix.Contexer
 
 		public void SetProperty(IContexerAddin addin, string name, object value)
 		{
-         Context cntx = _Mainform.DbmPane.SelectedContext;
+         Context cntx = _Mainform.Project.SelectedContext;
          if (cntx == null)
             return;
          AddinView panel = cntx.GetCachedSource();
@@ -135,22 +135,22 @@ namespace TalroRix.Contexer
 
 		void IProgressNotifier.SetProgressAdd()
 		{
-			_Mainform.ProgressAdd();
+			_Mainform.IncrementProgress();
 		}
 
 		void IProgressNotifier.SetProgressEnd()
 		{
-			_Mainform.ProgressEnd();
+			_Mainform.PopProgressRange();
 		}
 
 		void IProgressNotifier.SetProgressStart(int maximum)
 		{
-			_Mainform.ProgressStart(maximum);
+			_Mainform.PushProgressRange(maximum);
 		}
 
 		void IProgressNotifier.SetProgressValue(int value)
 		{
-			_Mainform.ProgressValue(value);
+			_Mainform.SetProgressValue(value);
 		}
 
 		internal void Progress(string text, IContexerDeclaration contexer)

@@ -39,7 +39,7 @@ namespace TalroRix.Contexer
 		{
 			// Null is returned when nothing is selected, the context has no cached view, or no
 			// record is selected, so plug-ins must handle null values.
-			Context context = this.mainForm.DbmPane.SelectedContext;
+			Context context = this.mainForm.Project.SelectedContext;
 			if (context == null)
 			{
 				return null;
@@ -70,7 +70,7 @@ namespace TalroRix.Contexer
 		/// <param name="value">値</param>
 		public void SetProperty(IContexerAddin addin, string name, object value)
 		{
-			Context context = this.mainForm.DbmPane.SelectedContext;
+			Context context = this.mainForm.Project.SelectedContext;
 			if (context == null)
 			{
 				return;

@@ -1205,7 +1205,7 @@ namespace TalroRix.Contexer {
 				EnumerationDialog enumerationDialog = new EnumerationDialog(project);
 				if(enumerationDialog.ShowForProperty(SelectedProperty)) {
 					SelectedProperty.Enumeration = enumerationDialog.SelectedEnumeration;
-					mainForm.BeginInvokeAction(new MethodInvoker(OnEnumerationCreated));
+					mainForm.BeginInvokeOnUi(new MethodInvoker(OnEnumerationCreated));
 				} else {
 					enumerationCombo.SelectItem("");
 				}
@@ -1361,7 +1361,7 @@ namespace TalroRix.Contexer {
 		/// the controls are left unchanged.
 		/// </summary>
 		internal void RefreshFromContext() {
-			project = mainForm.CurrentProject;
+			project = mainForm.Project;
 			context = project.SelectedContext;
 			if((context == null) || (context.ContextType != default(Context.UseType))) {
 				layout = null;
@@ -1603,7 +1603,7 @@ namespace TalroRix.Contexer {
 		/// keeps the previous values showing.
 		/// </summary>
 		internal void BindProperty(Context.Property paramProperty) {
-			this.project = mainForm.CurrentProject;
+			this.project = mainForm.Project;
 			SelectedProperty = paramProperty;
 			bool hasProperty = paramProperty != null;
 			offImeModeCheck.Enabled = hasProperty;

@@ -51,9 +51,9 @@ namespace TalroRix.Contexer
 		internal override void Save()
 		{
 			AddinView view = context.GetCachedSource();
-			if (view != null && view.Designer != null)
+			if (view != null && view.DesignerPanel != null)
 			{
-				view.Designer.RefreshView();
+				view.DesignerPanel.RefreshView();
 			}
 		}
 	}

@@ -94,7 +94,7 @@ namespace TalroRix.Contexer
 				});
 			
 			// 業務設定でのみ有効
-			if (MainForm.aqt(ContextKind.Talrorix))
+			if (MainForm.IsLicensed(ContextKind.Talrorix))
 			{
 				// The share-mode tab is added only in this context. DisplayProject checks whether
 				// the tab is present before touching its radio buttons.
@@ -204,7 +204,7 @@ namespace TalroRix.Contexer
 		{
 			// Enabled state is set before the null check, so it applies even when no project is
 			// loaded.
-			bool enabled = MainForm.aqt(ContextKind.Talrorix);
+			bool enabled = MainForm.IsLicensed(ContextKind.Talrorix);
 
 			// アプリケーション情報
 			projectNameTextBox.Enabled = enabled;
@@ -263,7 +263,7 @@ namespace TalroRix.Contexer
 			exportComboBox.SelectedIndex = 0;
 			
 			// 業務管理者の場合
-			bool sman = MainForm.aqt(ContextKind.TalrorixBase);
+			bool sman = MainForm.IsLicensed(ContextKind.TalrorixBase);
 			
 			bool vend = Startup.HasEditionAccess;
 			bool selfApp = project.IsSelfApp;
@@ -487,7 +487,7 @@ namespace TalroRix.Contexer
 				{
 					// A failed Excel export is logged and the form stays open; the layout reset
 					// below still runs.
-					mainForm.qrt.GetService<LoggingService>().Fail(
+					mainForm.GetService<LoggingService>().Fail(
 						"CTX-05X", "Excelへ定義を出力できませんでした。", null, ex);
 				}
 				
@@ -598,8 +598,8 @@ namespace TalroRix.Contexer
 				project.CurrentTime = DateTime.MinValue;
 			}
 			
-			bool roleSMan = MainForm.aqt(ContextKind.Talrorix);
-			bool roleVender = MainForm.aqt(ContextKind.TalrorixBase);
+			bool roleSMan = MainForm.IsLicensed(ContextKind.Talrorix);
+			bool roleVender = MainForm.IsLicensed(ContextKind.TalrorixBase);
 			bool vendor = Startup.HasEditionAccess;
 
 			if (roleSMan)
@@ -1113,7 +1113,7 @@ namespace TalroRix.Contexer
 			// as it is now.
 			string filePath = this.project.LocalSettingsPath;
 			string appPath = this.project.AppFullPath;
-			if (!this.mainForm.atg())
+			if (!this.mainForm.confirmClose())
 			{
 				return;
 			}
@@ -1122,7 +1122,7 @@ namespace TalroRix.Contexer
 			{
 				File.Delete(filePath);
 			}
-			this.mainForm.asy(appPath);
+			this.mainForm.OpenFiles(new string[] { appPath });
 		}
 		
 		#endregion

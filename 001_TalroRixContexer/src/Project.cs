@@ -758,7 +758,7 @@ namespace TalroRix.Contexer
 		// パラメータの設定
 		public void SetParameter(string key, string value)
 		{
-			if (MainForm.ParameterKind == ContextKind.User || !Designable)
+			if (MainForm.StartupKind == ContextKind.User || !Designable)
 			{
 				SetLocalParameter(key, value);
 				return;

@@ -1023,11 +1023,11 @@ namespace TalroRix.Contexer
             options.overwrite = true;
             foreach (Enumeration enum2 in this.project.enumerations)
             {
-                if (enum2.rdf == null)
+                if (enum2.Template == null)
                 {
                     continue;
                 }
-                Enumeration item = enum2.rdf.GetValue<Enumeration>(enum2.OriginId);
+                Enumeration item = enum2.Template.GetValue<Enumeration>(enum2.OriginId);
                 if (item != null)
                 {
                     Enumeration item2 = this.project.GetEnumeration(item.Id);
@@ -1039,7 +1039,7 @@ namespace TalroRix.Contexer
                     {
                         enum2.Id = this.project.MakeUniqueEnumerationId(options.prefix + item.Id);
                     }
-                    enum2.glv(item, options);
+                    enum2.CopyFrom(item, options);
                 }
             }
             foreach (Entity item3 in this.project.EntityList)
@@ -1213,9 +1213,9 @@ namespace TalroRix.Contexer
             const int kk = 3;
             foreach (Enumeration item in this.project.enumerations)
             {
-                if (item.rdf != null)
+                if (item.Template != null)
                 {
-                    this.Write(fs, kk, num, 5, item.rdf);
+                    this.Write(fs, kk, num, 5, item.Template);
                 }
                 this.WriteIfNotEmpty(fs, kk, num, 6, item.OriginId);
                 this.Write(fs, kk, num, 1, item.Id);
@@ -1261,7 +1261,7 @@ namespace TalroRix.Contexer
                     this.enumerationMap[text] = enum2;
                 }
                 enum2.DataType = Model.GetDataTypeByName(item.GetString(4));
-                enum2.rdf = this.ReadTemplate(reader, item, 5);
+                enum2.Template = this.ReadTemplate(reader, item, 5);
                 enum2.OriginId = item.GetString(6);
                 if (this.template != null)
                 {
@@ -3364,7 +3364,7 @@ namespace TalroRix.Contexer
                 {
                     DataBase dataBase = item as DataBase;
                     this.Write(fs, kk, num, 8, dataBase.IsSyncId);
-                    this.WriteIfNotEmpty(fs, kk, num, 7, dataBase.rtj);
+                    this.WriteIfNotEmpty(fs, kk, num, 7, dataBase.KeyTableName);
                 }
                 else if (item is WebDataSource)
                 {
@@ -3411,12 +3411,12 @@ namespace TalroRix.Contexer
                 {
                     DataBase dataBase = dataSource as DataBase;
                     dataBase.IsSyncId = item.GetBool(8);
-                    dataBase.rtj = item.GetString(7);
-                    dataBase.naf(id);
-                    if (this.IsOlderThan("4.0.109.1") && (dataBase.rti is StandardSqlEngine))
+                    dataBase.KeyTableName = item.GetString(7);
+                    dataBase.SetEngine(id);
+                    if (this.IsOlderThan("4.0.109.1") && (dataBase.Engine is StandardSqlEngine))
                     {
                         dataSource.Location = "";
-                        dataBase.rti.SetConnectionString(dataBase);
+                        dataBase.Engine.SetConnectionString(dataBase);
                     }
                 }
                 else if (dataSource is WebDataSource)
@@ -4355,9 +4355,9 @@ namespace TalroRix.Contexer
             const int kk = 27;
             foreach (Category scrollMemo in this.project.scripts)
             {
-                foreach (Frame frame in scrollMemo.rsx)
+                foreach (Frame frame in scrollMemo.Frames)
                 {
-                    this.Write(fs, kk, num, 1, scrollMemo.rsw);
+                    this.Write(fs, kk, num, 1, scrollMemo.Name);
                     this.Write(fs, kk, num, 2, frame.Title);
                     num++;
                 }

@@ -761,7 +761,7 @@ namespace TalroRix.Contexer
 		{
 			if ( connection == null ) return false;
 			if ( connection.PersistenceInputType != Context.ConnectionClass.InputType.RDB && connection.PersistenceInputType != Context.ConnectionClass.InputType.Awkvs ) return false;
-			if ( !MainForm.IsPermitted( connection.PersistenceInputType ) ) return false;
+			if ( !MainForm.SupportsInputType( connection.PersistenceInputType ) ) return false;
 
 			bool ret = true;
 			DataBase database = connection.DataSource as DataBase;
@@ -870,7 +870,7 @@ namespace TalroRix.Contexer
 				command.ExecuteNonQuery();
 				// The table name is recorded on the database only when the CREATE command
 				// succeeds.
-				database.keyTableName = keyTableName;
+				database.KeyTableName = keyTableName;
 			}
 			catch ( Exception exception )
 			{
@@ -1586,7 +1586,7 @@ namespace TalroRix.Contexer
 				string fields = engine.QuoteTerm( namei ) + ", " + engine.QuoteTerm( namek );
 				bool exists;
 				DbCommand afList;
-				using ( DbDataReader reader = engine.CreateSelectCommand( database.keyTableName, fields, engine.QuoteTerm( namen ) + "={0}", new DbParameterPair[] { new DbParameterPair( connection.Name, Model.DataTypes.String ) } ).ExecuteReader( CommandBehavior.SingleRow ) )
+				using ( DbDataReader reader = engine.CreateSelectCommand( database.KeyTableName, fields, engine.QuoteTerm( namen ) + "={0}", new DbParameterPair[] { new DbParameterPair( connection.Name, Model.DataTypes.String ) } ).ExecuteReader( CommandBehavior.SingleRow ) )
 				{
 					exists = reader.Read();
 					// The reader is closed before another command runs on the same connection.
@@ -1597,7 +1597,7 @@ namespace TalroRix.Contexer
 				// existing row is updated and a missing one is inserted.
 				if ( exists )
 				{
-					afList = engine.NewCommand( "UPDATE " + engine.QuoteTerm( database.keyTableName ) + " SET "
+					afList = engine.NewCommand( "UPDATE " + engine.QuoteTerm( database.KeyTableName ) + " SET "
 										 + engine.QuoteTerm( namei ) + "={0}, "
 										 + engine.QuoteTerm( namek ) + "={1} "
 										 + "WHERE " + engine.QuoteTerm( namen ) + "={2}",
@@ -1608,7 +1608,7 @@ namespace TalroRix.Contexer
 				}
 				else
 				{
-					afList = engine.NewCommand( "INSERT INTO " + engine.QuoteTerm( database.keyTableName ) + " (" + engine.QuoteTerm( namei ) + ", " + engine.QuoteTerm( namek ) + ", " + engine.QuoteTerm( namen ) + ") VALUES ({0}, {1}, {2})",
+					afList = engine.NewCommand( "INSERT INTO " + engine.QuoteTerm( database.KeyTableName ) + " (" + engine.QuoteTerm( namei ) + ", " + engine.QuoteTerm( namek ) + ", " + engine.QuoteTerm( namen ) + ") VALUES ({0}, {1}, {2})",
 											new DbParameterPair( autoNumber, Model.DataTypes.Integer ),
 											new DbParameterPair( key, Model.DataTypes.String ),
 											new DbParameterPair( connection.Name, Model.DataTypes.String )
@@ -1646,7 +1646,7 @@ namespace TalroRix.Contexer
 			DataBase database = connection.DataBaseSource;
 			DataBaseEngine engine = database.Engine;
 			// A null key-table name means no key table is configured for this database.
-			if ( database.keyTableName == null ) return false;
+			if ( database.KeyTableName == null ) return false;
 
 			try
 			{
@@ -1668,7 +1668,7 @@ namespace TalroRix.Contexer
 				bool result = false;
 
 				DbCommand command = engine.NewCommand( "SELECT " + engine.QuoteTerm( namei ) + ", " + engine.QuoteTerm( namek )
-								 + " FROM " + engine.QuoteTerm( database.keyTableName )
+								 + " FROM " + engine.QuoteTerm( database.KeyTableName )
 								 + " WHERE " + engine.QuoteTerm( namen ) + "={0}", new DbParameterPair( connection.Name, Model.DataTypes.String ) );
 				int keyValue = 0;
 				using ( DbDataReader reader = command.ExecuteReader( CommandBehavior.SingleRow ) )
@@ -1843,12 +1843,12 @@ namespace TalroRix.Contexer
 		{
 			Context context = connection.Context;
 			string tableName = connection.Name;
-			DatabaseSchemaReader definition = connection.DataBaseSource.rdbDefinition;
+			DatabaseSchemaReader definition = connection.DataBaseSource.SchemaReader;
 			RdbFieldInfo[] fields;
 			try
 			{
-				definition.BeginBulkOperation();
-				fields = definition.GetFields( tableName );
+				definition.LoadTables();
+				fields = definition.GetFieldInfos( tableName );
 			}
 			catch ( Exception exception )
 			{
@@ -1897,7 +1897,7 @@ namespace TalroRix.Contexer
 			string[] primaryKeyFields = null;
 			try
 			{
-				primaryKeyFields = definition.GetPrimaryKeyForFields( tableName );
+				primaryKeyFields = definition.GetPrimaryKeys( tableName );
 			}
 			catch ( Exception exception )
 			{
@@ -1958,7 +1958,7 @@ namespace TalroRix.Contexer
 			Context.ConnectionClass connection = context.Connection;
 			connection.DataSource = dataSource;
 			connection.Persistence = this;
-			connection.IsPermissionWrite = MainForm.IsPermitted( ContextKind.Write );
+			connection.IsPermissionWrite = MainForm.IsLicensed( ContextKind.Write );
 			connection.Name = tableName;
 			context.Frame = null;
 
@@ -1968,7 +1968,7 @@ namespace TalroRix.Contexer
 			string[] primaryKeys;
 			try
 			{
-				primaryKeys = database.rdbDefinition.GetPrimaryKeyForFields( tableName );
+				primaryKeys = database.SchemaReader.GetPrimaryKeys( tableName );
 			}
 			catch ( Exception exception )
 			{
@@ -2011,7 +2011,7 @@ namespace TalroRix.Contexer
 			DataBase database = connection.DataBaseSource;
 			// Sync is enabled only when the database has id sync turned on and a key table name
 			// configured.
-			return database != null && database.IsSyncId && database.keyTableName != null;
+			return database != null && database.IsSyncId && database.KeyTableName != null;
 		}
 
 		internal override void OnBeginRecordSync( Context.ConnectionClass connection )

@@ -341,7 +341,7 @@ namespace TalroRix.Contexer
         }
 
         private void RelationKeyForm_HelpButtonClicked(object sender, CancelEventArgs e) {
-            HelpUtility.ShowHelp("RelationKeyForm");
+            Startup.OpenManualPage("RelationKeyForm");
             // Cancel stops the default help-cursor behaviour after the help page is shown.
             e.Cancel = true;
         }

@@ -145,7 +145,7 @@ namespace TalroRix.Contexer {
   }
 
   private void Form_HelpButtonClicked(object obj, CancelEventArgs cancelEventArgs_0) {
-   bf.drx("RelationKeyReverseForm");
+   Startup.OpenManualPage("RelationKeyReverseForm");
    // Cancelling keeps the form from entering help-cursor mode after showing help.
    cancelEventArgs_0.Cancel = true;
   }

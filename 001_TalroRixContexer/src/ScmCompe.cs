@@ -2924,9 +2924,9 @@ namespace TalroRix.Contexer
             public void SelectCurrent()
 			{
                 ContextData record = Table[week + 1];
-                if (record != null && Table.View != null)
+                if (record != null && Table.GetCachedSource() != null)
                 {
-                    Table.View.Grid.SelectedRecord = record;
+                    Table.GetCachedSource().TableView.ActiveRecord = record;
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace TalroRix.Contexer
         private Context context;
         private Context linkedContext;
         private bool correspondenceMode;
-        private List<bh> conditionBars = new List<bh>();
+        private List<ConditionBar> conditionBars = new List<ConditionBar>();
         private IContainer components;
         private FlowLayoutPanel conditionPanel;
         private FlowLayoutPanel buttonPanel;
@@ -46,24 +46,24 @@ namespace TalroRix.Contexer
         /// Creates a condition bar bound to the current context with the EQ operator and adds it to
         /// the panel.
         /// </summary>
-        internal bh elw()
+        internal ConditionBar elw()
         {
-            var bar = new bh(this.context);
+            var bar = new ConditionBar(this.context);
 
-            bar.ect(this.correspondenceMode);
-            bar.ecr(this.linkedContext);
-            bar.nho = ConditionOper.EQ;
+            bar.SetMode(this.correspondenceMode ? ConditionPanelMode.Correspondence : ConditionPanelMode.Search);
+            bar.SetAwayContext(this.linkedContext);
+            bar.Operator = ConditionOper.EQ;
             this.elx(bar);
 
             return bar;
         }
 
-        internal void elx(bh e)
+        internal void elx(ConditionBar e)
         {
             // Each bar records its position in the list at the time it is added; removing a bar
             // does not renumber the others.
-            e.nhp = this.conditionBars.Count;
-            e.nhu += new EventHandler(this.OnBarClosed);
+            e.RowIndex = this.conditionBars.Count;
+            e.ConditionChanged += new EventHandler(this.OnBarClosed);
 
             this.conditionBars.Add(e);
             this.conditionPanel.Controls.Add(e);
@@ -87,8 +87,8 @@ namespace TalroRix.Contexer
 
         private void OnBarClosed(object sender, EventArgs e)
         {
-            bh bar = (bh)sender;
-            bar.ebu();
+            ConditionBar bar = (ConditionBar)sender;
+            bar.Clear();
 
             // The last remaining bar is not removed when someone listens to PanelClosed; the whole
             // panel is closed instead. With no listener it is removed like any other.
@@ -108,7 +108,7 @@ namespace TalroRix.Contexer
             {
                 int num = 0;
 
-                foreach (bh other in this.conditionBars)
+                foreach (ConditionBar other in this.conditionBars)
                 {
                     if (other.Bottom > num)
                     {
@@ -135,7 +135,7 @@ namespace TalroRix.Contexer
 
             int num = 0;
 
-            foreach (bh bar in this.conditionBars)
+            foreach (ConditionBar bar in this.conditionBars)
             {
                 if (bar.Visible)
                 {
@@ -178,8 +178,8 @@ namespace TalroRix.Contexer
 
         private void AddBarButton_Click(object sender, EventArgs e)
         {
-            bh bar = this.elw();
-            bar.ebs(true);
+            ConditionBar bar = this.elw();
+            bar.SetPanelVisible(true);
         }
 
         internal void emc(Context e)
@@ -192,7 +192,7 @@ namespace TalroRix.Contexer
             this.linkedContext = e;
         }
 
-        internal List<bh> niu
+        internal List<ConditionBar> niu
         {
             get
             {
@@ -236,9 +236,9 @@ namespace TalroRix.Contexer
 
         private void SearchPanel_Load(object sender, EventArgs e)
         {
-            foreach(bh bar in this.conditionBars)
+            foreach(ConditionBar bar in this.conditionBars)
             {
-                bar.ebr();
+                bar.Reload();
                 bar.Visible = true;
             }
         }

@@ -258,7 +258,7 @@ namespace TalroRix.Contexer {
             // null for empty text.
             CategoryComboBox.Items.Add("");
             foreach (Category category in project.scripts) {
-                CategoryComboBox.Items.Add(category.rsw);
+                CategoryComboBox.Items.Add(category.Name);
             }
 
             CategoryComboBox.EndUpdate();
@@ -308,7 +308,7 @@ namespace TalroRix.Contexer {
                     }
                 } else {
                     if (!dir.TryGetValue(category, out parent)) {
-                        parent = CreateGroupNode(category.rsw);
+                        parent = CreateGroupNode(category.Name);
                         dir.Add(category, parent);
 
                         SheetTreeView.Nodes.Add(parent);
@@ -817,7 +817,7 @@ namespace TalroRix.Contexer {
 
             // Showing the saved frame is deferred through the main form rather than done inside
             // this handler.
-            mainForm.bbx(new MethodInvoker(ShowSavedFrame));
+            mainForm.InvokeOnUi(new MethodInvoker(ShowSavedFrame));
 
             return true;
         }
@@ -869,7 +869,7 @@ namespace TalroRix.Contexer {
             LoadPanelGrid();
 
             formService.ShowFrame(currentFrame);
-            mainForm.aun();
+            mainForm.ResetSheets();
         }
 
         internal static bool ConfirmDeleteFrame(Frame _frame) {
@@ -2027,7 +2027,7 @@ namespace TalroRix.Contexer {
 
         private void ShowSavedFrame() {
             formService.ShowFrame(currentFrame);
-            mainForm.atn();
+            mainForm.RebuildLayout();
         }
     }
 }

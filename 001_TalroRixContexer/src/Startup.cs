@@ -1178,7 +1178,7 @@ namespace TalroRix.Contexer
 		/// サーバリモート使用可能か
 		/// </summary>
 		public static bool HasEditionAccess {
-			get { return MainForm.aqt(ContextKind.Server) || LicenseService.IsSubLicenseValid(ProductVendorInfo.otf); }
+			get { return MainForm.IsLicensed(ContextKind.Server) || LicenseService.IsSubLicenseValid(ProductVendorInfo.otf); }
 		}
 
 		/// <summary>

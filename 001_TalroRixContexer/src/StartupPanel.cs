@@ -411,7 +411,7 @@ namespace TalroRix.Contexer {
             base.OnDragDrop (drgevent);
             if (drgevent.Data.GetDataPresent (DataFormats.FileDrop)) {
                 string[] strFiles = (string[])drgevent.Data.GetData (DataFormats.FileDrop, false);
-                this.mainForm.LaunchProject (strFiles);
+                this.mainForm.OpenFiles (strFiles);
 
                 // ファイル処理が終わったら何も返さないようにしてDragFilesの処理を終わらせる
                 drgevent.Effect = DragDropEffects.None;
@@ -424,7 +424,7 @@ namespace TalroRix.Contexer {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void AddPanelButton_Click (object sender, EventArgs e) {
-            this.mainForm.ExtendAndEdit (null);
+            this.mainForm.NewResourceColumn ((DataPersistence)null);
         }
 
         /// <summary>
@@ -433,7 +433,7 @@ namespace TalroRix.Contexer {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void CsvAddPanelButton_Click (object sender, EventArgs e) {
-            this.mainForm.ExtendAndEdit (this.mainForm.globalExpressAssets.CsvPersistence);
+            this.mainForm.NewResourceColumn (this.mainForm.DataManager.FindPersistence<CsvContextProvider>());
         }
 
         /// <summary>
@@ -467,7 +467,7 @@ namespace TalroRix.Contexer {
             // Tiles are sized for 400-pixel columns. Example at 100% scaling: client width 1220
             // gives 1200 / 400 = 3 columns, each 400 − 20 = 380 wide.
             int columnWidth = 400;
-            int formWidth = this.flowLayoutPanel1.ClientSize.Width - MainForm.ScaleByDpi (20);
+            int formWidth = this.flowLayoutPanel1.ClientSize.Width - MainForm.ScaleValue (20);
 
             // 基準幅から1行当たりのボタン数を算出する。
             int colectionNumber = formWidth / columnWidth;
@@ -477,7 +477,7 @@ namespace TalroRix.Contexer {
                 colectionNumber = 1;
             }
             // 1行当たりのボタン数でボタンの幅を再計算
-            ButtonWidth = (int)((float)(formWidth / colectionNumber) - (float)MainForm.ScaleByDpi (20));
+            ButtonWidth = (int)((float)(formWidth / colectionNumber) - (float)MainForm.ScaleValue (20));
 
             foreach (Button item in this.list) {
                 item.Size = new Size (ButtonWidth, item.Height);

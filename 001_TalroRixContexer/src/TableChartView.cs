@@ -567,7 +567,7 @@ namespace TalroRix.Contexer
             this.context = context;
             extendInfo = context.IsExtended ? context.ExtendInfo : null;
             tableView = new TableView(context);
-            project = mainForm.CurrentProject;
+            project = mainForm.Project;
             ApplyFont(mainForm.ProjectFont);
             mainFormService = mainForm.GetService<MainFormService>();
             InitializeComponent();
@@ -2338,7 +2338,7 @@ namespace TalroRix.Contexer
             }
             if (property.Enumeration != null)
             {
-                items.Items = property.Enumeration.GetValues();
+                items.Items = property.Enumeration.CreateComboBoxItems();
             }
             else
             {
@@ -2463,7 +2463,7 @@ namespace TalroRix.Contexer
                 text = text.Substring(0, text.Length - 1);
             }
             string[] lines = text.Split('\n');
-            mainForm.DataSync.BeginUpdate();
+            mainForm.DataManager.BeginBatch();
             int recordCount = context.ViewRecordList.Count;
             bool appendRows = false;
             // With no current row, rows are always appended after the last record. When the paste
@@ -2482,7 +2482,7 @@ namespace TalroRix.Contexer
             }
             if (!appendRows && lines.Length > 1 && !Startup.AskYesNo((LocalizedMessage)"選択行を起点に複数行が上書きされます。貼り付けますか?", context.DisplayName, "貼り付け"))
             {
-                mainForm.DataSync.EndUpdate();
+                mainForm.DataManager.EndBatch();
                 mainFormService.SetWaiting(false);
                 return;
             }
@@ -2544,7 +2544,7 @@ namespace TalroRix.Contexer
             }
             context.Touch();
             undo.EndGroup();
-            mainForm.DataSync.EndUpdate();
+            mainForm.DataManager.EndBatch();
             EndEdit();
             RefreshView();
             RefreshRows();
@@ -3387,11 +3387,11 @@ namespace TalroRix.Contexer
             }
             if (structureTargets != null)
             {
-                mainForm.DataSync.BeginUpdate();
+                mainForm.DataManager.BeginBatch();
                 Dictionary<Context.Property, bool> changed = new Dictionary<Context.Property, bool>();
                 changed[property] = true;
                 context.ApplyStructureEditTargets(structureTargets, callback.Record, changed);
-                mainForm.DataSync.EndUpdate();
+                mainForm.DataManager.EndBatch();
             }
             mainForm.RunInBackground(new ParameterizedThreadStart(callback.AddRecordInternal));
             return true;
@@ -3475,7 +3475,7 @@ namespace TalroRix.Contexer
                 record.PropagateToRelatedRecords(property);
                 // Normal fields go through addinView.ChangeValue, which can reject the value.
                 // Extended fields set the value directly.
-                if (addinView.ChangeValue(record, property, newValue) != ValueChangeResult.Accepted)
+                if (addinView.ChangeValue(record, property, newValue) != AssignResult.Assigned)
                 {
                     return false;
                 }
@@ -3632,7 +3632,7 @@ namespace TalroRix.Contexer
                     FieldCell cell = args.Cell as FieldCell;
                     if (cell != null)
                     {
-                        object value = AddinView.ReadListBox(listBox, cell.Property);
+                        object value = AddinView.GetListValue(listBox, cell.Property);
                         cell.Value = value;
                     }
                 }
@@ -4682,7 +4682,7 @@ namespace TalroRix.Contexer
                     }
                     else
                     {
-                        converted = property.Enumeration.GetValue(Model.CastString(value));
+                        converted = property.Enumeration.FindValue(Model.CastString(value));
                     }
                 }
                 else if (!Model.TryCastObject(property, value, out converted))

@@ -13,7 +13,7 @@ namespace TalroRix.Contexer {
         }
         /// <summary>非同期処理をキューに入れる</summary>
         public void QueueTask(ParameterizedThreadStart action) {
-            mainForm.QueueTask(action);
+            mainForm.RunInBackground(action);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace TalroRix.Contexer
         public void QueueUITask(System.Windows.Forms.MethodInvoker action)
         {
             // Queued work runs later on the UI thread; the caller does not wait for it.
-            this.Main.ExecuteTaskLong(action);
+            this.Main.KnockBeforeMeasureCollect(action);
         }
         /// <summary>
         /// UIスレッドで指定されたデリゲートを同期的に実行し、その戻り値を返却します。

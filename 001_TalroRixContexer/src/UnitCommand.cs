@@ -182,8 +182,8 @@ namespace TalroRix.Contexer
 				AddinView view = ctx.GetCachedSource();
 				if (view != null)
 				{
-					view.MkView();
-					view.ResetView();
+					view.RebuildLayout();
+					view.RefreshPanel();
 				}
 			}
 		}
@@ -309,8 +309,8 @@ namespace TalroRix.Contexer
 			// The screen is not open in the cache, so there is nothing to reposition.
 			if (view == null) return;
 			service.TryOpenContext(context);
-			view.ResetRow(Data);
-			if (view.PropView != null && ExtraProperty != null) view.PropView.MoveCur(ExtraProperty);
+			view.NavigateTo(Data);
+			if (view.DesignerPanel != null && ExtraProperty != null) view.DesignerPanel.FocusProperty(ExtraProperty);
 		}
 
 		internal override void Save()
@@ -319,8 +319,8 @@ namespace TalroRix.Contexer
 			AddinView view = context.GetCachedSource();
 			if (view != null)
 			{
-				view.MkView();
-				view.ResetView();
+				view.RebuildLayout();
+				view.RefreshPanel();
 			}
 		}
 
@@ -395,7 +395,7 @@ namespace TalroRix.Contexer
 			service.TryOpenContext(context);
 			// This assumes the screen is cached after TryOpenContext. If it is not, this line
 			// throws.
-			context.GetCachedSource().Designer.SelectOnly(part);
+			context.GetCachedSource().DesignerPanel.SelectOnly(part);
 		}
 	}
 
@@ -407,7 +407,7 @@ namespace TalroRix.Contexer
 		internal override void Attach(MainFormService service)
 		{
 			service.TryOpenContext(context);
-			FormDesignerPanel panel = context.GetCachedSource().Designer;
+			FormDesignerPanel panel = context.GetCachedSource().DesignerPanel;
 			// Each part is passed to SelectOnly in turn.
 			panel.ClearSelection();
 			foreach (var v in parts)

@@ -188,7 +188,7 @@ namespace TalroRix.Contexer
                         var panel = context.GetCachedSource();
                         if (panel != null)
                         {
-                            if (!panel.cbh()) return false;
+                            if (!panel.EndCurrentEdit()) return false;
                         }
                     }
                     return true;
@@ -353,7 +353,7 @@ namespace TalroRix.Contexer
         {
             var cmd = command;
             var world = new TaskWorld(cmd.TargetSheet);
-            mainForm.bbw((object state) =>
+            mainForm.RunInBackground((object state) =>
             {
                 bool succeed;
                 try
@@ -367,7 +367,7 @@ namespace TalroRix.Contexer
                 }
                 if (callback != null)
                 {
-                    mainForm.bbx(() => callback(succeed));
+                    mainForm.InvokeOnUi(() => callback(succeed));
                 }
             });
         }
@@ -391,7 +391,7 @@ namespace TalroRix.Contexer
             var panel = context.GetCachedSource();
             if (panel != null)
             {
-                panel.bzp(value);
+                panel.SetEnabled(!value);
             }
         }
 
@@ -444,7 +444,7 @@ namespace TalroRix.Contexer
             // disposed. Visible commands get RefreshSheet; the others get ApplyAll.
             if (!mainForm.IsDisposed & showProgress)
             {
-                mainForm.bby(() => {
+                mainForm.BeginInvokeOnUi(() => {
                     mainForm.SetToolbarGroupAVisible(false);
                     if (cmd.IsVisible)
                     {
@@ -1017,9 +1017,9 @@ namespace TalroRix.Contexer
                 var panel = context.GetCachedSource();
                 if (panel != null)
                 {
-                    if (panel.qud != null)
+                    if (panel.TableView != null)
                     {
-                        panel.qud.hqy();
+                        panel.TableView.ScrollToSelection();
                         LogSuccess(action, LocalizedMessage.CreateSystemMessage(121, "「{0}」で選択行へ移動しました。", action.Modifier));
                     }
                     else
@@ -1059,11 +1059,11 @@ namespace TalroRix.Contexer
             }
 
             var panel = context.GetCachedSource();
-            if (panel != null && panel.quk)
+            if (panel != null && panel.DesignerPanel != null)
             {
                 if (mainFormService.TryOpenContext(context))
                 {
-                    panel.quc.czu(property);
+                    panel.DesignerPanel.FocusProperty(property);
                     LogSuccess(action, LocalizedMessage.CreateSystemMessage(131, "[{0}]で選択項目へ移動しました。", action.Modifier));
                 }
             }
@@ -1164,7 +1164,7 @@ namespace TalroRix.Contexer
             var panel = context.GetCachedSource();
             if (panel != null)
             {
-                panel.cag();
+                panel.RefreshTitles();
             }
             return ActionResult.Success;
         }
@@ -1726,7 +1726,7 @@ namespace TalroRix.Contexer
             var panel = home.GetCachedSource();
             if (panel != null)
             {
-                panel.bzw(assist);
+                panel.EditAssistRelation(assist);
 
                 LogSuccess(action, LocalizedMessage.CreateSystemMessage(571, "連携の画面を切り替えました。"));
             }
@@ -1762,7 +1762,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed; 
             }
 
-            var slider = mainForm.ato(panelCnt.Frame);
+            var slider = mainForm.GetSheetEntry(panelCnt.Frame);
             var form = new PanelDialogForm(mainForm, panelCnt, slider);
 
             DialogResult ok = form.ShowDialog(mainForm);
@@ -2113,7 +2113,7 @@ namespace TalroRix.Contexer
                 var records = connectionContext.ViewRecordList.ToArray();
                 if (records.Length > 0)
                 {
-                    mainForm.awi();
+                    mainForm.SuspendTaskbarProgressState();
                     var batchText = records.Length > 1 ? "一括で" : "";
                     // "一括で" is added only for more than one row. For example, 3 rows ask
                     // "…3件分を一括で印刷します。".
@@ -2878,7 +2878,7 @@ namespace TalroRix.Contexer
         {
             var title = action.Command.DisplayText;
 
-            mainForm.awi();
+            mainForm.SuspendTaskbarProgressState();
             MessageBox.Show(action.GetParameterString(0), title);
             mainForm.UpdateTaskbarProgressState();
 
@@ -2898,7 +2898,7 @@ namespace TalroRix.Contexer
                 title = action.Command.DisplayText;
             }
 
-            mainForm.awi();
+            mainForm.SuspendTaskbarProgressState();
             bool exit = MessageBox.Show(action.GetParameterString(0), title, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes;
             mainForm.UpdateTaskbarProgressState();
 
@@ -2923,9 +2923,9 @@ namespace TalroRix.Contexer
 
             var context = property.Context;
             var panel = context.GetCachedSource();
-            if (panel != null && panel.quk)
+            if (panel != null && panel.DesignerPanel != null)
             {
-                panel.quc.dcn(property, action.GetParameterString(0));
+                panel.DesignerPanel.ShowBalloon(property, action.GetParameterString(0));
             }
             else
             {
@@ -2955,7 +2955,7 @@ namespace TalroRix.Contexer
         [CtAction("画面", "End", "アプリ終了", UserAction.ActionTypes.End, UserAction.ModifierTypes.None, Description = "現在の業務アプリを終了します。メニューから起動した場合は業務メニューに戻ります。パラメータはありません。")]
         private ActionResult EndApplication(UserAction action, TaskWorld world)
         {
-            mainForm.bbx(CloseMainForm);
+            mainForm.InvokeOnUi(CloseMainForm);
             return ActionResult.Cancel;
         }
 
@@ -3375,7 +3375,7 @@ namespace TalroRix.Contexer
                 return;
             }
 
-            mainForm.bbw((threadState) =>
+            mainForm.RunInBackground((threadState) =>
             {
                 // Set inside the delegate passed to bbw and cleared after the run, so a later tick
                 // skips while the command is still running.
@@ -3468,7 +3468,7 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// The panel is captured now and cbn runs later through QueueUITask. Nothing is queued when
+        /// The panel is captured now and RefreshPanel runs later through QueueUITask. Nothing is queued when
         /// the context has no cached panel.
         /// </summary>
         internal void QueuePanelRefresh(Context context)
@@ -3481,7 +3481,7 @@ namespace TalroRix.Contexer
 
             mainForm.GetService<UIInvokeService>().QueueUITask(() =>
             {
-                panel.cbn();
+                panel.RefreshPanel();
             });
         }
 

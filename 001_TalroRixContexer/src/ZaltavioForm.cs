@@ -312,7 +312,7 @@ namespace TalroRix.Contexer
             Context context;
             try
             {
-                _database.TaskMenu.MemberData.InputCsvFile(fileNameNew, _dataContext, false);
+                _database.DataHub.csvPersistence.Read(_dataContext, fileNameNew, false, false);
                 _dataContext.SyncAttributes();
                 _dataContext.MakeContextClass();
             }

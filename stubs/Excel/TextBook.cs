@@ -1,7 +1,8 @@
 // Part of the Excel stand-in (no counterpart in the interop): stores a stand-in workbook as plain
 // tab-separated text. Each sheet starts with a line "\f<sheet name>"; its rows follow, one line per
 // row, the cells separated by tabs (tab, line breaks and backslash escaped as \t, \n, \r, \\).
-// A file without sheet lines (a plain TSV) is read as one sheet named after the file.
+// A file without sheet lines (a plain TSV) is read as one sheet named after the file; a real Excel
+// file (zip or OLE compound document) cannot be read and fails as Excel does on an unreadable file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +39,16 @@ namespace Excel
 
 		internal static void Read(Workbook book, string path)
 		{
+			// 本物の Excel ブック (xlsx/xlsm の zip、xls の OLE 複合文書) はこの代わりでは読めない
+			byte[] head = new byte[4];
+			using (FileStream stream = File.OpenRead(path))
+			{
+				stream.Read(head, 0, head.Length);
+			}
+			if ((head[0] == 0x50 && head[1] == 0x4B && head[2] == 0x03 && head[3] == 0x04) || (head[0] == 0xD0 && head[1] == 0xCF && head[2] == 0x11 && head[3] == 0xE0))
+			{
+				throw new System.Runtime.InteropServices.COMException("'" + path + "' は Excel 形式のブックなので開けません (タブ区切りテキストのみ)。", unchecked((int)0x800A03EC));
+			}
 			Worksheet sheet = null;
 			int row = 0;
 			foreach (string line in File.ReadAllLines(path, Encoding.UTF8))

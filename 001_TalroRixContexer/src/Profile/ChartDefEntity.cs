@@ -24,7 +24,7 @@ namespace TalroRix.Contexer.Profile
         /// </summary>
         internal override void Refresh(MainForm mainForm)
         {
-            var projectList = mainForm.apd().gzi();
+            var projectList = mainForm.GetService<ProjectService>().GetProjects();
             var noMatchIds = new Dictionary<object, SpecEntityData>();
             var dict1 = new Dictionary<Context, ChartDefElement>();
             var dict2 = new Dictionary<object, ChartDefElement>();
@@ -45,7 +45,7 @@ namespace TalroRix.Contexer.Profile
 
             foreach (var project in projectList)
             {
-                foreach (var entity in project.ndy)
+                foreach (var entity in project.EntityList)
                 {
                     if (noMatchIds.ContainsKey(entity))
                     {
@@ -74,7 +74,7 @@ namespace TalroRix.Contexer.Profile
                     }
                 }
 
-                foreach (var relation in project.nea)
+                foreach (var relation in project.contextRelations)
                 {
                     if (noMatchIds.ContainsKey(relation))
                     {

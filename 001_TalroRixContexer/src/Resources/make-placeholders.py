@@ -1,7 +1,9 @@
 #!/usr/bin/env python3
-# Writes the blank placeholder images that Properties/Resources.resx names (one per resource):
-# a transparent PNG for each image and an ICO for each icon, 16x16 unless the name gives a size.
+# Writes the blank placeholder images that Properties/Resources.resx and Canvas/ImageResource.resx name
+# (one per resource): a transparent PNG for each image and an ICO for each icon, 16x16 unless the name
+# gives a size. The canvas images go into the Canvas folder.
 # Run from this folder: python3 make-placeholders.py
+import os
 import re
 import struct
 import zlib
@@ -21,6 +23,14 @@ User_noHalo_16x WindowsForm_817_16x WritetoDatabase action_Cancel_16xLG arrow_Do
 arrow_Sync_16xLG arrow_Up_16xLG checkbox_16xLG gear_16xLG refresh_16xLG
 ウィザード エンティティ コマンド コンテキスト シート データ再構築 ナビゲーション メニュー 区分リスト 書き出し
 画面再描画 詳細定義 読込み 連携_補助 連携_転記 連携_限定 項目一覧
+""".split()
+
+CANVAS_IMAGES = """
+ActorButton ArcSegment_16x ArrowBothButton ArrowButton AssociationRelationship_16x Calendar_16x CallOutButton
+CalvarixFunctionButton CalvarixInfoButton CalvarixMonoButton CalvarixPlaceButton CheckBox_16x CircleButton
+ComboBoxItem_16x Cursor_16x CurveLineButton DatabaseButton Document_16x Document_16x1 FreeLinesButton Group_16x
+Image_16x LabelButton LineButton ListBox_16x_32 ListBox_16x_321 NumericListBox_16x PreviewWebTab_16x
+ProgressBar_16x RadioButton_16x RectButton RoundBoxButton TextBox_16x Textarea_16x WebApplication_16x
 """.split()
 
 
@@ -57,6 +67,10 @@ def ico(width, height):
 
 for name in IMAGES:
 	with open(name + ".png", "wb") as f:
+		f.write(png(*size_of(name)))
+os.makedirs("Canvas", exist_ok=True)
+for name in CANVAS_IMAGES:
+	with open(os.path.join("Canvas", name + ".png"), "wb") as f:
 		f.write(png(*size_of(name)))
 for name in ICONS:
 	with open(name + ".ico", "wb") as f:
