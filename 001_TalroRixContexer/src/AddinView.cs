@@ -320,6 +320,8 @@ namespace TalroRix.Contexer
 			{
 				if (all)
 					tableView.RefreshRows();
+				// 現在の行を読み直してから表全体を描き直す
+				tableView.OnRefreshContent();
 				tableView.RefreshView();
 			}
 			if (designerPanel != null)
@@ -425,7 +427,6 @@ namespace TalroRix.Contexer
 		{
 			if (color.IsEmpty)
 			{
-				RefreshPanel();
 				BackColor = context.PanelColor == Color.Transparent || context.PanelColor.IsEmpty ? SystemColors.Control : context.PanelColor;
 			}
 			else
@@ -444,10 +445,14 @@ namespace TalroRix.Contexer
 		{
 			if (designMenu == null)
 			{
+				// フォームの設計操作（項目・コマンド・画像の追加と自動配置）を並べる
 				designMenu = new ContextMenuStrip();
-				designMenu.Items.Add("項目の追加(&A)", null, (s, e) => ExecuteAction(ActionKind.AddProperty));
-				designMenu.Items.Add("レイアウトの再構成(&R)", null, (s, e) => RebuildLayout());
-				designMenu.Items.Add("表示の更新(&U)", null, (s, e) => RefreshPanel());
+				designMenu.Items.Add("項目の追加(&A)", null, (sender, e) => ExecuteAction(ActionKind.AddProperty));
+				designMenu.Items.Add("コマンドの追加(&C)", null, (sender, e) => { if (designerPanel != null) designerPanel.AddCommand(); });
+				designMenu.Items.Add("機能ボタンの追加(&F)", null, (sender, e) => { if (designerPanel != null) designerPanel.AddFunctionButton(); });
+				designMenu.Items.Add("画像の追加(&I)", null, (sender, e) => { if (designerPanel != null) designerPanel.AddImage(); });
+				designMenu.Items.Add(new ToolStripSeparator());
+				designMenu.Items.Add("自動配置(&R)", null, (sender, e) => { if (designerPanel != null) designerPanel.ApplyAutoArrange(true); });
 			}
 			return designMenu;
 		}
@@ -512,6 +517,41 @@ namespace TalroRix.Contexer
 					return;
 			}
 			Formating();
+		}
+
+		/// <summary>
+		/// 入出力先からデータを読み直して表示する
+		/// </summary>
+		internal void ReloadDataSource()
+		{
+			if (!EndCurrentEdit())
+				return;
+			foreach (Context.ConnectionClass connection in context.GetConnectionClasses())
+				mainForm.DataManager.ReadData(connection);
+			context.GenerateData();
+			RefreshViews(true);
+		}
+
+		/// <summary>
+		/// 変更を入出力先へ書き出す
+		/// </summary>
+		internal void UpdateDataSource()
+		{
+			if (!EndCurrentEdit())
+				return;
+			mainForm.DataManager.WriteContextSync(context);
+			RefreshViews(false);
+		}
+
+		/// <summary>
+		/// フォームの配置項目を初期状態に戻して画面を作り直す
+		/// </summary>
+		internal void RebuildFrame()
+		{
+			CancelEditing();
+			context.StoreState.ResetItems();
+			RebuildLayout();
+			RefreshPanel();
 		}
 
 		/// <summary>
@@ -734,7 +774,7 @@ namespace TalroRix.Contexer
 		#region 行の編集
 
 		/// <summary>
-		/// フォームで編集中の行
+		/// フォームに表示して編集を受け付けている行
 		/// </summary>
 		internal ContextData EditingRecord
 		{
@@ -794,7 +834,7 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// 行の入力を確かめて編集を終える（誤りがあれば知らせてfalse）
+		/// 行の入力に誤りがないか確かめる（誤りがあれば知らせてfalse）
 		/// </summary>
 		internal bool ConfirmRecord(object target)
 		{
@@ -809,10 +849,6 @@ namespace TalroRix.Contexer
 					Startup.ShowWarning((LocalizedMessage)record.Element.GetErrorDetail(), this);
 					return false;
 				}
-				if (!CommitRecord(record))
-					return false;
-				if (editingRecord == record)
-					editingRecord = null;
 				return true;
 			}
 			finally

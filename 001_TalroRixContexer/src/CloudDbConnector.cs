@@ -10,8 +10,6 @@ using System.Windows.Forms;
 using System.Web;
 using System.Linq;
 using System.Xml.Linq;
-using TalroRix.Io.AttachmentProvider;
-using TalroRix.Library;
 
 namespace TalroRix.Contexer
 {

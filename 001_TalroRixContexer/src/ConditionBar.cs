@@ -212,6 +212,29 @@ namespace TalroRix.Contexer
             return filterCondition;
         }
 
+        /// <summary>
+        /// 現在の指定から検索条件を作り直して nhs に保持する
+        /// </summary>
+        internal void eca()
+        {
+            this.nhs = this.CreateFilterCondition();
+        }
+
+        /// <summary>
+        /// eca で作った検索条件
+        /// </summary>
+        internal FilterCondition nhs { get; private set; }
+
+        /// <summary>
+        /// 2つ目の検索条件(nht)も適用するかどうか
+        /// </summary>
+        internal bool nhq { get; set; }
+
+        /// <summary>
+        /// 1つ目と同じ優先順位で適用する2つ目の検索条件
+        /// </summary>
+        internal FilterCondition nht { get; set; }
+
 
         //-- [メンバ変数] --
 

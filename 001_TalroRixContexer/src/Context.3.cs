@@ -1,5 +1,4 @@
 using static TalroRix.Contexer.Model;
-using TalroRix.Sheet;
 using Excel;
 using System;
 using System.Collections.Generic;

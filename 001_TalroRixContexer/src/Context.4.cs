@@ -507,7 +507,7 @@ namespace TalroRix.Contexer
 			}
 			// A conjunction other than "select" needs no filter values. It is marked as applied at
 			// once.
-			if (relation.Conjunction != ICrossSelectPolicy.Select)
+			if (relation.Conjunction != SelectRelation.ConjunctiveMode.Simple)
 			{	//「選択」以外が指定された場合。
 				relation.HasSelection = true;
 				return true;

@@ -42,7 +42,14 @@ namespace TalroRix.Contexer
 			args.Bounds = GetCellBounds(args.RowIndex, args.ColumnIndex, args.Line);
 			if (args.Bounds.IsEmpty)
 				return;
+			// 列専用の編集コントロールがあれば、それを編集中のコントロールとして登録しておく
+			args.Editor = args.Column.EditorControl;
+			editOldValue = args.Cell.Value;
+			editContext = args;
 			ShowCellEditor(args, args.Cell, true);
+			// チェックボックスの反転など、コントロールを表示しなかったときは編集中にしない
+			if (editContext == args && (args.Editor == null || !args.Editor.Visible))
+				editContext = null;
 		}
 
 		/// <summary>
@@ -54,6 +61,8 @@ namespace TalroRix.Contexer
 			{
 				case ContextLayout.ControlKind.Check:
 					{
+						if (editContext == args)
+							editContext = null;
 						bool check;
 						Model.TryCastBoolean(cell.Value, out check);
 						object old = cell.Value;
@@ -93,6 +102,10 @@ namespace TalroRix.Contexer
 			editOldValue = cell.Value;
 			editContext = args;
 			Control editor = args.Editor;
+			if (editor != comboEditor)
+				comboEditor.Visible = false;
+			if (editor != textEditor)
+				textEditor.Visible = false;
 			editor.Bounds = args.Bounds;
 			editor.Visible = true;
 			editor.BringToFront();
@@ -194,9 +207,12 @@ namespace TalroRix.Contexer
 			CellContext args = editContext;
 			object oldValue = editOldValue;
 			bool applied = CommitEditor(args);
-			HideEditor();
+			// 値の確定を先に済ませてから編集用コントロールを隠す（隠したときの再描画で値が読み直されるため）
+			editContext = null;
 			if (applied && args.Cell != null)
 				FinishCellChange(args, oldValue);
+			editContext = args;
+			HideEditor();
 			return true;
 		}
 
@@ -471,8 +487,17 @@ namespace TalroRix.Contexer
 				return;
 			int target = index < 0 ? 0 : index + offset;
 			target = Math.Max(0, Math.Min(rows.Count - 1, target));
-			if (target != index)
-				ChangeCurrentRowByUser(target);
+			if (target == index || !CommitPendingEdit())
+				return;
+			// Shiftを押していれば範囲を広げ、押していなければ移った行だけを選択する
+			if (AllowRowSelect)
+			{
+				if ((ModifierKeys & Keys.Shift) == Keys.Shift)
+					SelectRowRange(index, target);
+				else
+					SelectSingleRow(target);
+			}
+			ChangeCurrentRowByUser(target);
 		}
 
 		/// <summary>
@@ -570,10 +595,9 @@ namespace TalroRix.Contexer
 
 		protected virtual void OnContextMenuRequested(GridSelection selection, Point location)
 		{
+			// コントロールのContextMenuStripはWindowsFormsが表示するので、ここではセルのメニューだけを出す
 			if (selection == GridSelection.Cell && cellMenu != null)
 				cellMenu.Show(this, location);
-			else if (ContextMenuStrip != null)
-				ContextMenuStrip.Show(this, location);
 		}
 
 		protected virtual void OnColumnResized(int index)
@@ -718,10 +742,6 @@ namespace TalroRix.Contexer
 					if (e.Button == MouseButtons.Left && AllowRowSelect)
 						SelectAllRows();
 					break;
-				case GridSelection.Background:
-					if (e.Button == MouseButtons.Left && rowIndex < 0 && e.Y < HeaderHeight + (rows.Count - firstRow + 1) * RowTotalHeight)
-						TryAppendRow();
-					break;
 			}
 			if (e.Button == MouseButtons.Right)
 				OnContextMenuRequested(area, e.Location);
@@ -800,6 +820,12 @@ namespace TalroRix.Contexer
 			{
 				int height = Math.Max(MinimumRowHeight, resizeStartSize + e.Y - resizeOrigin);
 				rowHeight = height / Math.Max(1, lineCount);
+				// 行ごとの高さが決まっているときは、それも同じ高さにそろえる
+				if (rowHeights != null)
+				{
+					for (int i = 0; i < rowHeights.Length; i++)
+						rowHeights[i] = rowHeight;
+				}
 				RefreshView();
 				return;
 			}
@@ -905,7 +931,14 @@ namespace TalroRix.Contexer
 				return;
 			}
 			int rowIndex, columnIndex, line;
-			if (HitTest(e.Location, out rowIndex, out columnIndex, out line) != GridSelection.Cell)
+			GridSelection area = HitTest(e.Location, out rowIndex, out columnIndex, out line);
+			if (area == GridSelection.Background && rowIndex < 0 && e.Y < HeaderHeight + (rows.Count - firstRow + 1) * RowTotalHeight)
+			{
+				// 最後の行のすぐ下をダブルクリックしたら行を加える
+				TryAppendRow();
+				return;
+			}
+			if (area != GridSelection.Cell)
 				return;
 			RaiseCellEvent(Selection, rowIndex, columnIndex);
 			CellContext args = CreateCellContext(rowIndex, columnIndex, line);

@@ -47,7 +47,6 @@ namespace TalroRix.Contexer
 		/// </summary>
 		public interface IColumnData
 		{
-			string ColumnName { get; }
 			Model.DataTypes DataType { get; }
 			object DefaultValue { get; }
 			object[] Options { get; }
@@ -312,7 +311,6 @@ namespace TalroRix.Contexer
 			private bool isEditable = true;
 			private bool isHighlighted;
 			private string text;
-			private object initialValue;
 
 			protected GridCellBase(int index)
 			{
@@ -438,20 +436,12 @@ namespace TalroRix.Contexer
 			}
 
 			/// <summary>
-			/// 初期値を設定する（変更の有無はこの値と比べる）
+			/// 値を初期値として設定する（表示文字列の上書きは解く）
 			/// </summary>
 			internal void SetInitialValue(object value)
 			{
 				cellValue = value;
-				initialValue = value;
-			}
-
-			/// <summary>
-			/// 初期値から変わったか
-			/// </summary>
-			internal bool IsModified
-			{
-				get { return !Model.IsEqual(initialValue, cellValue); }
+				text = null;
 			}
 
 			/// <summary>

@@ -174,11 +174,11 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// 選択されている行（上から順）
+		/// 選択されている行（上から順、選択がなければnull）
 		/// </summary>
 		internal List<GridRowBase> _SelectedRows
 		{
-			get { return selectedRows; }
+			get { return selectedRows.Count == 0 ? null : selectedRows; }
 		}
 
 		/// <summary>
@@ -282,6 +282,10 @@ namespace TalroRix.Contexer
 		{
 			GridColumnBase column;
 			if (columnMap.TryGetValue(key, out column) && column != null && columns.Contains(column))
+				return column;
+			// 列が入れ替わったあとは対応表を作り直して引き直す
+			RebuildColumnMap();
+			if (columnMap.TryGetValue(key, out column))
 				return column;
 			return key < columns.Count ? columns[key] : null;
 		}

@@ -282,7 +282,7 @@ internal class LoginForm : Form, FormBase
 						}
 						else
 						{
-							MainForm.ValidateProduct();
+							MainForm.InitLicense();
 							if (MainForm.LoginUserLevel == ContextKind.CONTEXER_PC_ERROR)
 							{
 								Startup.ShowWarning((LocalizedMessage)("このサイトIDまたはAW-IDでは、" + Startup.ProductName + "が起動できません。ライセンスが適切か確認してください。"), this);

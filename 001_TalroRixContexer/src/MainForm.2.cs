@@ -776,12 +776,12 @@ namespace TalroRix.Contexer
 
         void fmsVersion_Click(object sender, EventArgs e)
         {
-            AuthService.Update();
+            UpdateManager.RunUpdateCheck();
         }
 
         void fmsDevelopUpdate_Click(object sender, EventArgs e)
         {
-            AuthService.Apply();
+            new UpdateManager().CheckAddinUpdates(true);
         }
 
         void mcAddinManager_ExecuteEvent(object sender, ExecuteEventArgs e)
@@ -1063,7 +1063,7 @@ namespace TalroRix.Contexer
             var frame = GetActiveView();
             if (frame == null)
                 return;
-            frame.ReloadDataSource();
+            dataManager.ReadData(frame.Context);
             MakeProcedures();
         }
 
@@ -1072,7 +1072,7 @@ namespace TalroRix.Contexer
             var frame = GetActiveView();
             if (frame == null)
                 return;
-            frame.UpdateDataSource();
+            dataManager.WriteData(frame.Context);
             MakeProcedures();
         }
 
@@ -1420,8 +1420,8 @@ namespace TalroRix.Contexer
             var panel = GetActiveView();
             if (panel == null)
                 return;
-            panel.RebuildFrame();
-            panel.Redraw(false);
+            panel.RebuildLayout();
+            panel.RefreshViews(false);
         }
 
         #endregion

@@ -144,17 +144,64 @@ namespace TalroRix.Contexer
 
         private void OnAboutExecute(object sender, ExecuteEventArgs e) => mbAbout_Click(sender, e);
 
-        private void OnAnyPanelExecute(object sender, ExecuteEventArgs e) => mbProductInfo_Click(sender, e);
+        /// <summary>
+        /// 業務アプリの任意のパネルを選んで開きます。
+        /// </summary>
+        private void OnAnyPanelExecute(object sender, ExecuteEventArgs e)
+        {
+            using (ContextSelectForm dialog = new ContextSelectForm(Project, Context.UseType.Panel))
+            {
+                dialog.Text = "パネルを開く";
+                if (dialog.ShowDialog(this) != DialogResult.OK || dialog.SelectedContexts.Count == 0)
+                    return;
+                TryOpenContext(dialog.SelectedContexts[0]);
+            }
+        }
 
-        private void OnOpenFileExecute(object sender, ExecuteEventArgs e) => tmSearchExcel_Click(sender, e);
+        /// <summary>
+        /// CSVファイルを選択中のパネルへ読み込みます。
+        /// </summary>
+        private void OnOpenFileExecute(object sender, ExecuteEventArgs e)
+        {
+            Context context = Project.SelectedContext;
+            if (context == null)
+                return;
+            using (var dialog = new OpenFileDialog())
+            {
+                dialog.Filter = "CSVファイル(*.csv)|*.csv|すべてのファイル|*.*";
+                dialog.RestoreDirectory = true;
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                if (dataManager.ReadCsv(context, dialog.FileName))
+                    RefreshView();
+            }
+        }
 
-        private void OnWriteFileExecute(object sender, ExecuteEventArgs e) => orbSaveAs_Click(sender, e);
+        /// <summary>
+        /// 選択中のパネルをCSVファイルへ書き出します。
+        /// </summary>
+        private void OnWriteFileExecute(object sender, ExecuteEventArgs e)
+        {
+            Context context = Project.SelectedContext;
+            if (context == null)
+                return;
+            using (var dialog = new SaveFileDialog())
+            {
+                dialog.Filter = "CSVファイル(*.csv)|*.csv|すべてのファイル|*.*";
+                dialog.FileName = context.DisplayName + ".csv";
+                dialog.RestoreDirectory = true;
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                if (dataManager.WriteCsv(context, dialog.FileName))
+                    loggingService.Success("CSVファイルへ書き出しました。" + dialog.FileName);
+            }
+        }
 
         private void OnInputSourceExecute(object sender, ExecuteEventArgs e) => mcDataSource_Click(sender, e);
 
         private void OnCreateManagementFileExecute(object sender, ExecuteEventArgs e) => mcSearchVolume_ExecuteEvent(sender, e);
 
-        private void OnCreateConvertFileExecute(object sender, ExecuteEventArgs e) => mcConvert_ExecuteEvent(sender, e);
+        private void OnCreateConvertFileExecute(object sender, ExecuteEventArgs e) => orbSaveAs_Click(sender, e);
 
         private void OnConvertXmlFileExecute(object sender, ExecuteEventArgs e) => orbWorkspaceSave_Click(sender, e);
 
@@ -174,14 +221,11 @@ namespace TalroRix.Contexer
                 loggingService.Success("設計書を出力しました。");
         }
 
-        /// <summary>
-        /// 選択中のパネルをトークンシート(別シート)として新しく作成します。
-        /// </summary>
-        private void OnConvertToTokenSheetExecute(object sender, ExecuteEventArgs e) => tmAddAggregate_Click(sender, e);
+        private void OnConvertToTokenSheetExecute(object sender, ExecuteEventArgs e) => tmSearchExcel_Click(sender, e);
 
         private void OnConvertSystemFormExecute(object sender, ExecuteEventArgs e) => mcAddSpecEntity_Click(sender, e);
 
-        private void OnConvertPanelExecute(object sender, ExecuteEventArgs e) => mcAddChildren_Click(sender, e);
+        private void OnConvertPanelExecute(object sender, ExecuteEventArgs e) => mcConvert_ExecuteEvent(sender, e);
 
         private void OnResetPanelInstanceExecute(object sender, ExecuteEventArgs e) => tm_ReloadAllTemplate_Click(sender, e);
 
@@ -189,7 +233,22 @@ namespace TalroRix.Contexer
 
         #region リボンのコマンド(編集)
 
-        private void OnNameEditExecute(object sender, ExecuteEventArgs e) => mcEditContext_ExecuteEvent(sender, e);
+        /// <summary>
+        /// 選択中の項目の表示名を変更します。
+        /// </summary>
+        private void OnNameEditExecute(object sender, ExecuteEventArgs e)
+        {
+            AddinView view = GetActiveView();
+            TableChartView table = view == null ? null : view.TableView;
+            PropertyField field = table != null && table.HasCurrentField ? table.CurrentFieldData as PropertyField : null;
+            if (field == null)
+            {
+                Startup.ShowWarning((LocalizedMessage)"名前を編集する項目を選択してください。", this);
+                return;
+            }
+            if (EditDisplayName(field.ColumnProperty, true))
+                view.RefreshTitles();
+        }
 
         /// <summary>
         /// 選択中のパネル名をクリップボードへコピーします。
@@ -206,13 +265,38 @@ namespace TalroRix.Contexer
 
         private void OnOtherNameExecute(object sender, ExecuteEventArgs e) => mcAddAssist_Click(sender, e);
 
-        private void OnChangeNameExecute(object sender, ExecuteEventArgs e) => orbContextOptions_Click(sender, e);
+        /// <summary>
+        /// 選択中のパネルの名前(ID)を変更します。
+        /// </summary>
+        private void OnChangeNameExecute(object sender, ExecuteEventArgs e)
+        {
+            Context context = Project.SelectedContext;
+            if (context == null)
+                return;
+            string name = context.Id;
+            if (!new InputDialog("パネル名の変更").ShowInput(ref name, this) || name == context.Id)
+                return;
+            Project.RenameContext(context, Project.MakeUniqueContextId(name));
+            MarkModified();
+            RefreshPanelContextPage();
+        }
 
-        private void OnChangeEntryExecute(object sender, ExecuteEventArgs e) => tmUpdateData_Click(sender, e);
+        /// <summary>
+        /// 表示中のシートを業務アプリの入口(最初に表示するシート)にします。
+        /// </summary>
+        private void OnChangeEntryExecute(object sender, ExecuteEventArgs e)
+        {
+            Frame frame = ActivePage;
+            if (frame == null)
+                return;
+            Project.HomeFrame = frame;
+            MarkModified();
+            loggingService.Success("「" + frame.Title + "」を入口のシートにしました。");
+        }
 
-        private void OnEditModeExecute(object sender, ExecuteEventArgs e) => mtt_Click(sender, e);
+        private void OnEditModeExecute(object sender, ExecuteEventArgs e) => mcEditContext_ExecuteEvent(sender, e);
 
-        private void OnEditMiniExecute(object sender, ExecuteEventArgs e) => tmAddIdColumn_Click(sender, e);
+        private void OnEditMiniExecute(object sender, ExecuteEventArgs e) => mtt_Click(sender, e);
 
         private void OnSearchNextExecute(object sender, ExecuteEventArgs e) => fmDocFind_Click(sender, e);
 
@@ -224,19 +308,67 @@ namespace TalroRix.Contexer
 
         private void OnDownMessageExecute(object sender, ExecuteEventArgs e) => tsRecordDown_Click(sender, e);
 
-        private void OnReverseFileExecute(object sender, ExecuteEventArgs e) => tsRecordResetFilter_Click(sender, e);
+        /// <summary>
+        /// 選択中のパネルのデータを入出力先から読み直し、編集前に戻します。
+        /// </summary>
+        private void OnReverseFileExecute(object sender, ExecuteEventArgs e)
+        {
+            Context context = Project.SelectedContext;
+            if (context == null)
+                return;
+            if (!Startup.AskYesNo(LocalizedMessage.CreateMessage("「{0}」の変更を破棄して読み直しますか?", context.DisplayName), Text, "元に戻す"))
+                return;
+            if (dataManager.ReadData(context))
+                RefreshView();
+        }
 
-        private void OnMoveFileExecute(object sender, ExecuteEventArgs e) => tsLineDelete_Click(sender, e);
+        /// <summary>
+        /// 業務アプリのファイルを別の場所へ移します(新しい場所へ保存してから元のファイルを削除します)。
+        /// </summary>
+        private void OnMoveFileExecute(object sender, ExecuteEventArgs e)
+        {
+            string oldPath = Project.AppFullPath;
+            if (!TrySaveAs())
+                return;
+            if (string.IsNullOrEmpty(oldPath) || oldPath == Project.AppFullPath || !System.IO.File.Exists(oldPath))
+                return;
+            if (Startup.AskYesNo(LocalizedMessage.CreateMessage("元のファイル「{0}」を削除しますか?", oldPath), Text, "ファイルの移動"))
+                System.IO.File.Delete(oldPath);
+        }
 
-        private void OnGroupDisplayExecute(object sender, ExecuteEventArgs e) => tmAppendSummury_Click(sender, e);
+        private void OnGroupDisplayExecute(object sender, ExecuteEventArgs e) => tmAddAggregate_Click(sender, e);
 
-        private void OnFixedKeyExecute(object sender, ExecuteEventArgs e) => tmAppendAnalysis_Click(sender, e);
+        private void OnFixedKeyExecute(object sender, ExecuteEventArgs e) => tmAddIdColumn_Click(sender, e);
 
         private void OnTransferFileExecute(object sender, ExecuteEventArgs e) => tss_DataSourceUpdate_Click(sender, e);
 
         private void OnReceivedDataExecute(object sender, ExecuteEventArgs e) => tss_DataSourceReload_Click(sender, e);
 
-        private void OnSwitchPrinterExecute(object sender, ExecuteEventArgs e) => tmAppendReport_ExecuteEvent(sender, e);
+        /// <summary>
+        /// 印刷に使うプリンタを選び、Windows の既定のプリンタにします。
+        /// </summary>
+        private void OnSwitchPrinterExecute(object sender, ExecuteEventArgs e)
+        {
+            string name;
+            using (var dialog = new PrintDialog())
+            {
+                dialog.UseEXDialog = true;
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                name = dialog.PrinterSettings.PrinterName;
+            }
+            using (var searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+            {
+                foreach (System.Management.ManagementObject printer in searcher.Get())
+                {
+                    if ((string)printer["Name"] == name)
+                    {
+                        printer.InvokeMethod("SetDefaultPrinter", null);
+                        loggingService.Success("プリンタを「" + name + "」に切り替えました。");
+                    }
+                }
+            }
+        }
 
         private void OnUpperCaseExecute(object sender, ExecuteEventArgs e) => ConvertActiveText(VbStrConv.Uppercase);
 
@@ -248,14 +380,52 @@ namespace TalroRix.Contexer
 
         private void OnWideAlphanumericExecute(object sender, ExecuteEventArgs e) => ConvertActiveText(VbStrConv.Wide);
 
-        private void OnNarrowAlphanumericExecute(object sender, ExecuteEventArgs e) => ConvertActiveText(VbStrConv.Narrow);
+        private void OnNarrowAlphanumericExecute(object sender, ExecuteEventArgs e) => ConvertActiveText(NarrowAlphanumerics);
 
-        private void OnNarrowSymbolExecute(object sender, ExecuteEventArgs e) => ConvertActiveText(VbStrConv.Narrow | VbStrConv.Lowercase);
+        private void OnNarrowSymbolExecute(object sender, ExecuteEventArgs e) => ConvertActiveText(NarrowSymbols);
+
+        /// <summary>
+        /// 全角の英数字だけを半角にします。記号とかなはそのままです。
+        /// </summary>
+        private static string NarrowAlphanumerics(string text)
+        {
+            char[] chars = text.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                char c = chars[i];
+                if ((c >= '\uFF10' && c <= '\uFF19') || (c >= '\uFF21' && c <= '\uFF3A') || (c >= '\uFF41' && c <= '\uFF5A'))
+                    chars[i] = (char)(c - 0xFEE0);
+            }
+            return new string(chars);
+        }
+
+        /// <summary>
+        /// 全角の記号と空白だけを半角にします。英数字とかなはそのままです。
+        /// </summary>
+        private static string NarrowSymbols(string text)
+        {
+            char[] chars = text.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                char c = chars[i];
+                if (c == '\u3000')
+                    chars[i] = ' ';
+                else if ((c >= '\uFF01' && c <= '\uFF0F') || (c >= '\uFF1A' && c <= '\uFF20')
+                    || (c >= '\uFF3B' && c <= '\uFF40') || (c >= '\uFF5B' && c <= '\uFF5E'))
+                    chars[i] = (char)(c - 0xFEE0);
+            }
+            return new string(chars);
+        }
+
+        private void ConvertActiveText(VbStrConv conversion)
+        {
+            ConvertActiveText(text => Strings.StrConv(text, conversion, 0x411));
+        }
 
         /// <summary>
         /// 入力中のテキストボックスの選択文字列(選択がなければ全体)を変換します。
         /// </summary>
-        private void ConvertActiveText(VbStrConv conversion)
+        private void ConvertActiveText(Func<string, string> conversion)
         {
             Control control = this.ActiveControl;
             while (control is ContainerControl && ((ContainerControl)control).ActiveControl != null)
@@ -266,9 +436,9 @@ namespace TalroRix.Contexer
             if (box == null || box.ReadOnly)
                 return;
             if (box.SelectionLength > 0)
-                box.SelectedText = Strings.StrConv(box.SelectedText, conversion, 0x411);
+                box.SelectedText = conversion(box.SelectedText);
             else
-                box.Text = Strings.StrConv(box.Text, conversion, 0x411);
+                box.Text = conversion(box.Text);
         }
 
         /// <summary>
@@ -287,7 +457,7 @@ namespace TalroRix.Contexer
 
         private void OnBackExecute(object sender, ExecuteEventArgs e) => sheetHistoryService.GoBack();
 
-        private void OnOptionExecute(object sender, ExecuteEventArgs e) => mcPreference_Click(sender, e);
+        private void OnOptionExecute(object sender, ExecuteEventArgs e) => orbContextOptions_Click(sender, e);
 
         private void OnFontSizeItemsReady(object sender, EventArgs e) => fmFontSize_InitializeComboData(sender, e);
 
@@ -295,7 +465,7 @@ namespace TalroRix.Contexer
 
         private void OnDevelopModeToggleExecute(object sender, ExecuteEventArgs e) => fmDevelop_ExecuteEvent(sender, e);
 
-        private void OnDevelopModeExecute(object sender, ExecuteEventArgs e) => mcAddinManager_ExecuteEvent(sender, e);
+        private void OnDevelopModeExecute(object sender, ExecuteEventArgs e) => ChangeStartupKind(ContextKind.Design);
 
         private void OnTestExecute(object sender, ExecuteEventArgs e) => RunAppTests(sender, e);
 
@@ -319,13 +489,13 @@ namespace TalroRix.Contexer
 
         private void OnMenuModeExecute(object sender, ExecuteEventArgs e) => orbBack_Click(sender, e);
 
-        private void OnUsageModeExecute(object sender, ExecuteEventArgs e) => mcUserGroup_ExecuteEvent(sender, e);
+        private void OnUsageModeExecute(object sender, ExecuteEventArgs e) => ChangeStartupKind(ContextKind.User);
 
-        private void OnTestModeExecute(object sender, ExecuteEventArgs e) => mcTools_Click(sender, e);
+        private void OnTestModeExecute(object sender, ExecuteEventArgs e) => RunAppTests(sender, e);
 
-        private void OnDebugModeExecute(object sender, ExecuteEventArgs e) => fmsCheckVersion_ExecuteEvent(sender, e);
+        private void OnDebugModeExecute(object sender, ExecuteEventArgs e) => ChangeStartupKind(ContextKind.Debug);
 
-        private void OnCustomMode2Execute(object sender, ExecuteEventArgs e) => mcAddSearch_Click(sender, e);
+        private void OnCustomMode2Execute(object sender, ExecuteEventArgs e) => mcAddinManager_ExecuteEvent(sender, e);
 
         private void OnProgressModeExecute(object sender, ExecuteEventArgs e) => mcNewDataSet_ExecuteEvent(sender, e);
 
@@ -414,6 +584,31 @@ namespace TalroRix.Contexer
             fontCombo.StringValue = Project.TextFontName;
         }
 
+        /// <summary>
+        /// 起動モードを切り替えます。ライセンスで許可されていないモードには切り替えません。
+        /// 同じモードをもう一度選ぶと元のモードへ戻ります。
+        /// </summary>
+        private void ChangeStartupKind(ContextKind kind)
+        {
+            if (kind != ContextKind.User && !IsLicensed(kind))
+            {
+                Startup.ShowWarning((LocalizedMessage)"このライセンスでは、このモードに切り替えられません。", this);
+                return;
+            }
+            if (StartupKind == kind)
+            {
+                StartupKind = developModeDefault;
+            }
+            else
+            {
+                developModeDefault = StartupKind;
+                StartupKind = kind;
+            }
+            ApplyRibbonModes();
+            UpdateRibbonState();
+            RefreshView();
+        }
+
         #endregion
 
         #region リボンのコマンド(接続・ログ)
@@ -426,7 +621,21 @@ namespace TalroRix.Contexer
 
         private void OnEntryWebSocketExecute(object sender, ExecuteEventArgs e) => OpenConnections();
 
-        private void OnRelatedTransmissionExecute(object sender, ExecuteEventArgs e) => mbCheckLicense_Click(sender, e);
+        /// <summary>
+        /// 表示中のシートのすべての連携パネルのデータを入出力先へ書き込みます。
+        /// </summary>
+        private void OnRelatedTransmissionExecute(object sender, ExecuteEventArgs e)
+        {
+            if (currentSession == null)
+                return;
+            int count = 0;
+            foreach (AddinView view in currentSession.Panels)
+            {
+                if (view.Context.ContextType == Context.UseType.Connect && dataManager.WriteData(view.Context))
+                    count++;
+            }
+            loggingService.Success(count + "件のパネルのデータを書き込みました。");
+        }
 
         /// <summary>
         /// 選択中のパネルのデータをデータソースへ書き込みます。
@@ -465,11 +674,13 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// 選択した言語を設定に保存します。次回起動時から反映されます。
+        /// 選択した言語をメッセージの表示に使い、設定に保存します。
         /// </summary>
         private void OnLanguageExecute(object sender, ExecuteEventArgs e)
         {
-            SettingManager.SetValue("Language", languageCombo.StringValue);
+            string culture = languageCombo.StringValue == "English" ? "en-US" : "ja-JP";
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(culture);
+            SettingManager.SetValue("Language", culture);
         }
 
         /// <summary>
@@ -498,7 +709,7 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// シートのレイアウト色を設定します。
+        /// 表示中のシートの背景色を設定します。
         /// </summary>
         private void OnProcLayoutExecute(object sender, ExecuteEventArgs e) => ApplyLayoutColor(procLayoutPicker);
 
@@ -510,7 +721,9 @@ namespace TalroRix.Contexer
         {
             if (currentSession == null)
                 return;
+            currentSession.Frame.BackColor = picker.Color;
             currentSession.BackColor = picker.Color;
+            MarkModified();
         }
 
         private void OnTransactionLimitItemsReady(object sender, EventArgs e) =>

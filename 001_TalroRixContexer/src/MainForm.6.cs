@@ -15,14 +15,35 @@ namespace TalroRix.Contexer
         #region ログインとライセンス
 
         /// <summary>
-        /// ログインユーザーに許可されている機能
+        /// ログインユーザーに許可されている機能。有効なライセンスのエディションから決まり、
+        /// 有効なエディションがなければ CONTEXER_PC_ERROR になります。
         /// </summary>
-        internal static ContextKind LoginUserLevel { get; set; }
+        internal static ContextKind LoginUserLevel
+        {
+            get
+            {
+                switch (GetEffectiveLicense())
+                {
+                    case LicenseLevel.Runtime:
+                        return ContextKind.User;
+                    case LicenseLevel.Standard:
+                        return ContextKind.User | ContextKind.Write | ContextKind.Project;
+                    case LicenseLevel.Professional:
+                        return ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus;
+                    case LicenseLevel.Developer:
+                    case LicenseLevel.Modeler:
+                        return ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus
+                            | ContextKind.Admin | ContextKind.Design | ContextKind.Debug;
+                    default:
+                        return ContextKind.CONTEXER_PC_ERROR;
+                }
+            }
+        }
 
         /// <summary>
-        /// 起動モード(利用者・管理者・設計・デバッグ・ローカル開発)
+        /// 起動モード(利用者・管理者・設計・デバッグ・ローカル開発)。指定がなければ None
         /// </summary>
-        internal static ContextKind StartupKind { get; set; } = ContextKind.User;
+        internal static ContextKind StartupKind { get; set; }
 
         /// <summary>
         /// このPCの名前。オフラインログインの照合に使います。
@@ -75,37 +96,6 @@ namespace TalroRix.Contexer
             return (LoginUserLevel & kind) == kind;
         }
 
-        /// <summary>
-        /// 読み込んだライセンスからログインユーザーに許可する機能を決めます。
-        /// 有効なエディションがなければ CONTEXER_PC_ERROR になります。
-        /// </summary>
-        internal static void ValidateProduct()
-        {
-            InitLicense();
-            ContextKind level;
-            switch (GetEffectiveLicense())
-            {
-                case LicenseLevel.Runtime:
-                    level = ContextKind.User;
-                    break;
-                case LicenseLevel.Standard:
-                    level = ContextKind.User | ContextKind.Write | ContextKind.Project;
-                    break;
-                case LicenseLevel.Professional:
-                    level = ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus;
-                    break;
-                case LicenseLevel.Developer:
-                case LicenseLevel.Modeler:
-                    level = ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus
-                        | ContextKind.Admin | ContextKind.Design | ContextKind.Debug;
-                    break;
-                default:
-                    level = ContextKind.CONTEXER_PC_ERROR;
-                    break;
-            }
-            LoginUserLevel = level;
-        }
-
         #endregion
 
         #region アドインホスト・ログ
@@ -146,14 +136,15 @@ namespace TalroRix.Contexer
         /// </summary>
         public object InvokeMethod(IContexerAddin addin, string methodName, object[] values)
         {
-            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-                Type.GetTypeArray(values ?? new object[0]), null);
-            if (method == null)
+            object[] args = values ?? new object[0];
+            // 名前と引数の数が合う最初のメソッドを呼ぶ
+            foreach (MethodInfo method in GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                loggingService.Fail("CTA-21E", "メソッド" + methodName + "がありません。");
-                return null;
+                if (method.Name == methodName && method.GetParameters().Length == args.Length)
+                    return method.Invoke(this, args);
             }
-            return method.Invoke(this, values);
+            loggingService.Fail("CTA-21E", "メソッド" + methodName + "がありません。");
+            return null;
         }
 
         /// <summary>

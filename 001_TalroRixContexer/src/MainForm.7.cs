@@ -39,6 +39,8 @@ namespace TalroRix.Contexer
                 target.AppFullPath = session.Location;
                 new ProjectSerializer(target).ApplyReader(reader);
                 target.Dirty = false;
+                if (target == project)
+                    currentTask = session;
                 return true;
             }
             catch (Exception ex)
@@ -57,7 +59,13 @@ namespace TalroRix.Contexer
         /// </summary>
         private void ApplySession()
         {
+            // 前の業務アプリのシートの画面は捨てる
+            foreach (FrameEditor editor in frameSessionMap.Values)
+            {
+                editor.Dispose();
+            }
             frameSessionMap.Clear();
+            currentSession = null;
             sheetHistoryService.ClearHistory();
             TryLoadCache();
             InitProjectFont();
@@ -66,7 +74,11 @@ namespace TalroRix.Contexer
             UpdateRibbonState();
             InitializeMenus();
             RefreshAll();
-            RefreshFrame();
+            // 前回のシートがなければ入口のシートを表示する
+            if (project.SelectedFrame != null)
+                RefreshFrame();
+            else
+                atu();
             RunAppStartCommands();
         }
 
@@ -100,7 +112,7 @@ namespace TalroRix.Contexer
                 string ext = Path.GetExtension(file).ToLowerInvariant();
                 if (ext != ".ctp" && ext != ".ctplnk")
                     continue;
-                if (!confirmClose())
+                if (!CanCloseSaveProject())
                     return false;
                 return CallProject(AppRuntime.FromPath(file));
             }
@@ -126,34 +138,36 @@ namespace TalroRix.Contexer
             AppRuntime session = link as AppRuntime;
             if (session == null)
                 session = AppRuntime.FromPath(Convert.ToString(link));
-            if (!confirmClose())
+            if (!CanCloseSaveProject())
                 return;
             CallProject(session);
         }
 
         /// <summary>
-        /// 変更を保存するか確認します。業務アプリを閉じてよいとき true を返します。
+        /// 保存していない変更を保存するか確認します。続けてよいとき true を返します。
         /// </summary>
         internal bool confirmClose()
         {
             if (project == null || !project.Dirty || !IsDesignable)
-                return RunAppEndCommands();
-            switch (MessageBox.Show(LocalizedMessage.CreateMessage(1006, "「{0}」への変更を保存しますか?", BuildTitle()).ToString(),
+                return true;
+            switch (MessageBox.Show((string)LocalizedMessage.CreateMessage("「{0}」への変更を保存しますか?", BuildTitle()),
                 Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
             {
                 case DialogResult.Yes:
-                    if (!UpdateSaving(false))
-                        return false;
-                    break;
+                    return UpdateSaving(false);
                 case DialogResult.Cancel:
                     return false;
+                default:
+                    return true;
             }
-            return RunAppEndCommands();
         }
 
+        /// <summary>
+        /// 変更の保存を確認し、終了時のコマンドを実行します。業務アプリを閉じてよいとき true を返します。
+        /// </summary>
         internal bool CanCloseSaveProject()
         {
-            return confirmClose();
+            return confirmClose() && RunAppEndCommands();
         }
 
         /// <summary>
@@ -161,7 +175,7 @@ namespace TalroRix.Contexer
         /// </summary>
         private bool CloseProject()
         {
-            if (!confirmClose())
+            if (!CanCloseSaveProject())
                 return false;
             userCommandService.StopAllTimers();
             foreach (FrameEditor editor in frameSessionMap.Values)
@@ -170,8 +184,8 @@ namespace TalroRix.Contexer
             }
             frameSessionMap.Clear();
             sheetHistoryService.ClearHistory();
-            headerPanel.Controls.Clear();
             currentSession = null;
+            currentTask = null;
             project.ResetProject();
             project.Dirty = false;
             return true;
@@ -315,7 +329,20 @@ namespace TalroRix.Contexer
         /// </summary>
         internal void checkUpdatedLibrary()
         {
-            CheckVersion();
+            UpdateManager.RunUpdateCheck();
+        }
+
+        /// <summary>
+        /// 最近使ったファイルから選んだ業務アプリを開きます。
+        /// </summary>
+        private void OnRecentSelected(object sender, RecentFilesMenu.ValueEventArgs<string> e)
+        {
+            BeginInvokeOnUi(() =>
+            {
+                if (!CanCloseSaveProject())
+                    return;
+                CallProject(AppRuntime.FromPath(e.Value));
+            });
         }
 
         private void CheckVersion()
@@ -334,7 +361,7 @@ namespace TalroRix.Contexer
 
             internal void CloseAfterConfirm2()
             {
-                if (!owner.TryCommitPending() || !owner.confirmClose())
+                if (!owner.TryCommitPending() || !owner.CanCloseSaveProject())
                 {
                     closeArgs.Cancel = true;
                     return;
@@ -395,6 +422,8 @@ namespace TalroRix.Contexer
             }
             FrameEditor editor = GetSheetEntry(frame);
             project.SelectedFrame = frame;
+            if (startupPanel != null && startupPanel.Parent == headerPanel)
+                headerPanel.Controls.Remove(startupPanel);
             if (currentSession != editor)
             {
                 headerPanel.SuspendLayout();
@@ -437,10 +466,15 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// 業務アプリの初期シートを表示します。
+        /// 業務アプリの入口のシート(なければ最初のシート)を表示します。
         /// </summary>
         internal void atu()
         {
+            if (project.HomeFrame != null)
+            {
+                ShowWindow(project.HomeFrame, true);
+                return;
+            }
             List<Frame> frames = project.GetRankedFrames();
             if (frames.Count > 0)
                 ShowWindow(frames[0], true);
@@ -529,14 +563,16 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// シートのタブ、フォームナビゲーションの表示を更新します。
+        /// シートのボタンバーとナビゲーションバーを表示・非表示にします。
         /// </summary>
         private void EnabledFormNavigate(bool enabled)
         {
-            sideInfoPanel.Visible = enabled;
-            logPanel.Visible = enabled;
-            if (!enabled)
+            if (enabled)
+                sideInfoPanel.RebuildNaviButtons();
+            else
                 logPanel.ClearButtons();
+            sideInfoPanel.Visible = enabled && project.navigations.Count > 0;
+            logPanel.Visible = enabled;
         }
 
         private void ResetFrameInformation()

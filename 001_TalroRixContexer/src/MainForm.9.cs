@@ -13,7 +13,7 @@ namespace TalroRix.Contexer
         private AppRuntime currentTask;
 
         /// <summary>開発モードを終えたときに戻す起動モード</summary>
-        private ContextKind developModeDefault = ContextKind.User;
+        private ContextKind developModeDefault = ContextKind.None;
 
         /// <summary>
         /// 開発ロックを取得して開発モードへ入ります。戻すモードを覚えておきます。
@@ -22,7 +22,7 @@ namespace TalroRix.Contexer
         private bool LockDevelopMode()
         {
             if (project.IsDevelopLocked && !Startup.AskYesNo(
-                LocalizedMessage.CreateMessage(1007, "「{0}」の開発ロックを解除して開発モードにしますか?", BuildTitle()), Text, "開発モード"))
+                LocalizedMessage.CreateMessage("「{0}」の開発ロックを解除して開発モードにしますか?", BuildTitle()), Text, "開発モード"))
             {
                 return false;
             }
@@ -277,6 +277,32 @@ namespace TalroRix.Contexer
         internal void ShowContextMenu(uint popupId, System.Drawing.Point screenPoint)
         {
             ribbon.ShowContextPopup(popupId, screenPoint.X, screenPoint.Y);
+        }
+
+        #endregion
+
+        #region 検索
+
+        private IncrementalSearch incrementalSearch;
+
+        /// <summary>
+        /// パネルの文字列の検索・置換。終わると検索・置換ボタンを使えるように戻します。
+        /// </summary>
+        private IncrementalSearch _incrementalSearch
+        {
+            get
+            {
+                if (incrementalSearch == null)
+                {
+                    incrementalSearch = new IncrementalSearch(this);
+                    incrementalSearch.Finished += (sender, e) =>
+                    {
+                        searchNextButton.Enabled = true;
+                        storeValueButton.Enabled = true;
+                    };
+                }
+                return incrementalSearch;
+            }
         }
 
         #endregion

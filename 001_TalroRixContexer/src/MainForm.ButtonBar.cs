@@ -320,7 +320,7 @@ namespace TalroRix.Contexer
             //コマンド設定ウィンドウを開き、コマンド登録
             if (btn.Tag is UserCommand)
             {
-                CommandDialogs.ShowCommandDeclearDialog(btn.Tag as UserCommand, null);
+                CommandDialogs.ShowCommandDefinition(btn.Tag as UserCommand, null);
             }
         }
 

@@ -626,6 +626,7 @@ namespace TalroRix.Contexer
             }
 
             ribbonController = new PanelRibbonController(this, ribbon);
+            CreateRibbonControls();
             BindRibbonEvents();
             ApplyRibbonModes();
 
@@ -664,6 +665,8 @@ namespace TalroRix.Contexer
             recentItemsMenu = new RecentFilesMenu(gallery);
             recentItemsMenu.RecentSelected
                 += new EventHandler<RecentFilesMenu.ValueEventArgs<string>>(OnStatusNotified);
+            recentItemsMenu.RecentSelected
+                += new EventHandler<RecentFilesMenu.ValueEventArgs<string>>(OnRecentSelected);
             recentItemsMenu.LoadRecents();
 
             // Saved layout is restored only when AllowRetry is set; otherwise the window opens

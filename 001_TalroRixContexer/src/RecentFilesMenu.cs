@@ -171,6 +171,23 @@ namespace TalroRix.Contexer
         }
         #endregion
 
+        #region イベントハンドラ
+        /// <summary>
+        /// リボンの最近使ったファイルから項目が選ばれたとき、そのフルパスで RecentSelected を発生させます
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void OnRecentItemExecute(object sender, ExecuteEventArgs e)
+        {
+            RecentItemsPropertySet recent = e.CommandExecutionProperties as RecentItemsPropertySet;
+            if (recent == null || string.IsNullOrEmpty(recent.LabelDescription))
+            {
+                return;
+            }
+            RecentSelected?.Invoke(this, new ValueEventArgs<string>(recent.LabelDescription));
+        }
+        #endregion
+
         /// <summary>
         /// 値を保持するイベント引数
         /// </summary>

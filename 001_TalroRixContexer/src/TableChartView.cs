@@ -3155,7 +3155,7 @@ namespace TalroRix.Contexer
         {
             if (currentField is ButtonField buttonField)
             {
-                CommandDialogs.ShowDeclaration(buttonField.Command, ParentForm);
+                CommandDialogs.ShowCommandDefinition(buttonField.Command, ParentForm);
             }
         }
 

@@ -1058,6 +1058,17 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
+        /// 行ヘッダを選んでDeleteキーを押したときは、削除メニューと同じく RowDeleting を通して削除する
+        /// </summary>
+        protected override bool CanAddFromCell()
+        {
+            if (!DeleteEnabled || CurPosRow < 0)
+                return false;
+            DeleteRowMenuItem_Click(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
         /// 右クリックの位置に合ったメニューを表示する。ContextMenuRequestedがtrueを返したら追加メニューを表示する。
         /// </summary>
         protected override void OnContextMenuRequested(GridSelection selection, Point location)

@@ -59,14 +59,19 @@ namespace TalroRix.Contexer
 		private Point lastPanPoint;
 
 		/// <summary>
-		/// 横ホイールが回された（rightなら右方向）
+		/// 横ホイールが回された（rightなら右方向）。自動スクロールなら横にスクロールする。
 		/// </summary>
 		protected virtual void OnMouseHWheel(bool right)
 		{
+			if (!AutoScroll)
+				return;
+			int amount = right ? SystemInformation.MouseWheelScrollDelta : -SystemInformation.MouseWheelScrollDelta;
+			Point position = AutoScrollPosition;
+			AutoScrollPosition = new Point(-position.X + amount, -position.Y);
 		}
 
 		/// <summary>
-		/// タッチのパン操作で指が動いた
+		/// タッチのパン操作で指が動いた（派生クラスが移動量に応じて表示を動かす）
 		/// </summary>
 		protected virtual void OnGesturePan(GesturePanEventArgs e)
 		{

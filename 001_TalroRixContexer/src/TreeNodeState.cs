@@ -32,22 +32,6 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// 親を含めてすべて開いているか（行を表示するか）
-		/// </summary>
-		internal bool IsVisible
-		{
-			get
-			{
-				for (TreeNodeState node = parent; node != null; node = node.parent)
-				{
-					if (!node.IsExpanded)
-						return false;
-				}
-				return true;
-			}
-		}
-
-		/// <summary>
 		/// 子を加える（前の親からは外す）
 		/// </summary>
 		internal void AddChild(TreeNodeState child)

@@ -226,7 +226,7 @@ namespace TalroRix.Contexer
 				= this.contextHome.GetProperty(this.HomePropertyComboBox.Text);
 			if (this.homeProperty == null)
 			{
-				AppHelper.ShowWarning("対象コンテキストの連携キーを指定してください。");
+				Startup.ShowWarning("対象コンテキストの連携キーを指定してください。");
 				return;
 			}
 			if (!this.NewTargetCheckBox.Checked)
@@ -234,7 +234,7 @@ namespace TalroRix.Contexer
 				this.TargetComboBox.Text = this.TargetComboBox.Text.Trim();
 				if (this.TargetComboBox.Text.Length == 0)
 				{
-					AppHelper.ShowWarning("明細画面となるコンテキストを指定してください。");
+					Startup.ShowWarning("明細画面となるコンテキストを指定してください。");
 					return;
 				}
 				this.targetContext
@@ -246,7 +246,7 @@ namespace TalroRix.Contexer
 				this.TargetComboBox1.Text = this.TargetComboBox1.Text.Trim();
 				if (this.TargetComboBox1.Text.Length == 0)
 				{
-					AppHelper.ShowWarning("連携キーに対応する項目を指定してください。");
+					Startup.ShowWarning("連携キーに対応する項目を指定してください。");
 					return;
 				}
 				// This assumes targetContext was resolved by the block above, so an existing item
@@ -335,7 +335,7 @@ namespace TalroRix.Contexer
 						= this.TargetComboBox2.Text.Trim();
 					if (this.TargetComboBox2.Text.Length == 0)
 					{
-						AppHelper.ShowWarning("集計用の対象パネル項目を指定してください。");
+						Startup.ShowWarning("集計用の対象パネル項目を指定してください。");
 						this.DialogResult
 							= System.Windows.Forms.DialogResult.None;
 						return;
@@ -354,7 +354,7 @@ namespace TalroRix.Contexer
 							= this.HomeComboBox.Text.Trim();
 						if (this.HomeComboBox.Text.Length == 0)
 						{
-							AppHelper.ShowWarning("集計用の明細パネル項目を指定してください。");
+							Startup.ShowWarning("集計用の明細パネル項目を指定してください。");
 							this.DialogResult
 								= System.Windows.Forms.DialogResult.None;
 							return;
@@ -520,7 +520,7 @@ namespace TalroRix.Contexer
 			object sender,
 			System.ComponentModel.CancelEventArgs e)
 		{
-			AppHelper.ShowHelp("WzParentForm");
+			Startup.OpenManualPage("WzParentForm");
 			// Setting Cancel stops the default help-button handling after the help topic has been
 			// shown.
 			e.Cancel = true;

@@ -175,6 +175,14 @@ namespace AwkvsServerStandIn
 			string keyField = entity.KeyField;
 			string key = data.HasAttribute("key") ? data.GetAttribute("key") : null;
 			string rowId = data.HasAttribute("rowid") ? data.GetAttribute("rowid") : null;
+			if (key == null && rowId == null)
+			{
+				// key も rowid もない行（WriteLatestAutoNumber の主キー同期テーブル）は、主キーの項目の値で探します
+				foreach (XmlElement p in data.SelectNodes("Property"))
+				{
+					if (p.GetAttribute("id") == keyField) key = p.GetAttribute("value");
+				}
+			}
 			Row row = key != null ? (keyField == null ? null : entity.FindByValue(keyField, key, null)) : FindByRowId(entity, rowId);
 			DateTime aware;
 			if (row == null)

@@ -15,6 +15,8 @@
 // InRibbonGallery|DropDownColorPicker|FontControl|RecentItems Id="…" Label="…"/>, or a
 // <DropDownButton Id="…" Label="…"> holding further commands. Modes (application modes, default 0)
 // may be given on a tab, a group or a command; SetModes shows only the parts of the given modes.
+// <ContextPopup Id="…" Label="…"> commands… </ContextPopup> lists commands (ids of the tabs or the
+// application menu) that ShowContextPopup shows as a ContextMenuStrip; choosing one runs that command.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -42,6 +44,9 @@ namespace RibbonLib
 		private readonly Dictionary<uint, TabPage> tabsById = new Dictionary<uint, TabPage>();
 
 		private readonly Dictionary<uint, List<TabPage>> tabGroups = new Dictionary<uint, List<TabPage>>();
+
+		/// <summary>コンテキストポップアップ (ID → 並べるコマンドのID)。</summary>
+		private readonly Dictionary<uint, List<uint>> contextPopups = new Dictionary<uint, List<uint>>();
 
 		/// <summary>マークアップのコマンドの置き場所 (ID → 仮の項目)。</summary>
 		private readonly Dictionary<uint, ToolStripItem> slots = new Dictionary<uint, ToolStripItem>();
@@ -177,6 +182,37 @@ namespace RibbonLib
 			this.UpdateHeight();
 		}
 
+		/// <summary>マークアップのコンテキストポップアップをコンテキストメニューとして画面上の (x, y) に表示します。</summary>
+		public void ShowContextPopup(uint contextPopupId, int x, int y)
+		{
+			List<uint> commandIds;
+			if (!this.contextPopups.TryGetValue(contextPopupId, out commandIds))
+			{
+				return;
+			}
+			ContextMenuStrip menu = new ContextMenuStrip();
+			foreach (uint id in commandIds)
+			{
+				BaseRibbonControl control = this.GetControl(id);
+				ToolStripItem ribbonItem = control == null ? null : control.Item;
+				string label;
+				this.labels.TryGetValue(id, out label);
+				ToolStripMenuItem item = new ToolStripMenuItem(control != null && control.Label != null ? control.Label : label);
+				// リボンの項目と同じ状態で見せ、選ばれたらリボンの項目を押したのと同じにする
+				item.Enabled = ribbonItem != null && ribbonItem.Enabled && ribbonItem.Available;
+				item.Checked = ribbonItem is ToolStripButton && ((ToolStripButton)ribbonItem).Checked
+					|| ribbonItem is ToolStripMenuItem && ((ToolStripMenuItem)ribbonItem).Checked;
+				if (ribbonItem != null)
+				{
+					item.Image = ribbonItem.Image;
+					item.Click += (sender, e) => ribbonItem.PerformClick();
+				}
+				menu.Items.Add(item);
+			}
+			menu.Closed += (sender, e) => this.BeginInvoke(new MethodInvoker(menu.Dispose));
+			menu.Show(x, y);
+		}
+
 		/// <summary>コマンドのコントロールを登録し、マークアップの置き場所に項目を置きます。</summary>
 		internal void Register(BaseRibbonControl control)
 		{
@@ -293,6 +329,21 @@ namespace RibbonLib
 							tab.Available = false;
 							groupTabs.Add(tab);
 						}
+						break;
+					case "ContextPopup":
+						uint popupId = ReadId(element);
+						this.labels[popupId] = (string)element.Attribute("Label");
+						List<uint> commandIds = new List<uint>();
+						foreach (XElement command in element.Elements())
+						{
+							uint commandId = ReadId(command);
+							commandIds.Add(commandId);
+							if (!this.labels.ContainsKey(commandId))
+							{
+								this.labels[commandId] = (string)command.Attribute("Label");
+							}
+						}
+						this.contextPopups[popupId] = commandIds;
 						break;
 				}
 			}

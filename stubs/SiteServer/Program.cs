@@ -16,7 +16,7 @@ namespace SiteServerStandIn
 {
 	/// <summary>
 	/// サイトサーバーの代わりに、127.0.0.1 の指定ポートで要求（mode を含むフォームの POST）を受けます。
-	/// 使い方: SiteServer.exe ポート番号 フォルダ
+	/// 使い方: SiteServer.exe ポート番号 フォルダ [AWKVS の URL]
 	/// フォルダ: 業務アプリ（*.ctp, *.ctt）と設定ファイル、groups.txt（グループ名を１行に１つ）、
 	/// 任意の users.txt（サイトID・ユーザID・パスワード・グループID・grant・profile のタブ区切り）、
 	/// addins/アドイン名/（アドインのファイル）。
@@ -49,6 +49,9 @@ namespace SiteServerStandIn
 		/// <summary>発行したセッション（CTSID の値 → ログイン情報）</summary>
 		static readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
 
+		/// <summary>ログインの応答の awkvshost（クラウドデータベースの URL、CloudDbConnector が使います）。省略時は空</summary>
+		static string awkvsHost = "";
+
 		/// <summary>
 		/// ログインしている利用者
 		/// </summary>
@@ -66,10 +69,14 @@ namespace SiteServerStandIn
 		static int Main(string[] args)
 		{
 			int port;
-			if (args.Length != 2 || !int.TryParse(args[0], out port) || port <= 0 || port > 65535 || !Directory.Exists(args[1]))
+			if (args.Length < 2 || args.Length > 3 || !int.TryParse(args[0], out port) || port <= 0 || port > 65535 || !Directory.Exists(args[1]))
 			{
-				Console.Error.WriteLine("usage: SiteServer.exe <port> <existing folder>");
+				Console.Error.WriteLine("usage: SiteServer.exe <port> <existing folder> [awkvshost URL]");
 				return 2;
+			}
+			if (args.Length == 3)
+			{
+				awkvsHost = args[2];
 			}
 			root = Path.GetFullPath(args[1]).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			HttpListener listener = new HttpListener();
@@ -276,7 +283,7 @@ namespace SiteServerStandIn
 			return "<user" + Attribute("siteid", session.SiteId) + Attribute("userid", session.UserId)
 				+ Attribute("groupid", session.GroupId) + Attribute("grant", session.Grant)
 				+ Attribute("profile", session.Profile) + Attribute("sessionid", session.Id)
-				+ Attribute("awkvshost", "") + "/>";
+				+ Attribute("awkvshost", awkvsHost) + "/>";
 		}
 
 		#endregion
