@@ -331,7 +331,7 @@ namespace TalroRix.Contexer
         private void ConditionBar_Load(object sender, EventArgs e)
         {
             // Only Normal contexts with a cached source can hide the bar.
-            if (this.homeContext != null && this.homeContext.ContextType == ContextType.Normal)
+            if (this.homeContext != null && this.homeContext.ContextType == Context.UseType.Normal)
             {
                 AddinView cachedSource = this.homeContext.GetCachedSource();
                 if (cachedSource != null)

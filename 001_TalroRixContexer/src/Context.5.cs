@@ -668,7 +668,11 @@ namespace TalroRix.Contexer
             /// <summary>
             /// サイドペインに表示する情報の作業データ(Intermediary の別名)
             /// </summary>
-            Information = Intermediary
+            Information = Intermediary,
+            /// <summary>
+            /// フレームに配置するウィンドウのパネル(Panel の別名)
+            /// </summary>
+            ウィンドウ = Panel
         }
 
 

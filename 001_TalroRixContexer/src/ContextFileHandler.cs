@@ -969,6 +969,8 @@ namespace TalroRix.Contexer
 			{
 				using (var writer = new StreamWriter(outFile, false, cc.ResolvedEncoding))
 				{
+					// レコードの区切り文字
+					writer.NewLine = context.TextParam.NewLine;
 
 					// オフセット
 					for (int i = 0; i < offset; i++)

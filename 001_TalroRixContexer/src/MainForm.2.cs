@@ -540,7 +540,7 @@ namespace TalroRix.Contexer
                 {
                     var name = currentSession?.Frame?.Title ?? CompositionContext.ViewName;
                     var names = Project.DataSourceList
-                        .Where(z => z.Alias != tip_DataSource.Name)
+                        .Where(z => z.Id != tip_DataSource.Name)
                         .Select(z => z.Name);
                     tip_DataSource_CaptionAdmin.Value = name;
                 }

@@ -60,6 +60,20 @@ namespace TalroRix.Contexer
     }
 
     /// <summary>
+    /// 関係定義ダイアログ表示処理(要素が関係のとき)
+    /// </summary>
+    /// <param name="target">対象要素</param>
+    /// <param name="owner">親ウィンドウ</param>
+    /// <returns>true:OK / false:キャンセル、または関係でない要素</returns>
+    internal bool DispatchRelation(IContexerDeclaration target, Form owner)
+    {
+      Context.Relation relation = target as Context.Relation;
+      if (relation == null)
+        return false;
+      return DispatchRelation(relation, owner);
+    }
+
+    /// <summary>
     /// リボンバーの初期化処理
     /// </summary>
     private void BindRibbonEvents()

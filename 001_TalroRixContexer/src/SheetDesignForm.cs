@@ -178,7 +178,7 @@ namespace TalroRix.Contexer {
             List<string> panels = new List<string>();
 
             foreach (Context context in project.ContextClassList) {
-                if ((context.Frame == null) && (context.ContextType == ContextType.ウィンドウ)) {
+                if ((context.Frame == null) && (context.ContextType == Context.UseType.ウィンドウ)) {
                     panels.Add(context.Id);
                 }
             }
@@ -680,7 +680,7 @@ namespace TalroRix.Contexer {
                 }
             }
             foreach (Context context in project.ContextClassList) {
-                if (context.ContextType != ContextType.ウィンドウ) {
+                if (context.ContextType != Context.UseType.ウィンドウ) {
                     continue;
                 }
                 Frame oldFrame = context.Frame;

@@ -45,14 +45,29 @@ namespace TalroRix.Contexer
 		{
 		}
 
-		private static readonly ITaskbarList3 taskbarInstance = (ITaskbarList3)new TaskbarInstance();
+		private static readonly ITaskbarList3 taskbarInstance = CreateInstance();
+
+		/// <summary>
+		/// タスクバーの COM オブジェクトを作成します。作成できない環境では null を返します。
+		/// </summary>
+		private static ITaskbarList3 CreateInstance()
+		{
+			try
+			{
+				return (ITaskbarList3)new TaskbarInstance();
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
 
 		/// <summary>
 		/// 進捗の状態を設定します。
 		/// </summary>
 		internal static void SetState(IntPtr windowHandle, TaskbarStates taskbarState)
 		{
-			taskbarInstance.SetProgressState(windowHandle, taskbarState);
+			taskbarInstance?.SetProgressState(windowHandle, taskbarState);
 		}
 
 		/// <summary>
@@ -62,7 +77,7 @@ namespace TalroRix.Contexer
 		{
 			if (progressMax <= 0)
 				return;
-			taskbarInstance.SetProgressValue(windowHandle, (ulong)progressValue, (ulong)progressMax);
+			taskbarInstance?.SetProgressValue(windowHandle, (ulong)progressValue, (ulong)progressMax);
 		}
 	}
 }
