@@ -28,7 +28,7 @@ namespace TalroRix.Contexer
 				}
 				return new LicenseFile(saveValue);
 			}
-			else if (FileUtils.EndsWithIgnoreCase(saveValue, ""))
+			else if (FileUtils.EndsWithIgnoreCase(saveValue, ".ctplnk"))
 			{
 				return new ContextLinkFile(saveValue);
 			}
@@ -65,7 +65,7 @@ namespace TalroRix.Contexer
 					s = s.Substring(0, i) + s.Substring(i + 1);
 			}
 
-			if (!FileUtils.EndsWithIgnoreCase(s, ""))
+			if (!FileUtils.EndsWithIgnoreCase(s, ".ctp"))
 			{
 				s += ".ctp";
 			}

@@ -16,7 +16,8 @@ namespace TalroRix.Contexer
             Entity entity = this.context.EntityClass;
             foreach (var sl in dataRows)
             {
-                var d = this.context.FindRecord(sl.Element);
+                // A deleted row has no position any more, so the recorded row itself is restored.
+                var d = this.context.FindRecord(sl.Element) ?? sl;
                 d.Element.IsFixed = false;
                 this.context.AddData(d);
             }

@@ -1981,6 +1981,8 @@ namespace TalroRix.Contexer
 
         public override void AppendDefinitionFields( Context.ConnectionClass connection )
         {
+            if ( !this.loggedIn )
+                this.Login();
             XmlReader reader = this.RequestDefinition( connection.Name, connection.CurrentDataSourceName );
             if ( reader == null )
                 return;

@@ -1551,6 +1551,14 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
+		/// 新しい役割プロパティを作って登録する。Id は呼び出し側が設定する。
+		/// </summary>
+		public Property AddProperty()
+		{
+			return AddProperty( CreateProperty() );
+		}
+
+		/// <summary>
 		/// コンテキストに役割を登録する。
 		/// </summary>
 		public Property AddProperty( Property property )

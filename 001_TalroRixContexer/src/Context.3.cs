@@ -1294,15 +1294,8 @@ namespace TalroRix.Contexer
 							{
 								left = ow.Aggregate(合算[j][item], 合算[j]);
 							}
-							// Average is folded as a running sum and divided by the record count
-							// afterwards; for example, 10, 20 and 30 sum to 60 and 60 / 3 gives
-							// 20.
-							if (item.Alignment == AggregateCalculator.AggregateKind.Average)
-							{
-								decimal num;
-								Model.TryCastDecimal(left, out num);
-								left = num / 合算.Count;
-							}
+							// Average is folded as a running sum here; RebuildGroups divides it by
+							// the member count kept in RowKey (10, 20 and 30 give 60, then 20).
 							結果[item] = left;
 						}
 					}

@@ -206,7 +206,8 @@ namespace TalroRix.Contexer {
 				return;
 			}
 
-			if(lastSelectedSource != null) {
+			// 前回の接続は、閉じた別の業務アプリのものでなければ選ぶ
+			if(lastSelectedSource != null && this.project.DataSourceList.Contains(lastSelectedSource)) {
 				if(lastSelectedSource.ConnectionCaption == kind) {
 					this.selectDataSource = lastSelectedSource;
 					return;

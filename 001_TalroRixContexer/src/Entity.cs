@@ -32,6 +32,11 @@ namespace TalroRix.Contexer
 		/// </summary>
 		protected readonly List<EntityData> dataList = new List<EntityData>();
 		private readonly List<EntityData> deletedList = new List<EntityData>();
+
+		/// <summary>
+		/// <see cref="Add"/> で戻し、まだコンテキストに行のないデータ
+		/// </summary>
+		private readonly List<EntityData> appendCache = new List<EntityData>();
 		private readonly IndexKeyRegistry keyIndex = new IndexKeyRegistry();
 
 		/// <summary>
@@ -186,7 +191,12 @@ namespace TalroRix.Contexer
 		/// </summary>
 		internal IndexKeyRegistry KeyIndex
 		{
-			get { return keyIndex; }
+			get
+			{
+				// 追加されたインデックス(GetIndex)の検索キーが登録されているようにします。
+				PrepareData();
+				return keyIndex;
+			}
 		}
 
 		/// <summary>
@@ -493,7 +503,8 @@ namespace TalroRix.Contexer
 		{
 			foreach (Context context in contexts)
 			{
-				if (context.ContextType == Context.UseType.Connect)
+				// 同期に使うのは最終更新日時フィールドを持つ接続(保存はその属性を書く)
+				if (context.ContextType == Context.UseType.Connect && context.Connection != null && context.Connection.IsDataSync)
 				{
 					return context;
 				}
@@ -603,6 +614,35 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
+		/// 外したデータを一覧に戻し、<see cref="FlashAppendCash"/> で利用中のコンテキストへ行を作る対象にします。
+		/// </summary>
+		internal void Add(EntityData data)
+		{
+			if (data == null || data.Ordinal != -1)
+			{
+				return;
+			}
+			AddData(data);
+			appendCache.Add(data);
+		}
+
+		/// <summary>
+		/// <see cref="Add"/> で戻したデータの行を利用中のコンテキストへ作り、再計算を求めます。
+		/// </summary>
+		internal void FlashAppendCash()
+		{
+			foreach (EntityData data in appendCache)
+			{
+				foreach (Context context in contexts.ToArray())
+				{
+					context.CreateRecord(data);
+				}
+			}
+			appendCache.Clear();
+			RefreshContexts();
+		}
+
+		/// <summary>
 		/// コンテキストのレコードの実データを登録します。登録済みなら、設定された値でインデックスを更新します。
 		/// </summary>
 		internal void RegisterRecord(ContextData record)
@@ -619,7 +659,7 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// データを一覧から外します。
+		/// データを一覧から外し、利用中のコンテキストからもその行を外します。
 		/// </summary>
 		public void RemoveData(EntityData data)
 		{
@@ -628,6 +668,13 @@ namespace TalroRix.Contexer
 				return;
 			}
 			deletedList.Remove(data);
+			// コンテキストは削除の印の付いた行を外す(接続先へは削除を登録する)
+			data.IsFixed = true;
+			foreach (Context context in contexts.ToArray())
+			{
+				context.RemoveDeletedRecords(false);
+			}
+			data.IsFixed = false;
 			keyIndex.RaiseAfterUpdate(data);
 			data.Ordinal = -1;
 			RenumberData();
@@ -679,6 +726,11 @@ namespace TalroRix.Contexer
 			}
 			deletedList.Clear();
 			dataList.RemoveAll(deleted.Contains);
+			// 利用中のコンテキストからも行を外す(notify が false の削除は接続先へ削除を登録する)
+			foreach (Context context in Contexts.ToArray())
+			{
+				context.RemoveDeletedRecords(notify);
+			}
 			foreach (EntityData data in deleted)
 			{
 				keyIndex.RaiseAfterUpdate(data);
@@ -833,7 +885,7 @@ namespace TalroRix.Contexer
 		/// 定義済みのインデックスと主キーの検索キーを登録し、全データを登録し直します。
 		/// 作成済みの検索キーは保持するため、呼び出し側が持つキーもそのまま使えます。
 		/// </summary>
-		internal void RebuildIndex()
+		public void RebuildIndex()
 		{
 			keyIndex.ResetAll();
 			if (primaryKey != null)

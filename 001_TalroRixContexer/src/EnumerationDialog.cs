@@ -901,8 +901,9 @@ namespace TalroRix.Contexer
 							enumeration = project.AddEnumeration(enumName);
 							_allEnums.Add(enumeration);
 						}
-						enumeration.AddValue(elementName, value);
+						// 文字列の区分にしてから値を加える(数値の区分のままでは数値でない値が捨てられる)
 						enumeration.DataType = Model.DataTypes.String;
+						enumeration.AddValue(elementName, value);
 					}
 				}
 			}
@@ -923,8 +924,9 @@ namespace TalroRix.Contexer
 					string value = line[1];
 					if (!String.IsNullOrEmpty(elementName))
 					{
-						enumeration.AddValue(elementName, value);
+						// 文字列の区分にしてから値を加える(数値の区分のままでは数値でない値が捨てられる)
 						enumeration.DataType = Model.DataTypes.String;
+						enumeration.AddValue(elementName, value);
 					}
 				}
 			}

@@ -84,11 +84,11 @@ namespace TalroRix.Contexer {
                 dataType = Model.DataTypes.String;
             }
 
-            // The last token also clears HasToken, so callers must read TokenText before checking
-            // HasToken again.
+            // The last token keeps HasToken until the parser has looked at it; the next call finds
+            // the end and clears it, so a trailing operator such as "1+" is still seen.
             if (endTokenIndex == exp.Length) {
                 token = exp.Substring(startTokenIndex);
-                isExpDate = false;
+                startTokenIndex = endTokenIndex;
             } else {
                 token = exp.Substring(startTokenIndex, endTokenIndex - startTokenIndex);
                 startTokenIndex = endTokenIndex;
@@ -105,7 +105,7 @@ namespace TalroRix.Contexer {
             // name.
             int endTokenIndex = startTokenIndex;
             tokenStartIndex = endTokenIndex;
-            if (startTokenIndex == exp.Length) return false;
+            if (startTokenIndex == exp.Length) { isExpDate = false; return false; }
 
             if (char.IsDigit(exp[endTokenIndex]))
                 DetermineIsNumber(ref endTokenIndex);
@@ -122,7 +122,7 @@ namespace TalroRix.Contexer {
 
             if (endTokenIndex == exp.Length) {
                 token = exp.Substring(startTokenIndex);
-                isExpDate = false;
+                startTokenIndex = endTokenIndex;
             } else {
                 token = exp.Substring(startTokenIndex, endTokenIndex - startTokenIndex);
                 startTokenIndex = endTokenIndex;
@@ -135,7 +135,7 @@ namespace TalroRix.Contexer {
             if (!isExpDate) return false;
             // Unlike the other scans this leaves TokenStart unchanged.
             int endTokenIndex = startTokenIndex;
-            if (startTokenIndex == exp.Length) return false;
+            if (startTokenIndex == exp.Length) { isExpDate = false; return false; }
 
             // A quote character is returned alone so the caller can spot the end of a string or a
             // doubled quote.
@@ -151,7 +151,7 @@ namespace TalroRix.Contexer {
 
             if (endTokenIndex == exp.Length) {
                 token = exp.Substring(startTokenIndex);
-                isExpDate = false;
+                startTokenIndex = endTokenIndex;
             } else {
                 token = exp.Substring(startTokenIndex, endTokenIndex - startTokenIndex);
                 startTokenIndex = endTokenIndex;

@@ -93,12 +93,13 @@ namespace TalroRix.Contexer
 
 		/// <summary>
 		/// 利用者が条件バーで編集できる条件かどうかのプロパティです。
+		/// 利用者が条件欄や列の抽出で付けた条件 (ByUser・ByCommand) は編集できます。
 		/// </summary>
 		public bool IsUserEditable
 		{
 			get
 			{
-				return isUserEditable;
+				return isUserEditable || this.Occation == Occasion.ByUser || this.Occation == Occasion.ByCommand;
 			}
 			set
 			{
@@ -353,6 +354,16 @@ namespace TalroRix.Contexer
 					return oper;
 			}
 		}
+
+		/// <summary>
+		/// 絞込み条件の演算子の表示名の一覧です (GetConditionOperString の文字列)。
+		/// 条件欄で選べる演算子をすべて並べます。
+		/// </summary>
+		public static new string[] ConditionTypeListLong = {
+			"より大きい", "以上", "等しい", "等しくない", "以下", "より小さい",
+			"含む", "含まない", "で始まる", "で終わる", "未設定", "入力済み",
+			"いずれか", "いずれでもない", "= 範囲指定 ="
+		};
 
 		/// <summary>
 		/// 演算子の表示名を返します。ConditionTypeListLong の項目と同じ文字列です。

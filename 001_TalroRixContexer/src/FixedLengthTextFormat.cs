@@ -55,6 +55,8 @@ namespace TalroRix.Contexer
                     // 5 and line length 10, two characters are read.
                     int trim = (li + length <= readLine.Length) ? length : readLine.Length - li;
 					string value = readLine.Substring(li, trim);
+					// 書出しは右に空白を詰めるので、その空白を除いて読む
+					context_dictionary[property] = value.TrimEnd(' ');
                     // The position always moves by the full width, even when the field was cut
                     // short.
                     li += length;

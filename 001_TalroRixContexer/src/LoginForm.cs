@@ -255,6 +255,8 @@ internal class LoginForm : Form, FormBase
 					// unreadable.
 					SettingManager.SetEncryptedValue("AuthString." + text5, text3 + "@" + text5, text);
 					SettingManager.SetValue("MenuProfile." + text5, SiteContext.session.phone);
+					// ログインを保持するなら、次の起動ではこのセッションでログインする(Startup.AuthenticateUser)
+					SettingManager.SetValue("LastSessionId", !IsNullOrEmptyOrPersonalSiteId(text2) && KeepLoginCheckBox.Checked ? SiteContext.session.company : "");
 					SettingManager.Save();
 					SiteContext.session.isLoggedIn = !IsNullOrEmptyOrPersonalSiteId(text2) && KeepLoginCheckBox.Checked;
 					if (Startup.LicenseMode == AccountMode.AwId)

@@ -45,7 +45,7 @@ namespace TalroRix.Contexer
             bntLineCopy = CreateRibbonButton(4111u);
             bntLineCopy.ExecuteEvent += OnLineCopyExecute;
             bntLineEdit = CreateRibbonButton(4112u);
-            bntLineEdit.ExecuteEvent += OnLineEditExecute;
+            bntLineEdit.ExecuteEvent += tmUpdateData_Click;
             bntLineCut = CreateRibbonButton(4113u);
             bntLineCut.ExecuteEvent += OnLineCutExecute;
             bntLineInsert = CreateRibbonButton(4114u);
@@ -126,6 +126,8 @@ namespace TalroRix.Contexer
             btnBntGraphicView.ExecuteEvent += mvLayout_Click;
             bntBtnAccessorialOperationPanel = CreateRibbonButton(4151u);
             bntBtnAccessorialOperationPanel.ExecuteEvent += mcAddAssist_Click;
+            CreateRibbonButton(4168u).ExecuteEvent += mcAddSearch_Click;
+            CreateRibbonButton(4169u).ExecuteEvent += mcUserGroup_ExecuteEvent;
             bntColumnAdd = CreateRibbonButton(4152u);
             bntColumnAdd.ExecuteEvent += OnColumnAddExecute;
             bntColumnRemove = CreateRibbonButton(4153u);
@@ -230,15 +232,6 @@ namespace TalroRix.Contexer
                 return;
             context.SelectedRecord = contextLogicService.DuplicateRecord(context.SelectedRecord);
             RefreshView();
-        }
-
-        /// <summary>選択行の編集を始めます。</summary>
-        private void OnLineEditExecute(object sender, ExecuteEventArgs e)
-        {
-            AddinView view = GetActiveView();
-            if (view == null || view.Context.SelectedRecord == null)
-                return;
-            view.BeginRecordEdit(view.Context.SelectedRecord);
         }
 
         /// <summary>選択行を削除します。</summary>

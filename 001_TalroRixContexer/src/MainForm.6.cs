@@ -337,8 +337,9 @@ namespace TalroRix.Contexer
             get { return logbarPanel.Visible; }
             set
             {
+                // ログバーの切替えは一覧の作り直しと記録の開始・停止を伴う
                 if (logbarPanel.Visible != value)
-                    logbarPanel.Visible = value;
+                    logbarPanel.ToggleBarVisibility();
                 bottomSplitter.Visible = value;
                 if (tglLogBar != null)
                     tglLogBar.BooleanValue = value;

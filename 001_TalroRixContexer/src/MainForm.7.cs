@@ -36,8 +36,11 @@ namespace TalroRix.Contexer
                 if (reader == null)
                     return false;
                 target.ResetProject();
-                target.AppFullPath = session.Location;
+                target.AppFullPath = reader.FilePath;
+                target.IsSiteDownloadedApp = session is ContextFile;
                 new ProjectSerializer(target).ApplyReader(reader);
+                // 読み込んだコンテキストをエンティティへ登録し、計算式を解析する
+                target.RebuildContexts();
                 target.Dirty = false;
                 if (target == project)
                     currentTask = session;
@@ -69,6 +72,9 @@ namespace TalroRix.Contexer
             sheetHistoryService.ClearHistory();
             TryLoadCache();
             InitProjectFont();
+            // ユーザーグループを持たない業務アプリには既定のグループを用意する
+            if (project.userGroups.Count == 0)
+                project.CreateDefaultUserGroups();
             project.EnsureDefaultUserGroup();
             ApplyRibbonModes();
             UpdateRibbonState();
@@ -224,6 +230,8 @@ namespace TalroRix.Contexer
             if (!CloseProject())
                 return;
             project.AppFullPath = "";
+            project.CreateDefaultUserGroups();
+            project.EnsureDefaultUserGroup();
             project.Dirty = true;
             ApplyRibbonModes();
             UpdateRibbonState();
@@ -264,7 +272,7 @@ namespace TalroRix.Contexer
         private bool UpdateSaving(bool saveAs)
         {
             string fileName = project.AppFullPath;
-            if (saveAs || string.IsNullOrEmpty(fileName) || project.IsSiteDownloadedApp)
+            if (saveAs || string.IsNullOrEmpty(fileName))
             {
                 using (var dialog = new SaveFileDialog())
                 {
@@ -281,6 +289,15 @@ namespace TalroRix.Contexer
             try
             {
                 new ProjectSerializer(project).SaveFile(fileName);
+                // サイトから開いた業務アプリの上書き保存はサイトサーバーへも送り、別名で保存したものは手元の業務アプリになる
+                ContextFile siteApp = currentTask as ContextFile;
+                if (!saveAs && project.IsSiteDownloadedApp && siteApp != null)
+                {
+                    if (!SiteContext.UploadSetting(fileName, siteApp.FileName, siteApp.Identifier))
+                        loggingService.Warn("CTX-03W", "サイトサーバーへ業務アプリをアップロードできませんでした。サイトにログインしているか確認して下さい。");
+                }
+                else
+                    project.IsSiteDownloadedApp = false;
                 project.AppFullPath = fileName;
                 project.Dirty = false;
                 recentItemsMenu.AddRecent(fileName);
@@ -308,9 +325,10 @@ namespace TalroRix.Contexer
         /// <summary>他の業務アプリから定義を取り込みます。</summary>
         private bool DeferredActionB()
         {
-            using (var form = new ImportForm())
+            // シートを選んで、そのパネル・エンティティなどとともに取り込む
+            using (var form = new SheetDesignForm(project))
             {
-                if (form.ShowDialog(this) != DialogResult.OK)
+                if (!form.ShowImportDialog())
                     return false;
             }
             RebuildLayout();

@@ -85,7 +85,31 @@ namespace TalroRix.Contexer
         /// </summary>
         internal void NewResourceColumn(DataPersistence persistence)
         {
+            // CSVファイルからは、選んだファイルの見出しから入出力コンテキストを作る
+            if (persistence is CsvContextProvider csv)
+            {
+                NewPanelFromCsv(csv);
+                return;
+            }
             AddPanel(persistence);
+        }
+
+        /// <summary>
+        /// 選んだCSVファイルから入出力コンテキストを新しく作ります。
+        /// </summary>
+        private void NewPanelFromCsv(CsvContextProvider csv)
+        {
+            using (var dialog = new OpenFileDialog())
+            {
+                dialog.Filter = "CSVファイル(*.csv)|*.csv|すべてのファイル|*.*";
+                dialog.RestoreDirectory = true;
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                if (csv.CreateFromCsv(project, dialog.FileName) == null)
+                    return;
+            }
+            project.MarkDirty();
+            RefreshPanelContextPage();
         }
 
         private bool AddPanel(DataPersistence persistence)
@@ -110,6 +134,8 @@ namespace TalroRix.Contexer
                 if (context.Frame != null)
                     ats(context.Frame);
                 ShowWindow(context.Frame, true);
+                // パネルの画面(入力フォームの設計)はシートを表示して初めてできるので、リボンをもう一度合わせる
+                RefreshContextState();
                 return true;
             }
         }

@@ -357,6 +357,10 @@ namespace TalroRix.Contexer
 			/// Date
 			/// </summary>
 			Date,
+			/// <summary>
+			/// システム項目（データソースが管理し、書き出さない列）
+			/// </summary>
+			System,
         }
         /// <summary>
         /// This order is the same as the display names in GetDataTypeDisplayName, but it is not

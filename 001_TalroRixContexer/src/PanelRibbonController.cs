@@ -1386,7 +1386,8 @@ namespace TalroRix.Contexer {
 		/// </summary>
 		private void UpdateLayoutControls() {
 			AddinView panel = context.GetCachedSource();
-			designer = panel.DesignerPanel;
+			// A panel added a moment ago has no view yet (AddPanel shows its sheet afterwards).
+			designer = panel != null ? panel.DesignerPanel : null;
 
 			bool intermediary = context.ContextType != Context.UseType.Intermediary;
 			bool panelOnly = context.ContextType == Context.UseType.Panel;

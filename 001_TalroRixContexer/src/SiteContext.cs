@@ -271,9 +271,11 @@ namespace TalroRix.Contexer
             {
                 if ((Uri.TryCreate(url, UriKind.Absolute, out Uri uri) == true))
                 {
-                    Cookie ck = new Cookie("CTSID", sessionId, "/", uri.Host);
-                    ck.Secure = true;
-                    webClient.Cookies.Add(ck);
+                    Cookie ck = new Cookie("CTSID", sessionId, "/");
+                    // https のサイトサーバーでだけ送るCookieにする(http のサーバーには Secure のCookieは送られない)
+                    ck.Secure = uri.Scheme == Uri.UriSchemeHttps;
+                    // サーバーの Set-Cookie と同じ扱い(URL のホスト)で入れ、ログインし直したときに置き換わるようにする
+                    webClient.Cookies.Add(uri, ck);
                 }
             }
             bool tOK = Login(null, null, null);

@@ -285,7 +285,7 @@ namespace TalroRix.Contexer
 			EntityData ed = Data.Element;
 			// The element is added back to the entity and the append cache is flushed so that the
 			// row becomes visible.
-			ent.AddData(ed); ent.RefreshContexts();
+			ent.Add(ed); ent.FlashAppendCash();
 		}
 
 		public override string DisplayName { get { return "行追加"; } }

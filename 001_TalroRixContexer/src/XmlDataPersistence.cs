@@ -335,11 +335,13 @@ namespace TalroRix.Contexer
         protected virtual bool StoreRecord(Context context, Dictionary<Context.Property, object> values, DateTime updated, object key)
         {
             Context.ConnectionClass connectionClass = context.Connection;
-            Context.Property keyProperty = (connectionClass.PrimaryKey != null) ? connectionClass.PrimaryKey.SingleProperty : null;
+            // パネル(接続のないコンテキスト)は ReadRecord と同じく主キーなしとして扱う
+            Context.Property keyProperty = (connectionClass != null && connectionClass.PrimaryKey != null) ? connectionClass.PrimaryKey.SingleProperty : null;
             ContextData contextData;
             if (keyProperty == null)
             {
-                contextData = context[key];
+                // rowid のない行(ファイルからの取込み)は既存の行に当てず、新しい行とする
+                contextData = key == null ? null : context[key];
             }
             else
             {
@@ -370,6 +372,14 @@ namespace TalroRix.Contexer
             if (key != null)
             {
                 contextData.SetKeyValue(key);
+            }
+            if (connectionClass == null)
+            {
+                if (flag)
+                    context.AddDataReading(contextData);
+                else
+                    context.SaveRecordElement(contextData);
+                return true;
             }
             contextData.ReadTick = connectionClass.ReadTick;
             // MinValue is the marker ReadRecord uses for a missing updated attribute. An

@@ -159,6 +159,10 @@ namespace TalroRix.Contexer
             project = (Project)Host.GetProperty(this, "Database");
             form = new ZaltavioForm(this, project);
             user = new TalroRix.Zaltavio.ZaltavioAPIClient();
+            // 接続先とベーシック認証は、RESTful.* と同じくアドインの設定(SettingManager)から
+            user.ZaltavioURL = SettingManager.GetValue("Zaltavio.URL", user.ZaltavioURL);
+            user.BasicAccount = SettingManager.GetValue("Zaltavio.BasicAccount", user.BasicAccount);
+            user.BasicPassword = SettingManager.GetValue("Zaltavio.BasicPassword", user.BasicPassword);
             form.SetClient(user);
         }
 

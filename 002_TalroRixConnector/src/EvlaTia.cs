@@ -1042,7 +1042,7 @@ namespace TalroRix.Connector
 			{
 				// Skipped properties: System types, null values unless writeNullValue is set,
 				// hidden columns, and Ids without '.'.
-				if (property.MappingLink.RdbDataType == Model.RdbDataTypes.System)
+				if (property.Mapping.RdbDataType == Model.RdbDataTypes.System)
 					continue;
 				if (!writeNullValue && Model.IsNull(record[property]))
 					continue;
@@ -1100,7 +1100,7 @@ namespace TalroRix.Connector
 					Dictionary<string, Dictionary<string, string>> results = new Dictionary<string, Dictionary<string, string>>();
 					foreach (Context.Property property in record.ContextClass.PropertyList)
 					{
-						if (property.MappingLink.RdbDataType == Model.RdbDataTypes.System)
+						if (property.Mapping.RdbDataType == Model.RdbDataTypes.System)
 							continue;
 
 						object value = null;
@@ -1186,8 +1186,10 @@ namespace TalroRix.Connector
 					{
 						url = reader.ReadString();
 					}
-					else
+					else if (reader.Name != "response")
 					{
+						// ReadString on response itself would stop on the message start tag, which the
+						// next Read then steps over.
 						reader.ReadString();
 					}
 				}
@@ -1252,7 +1254,7 @@ namespace TalroRix.Connector
 				}
 			}
 			// Runs after the primary keys have been written, even when no item was confirmed.
-			connection.Context.EntityClass.ResetIndex();
+			connection.Context.EntityClass.RebuildIndex();
 			insertedCount += count;
 			// True only when every record sent was confirmed.
 			return count == records.Count;

@@ -62,11 +62,14 @@ namespace RibbonLib.Controls
 			}
 		}
 
-		/// <summary>項目を求め直します (ItemsSourceReady を発生させます)。</summary>
+		/// <summary>
+		/// カテゴリと項目を求め直します (CategoriesReady、ItemsSourceReady の順に発生させます。項目は
+		/// カテゴリの番号を引くので、カテゴリも同じ時点の内容に作り直します)。
+		/// </summary>
 		public void InvalidateItems()
 		{
 			this.dirty = true;
-			this.OnItemsSourceReady();
+			this.OnReady();
 		}
 
 		/// <summary>ドロップダウンを作り直します。</summary>

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace TalroRix.Contexer.Tests
+{
+	/// <summary>
+	/// シートの Excel 出力と取込み(ExcelBookService、stubs/Excel の代わりの Excel)を、MainForm の「Excelへ保存」
+	/// とコマンドの「Excel取込み」と同じ呼び方で行います。
+	/// </summary>
+	public class ExcelJobsTests
+	{
+		/// <summary>
+		/// パネルを置いたシートを Excel ブックへ出力し、ブックにパネルの見出しと行の値が入ること、行を消して
+		/// そのブックを取り込むと行が戻ることを確かめます。
+		/// </summary>
+		[Fact]
+		public void ExportFrameWritesPanelRowsIntoWorkbookAndImportReadsThemBack()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ctx-excel-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string book = Path.Combine(folder, "orders.xlsx");
+				bool exported = false, imported = false;
+				string[] rows = null;
+				var result = AppHost.Run((mainForm, r) =>
+				{
+					Project project = mainForm.Project;
+					project.AppFullPath = Path.Combine(folder, "app");
+					// シート名の比較(IsSameSheetName)は名前が違うと Windows の LCMapString を呼ぶので、Mono では
+					// 新しいブックのシート名と同じ名前のパネルにする
+					Context panel = XmlDataJobsTests.AddPanel(project, "Sheet1", new[] { "no", "item" },
+						new object[] { "1", "pen" }, new object[] { "2", "note" });
+					panel.EnsureFrame();
+					var service = new ExcelBookService(project);
+					exported = service.ExportFrame(panel.Frame, book, null, new TaskWorld(panel.Frame), null);
+
+					// 行を消してから、コマンドの「Excel取込み」と同じくブックのシートをシートへ取り込む
+					panel.DeleteRecords(panel.ViewRecordList.ToArray());
+					imported = new ExcelBookService(project).ImportSheetsIntoFrame(panel.Frame, project, book);
+					panel.SetTargetRecords();
+					rows = panel.ViewRecordList.Select(d => d["no"] + "|" + d["item"]).OrderBy(x => x).ToArray();
+				});
+				Assert.True(exported, string.Join("\n", result.Dialogs));
+				string text = File.ReadAllText(book);
+				Assert.Contains("item", text);
+				Assert.Contains("pen", text);
+				Assert.Contains("note", text);
+				Assert.True(imported, string.Join("\n", result.Logs.Concat(result.Dialogs)));
+				Assert.Equal(new[] { "1|pen", "2|note" }, rows);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+}

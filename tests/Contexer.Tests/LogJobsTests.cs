@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TalroRix.Contexer.Tests
+{
+	/// <summary>
+	/// ログ: LoggingService に書いたログが、リボンで開いたログバー(LogMessageBar)に出て、エラーのみの表示、
+	/// すべてコピー、ログ保存の切替えが働くことを確かめます。
+	/// </summary>
+	public class LogJobsTests
+	{
+		[Fact]
+		public void LogBarOpenedFromRibbonShowsFiltersCopiesAndTogglesSaving()
+		{
+			string[] shownAll = null, shownErrors = null;
+			string copied = null;
+			bool savingOn = false, savingOff = true;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				LoggingService log = mainForm.GetService<LoggingService>();
+				// リボンの「ログ」切替えボタンと同じ処理
+				void ToggleFromRibbon() => typeof(MainForm).GetMethod("fmLogVisible_ExecuteEvent", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(mainForm, new object[] { null, null });
+				LogMessageBar bar = AppHost.AllControls(mainForm).OfType<LogMessageBar>().Single();
+				// 前回の終了時に開いていたバーは設定から開き直されるので、まず閉じる
+				if (bar.Visible)
+					ToggleFromRibbon();
+				Assert.False(bar.Visible);
+				log.Write("before the bar opened");
+				ToggleFromRibbon();
+				Assert.True(bar.Visible);
+				log.Error("CTX-99E", "an error entry", null);
+				ListView list = AppHost.AllControls(bar).OfType<ListView>().Single();
+				shownAll = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text + " " + i.SubItems[1].Text).ToArray();
+
+				ContextMenuStrip menu = list.ContextMenuStrip;
+				ToolStripMenuItem Item(string name) => menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Name == name);
+				Item("CmShowOnlyErrorMenuItem").PerformClick();
+				try
+				{
+					shownErrors = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text + " " + i.SubItems[1].Text).ToArray();
+					Item("CmCopyAllLogsMenuItem").PerformClick();
+					copied = Clipboard.GetText();
+				}
+				finally
+				{
+					// エラーのみの表示はすべてのバーで共有されるので元に戻す
+					Item("CmShowOnlyErrorMenuItem").PerformClick();
+				}
+
+				Item("CmSaveLogMenuItem").PerformClick();
+				savingOn = mainForm.Project.Logging;
+				Item("CmSaveLogMenuItem").PerformClick();
+				savingOff = mainForm.Project.Logging;
+				ToggleFromRibbon();
+			});
+			Assert.Contains(" before the bar opened", shownAll);
+			Assert.Contains("CTX-99E an error entry", shownAll);
+			Assert.Equal(new[] { "CTX-99E an error entry" }, shownErrors);
+			Assert.Contains("CTX-99E", copied);
+			Assert.Contains("an error entry", copied);
+			Assert.DoesNotContain("before the bar opened", copied);
+			Assert.True(savingOn);
+			Assert.False(savingOff);
+			Assert.Empty(result.Dialogs);
+		}
+	}
+}

@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TalroRix.Contexer.Tests
+{
+	/// <summary>
+	/// CSV・タブ区切り・固定長テキストの読み書きと、CSV ファイルからの新しいパネルの作成を、MainForm の
+	/// DataManager が持つ形式で行います。
+	/// </summary>
+	public class TextFileJobsTests
+	{
+		/// <summary>開いた選択の画面に「はい」(する)で答える</summary>
+		static bool AnswerYes(Form form)
+		{
+			Button yes = AppHost.AllControls(form).OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.Yes || b.Text.Replace("&", "") == "Yes");
+			if (yes == null)
+				return false;
+			yes.PerformClick();
+			return true;
+		}
+
+		/// <summary>
+		/// CSV ファイル(1行目が見出し、1列目が「…ID」)から新しいパネルを作り(見出し行と主キーの問いに「する」)、
+		/// 引用符つきのカンマを含む値を読み、CSV・タブ区切りへ書き出して同じ値が出ることを確かめます。
+		/// </summary>
+		[Fact]
+		public void NewPanelFromCsvReadsQuotedValuesAndWritesCsvAndTsv()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string csv = Path.Combine(folder, "items.csv");
+				File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,\"banana, ripe\",7\r\nB2,apple,3\r\n", new UTF8Encoding(true));
+				string[] rows = null, props = null;
+				string key = null, csvOut = null, tsvOut = null;
+				AppHost.Run((mainForm, r) =>
+				{
+					DataManager dm = mainForm.DataManager;
+					Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+					Assert.NotNull(panel);
+					props = panel.PropertyList.Select(p => p.DisplayName).ToArray();
+					key = panel.GetKeyProperty()?.DisplayName;
+					// パネルを開いたときと同じく入出力先(作成元のファイル)から読む
+					Assert.True(dm.ReadData(panel));
+					panel.SetTargetRecords();   // 表示が作り直すのと同じ
+					rows = panel.ViewRecordList.Select(d => string.Join("|", panel.PropertyList.Select(p => d[p]))).ToArray();
+
+					string outCsv = Path.Combine(folder, "out.csv");
+					Assert.True(dm.WriteCsv(panel, outCsv));
+					csvOut = File.ReadAllText(outCsv);
+					string outTsv = Path.Combine(folder, "out.txt");
+					Assert.True(((ContextFileHandler)dm.persistences["TSV"]).Write(panel, outTsv));
+					tsvOut = File.ReadAllText(outTsv);
+				}, AnswerYes);
+				Assert.Equal(new[] { "商品ID", "名前", "数量" }, props);
+				Assert.Equal("商品ID", key);
+				Assert.Equal(new[] { "A1|banana, ripe|7", "B2|apple|3" }, rows);
+				Assert.Contains("\"banana, ripe\"", csvOut);
+				Assert.Contains("B2", csvOut);
+				Assert.Contains("A1\tbanana, ripe\t7", tsvOut);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
+		/// 固定長テキスト: 項目の長さで切って読み(短い最終行は途中まで)、長さに合わせて詰めて書き出します。
+		/// </summary>
+		[Fact]
+		public void FixedLengthTextReadsFieldsByWidthAndPadsOnWrite()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string csv = Path.Combine(folder, "codes.csv");
+				File.WriteAllText(csv, "code,name\r\nZZ,zz\r\n");
+				string fixedIn = Path.Combine(folder, "in.txt");
+				File.WriteAllText(fixedIn, "codename  \r\nA1  apple \r\nB2  ban\r\n");
+				string[] rows = null;
+				string written = null;
+				AppHost.Run((mainForm, r) =>
+				{
+					DataManager dm = mainForm.DataManager;
+					Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+					panel.GetProperty("code").Mapping.Length = 4;
+					panel.GetProperty("name").Mapping.Length = 6;
+					var fixedFormat = (ContextFileHandler)dm.persistences["TEXT"];
+					Assert.True(fixedFormat.Read(panel, fixedIn, false, true));
+					panel.SetTargetRecords();
+					rows = panel.ViewRecordList.Select(d => d["code"] + "|" + d["name"]).ToArray();
+					string outFile = Path.Combine(folder, "out.txt");
+					Assert.True(fixedFormat.Write(panel, outFile));
+					written = File.ReadAllText(outFile);
+				}, AnswerYes);
+				Assert.Equal(new[] { "A1|apple", "B2|ban" }, rows);
+				Assert.Contains("A1  apple B2  ban   ", written.Replace("\r", "").Replace("\n", ""));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+}

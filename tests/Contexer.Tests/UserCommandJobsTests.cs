@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TalroRix.Contexer.Tests
+{
+	/// <summary>
+	/// ユーザーコマンドを、ボタンバーのコマンドボタンと同じく UserCommandService.ExecuteCommandAsync で実行します。
+	/// </summary>
+	public class UserCommandJobsTests
+	{
+		static UserAction AddAction(UserCommand command, UserAction.ActionTypes type, string modifier, params string[] parameters)
+		{
+			UserAction action = UserAction.Create(command, type);
+			if (modifier != null)
+				action.Modifier = modifier;
+			for (int i = 0; i < parameters.Length; i++)
+				action.SetParameter(i, parameters[i]);
+			command.ActionList.Add(action);
+			return action;
+		}
+
+		/// <summary>ボタンバーと同じく非同期で実行し、完了の通知を待ちます(メッセージは処理し続ける)。</summary>
+		static bool RunLikeButtonBar(MainForm mainForm, UserCommand command)
+		{
+			bool? finished = null;
+			mainForm.GetService<UserCommandService>().ExecuteCommandAsync(command, ok => finished = ok);
+			DateTime limit = DateTime.Now.AddSeconds(30);
+			while (finished == null && DateTime.Now < limit)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			Assert.True(finished.HasValue, "command did not finish");
+			return finished.Value;
+		}
+
+		/// <summary>
+		/// 行追加・一括修正・ログ出力の3つのアクションを持つコマンドを実行すると、パネルに行が増え、全行の項目が
+		/// 修正値になり、ログに書いた文と「コマンド[…]を実行しました」が残ります。
+		/// </summary>
+		[Fact]
+		public void CommandWithSeveralActionsRunsFromButtonBar()
+		{
+			string[] rows = null;
+			bool ok = false;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				Project project = mainForm.Project;
+				Context panel = XmlDataJobsTests.AddPanel(project, "orders", new[] { "no", "item" }, new object[] { "1", "pen" });
+				var command = new UserCommand(project, "addAndMark");
+				AddAction(command, UserAction.ActionTypes.Add, "orders");
+				AddAction(command, UserAction.ActionTypes.UpdateAll, "orders", "item", "checked");
+				AddAction(command, UserAction.ActionTypes.Logging, null, "marked all rows");
+				ok = RunLikeButtonBar(mainForm, command);
+				panel.SetTargetRecords();
+				rows = panel.ViewRecordList.Select(d => Convert.ToString(d["item"])).ToArray();
+			});
+			Assert.True(ok, string.Join("\n", result.Logs));
+			Assert.Equal(new[] { "checked", "checked" }, rows);
+			Assert.Contains(result.Logs, l => l.Contains("marked all rows"));
+			Assert.Contains(result.Logs, l => l.Contains("コマンド[addAndMark]を実行しました"));
+			Assert.Empty(result.Dialogs);
+		}
+
+		/// <summary>
+		/// アクションの結果で残りのアクションが止まる規則: 失敗(見つからないコンテキストへの追加)はエラーを記録して
+		/// 以降を実行せず、確認に「いいえ」と答えると中止になり、どちらもコマンドは false を返します。
+		/// </summary>
+		[Fact]
+		public void FailedOrDeclinedActionStopsTheRemainingActions()
+		{
+			bool failedResult = true, cancelledResult = true;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				Project project = mainForm.Project;
+				XmlDataJobsTests.AddPanel(project, "orders", new[] { "no", "item" }, new object[] { "1", "pen" });
+
+				var failing = new UserCommand(project, "failing");
+				AddAction(failing, UserAction.ActionTypes.Add, "missingPanel");
+				AddAction(failing, UserAction.ActionTypes.Logging, null, "after failure");
+				failedResult = RunLikeButtonBar(mainForm, failing);
+
+				var declined = new UserCommand(project, "declined");
+				AddAction(declined, UserAction.ActionTypes.Confirm, null, "続けますか?", "確認");
+				AddAction(declined, UserAction.ActionTypes.Logging, null, "after confirm");
+				cancelledResult = RunLikeButtonBar(mainForm, declined);
+			}, form =>
+			{
+				Button no = AppHost.AllControls(form).OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.No || b.Text.Replace("&", "") == "No");
+				if (no == null)
+					return false;
+				no.PerformClick();
+				return true;
+			});
+			Assert.False(failedResult);
+			Assert.Contains(result.Logs, l => l.StartsWith("CTL21-1E") && l.Contains("missingPanel"));
+			Assert.Contains(result.Logs, l => l.Contains("コマンド[failing]が失敗しました"));
+			Assert.DoesNotContain(result.Logs, l => l.Contains("after failure"));
+			Assert.False(cancelledResult);
+			Assert.Contains(result.Logs, l => l.Contains("コマンド[declined]が中止されました"));
+			Assert.DoesNotContain(result.Logs, l => l.Contains("after confirm"));
+		}
+	}
+}
