@@ -25,7 +25,7 @@ namespace TalroRix.Contexer
 			set
 			{
 				this.targetProperty = value;
-				this.propertyLabel.Text = value == null ? "" : value.DisplayName + " に設定する値";
+				this.propertyLabel.Text = value == null ? "" : string.Format(this.captionFormat, value.DisplayName);
 			}
 		}
 
@@ -43,6 +43,9 @@ namespace TalroRix.Contexer
 				this.valueTextBox.Text = value;
 			}
 		}
+
+		/// <summary>見出しの書式({0} は項目名)</summary>
+		protected string captionFormat = "{0} に設定する値";
 
 		private void BulkEditDialog_Shown(object sender, EventArgs e)
 		{
