@@ -37,8 +37,8 @@ namespace TalroRix.Contexer.Tests
 					// PermissionHelper.CanWriteTo (which may move DataFolder to LocalDataFolder) and
 					// PermissionHelper.EnsureDirectoryExists read and write Windows file ACLs, which Mono lacks
 					// (WindowsIdentity.User, Directory.GetAccessControl); DataFolder keeps its default and is
-					// only created here.
-					System.IO.Directory.CreateDirectory(Startup.DataFolder);
+					// only created here, with its subfolders.
+					AppHost.PrepareDataFolders();
 					Startup.AppIcon = TalroRix.Contexer.Properties.Resources.AppIcon;
 					IniSettings.IniFilePath = System.IO.Path.Combine(Application.StartupPath, Startup.IniFileName);
 					if (!System.IO.File.Exists(IniSettings.IniFilePath))

@@ -3,10 +3,12 @@
 # .resx files; the designer values are in the code). They are empty, except for the strings that
 # InitializeComponent reads with GetString and the ImageList streams (imageList1.ImageStream) of the forms
 # whose InitializeComponent names images with SetKeyName: each gets as many blank 16x16
-# images as it names. Contexer.csproj gives each file its resource name.
+# images as it names. The layout and texts that ApplyResources reads are written into the .resx files by
+# hand; this script keeps them. Contexer.csproj gives each file its resource name.
 # Run from this folder: python3 make-form-resx.py
 import base64
 import os
+import re
 import struct
 
 # form (path under src, without .resx) -> number of images in imageList1, or 0 for no ImageList
@@ -103,5 +105,11 @@ for form, count in FORMS.items():
 		value = base64.encodebytes(image_list_streamer(count)).decode("ascii")
 		body += ('  <data name="imageList1.ImageStream" mimetype="application/x-microsoft.net.object.binary.base64">\n'
 			"    <value>\n" + value + "</value>\n  </data>\n")
-	with open(os.path.join("..", form + ".resx"), "w", encoding="utf-8", newline="\n") as f:
+	path = os.path.join("..", form + ".resx")
+	if os.path.exists(path):
+		written = [name for name, _ in STRINGS.get(form, [])] + ["imageList1.ImageStream"]
+		with open(path, encoding="utf-8") as f:
+			kept = [m.group(0) for m in re.finditer(r'  <data name="([^"]*)".*?</data>\n', f.read(), re.S) if m.group(1) not in written]
+		body += "".join(kept)
+	with open(path, "w", encoding="utf-8", newline="\n") as f:
 		f.write(body + "</root>\n")

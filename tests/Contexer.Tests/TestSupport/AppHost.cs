@@ -42,7 +42,7 @@ namespace TalroRix.Contexer.Tests
 					var invoker = new Control();
 					invoker.CreateControl();
 					typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, invoker);
-					System.IO.Directory.CreateDirectory(Startup.DataFolder);
+					PrepareDataFolders();
 					Startup.AppIcon = TalroRix.Contexer.Properties.Resources.AppIcon;
 					IniSettings.IniFilePath = System.IO.Path.Combine(Application.StartupPath, Startup.IniFileName);
 					if (!System.IO.File.Exists(IniSettings.IniFilePath))
@@ -108,6 +108,18 @@ namespace TalroRix.Contexer.Tests
 			if (failure != null)
 				throw new Xunit.Sdk.XunitException("failed on the UI thread: " + failure + "\nwindows: " + string.Join("\n", result.Dialogs) + "\nlogs: " + string.Join("\n", result.Logs));
 			return result;
+		}
+
+		/// <summary>
+		/// PermissionHelper.EnsureDirectoryExists が作るデータフォルダを、Windows での前回の実行が残したように先に作ります。
+		/// Mono には Windows のアクセス制御リストがなく、フォルダを作った後の権限の付与(Directory.GetAccessControl)で
+		/// PlatformNotSupportedException になるため(あるフォルダには付与しない)。
+		/// </summary>
+		internal static void PrepareDataFolders()
+		{
+			// Startup.GetDataSubfolder の名前: Excel、キャッシュ、テストのサイト ID (GetDefaultCacheFolder)
+			foreach (string name in new[] { "", "excel", "cache", "site1", "S1" })
+				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Startup.DataFolder, name));
 		}
 
 		internal static IEnumerable<Control> AllControls(Control parent)

@@ -31,6 +31,7 @@ namespace TalroRix.Contexer.Tests
 				try
 				{
 					Startup.UiThread = Thread.CurrentThread;
+					AppHost.PrepareDataFolders();
 					Action<bool> watch = boxes =>
 					{
 						foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
