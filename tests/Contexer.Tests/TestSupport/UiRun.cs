@@ -112,6 +112,23 @@ namespace TalroRix.Contexer.Tests
 			}
 		}
 
+		/// <summary>
+		/// 画面が使えるように並んでいることを確かめます: 名前を挙げたコントロールに文字があり、表示された
+		/// コントロールが同じ親の中でほかと重ならない(タブページは除く)。
+		/// </summary>
+		internal static void AssertLaidOut(Control form, params string[] namesWithText)
+		{
+			foreach (string name in namesWithText)
+				Assert.False(string.IsNullOrEmpty(Find<Control>(form, name).Text), name + " has no text");
+			foreach (Control parent in AllControls(form).Prepend(form))
+			{
+				List<Control> shown = parent.Controls.Cast<Control>().Where(c => c.Visible && !(c is TabPage)).ToList();
+				for (int i = 0; i < shown.Count; i++)
+					for (int j = i + 1; j < shown.Count; j++)
+						Assert.False(shown[i].Bounds.IntersectsWith(shown[j].Bounds), shown[i].Name + " overlaps " + shown[j].Name + " in " + parent.Name);
+			}
+		}
+
 		/// <summary>名前でコントロールを探します。</summary>
 		internal static T Find<T>(Control parent, string name) where T : Control
 		{
