@@ -19,7 +19,7 @@ namespace TalroRix.Contexer.Tests
 			"</table>";
 
 		/// <summary>
-		/// MainForm が plugins/ の３つのアドインを読み込んで一覧し、EvlaTia のデータソースを挙げます。
+		/// MainForm が plugins/ の３つのアドインを読み込んでアドインの管理画面に一覧し、EvlaTia のデータソースを挙げます。
 		/// そのデータソースにしたパネルがサーバーのレコードを読み、挿入・変更・削除を書き戻して読み直し、
 		/// 誤ったパスワードではログイン情報の誤りを知らせます。
 		/// </summary>
@@ -35,9 +35,11 @@ namespace TalroRix.Contexer.Tests
 				string[] files = null, addins = null, sources = null;
 				string[] firstRead = null, secondRead = null, logs = null;
 				bool written = false, wrongRead = true;
+				Exception layout = null;
 				var result = AppHost.Run((mainForm, r) =>
 				{
-					files = AddinManagerSerivce.AddinInfos.Select(a => Path.GetFileName(a.FilePath)).ToArray();
+					// リボンの「アドイン」と同じ処理で、アドインの管理画面を開く
+					typeof(MainForm).GetMethod("mcAddinManager_ExecuteEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(mainForm, new object[] { null, null });
 					addins = mainForm.GetService<AddinManagerSerivce>().Addins.Select(a => a.Name).ToArray();
 					sources = mainForm.DataManager.GetPanelPersistences().Select(p => p.DisplayName).ToArray();
 
@@ -65,7 +67,16 @@ namespace TalroRix.Contexer.Tests
 					SettingManager.SetValue("RESTful.Password", "wrong");
 					wrongRead = mainForm.DataManager.ReadData(RestPanel(mainForm));
 					logs = mainForm.GetService<LoggingService>().Logs.Select(l => l.Code + " " + l.Message).ToArray();
+				}, form =>
+				{
+					if (!(form is AddinManagerForm))
+						return false;
+					files = UiRun.Find<System.Windows.Forms.ListView>(form, "AddinListView").Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
+					layout = Record.Exception(() => UiRun.AssertLaidOut(form, "tabPage1", "tabPage2", "UninstallButton", "ReadMeButton", "cancelButton", "label2", "InstallAddinButton", "AutoInstallButton"));
+					form.Close();
+					return true;
 				});
+				Assert.Null(layout);
 				Assert.Contains("TalroRix.Connector.dll", files);
 				Assert.Contains("ScmCompe.dll", files);
 				Assert.Contains("ZaltavioAddin.dll", files);

@@ -37,6 +37,7 @@ namespace TalroRix.Contexer.Tests
 				shownAll = list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text + " " + i.SubItems[1].Text).ToArray();
 
 				ContextMenuStrip menu = list.ContextMenuStrip;
+				Assert.All(menu.Items.OfType<ToolStripMenuItem>(), i => Assert.NotEmpty(i.Text));
 				ToolStripMenuItem Item(string name) => menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Name == name);
 				Item("CmShowOnlyErrorMenuItem").PerformClick();
 				try

@@ -24,6 +24,7 @@ namespace TalroRix.Contexer.Tests
 			bool hasStartScreen = false;
 			bool hasStatusBar = false;
 			bool closed = false;
+			bool eulaShown = false;
 
 			var thread = new Thread(() =>
 			{
@@ -44,6 +45,8 @@ namespace TalroRix.Contexer.Tests
 					if (!System.IO.File.Exists(IniSettings.IniFilePath))
 						IniSettings.IniFilePath = System.IO.Path.Combine(Startup.DataFolder, Startup.IniFileName);
 					IniSettings.LoadIniFile();
+					// 前回の実行で同意していても、初回起動と同じく使用許諾を出す
+					SettingManager.RemoveItem("AgreeEula." + Startup.LicenseService.SiteId);
 
 					// 初回起動の使用許諾(EulaAgreeForm)には利用者と同じく同意し、ほかに開いた画面(エラーの
 					// メッセージなど)は記録して閉じる
@@ -58,6 +61,9 @@ namespace TalroRix.Contexer.Tests
 							{
 								((CheckBox)open.Controls.Find("AgreeCheckBox", true)[0]).Checked = true;
 								((Button)open.Controls.Find("StartButton", true)[0]).PerformClick();
+								// 閉じるのはこの処理の後なので、まだ表示されている
+								UiRun.AssertLaidOut(open, "label1", "AgreeCheckBox", "StartButton");
+								eulaShown = true;
 								continue;
 							}
 							unexpectedWindows.Add(open.GetType().Name + ": " + open.Text + " " + string.Join(" ", AllControls(open).Select(c => c.Text)));
@@ -101,6 +107,7 @@ namespace TalroRix.Contexer.Tests
 			Assert.Empty(threadExceptions);
 			Assert.Empty(unexpectedWindows);
 			Assert.True(shown, "not shown");
+			Assert.True(eulaShown, "the EULA was not shown");
 			Assert.True(hasRibbonStrips, "no ribbon tool strips");
 			Assert.True(hasStartScreen, "no start screen");
 			Assert.True(hasStatusBar, "no status bar");

@@ -116,6 +116,7 @@ namespace TalroRix.Contexer.Tests
 			{
 				if (!(open is LoginForm))
 					return false;
+				UiRun.AssertLaidOut(open, "label1", "label2", "label3", "SiteSavePasswordCheckBox", "KeepLoginCheckBox", "ribbonMenuButton1", "ProxyButton", "LoginButton", "CloseButton");
 				var siteBox = UiRun.Find<ComboBox>(open, "SiteIdComboBox");
 				var user = UiRun.Find<TextBox>(open, "UserIdTextBox");
 				var password = UiRun.Find<TextBox>(open, "PasswordTextBox");
@@ -426,6 +427,7 @@ namespace TalroRix.Contexer.Tests
 					return ClickYes(open, asked);
 				if (!(open is LicenseForm))
 					return false;
+				UiRun.AssertLaidOut(open, "label1", "label4", "label5", "UpdateButton", "ProxyButton", "DeactiveButton", "OkButton", "CloseButton");
 				var key = UiRun.Find<TextBox>(open, "LicenseKeyTextBox");
 				var ok = UiRun.Find<Button>(open, "OkButton");
 				key.Text = "";
@@ -522,6 +524,7 @@ namespace TalroRix.Contexer.Tests
 			{
 				if (!(open is ProductInfo))
 					return false;
+				UiRun.AssertLaidOut(open, "tabPage1", "tabPage2", "tabPage3", "label1", "label2", "label3", "label6", "label7", "label8", "UpdateButton", "okButton");
 				shown.Add(UiRun.Find<TextBox>(open, "VersionTextBox").Text);
 				shown.Add(UiRun.Find<TextBox>(open, "SiteIdTextBox").Text);
 				shown.Add(UiRun.Find<TextBox>(open, "LicenseTextBox").Text);
