@@ -106,6 +106,9 @@ namespace TalroRix.Contexer.Tests
 				main.ShowWindow(salesSheet, true);
 				AddinView view = main.GetSheetEntry(salesSheet).Panels.Single();
 				Assert.NotNull(view.TableView);
+				// 表の右クリックメニューの項目に文字がある
+				Assert.Empty(typeof(TableChartView).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Select(f => f.GetValue(view.TableView)).OfType<ContextMenuStrip>()
+					.SelectMany(m => m.Items.OfType<ToolStripMenuItem>()).Where(i => string.IsNullOrEmpty(i.Text)).Select(i => i.Name));
 				UndoService undo = main.GetService<UndoService>();
 
 				view.InsertRecord();
@@ -258,6 +261,16 @@ namespace TalroRix.Contexer.Tests
 			AddRow(sales, "Apple", 300m, 3m);
 			AddRow(sales, "ぶどう", 500m, 4m);
 			AddRow(sales, null, 50m, 5m);
+			// 条件パネルのボタンは文字を持ち、重ならずに並ぶ
+			UiRun.Run(() =>
+			{
+				using (var form = new Form())
+				{
+					form.Controls.Add(new ConditionPanel { Dock = DockStyle.Fill });
+					form.Show();
+					UiRun.AssertLaidOut(form, "SearchButton", "HighlightButton", "ClearFilterButton", "AddBarButton");
+				}
+			});
 			var panel = new ConditionPanel();
 			panel.SetContext(sales);
 
@@ -832,6 +845,13 @@ namespace TalroRix.Contexer.Tests
 					キャンバス図形 moved = chart.Canvas.ShapeList[0];
 					moved.X = 55;
 					chart.StorePosition(moved);
+					// ツールバーの設定画面(CustomToolbarForm)の部品は文字を持ち、重ならない
+					using (var toolbar = new TalroRix.Contexer.Diagram.CustomToolbarForm(figure))
+					{
+						toolbar.Curry(chart);
+						toolbar.Show();
+						UiRun.AssertLaidOut(toolbar, "label1", "groupBox1", "label2", "AddButton", "label3", "V1ModeCheckBox", "DiagramDesignModeCheckBox", "RegisterButton", "closeButton");
+					}
 				}
 			});
 

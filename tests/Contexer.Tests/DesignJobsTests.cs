@@ -551,6 +551,10 @@ namespace TalroRix.Contexer.Tests
 				Context panel = AddPanel(main, driver, "受注", "TypeFormRadioButton");
 				panel.AddProperty("数量", Model.DataTypes.Integer);
 				hasDesigner = panel.GetCachedSource()?.DesignerPanel != null;
+				// 入力フォームと右クリックメニューが使える: 部品が重ならず、メニューの項目に文字がある
+				FormDesignerPanel designer = panel.GetCachedSource().DesignerPanel;
+				UiRun.AssertLaidOut(designer);
+				Assert.Empty(new[] { "runtimeMenu", "designMenu" }.SelectMany(m => Field<ContextMenuStrip>(designer, m).Items.OfType<ToolStripMenuItem>()).Where(i => string.IsNullOrEmpty(i.Text)).Select(i => i.Name));
 				object ribbon = Field<object>(main, "ribbonController");
 				headerBefore = panel.StoreState.ShowHeader;
 				ClickRibbon(Field<object>(ribbon, "headerCheck"));
