@@ -683,6 +683,8 @@ namespace TalroRix.Contexer
 				if (editingRecord != null && editingRecord != value && !ConfirmRecord(editingRecord))
 					return;
 				context.SelectedRecord = value;
+				if (value != null)
+					mainForm.GetService<UserCommandService>().RunSelectedRecordCommands(value);
 				if (designerPanel != null)
 					designerPanel.RefreshViewFromContext();
 			}
@@ -858,13 +860,13 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// 行の変更を索引と関連する行に反映する（別スレッドからも呼ばれるので画面に触れない）
+		/// 行の変更を索引と関連する行に反映する（確定前のコマンドが失敗すればfalse。別スレッドからも呼ばれるので画面に触れない）
 		/// </summary>
 		internal bool CommitRecord(ContextData record)
 		{
-			if (record == null)
+			if (record == null || !mainForm.GetService<UserCommandService>().RunValidateCommands(record))
 				return false;
-			record.ApplyChanges();
+			mainForm.GetService<PanelContextService>().ApplyChangedRecord(record);
 			context.Touch();
 			return true;
 		}
@@ -954,6 +956,8 @@ namespace TalroRix.Contexer
 				return;
 			ContextData record = context.AddRecord();
 			mainForm.GetService<UndoService>().AddInsertAction(record);
+			mainForm.GetService<PanelContextService>().NotifyAddedRecord(record);
+			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
 			context.SelectRecord(record, true);
 			BeginRecordEdit(record);
 			RefreshViews(true);
@@ -973,6 +977,8 @@ namespace TalroRix.Contexer
 				return;
 			ContextData record = initializer != null ? context.AddRecord(initializer) : context.AddRecord();
 			mainForm.GetService<UndoService>().AddInsertAction(record);
+			mainForm.GetService<PanelContextService>().NotifyAddedRecord(record);
+			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
 			context.SelectRecord(record, true);
 			BeginRecordEdit(record);
 			RefreshViews(true);
@@ -989,6 +995,7 @@ namespace TalroRix.Contexer
 			ContextData copy = mainForm.GetService<ContextLogicService>().DuplicateRecord(record);
 			if (copy == null)
 				return;
+			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
 			context.SelectRecord(copy, true);
 			RefreshViews(true);
 		}
@@ -1024,6 +1031,7 @@ namespace TalroRix.Contexer
 			CancelEditing();
 			// 削除と元に戻す操作の記録、削除後の選択位置の調整はコンテキスト操作のサービスが行う
 			mainForm.GetService<ContextLogicService>().DeleteSelectedRecords(context);
+			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
 			RefreshViews(true);
 		}
 
@@ -1151,6 +1159,8 @@ namespace TalroRix.Contexer
 							return;
 						target = context.AddRecord();
 						mainForm.GetService<UndoService>().AddInsertAction(target);
+						mainForm.GetService<PanelContextService>().NotifyAddedRecord(target);
+						mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
 						context.SelectRecord(target, true);
 					}
 					LinkRecords(assist, target, record);

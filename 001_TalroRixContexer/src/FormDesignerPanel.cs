@@ -3854,6 +3854,7 @@ namespace TalroRix.Contexer {
             context.DeleteRecord(context.SelectedRecord);
             view.RefreshSelection();
             SetBatchUpdate(false);
+            commandService.RunTouchedRecordCommands(context);
             return true;
         }
 

@@ -231,6 +231,7 @@ namespace TalroRix.Contexer
             if (context == null || context.SelectedRecord == null)
                 return;
             context.SelectedRecord = contextLogicService.DuplicateRecord(context.SelectedRecord);
+            userCommandService.RunTouchedRecordCommands(context);
             RefreshView();
         }
 
@@ -238,6 +239,8 @@ namespace TalroRix.Contexer
         private void OnLineCutExecute(object sender, ExecuteEventArgs e)
         {
             contextLogicService.DeleteSelectedRecords(project.SelectedContext);
+            if (project.SelectedContext != null)
+                userCommandService.RunTouchedRecordCommands(project.SelectedContext);
             UpdateRibbonState();
         }
 

@@ -103,5 +103,57 @@ namespace TalroRix.Contexer.Tests
 			Assert.Contains(result.Logs, l => l.Contains("コマンド[declined]が中止されました"));
 			Assert.DoesNotContain(result.Logs, l => l.Contains("after confirm"));
 		}
+
+		/// <summary>
+		/// 行追加後・確定前(2つ)・確定後のコマンドを持つパネルで、リボンの「行の挿入」は行追加後のコマンドを実行し、
+		/// 表のセルの編集の確定は確定前のコマンドを順に実行して、1つが失敗すれば行を確定せず(確定後のコマンドを実行しない)、
+		/// すべて通れば行を確定して確定後のコマンドを実行します。
+		/// </summary>
+		[Fact]
+		public void RecordTriggersRunOnInsertAndEdit()
+		{
+			int rows = 0;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				Project project = mainForm.Project;
+				Context panel = XmlDataJobsTests.AddPanel(project, "orders", new[] { "no", "item" }, new object[] { "1", "pen" });
+				var triggers = new[] { UserCommand.TriggerType.Added, UserCommand.TriggerType.Validate, UserCommand.TriggerType.Validate, UserCommand.TriggerType.Registered };
+				for (int i = 0; i < triggers.Length; i++)
+				{
+					var command = new UserCommand(project, "cmd" + i) { Trigger = triggers[i], TargetContext = panel };
+					project.RegisterCommand(command);
+					if (i == 2)
+						AddAction(command, UserAction.ActionTypes.Validate, "orders", "item<>\"bad\"", "bad item");
+					else
+						AddAction(command, UserAction.ActionTypes.Logging, null, "ran " + command.Id);
+				}
+				Frame sheet = project.AddFrameUnique("受注");
+				sheet.Add(panel);
+				mainForm.ShowWindow(sheet, true);
+				mainForm.SelectContext(panel);
+				object insert = typeof(MainForm).GetField("bntLineInsert", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mainForm);
+				insert.GetType().GetMethod("Execute", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(insert, new object[] { null });
+				rows = panel.ViewRecordList.Count;
+				TableChartView grid = panel.GetCachedSource().TableView;
+				// 利用者がセルに入力して確定するのと同じく編集し、確定は裏で行われるので終わりの記録を待つ
+				foreach (var edit in new[] { new[] { "bad", "bad item" }, new[] { "pen", "ran cmd3" } })
+				{
+					Application.DoEvents();
+					grid.SelectField(panel.GetProperty("item"));
+					grid.BeginEdit();
+					grid.Controls.OfType<TextBox>().Single(t => t.Visible).Text = edit[0];
+					Assert.True(grid.CommitPendingEdit());
+					DateTime limit = DateTime.Now.AddSeconds(30);
+					while (!mainForm.GetService<LoggingService>().Logs.Any(l => l.Message.StartsWith(edit[1])) && DateTime.Now < limit)
+					{
+						Application.DoEvents();
+						Thread.Sleep(10);
+					}
+				}
+			});
+			Assert.Equal(2, rows);
+			Assert.Equal(new[] { "ran cmd0", "ran cmd1", "CTL42-3E bad item[orders]", "ran cmd1", "ran cmd3" },
+				result.Logs.Select(l => l.Trim()).Where(l => l.StartsWith("ran ") || l.Contains("bad item")));
+		}
 	}
 }
