@@ -694,7 +694,7 @@ namespace TalroRix.Contexer
         return;
       }
       UserCommand cmd = (UserCommand)set.Tag;
-      this.userCommandService.ExecuteCommand(cmd, null);
+      this.userCommandService.ExecuteCommand(cmd);
       // 変更によるリセット
       this.menuGallery.SelectedItem = uint.MaxValue;
       this.menuGallery.RefreshGallery();

@@ -66,6 +66,33 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// リボンのコマンドギャラリーに並んだコマンドを選ぶと(ギャラリーの ExecuteEvent)、ボタンバーと同じく
+		/// 対象シートの状態で実行され、パネルの全行が修正値になります。
+		/// </summary>
+		[Fact]
+		public void CommandChosenInTheRibbonGalleryRuns()
+		{
+			string[] rows = null;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				Project project = mainForm.Project;
+				Context panel = XmlDataJobsTests.AddPanel(project, "orders", new[] { "no", "qty" }, new object[] { "1", "3" }, new object[] { "2", "5" });
+				UserCommand command = project.CreateUserCommand("数量9");
+				command.ShowButton = true;
+				AddAction(command, UserAction.ActionTypes.UpdateAll, "orders", "qty", "9");
+				mainForm.RefreshPanelContextPage();
+				object gallery = typeof(MainForm).GetField("menuGallery", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mainForm);
+				((RibbonLib.Controls.RibbonGallery)gallery).ItemsSource.GetItem(0, out object item);
+				Assert.Same(command, ((RibbonLib.GalleryItemPropertySet)item).Tag);
+				gallery.GetType().GetMethod("Execute", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(gallery, new[] { item });
+				panel.SetTargetRecords();
+				rows = panel.ViewRecordList.Select(d => Convert.ToString(d["qty"])).ToArray();
+			});
+			Assert.Equal(new[] { "9", "9" }, rows);
+			Assert.Contains(result.Logs, l => l.Contains("コマンド[数量9]を実行しました"));
+		}
+
+		/// <summary>
 		/// アクションの結果で残りのアクションが止まる規則: 失敗(見つからないコンテキストへの追加)はエラーを記録して
 		/// 以降を実行せず、確認に「いいえ」と答えると中止になり、どちらもコマンドは false を返します。
 		/// </summary>
