@@ -165,7 +165,7 @@ namespace TalroRix.Contexer
 		{
 			Project project = context.Project;
 			if (project.SelectedContext != context)
-				project.SelectedContext = context;
+				mainForm.SelectContext(context);
 			IsActive = true;
 			if (focus)
 			{
@@ -205,6 +205,8 @@ namespace TalroRix.Contexer
 				if (showTable && tableView == null)
 				{
 					tableView = new TableChartView(mainForm, context, this);
+					tableView.GotFocus += (sender, e) => ActivateView(false);
+					tableView.RowSelected += (grid, column, row, cell) => mainForm.SelectContext(context);
 					Controls.Add(tableView);
 				}
 				else if (!showTable && tableView != null)

@@ -12,11 +12,11 @@ namespace TalroRix.Contexer
         #region 業務アプリの開閉
 
         /// <summary>
-        /// 空の業務アプリを作ります。
+        /// 空の業務アプリを作ります(閉じた後の業務アプリと同じく開発ロックなし)。
         /// </summary>
         private Project ReadProject()
         {
-            return new Project(dataManager);
+            return new Project(dataManager) { DevelopLocked = false };
         }
 
         /// <summary>
@@ -205,6 +205,7 @@ namespace TalroRix.Contexer
             project.CreateDefaultUserGroups();
             project.EnsureDefaultUserGroup();
             ShowStartupPanel();
+            UpdateRibbonState();
             RefreshAll();
         }
 

@@ -723,6 +723,7 @@ namespace TalroRix.Contexer
                     CheckEula();
                     InitLicense();
                     ApplyRibbonModes();
+                    UpdateRibbonState();
                     addinManager.StartAddins();
                 }
 

@@ -130,6 +130,33 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// デベロッパー版で「業務アプリを閉じる」と業務メニューへ戻り、リボンの「新規作成」が押せる状態になります。
+		/// </summary>
+		[Fact]
+		public void ClosingTheAppToTheMenuEnablesNewApp()
+		{
+			LicenseLevel installed = MainForm.currentLicense;
+			bool enabled = false;
+			var asked = new List<string>();
+			var result = AppHost.Run((form, r) =>
+			{
+				MainForm.currentLicense = LicenseLevel.Developer;
+				try
+				{
+					Click(form, "bntCloseProject");
+					enabled = AppHost.AllControls(form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Text == "新規作成").Enabled;
+				}
+				finally
+				{
+					MainForm.currentLicense = installed;
+				}
+			}, open => AnswerMessageBox(open, "Yes", asked));
+			Assert.Single(asked);
+			Assert.True(enabled);
+			Assert.Empty(result.Dialogs);
+		}
+
+		/// <summary>
 		/// サイトにログインして開いたスタート画面にはサイトの業務アプリ(getprojectlist)が並び、その1つを押すと
 		/// サイトから取得(downsetting)されて MainForm に読み込まれます。変更して上書き保存すると、サイトへ
 		/// アップロード(uploadsetting)されます。

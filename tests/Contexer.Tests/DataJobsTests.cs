@@ -170,6 +170,33 @@ namespace TalroRix.Contexer.Tests
 			}, log.Skip(6));
 		}
 
+		/// <summary>
+		/// シートのパネルの表(行のない所)をクリックするとそのパネルが選ばれてリボンの「行の挿入」が押せるようになり、
+		/// キー(↓)で行を選ぶと「行の複製」「行の削除」も押せるようになります。
+		/// </summary>
+		[Fact]
+		public void ClickingTheGridAndChoosingARowEnableTheRibbonRowCommands()
+		{
+			var states = new List<string>();
+			AppHost.Run((main, run) =>
+			{
+				Context sales = AddSales(main.Project);
+				AddRow(sales, "りんご", 100m, 1m);
+				Frame sheet = main.Project.AddFrameUnique("売上シート");
+				sheet.Add(sales);
+				main.ShowWindow(sheet, true);
+				TableChartView grid = main.GetSheetEntry(sheet).Panels.Single().TableView;
+				Action state = () => states.Add(string.Join(",", new[] { "行の挿入", "行の複製", "行の削除" }.Select(label =>
+					AppHost.AllControls(main).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Text == label).Enabled)));
+				state();
+				typeof(GridBase).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, grid.Height - 2, 0) });
+				state();
+				typeof(GridBase).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(grid, new object[] { new KeyEventArgs(Keys.Down) });
+				state();
+			});
+			Assert.Equal(new[] { "False,False,False", "True,False,False", "True,True,True" }, states);
+		}
+
 		#endregion
 
 		#region 18. 一括修正・一括削除
