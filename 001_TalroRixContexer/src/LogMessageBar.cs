@@ -325,6 +325,7 @@ namespace TalroRix.Contexer
             {
                 project.Logging = !project.Logging;
                 this.CmSaveLogMenuItem.Checked = project.Logging;
+                Main.ApplyLogFile();
             }
         }
 

@@ -85,6 +85,7 @@ namespace TalroRix.Contexer
                 RefreshFrame();
             else
                 atu();
+            ApplyLogFile();
             RunAppStartCommands();
         }
 
@@ -194,7 +195,18 @@ namespace TalroRix.Contexer
             currentTask = null;
             project.ResetProject();
             project.Dirty = false;
+            ApplyLogFile();
             return true;
+        }
+
+        /// <summary>
+        /// ログ保存が有効な間、業務アプリファイルの隣の「業務アプリ名.log」へログを書きます。
+        /// </summary>
+        internal void ApplyLogFile()
+        {
+            loggingService.RemoveSinks<TraceLogSink>();
+            if (project.Logging)
+                loggingService.AddSink(new TraceLogSink(Path.ChangeExtension(project.AppFullPath, ".log")));
         }
 
         /// <summary>

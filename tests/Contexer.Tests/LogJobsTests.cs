@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -8,7 +9,7 @@ namespace TalroRix.Contexer.Tests
 {
 	/// <summary>
 	/// ログ: LoggingService に書いたログが、リボンで開いたログバー(LogMessageBar)に出て、エラーのみの表示、
-	/// すべてコピー、ログ保存の切替えが働くことを確かめます。
+	/// すべてコピー、ログ保存(業務アプリ名.log への書き出し)の切替えが働くことを確かめます。
 	/// </summary>
 	public class LogJobsTests
 	{
@@ -18,6 +19,7 @@ namespace TalroRix.Contexer.Tests
 			string[] shownAll = null, shownErrors = null;
 			string copied = null;
 			bool savingOn = false, savingOff = true;
+			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "logjobs-" + Guid.NewGuid().ToString("N"))).FullName;
 			var result = AppHost.Run((mainForm, r) =>
 			{
 				LoggingService log = mainForm.GetService<LoggingService>();
@@ -51,10 +53,15 @@ namespace TalroRix.Contexer.Tests
 					Item("CmShowOnlyErrorMenuItem").PerformClick();
 				}
 
+				// ログ保存は業務アプリファイルの隣の「業務アプリ名.log」へ書く
+				mainForm.Project.AppFullPath = Path.Combine(folder, "app.ctp");
 				Item("CmSaveLogMenuItem").PerformClick();
 				savingOn = mainForm.Project.Logging;
+				log.Write("first saved entry");
+				log.Error("CTX-98E", "second saved entry", null);
 				Item("CmSaveLogMenuItem").PerformClick();
 				savingOff = mainForm.Project.Logging;
+				log.Write("entry after saving ended");
 				ToggleFromRibbon();
 			});
 			Assert.Contains(" before the bar opened", shownAll);
@@ -65,6 +72,11 @@ namespace TalroRix.Contexer.Tests
 			Assert.DoesNotContain("before the bar opened", copied);
 			Assert.True(savingOn);
 			Assert.False(savingOff);
+			string saved = File.ReadAllText(Path.Combine(folder, "app.log"));
+			Directory.Delete(folder, true);
+			Assert.Contains("first saved entry", saved);
+			Assert.Contains("second saved entry", saved);
+			Assert.DoesNotContain("entry after saving ended", saved);
 			Assert.Empty(result.Dialogs);
 		}
 	}
