@@ -16,23 +16,25 @@ namespace TalroRix.Contexer
 
         /// <summary>
         /// ログインユーザーに許可されている機能。有効なライセンスのエディションから決まり、
+        /// 販売店ライセンス(AccountMode.Dealer)では販売店と販売管理者の機能が加わります。
         /// 有効なエディションがなければ CONTEXER_PC_ERROR になります。
         /// </summary>
         internal static ContextKind LoginUserLevel
         {
             get
             {
+                ContextKind dealer = Startup.LicenseMode == AccountMode.Dealer ? ContextKind.Talrorix | ContextKind.TalrorixBase : ContextKind.None;
                 switch (GetEffectiveLicense())
                 {
                     case LicenseLevel.Runtime:
-                        return ContextKind.User;
+                        return dealer | ContextKind.User;
                     case LicenseLevel.Standard:
-                        return ContextKind.User | ContextKind.Write | ContextKind.Project;
+                        return dealer | ContextKind.User | ContextKind.Write | ContextKind.Project;
                     case LicenseLevel.Professional:
-                        return ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus;
+                        return dealer | ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus;
                     case LicenseLevel.Developer:
                     case LicenseLevel.Modeler:
-                        return ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus
+                        return dealer | ContextKind.User | ContextKind.Write | ContextKind.Project | ContextKind.Master | ContextKind.Server | ContextKind.Plus
                             | ContextKind.Admin | ContextKind.Design | ContextKind.Debug;
                     default:
                         return ContextKind.CONTEXER_PC_ERROR;

@@ -288,36 +288,6 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
-		/// 設定画面の定義出力(XML データ)が使う ProjectExporter は、開いている業務アプリのフォルダへ、業務アプリの
-		/// ファイル名で定義の XML を書き出します(区分・エンティティ・コンテキスト・シートの順)。
-		/// </summary>
-		[Fact]
-		public void DefinitionExportWritesXmlBesideTheApp()
-		{
-			string dir = NewTempFolder();
-			string path = Path.Combine(dir, "販売管理.ctp");
-			var app = new Project(null);
-			BuildSmallApp(app);
-			new ProjectSerializer(app).SaveFile(path);
-			var result = AppHost.Run((form, r) =>
-			{
-				Assert.True(form.OpenFiles(new[] { path }));
-				new ProjectExporter().ExportProject(form.Project, false);
-			});
-			Assert.Empty(result.Dialogs);
-			Assert.Empty(result.ThreadExceptions);
-
-			var xml = new System.Xml.XmlDocument();
-			xml.Load(Path.Combine(dir, "販売管理.xml"));
-			Assert.Equal("販売管理", xml.DocumentElement.GetAttribute("名称"));
-			System.Xml.XmlNode entity = xml.SelectSingleNode("/業務アプリ/エンティティ[@名前='顧客']");
-			Assert.NotNull(entity);
-			Assert.Equal(new[] { "ID:string", "コード:int", "氏名:string", "登録日:datetime" },
-				entity.SelectNodes("属性").Cast<System.Xml.XmlElement>().Select(n => n.GetAttribute("属性名") + ":" + n.GetAttribute("データ型")).ToArray());
-			Directory.Delete(dir, true);
-		}
-
-		/// <summary>
 		/// 「新規作成」の業務アプリへ、テンプレートとして公開された業務アプリからシートを取り込んで保存すると、
 		/// 開き直したときテンプレートの業務アプリが読み込まれ(ProjectSerializer.LoadTemplates)、取り込んだ定義は
 		/// そのテンプレートに結び付いたままです。

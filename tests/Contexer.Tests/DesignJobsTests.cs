@@ -75,6 +75,54 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// 販売店ライセンス(AccountMode.Dealer)でデベロッパー版が有効なとき、設定(mcPreference_Click)に開発ツールの
+		/// タブが出て、定義出力を「XMLデータ」で押すと、業務アプリのフォルダへ業務アプリのファイル名で定義の XML が書かれます。
+		/// </summary>
+		[Fact]
+		public void DealerLicenceExportsDefinitionsAsXmlFromPreferenceForm()
+		{
+			string folder = NewTempFolder();
+			bool devToolShown = false;
+			var driver = new Driver();
+			var result = AppHost.Run((main, r) =>
+			{
+				AccountMode oldMode = Startup.LicenseMode;
+				LicenseLevel oldLevel = MainForm.currentLicense;
+				// ライセンスの確認を通った後と同じく、販売店ライセンスとデベロッパー版を有効にする
+				Startup.LicenseMode = AccountMode.Dealer;
+				MainForm.currentLicense = LicenseLevel.Developer;
+				try
+				{
+					AddPanel(main, driver, "受注");
+					main.Project.AppFullPath = Path.Combine(folder, "app.ctp");
+					driver.On<PreferenceForm>(form =>
+					{
+						TabControl tabs = Field<TabControl>(form, "tabControl1");
+						devToolShown = tabs.TabPages.Contains(Field<TabPage>(form, "devToolTabPage"));
+						tabs.SelectedTab = Field<TabPage>(form, "devToolTabPage");
+						Field<ComboBox>(form, "exportComboBox").SelectedIndex = 1;
+						Field<Button>(form, "defExportButton").PerformClick();
+						form.Close();
+					});
+					RunHandler(main, "mcPreference_Click");
+				}
+				finally
+				{
+					Startup.LicenseMode = oldMode;
+					MainForm.currentLicense = oldLevel;
+				}
+			}, driver.Answer);
+
+			Assert.True(devToolShown, "the developer tools tab was not shown");
+			Assert.Empty(result.ThreadExceptions);
+			Assert.Contains(result.Dialogs, d => d.Contains("xmlファイルを生成しました"));
+			var xml = new System.Xml.XmlDocument();
+			xml.Load(Path.Combine(folder, "app.xml"));
+			Assert.Equal("業務アプリ", xml.DocumentElement.Name);
+			Assert.NotNull(xml.SelectSingleNode("/業務アプリ/コンテキスト[@ID='受注']"));
+		}
+
+		/// <summary>
 		/// パネルの追加(mcConvert_ExecuteEvent → AddPanelForm)で名前・新しいシート・表形式を選んで追加すると、
 		/// その名前のパネルが新しいシートに載り、選択され、保存して読み直しても残ります。
 		/// </summary>
