@@ -21,6 +21,8 @@ namespace TalroRix.Contexer
 		private TableChartView tableView;
 		private FormDesignerPanel designerPanel;
 		private ContextData editingRecord;
+		/// <summary>行選択時のコマンドを最後に実行した行</summary>
+		private ContextData commandRecord;
 		private readonly Dictionary<string, ThumbnailEntry> thumbnails = new Dictionary<string, ThumbnailEntry>(StringComparer.OrdinalIgnoreCase);
 		private ContextMenuStrip designMenu;
 		private AssistWindow assistWindow;
@@ -680,15 +682,17 @@ namespace TalroRix.Contexer
 			get { return context.SelectedRecord; }
 			set
 			{
-				if (context.SelectedRecord == value)
-					return;
-				if (editingRecord != null && editingRecord != value && !ConfirmRecord(editingRecord))
-					return;
-				context.SelectedRecord = value;
-				if (value != null)
-					mainForm.GetService<UserCommandService>().RunSelectedRecordCommands(value);
-				if (designerPanel != null)
-					designerPanel.RefreshViewFromContext();
+				// 表で行を選ぶと、行の選択(Context.SelectRecord)がここより先に現在の行を移している
+				if (context.SelectedRecord != value)
+				{
+					if (editingRecord != null && editingRecord != value && !ConfirmRecord(editingRecord))
+						return;
+					context.SelectedRecord = value;
+					if (designerPanel != null)
+						designerPanel.RefreshViewFromContext();
+				}
+				if (value != null && value != commandRecord)
+					mainForm.GetService<UserCommandService>().RunSelectedRecordCommands(commandRecord = value);
 			}
 		}
 

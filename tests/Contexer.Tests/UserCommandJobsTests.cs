@@ -144,7 +144,7 @@ namespace TalroRix.Contexer.Tests
 			{
 				Project project = mainForm.Project;
 				Context panel = XmlDataJobsTests.AddPanel(project, "orders", new[] { "no", "item" }, new object[] { "1", "pen" });
-				var triggers = new[] { UserCommand.TriggerType.Added, UserCommand.TriggerType.Validate, UserCommand.TriggerType.Validate, UserCommand.TriggerType.Registered };
+				var triggers = new[] { UserCommand.TriggerType.Added, UserCommand.TriggerType.Validate, UserCommand.TriggerType.Validate, UserCommand.TriggerType.Registered, UserCommand.TriggerType.SelectedRecord };
 				for (int i = 0; i < triggers.Length; i++)
 				{
 					var command = new UserCommand(project, "cmd" + i) { Trigger = triggers[i], TargetContext = panel };
@@ -177,9 +177,12 @@ namespace TalroRix.Contexer.Tests
 						Thread.Sleep(10);
 					}
 				}
+				mainForm.GetService<LoggingService>().Write("ran selection");
+				// 利用者が ↑ キーで前の行を選ぶ
+				typeof(GridBase).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(grid, new object[] { new KeyEventArgs(Keys.Up) });
 			});
 			Assert.Equal(2, rows);
-			Assert.Equal(new[] { "ran cmd0", "ran cmd1", "CTL42-3E bad item[orders]", "ran cmd1", "ran cmd3" },
+			Assert.Equal(new[] { "ran cmd0", "ran cmd4", "ran cmd1", "CTL42-3E bad item[orders]", "ran cmd1", "ran cmd3", "ran selection", "ran cmd4" },
 				result.Logs.Select(l => l.Trim()).Where(l => l.StartsWith("ran ") || l.Contains("bad item")));
 		}
 	}
