@@ -573,8 +573,7 @@ namespace TalroRix.Contexer
 					continue;
 				}
 				// One list is reused for every select relation, and each relation applies its own
-				// view records. A relation that is neither inclusive nor exclusive applies an
-				// empty list.
+				// view records.
 				if (targets == null)
 				{
 					targets = new List<ContextData>();

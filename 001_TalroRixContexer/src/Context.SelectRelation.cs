@@ -52,7 +52,7 @@ namespace TalroRix.Contexer
             /// 選出条件判断区分に変化を感知するか
             /// </summary>
             internal bool HasSelection
-                { get { return conjunctiveMode != ConjunctiveMode.Inclusive && (flagA || flagG); } set { flagG = value; } }
+                { get { return conjunctiveMode != ConjunctiveMode.None && (flagA || flagG); } set { flagG = value; } }
             /// <summary>
             /// 構造編集を実行中であるか
             /// </summary>

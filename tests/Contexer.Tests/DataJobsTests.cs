@@ -302,6 +302,55 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// 検索の追加(mcAddSearch_Click → SearchWizardForm)で「単価(以上)」と「商品」の検索パネルを作ると、値がないときは
+		/// すべての行、値を入れるとそれに合う行、値を消すとまたすべての行が出る。
+		/// </summary>
+		[Fact]
+		public void SearchWizardPanelNarrowsRowsByItsValues()
+		{
+			Project project = NewProject();
+			Context sales = AddSales(project);
+			project.AddFrameUnique("売上シート").Add(sales);
+			AddRow(sales, "りんご", 120m, 1m);
+			AddRow(sales, "みかん", 80m, 2m);
+			AddRow(sales, "りんご", 300m, 3m);
+			AddRow(sales, "ぶどう", 500m, 4m);
+			List<string> dialogs = UiRun.Run(() =>
+			{
+				using (var form = new SearchWizardForm(sales))
+				{
+					form.Shown += (s, e) =>
+					{
+						CheckedListBox fields = UiRun.Find<CheckedListBox>(form, "PropertyListBox");
+						fields.SelectedItem = "単価";
+						fields.SetItemChecked(fields.Items.IndexOf("単価"), true);
+						UiRun.Find<ComboBox>(form, "OperComboBox").SelectedItem = FilterCondition.ConditionTypeListLong.Cast<string>().First(o => FilterCondition.ParseConditionOper(o) == ConditionOper.GE);
+						fields.SelectedItem = "商品";
+						fields.SetItemChecked(fields.Items.IndexOf("商品"), true);
+						UiRun.Find<Button>(form, "RegisterButton").PerformClick();
+					};
+					form.ShowDialog();
+				}
+			});
+			Assert.Empty(dialogs);
+			Context search = project.GetContext("売上_検索");
+			Refresh(search);
+			Refresh(sales);
+			var log = new List<string> { Rows(sales, "商品", "単価") };
+			ContextData values = search.SelectedRecord;
+			values["単価"] = 200m;
+			values["商品"] = "りんご";
+			Refresh(sales);
+			log.Add(Rows(sales, "商品", "単価"));
+			values["単価"] = null;
+			values["商品"] = null;
+			Refresh(sales);
+			log.Add(Rows(sales, "商品", "単価"));
+			string all = "りんご:120,みかん:80,りんご:300,ぶどう:500";
+			Assert.Equal(new[] { all, "りんご:300", all }, log);
+		}
+
+		/// <summary>
 		/// 同じ項目の条件を Or でまとめると、いずれかに合う行が残り、否定(NotIN)ではどれにも合わない行が残る。
 		/// </summary>
 		[Fact]
