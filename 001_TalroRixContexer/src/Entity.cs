@@ -753,6 +753,11 @@ namespace TalroRix.Contexer
 			deletedList.Clear();
 			keyIndex.ResetAll();
 			indexDirty = true;
+			// 利用中のコンテキストが持つ行も外す
+			foreach (Context context in contexts.ToArray())
+			{
+				context.ResetData();
+			}
 			NotifyChanged(false);
 		}
 

@@ -71,6 +71,40 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// 入出力先の「読込時に置換え」(RefreshRead)を入れた CSV のパネルは、ファイルを変えて(1行変更・1行削除・1行追加)
+		/// 読み直すと、ファイルの行だけを各キー一つずつ持ちます。
+		/// </summary>
+		[Fact]
+		public void RefreshReadReplacesTheRowsOfACsvPanel()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string csv = Path.Combine(folder, "items.csv");
+				File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,banana,7\r\nB2,apple,3\r\nC3,lemon,1\r\n", new UTF8Encoding(true));
+				string[] rows = null;
+				AppHost.Run((mainForm, r) =>
+				{
+					DataManager dm = mainForm.DataManager;
+					Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+					panel.Connection.RefreshRead = true;   // リボンの「読込時に置換え」と同じ
+					Assert.True(dm.ReadData(panel));
+					panel.SetTargetRecords();
+					File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,banana,9\r\nB2,apple,3\r\nE5,grape,5\r\n", new UTF8Encoding(true));
+					Assert.True(dm.ReadData(panel));
+					panel.SetTargetRecords();
+					rows = panel.ViewRecordList.Select(d => string.Join("|", panel.PropertyList.Select(p => d[p]))).ToArray();
+				}, AnswerYes);
+				Assert.Equal(new[] { "A1|banana|9", "B2|apple|3", "E5|grape|5" }, rows);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
 		/// 固定長テキスト: 項目の長さで切って読み(短い最終行は途中まで)、長さに合わせて詰めて書き出します。
 		/// </summary>
 		[Fact]
