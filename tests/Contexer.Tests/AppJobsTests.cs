@@ -154,6 +154,7 @@ namespace TalroRix.Contexer.Tests
 					var result = AppHost.Run((form, r) =>
 					{
 						StartupPanel start = AppHost.AllControls(form).OfType<StartupPanel>().Single();
+						UiRun.AssertLaidOut(start, "GreetingLabel", "AccountLabel", "OpenButton", "UpdateButton");
 						RibbonMenuButton tile = AppHost.AllControls(start).OfType<RibbonMenuButton>().Single(b => b.Text == "在庫");
 						tile.PerformClick();
 						Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == DownloadProgress);

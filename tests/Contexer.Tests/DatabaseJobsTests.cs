@@ -115,6 +115,7 @@ namespace TalroRix.Contexer.Tests
 				driven = true;
 				form.BeginInvoke(new MethodInvoker(() =>
 				{
+					UiRun.AssertLaidOut(form, "RegisterButton", "CloseButton", "TestButton", "NewButton", "dataSourceLabel", "AuthGroupBox", "KeyTableGroupBox", "KeySyncCheckBox", "CreateKeyTableButton");
 					UiRun.Find<TextBox>(form, "LocationTextBox").Text = Server;
 					UiRun.Find<TextBox>(form, "DataBaseNameTextBox").Text = DbName;
 					UiRun.Find<TextBox>(form, "UserNameTextBox").Text = User;

@@ -59,6 +59,7 @@ namespace TalroRix.Contexer.Tests
 				if (!(form is PreferenceForm) || answered)
 					return false;
 				answered = true;
+				UiRun.AssertLaidOut(form, "RegisterButton", "CloseButton", "ApplyButton", "AppInfoTabPage", "BasicTabPage", "SiteServerTabPage", "label3", "ClearLocalSettingsButton", "AppHoldPathCheckBox", "UseDefaultServerCheckBox");
 				Field<CheckBox>(form, "useDefaultServerCheckBox").Checked = false;
 				Field<TextBox>(form, "siteServerUrlTextBox").Text = "http://127.0.0.1:9/site/";
 				Field<CheckBox>(form, "appHoldPathCheckBox").Checked = true;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -102,6 +103,56 @@ namespace TalroRix.Contexer.Tests
 				}, AnswerYes);
 				Assert.Equal(new[] { "A1|apple", "B2|ban" }, rows);
 				Assert.Contains("A1  apple B2  ban   ", written.Replace("\r", "").Replace("\n", ""));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
+		/// 書き出しの画面(リボンの「オプション」→ WriteContextDialog)には変更のあるパネルが印つきで並び、
+		/// 「書き出し後に閉じる」にして「書き出し」を押すと、パネルに加えた行が入出力先の CSV ファイルに書かれます。
+		/// </summary>
+		[Fact]
+		public void WriteDialogWritesTheChangedPanelToItsFile()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string csv = Path.Combine(folder, "items.csv");
+				File.WriteAllText(csv, "code,name\r\nA1,apple\r\n");
+				bool shown = false;
+				var result = AppHost.Run((mainForm, r) =>
+				{
+					Context panel = mainForm.DataManager.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+					Assert.True(mainForm.DataManager.ReadData(panel));
+					panel.Connection.IsPermissionWrite = true;
+					ContextData added = panel.AddRecord();
+					added["code"] = "B2";
+					added["name"] = "banana";
+					typeof(MainForm).GetMethod("OnOptionExecute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mainForm, new object[2]);
+				}, form =>
+				{
+					if (!(form is WriteContextDialog))
+						return AnswerYes(form);
+					if (!shown)
+					{
+						shown = true;
+						form.BeginInvoke(new MethodInvoker(() =>
+						{
+							UiRun.AssertLaidOut(form, "WriteButton", "CloseButton", "CloseCheckBox", "SelectButtonFile", "ResetButtonFile", "RefreshButton");
+							UiRun.Find<CheckBox>(form, "CloseCheckBox").Checked = true;
+							UiRun.Find<Button>(form, "WriteButton").PerformClick();
+						}));
+					}
+					return true;
+				});
+				Assert.True(shown, "WriteContextDialog not shown");
+				Assert.Empty(result.Dialogs);
+				Assert.Empty(result.ThreadExceptions);
+				Assert.Contains("A1,apple\r\nB2,banana", File.ReadAllText(csv));
 			}
 			finally
 			{
