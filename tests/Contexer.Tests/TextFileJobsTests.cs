@@ -145,7 +145,7 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
-		/// 書き出しの画面(リボンの「オプション」→ WriteContextDialog)には変更のあるパネルが印つきで並び、
+		/// 書き出しの画面(リボンの「データの書き出し」→ WriteContextDialog)には変更のあるパネルが印つきで並び、
 		/// 「書き出し後に閉じる」にして「書き出し」を押すと、パネルに加えた行が入出力先の CSV ファイルに書かれます。
 		/// </summary>
 		[Fact]
