@@ -866,6 +866,16 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
+		/// 加えた行を元に戻す操作に記録し、行追加後と行増減時のコマンドを実行する
+		/// </summary>
+		private void OnRecordAdded(ContextData record)
+		{
+			mainForm.GetService<UndoService>().AddInsertAction(record);
+			mainForm.GetService<PanelContextService>().NotifyAddedRecord(record);
+			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
+		}
+
+		/// <summary>
 		/// 行の変更を索引と関連する行に反映する（確定前のコマンドが失敗すればfalse。別スレッドからも呼ばれるので画面に触れない）
 		/// </summary>
 		internal bool CommitRecord(ContextData record)
@@ -961,9 +971,7 @@ namespace TalroRix.Contexer
 			if (!CanInsert || !EndCurrentEdit())
 				return;
 			ContextData record = context.AddRecord();
-			mainForm.GetService<UndoService>().AddInsertAction(record);
-			mainForm.GetService<PanelContextService>().NotifyAddedRecord(record);
-			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
+			OnRecordAdded(record);
 			context.SelectRecord(record, true);
 			BeginRecordEdit(record);
 			RefreshViews(true);
@@ -982,9 +990,7 @@ namespace TalroRix.Contexer
 			if (baseRecord != null && !ConfirmRecord(baseRecord))
 				return;
 			ContextData record = initializer != null ? context.AddRecord(initializer) : context.AddRecord();
-			mainForm.GetService<UndoService>().AddInsertAction(record);
-			mainForm.GetService<PanelContextService>().NotifyAddedRecord(record);
-			mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
+			OnRecordAdded(record);
 			context.SelectRecord(record, true);
 			BeginRecordEdit(record);
 			RefreshViews(true);
@@ -1164,9 +1170,7 @@ namespace TalroRix.Contexer
 						if (!CanInsert)
 							return;
 						target = context.AddRecord();
-						mainForm.GetService<UndoService>().AddInsertAction(target);
-						mainForm.GetService<PanelContextService>().NotifyAddedRecord(target);
-						mainForm.GetService<UserCommandService>().RunTouchedRecordCommands(context);
+						OnRecordAdded(target);
 						context.SelectRecord(target, true);
 					}
 					LinkRecords(assist, target, record);
