@@ -221,6 +221,7 @@ namespace TalroRix.Contexer
 				{
 					designerPanel = new FormDesignerPanel(mainForm, this);
 					Controls.Add(designerPanel);
+					designerPanel.RefreshView();
 				}
 				else if (!showForm && designerPanel != null)
 				{

@@ -5615,7 +5615,6 @@ namespace TalroRix.Contexer {
 
             internal void CompleteSave()
             {
-                this.owner.context.DeleteRecord(this.record);
                 this.owner.view.RefreshSelection();
                 this.owner.UpdateFocusedFont();
                 this.owner.view.RefreshViews(false);

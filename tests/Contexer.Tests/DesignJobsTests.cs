@@ -124,6 +124,35 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// フォームのパネルで、名前が与えられれば「新規」を押し、各入力欄に入れて Enter を押してから「確定」を押します。
+		/// </summary>
+		private static void EnterRow(Context panel, string name, string age)
+		{
+			FormDesignerPanel form = panel.GetCachedSource().DesignerPanel;
+			if (name != null)
+				Field<Button>(form, "newButton").PerformClick();
+			MethodInfo keyDown = typeof(FormDesignerPanel).GetMethod("OnFieldKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+			foreach (var entry in new[] { Tuple.Create("名前", name), Tuple.Create("年齢", age) })
+			{
+				if (entry.Item2 == null)
+					continue;
+				Control field = panel.StoreState.FindValueItem(panel.GetProperty(entry.Item1)).HostControl;
+				field.Focus();
+				Application.DoEvents();
+				field.Text = entry.Item2;
+				keyDown.Invoke(form, new object[] { field, new KeyEventArgs(Keys.Return) });
+			}
+			Field<Button>(form, "registerButton").PerformClick();
+			Application.DoEvents();
+		}
+
+		/// <summary>パネルのエンティティの行(名前/年齢、並べ替え済み)</summary>
+		private static string[] Rows(Context panel)
+		{
+			return panel.EntityClass.DataList.Select(d => d[panel.GetProperty("名前").Attribute] + "/" + d[panel.GetProperty("年齢").Attribute]).OrderBy(s => s).ToArray();
+		}
+
+		/// <summary>
 		/// パネルの追加(mcConvert_ExecuteEvent → AddPanelForm)で名前・新しいシート・表形式を選んで追加すると、
 		/// その名前のパネルが新しいシートに載り、選択され、保存して読み直しても残ります。
 		/// </summary>
@@ -647,6 +676,66 @@ namespace TalroRix.Contexer.Tests
 			}
 		}
 
+		/// <summary>
+		/// デベロッパー版で入力フォームのパネルを作り、フォームの「新規」・入力欄(Enter)・「確定」で2行を入れ、
+		/// 値を変えて確定すると、行はパネルのエンティティに残ります。名前を付けて保存して開き直すと、フォームは
+		/// 入力欄とボタンを持って描かれ(スレッドの例外なし)、そのまま行を入れられます。
+		/// </summary>
+		[Fact]
+		public void FormPanelKeepsRowsEnteredWithItsButtonsAndWorksAfterReopening()
+		{
+			string path = Path.Combine(NewTempFolder(), "顧客.ctp");
+			string[] entered = null, reopened = null;
+			var driver = new Driver();
+			var result = AppHost.Run((main, r) =>
+			{
+				LicenseLevel oldLevel = MainForm.currentLicense;
+				MainForm.currentLicense = LicenseLevel.Developer;
+				try
+				{
+					Context panel = AddPanel(main, driver, "顧客", "TypeFormRadioButton");
+					panel.AddProperty("名前", Model.DataTypes.String);
+					panel.AddProperty("年齢", Model.DataTypes.Integer);
+					ClickRibbonCommand(main, "すべての項目を追加");
+					EnterRow(panel, "山田", "30");
+					EnterRow(panel, "佐藤", "41");
+					EnterRow(panel, null, "42");
+					ClickRibbonCommand(main, "前の行");
+					EnterRow(panel, null, "31");
+					entered = Rows(panel);
+
+					driver.OnFileDialog(path);
+					ClickRibbonCommand(main, "名前を付けて保存");
+					// 保存は BeginInvoke で続くので、終わるまでメッセージを処理する
+					for (int wait = 0; wait < 500 && !(File.Exists(path) && !main.Project.Dirty); wait++)
+					{
+						Application.DoEvents();
+						System.Threading.Thread.Sleep(20);
+					}
+					driver.OnFileDialog(path);
+					ClickRibbonCommand(main, "開く");
+					Context again = main.Project.GetContext("顧客");
+					Assert.NotSame(panel, again);
+					Application.DoEvents();
+					FormDesignerPanel form = again.GetCachedSource().DesignerPanel;
+					UiRun.AssertLaidOut(form);
+					Assert.Equal(2, AppHost.AllControls(form).OfType<TextBox>().Count(t => t.Visible));
+					EnterRow(again, "鈴木", "25");
+					reopened = Rows(again);
+				}
+				finally
+				{
+					MainForm.currentLicense = oldLevel;
+				}
+			}, driver.Answer);
+
+			Assert.Empty(result.Dialogs);
+			Assert.Empty(result.ThreadExceptions);
+			Assert.Empty(driver.Pending);
+			Assert.Equal(new[] { "佐藤/42", "山田/31" }, entered);
+			Assert.Contains("鈴木/25", reopened);
+		}
+
 		#region 共通
 
 		/// <summary>
@@ -670,8 +759,8 @@ namespace TalroRix.Contexer.Tests
 				Pending.Add(Tuple.Create(typeof(Form), (Action<Form>)(form =>
 				{
 					var controls = AppHost.AllControls(form).ToList();
-					controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList && c.Text.Length == 0).Text = path;
-					controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+					controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+					controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
 				})));
 			}
 
