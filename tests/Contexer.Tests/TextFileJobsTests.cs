@@ -12,8 +12,21 @@ namespace TalroRix.Contexer.Tests
 	/// CSV・タブ区切り・固定長テキストの読み書きと、CSV ファイルからの新しいパネルの作成を、MainForm の
 	/// DataManager が持つ形式で行います。
 	/// </summary>
-	public class TextFileJobsTests
+	public class TextFileJobsTests : IDisposable
 	{
+		/// <summary>このテストの一時フォルダ</summary>
+		private readonly string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
+
+		public TextFileJobsTests()
+		{
+			Directory.CreateDirectory(folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
 		/// <summary>開いた選択の画面に「はい」(する)で答える</summary>
 		static bool AnswerYes(Form form)
 		{
@@ -31,44 +44,35 @@ namespace TalroRix.Contexer.Tests
 		[Fact]
 		public void NewPanelFromCsvReadsQuotedValuesAndWritesCsvAndTsv()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			string csv = Path.Combine(folder, "items.csv");
+			File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,\"banana, ripe\",7\r\nB2,apple,3\r\n", new UTF8Encoding(true));
+			string[] rows = null, props = null;
+			string key = null, csvOut = null, tsvOut = null;
+			AppHost.Run((mainForm, r) =>
 			{
-				string csv = Path.Combine(folder, "items.csv");
-				File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,\"banana, ripe\",7\r\nB2,apple,3\r\n", new UTF8Encoding(true));
-				string[] rows = null, props = null;
-				string key = null, csvOut = null, tsvOut = null;
-				AppHost.Run((mainForm, r) =>
-				{
-					DataManager dm = mainForm.DataManager;
-					Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
-					Assert.NotNull(panel);
-					props = panel.PropertyList.Select(p => p.DisplayName).ToArray();
-					key = panel.GetKeyProperty()?.DisplayName;
-					// パネルを開いたときと同じく入出力先(作成元のファイル)から読む
-					Assert.True(dm.ReadData(panel));
-					panel.SetTargetRecords();   // 表示が作り直すのと同じ
-					rows = panel.ViewRecordList.Select(d => string.Join("|", panel.PropertyList.Select(p => d[p]))).ToArray();
+				DataManager dm = mainForm.DataManager;
+				Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+				Assert.NotNull(panel);
+				props = panel.PropertyList.Select(p => p.DisplayName).ToArray();
+				key = panel.GetKeyProperty()?.DisplayName;
+				// パネルを開いたときと同じく入出力先(作成元のファイル)から読む
+				Assert.True(dm.ReadData(panel));
+				panel.SetTargetRecords();   // 表示が作り直すのと同じ
+				rows = panel.ViewRecordList.Select(d => string.Join("|", panel.PropertyList.Select(p => d[p]))).ToArray();
 
-					string outCsv = Path.Combine(folder, "out.csv");
-					Assert.True(dm.WriteCsv(panel, outCsv));
-					csvOut = File.ReadAllText(outCsv);
-					string outTsv = Path.Combine(folder, "out.txt");
-					Assert.True(((ContextFileHandler)dm.persistences["TSV"]).Write(panel, outTsv));
-					tsvOut = File.ReadAllText(outTsv);
-				}, AnswerYes);
-				Assert.Equal(new[] { "商品ID", "名前", "数量" }, props);
-				Assert.Equal("商品ID", key);
-				Assert.Equal(new[] { "A1|banana, ripe|7", "B2|apple|3" }, rows);
-				Assert.Contains("\"banana, ripe\"", csvOut);
-				Assert.Contains("B2", csvOut);
-				Assert.Contains("A1\tbanana, ripe\t7", tsvOut);
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+				string outCsv = Path.Combine(folder, "out.csv");
+				Assert.True(dm.WriteCsv(panel, outCsv));
+				csvOut = File.ReadAllText(outCsv);
+				string outTsv = Path.Combine(folder, "out.txt");
+				Assert.True(((ContextFileHandler)dm.persistences["TSV"]).Write(panel, outTsv));
+				tsvOut = File.ReadAllText(outTsv);
+			}, AnswerYes);
+			Assert.Equal(new[] { "商品ID", "名前", "数量" }, props);
+			Assert.Equal("商品ID", key);
+			Assert.Equal(new[] { "A1|banana, ripe|7", "B2|apple|3" }, rows);
+			Assert.Contains("\"banana, ripe\"", csvOut);
+			Assert.Contains("B2", csvOut);
+			Assert.Contains("A1\tbanana, ripe\t7", tsvOut);
 		}
 
 		/// <summary>
@@ -78,31 +82,22 @@ namespace TalroRix.Contexer.Tests
 		[Fact]
 		public void RefreshReadReplacesTheRowsOfACsvPanel()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			string csv = Path.Combine(folder, "items.csv");
+			File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,banana,7\r\nB2,apple,3\r\nC3,lemon,1\r\n", new UTF8Encoding(true));
+			string[] rows = null;
+			AppHost.Run((mainForm, r) =>
 			{
-				string csv = Path.Combine(folder, "items.csv");
-				File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,banana,7\r\nB2,apple,3\r\nC3,lemon,1\r\n", new UTF8Encoding(true));
-				string[] rows = null;
-				AppHost.Run((mainForm, r) =>
-				{
-					DataManager dm = mainForm.DataManager;
-					Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
-					panel.Connection.RefreshRead = true;   // リボンの「読込時に置換え」と同じ
-					Assert.True(dm.ReadData(panel));
-					panel.SetTargetRecords();
-					File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,banana,9\r\nB2,apple,3\r\nE5,grape,5\r\n", new UTF8Encoding(true));
-					Assert.True(dm.ReadData(panel));
-					panel.SetTargetRecords();
-					rows = panel.ViewRecordList.Select(d => string.Join("|", panel.PropertyList.Select(p => d[p]))).ToArray();
-				}, AnswerYes);
-				Assert.Equal(new[] { "A1|banana|9", "B2|apple|3", "E5|grape|5" }, rows);
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+				DataManager dm = mainForm.DataManager;
+				Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+				panel.Connection.RefreshRead = true;   // リボンの「読込時に置換え」と同じ
+				Assert.True(dm.ReadData(panel));
+				panel.SetTargetRecords();
+				File.WriteAllText(csv, "商品ID,名前,数量\r\nA1,banana,9\r\nB2,apple,3\r\nE5,grape,5\r\n", new UTF8Encoding(true));
+				Assert.True(dm.ReadData(panel));
+				panel.SetTargetRecords();
+				rows = panel.ViewRecordList.Select(d => string.Join("|", panel.PropertyList.Select(p => d[p]))).ToArray();
+			}, AnswerYes);
+			Assert.Equal(new[] { "A1|banana|9", "B2|apple|3", "E5|grape|5" }, rows);
 		}
 
 		/// <summary>
@@ -111,37 +106,28 @@ namespace TalroRix.Contexer.Tests
 		[Fact]
 		public void FixedLengthTextReadsFieldsByWidthAndPadsOnWrite()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			string csv = Path.Combine(folder, "codes.csv");
+			File.WriteAllText(csv, "code,name\r\nZZ,zz\r\n");
+			string fixedIn = Path.Combine(folder, "in.txt");
+			File.WriteAllText(fixedIn, "codename  \r\nA1  apple \r\nB2  ban\r\n");
+			string[] rows = null;
+			string written = null;
+			AppHost.Run((mainForm, r) =>
 			{
-				string csv = Path.Combine(folder, "codes.csv");
-				File.WriteAllText(csv, "code,name\r\nZZ,zz\r\n");
-				string fixedIn = Path.Combine(folder, "in.txt");
-				File.WriteAllText(fixedIn, "codename  \r\nA1  apple \r\nB2  ban\r\n");
-				string[] rows = null;
-				string written = null;
-				AppHost.Run((mainForm, r) =>
-				{
-					DataManager dm = mainForm.DataManager;
-					Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
-					panel.GetProperty("code").Mapping.Length = 4;
-					panel.GetProperty("name").Mapping.Length = 6;
-					var fixedFormat = (ContextFileHandler)dm.persistences["TEXT"];
-					Assert.True(fixedFormat.Read(panel, fixedIn, false, true));
-					panel.SetTargetRecords();
-					rows = panel.ViewRecordList.Select(d => d["code"] + "|" + d["name"]).ToArray();
-					string outFile = Path.Combine(folder, "out.txt");
-					Assert.True(fixedFormat.Write(panel, outFile));
-					written = File.ReadAllText(outFile);
-				}, AnswerYes);
-				Assert.Equal(new[] { "A1|apple", "B2|ban" }, rows);
-				Assert.Contains("A1  apple B2  ban   ", written.Replace("\r", "").Replace("\n", ""));
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+				DataManager dm = mainForm.DataManager;
+				Context panel = dm.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+				panel.GetProperty("code").Mapping.Length = 4;
+				panel.GetProperty("name").Mapping.Length = 6;
+				var fixedFormat = (ContextFileHandler)dm.persistences["TEXT"];
+				Assert.True(fixedFormat.Read(panel, fixedIn, false, true));
+				panel.SetTargetRecords();
+				rows = panel.ViewRecordList.Select(d => d["code"] + "|" + d["name"]).ToArray();
+				string outFile = Path.Combine(folder, "out.txt");
+				Assert.True(fixedFormat.Write(panel, outFile));
+				written = File.ReadAllText(outFile);
+			}, AnswerYes);
+			Assert.Equal(new[] { "A1|apple", "B2|ban" }, rows);
+			Assert.Contains("A1  apple B2  ban   ", written.Replace("\r", "").Replace("\n", ""));
 		}
 
 		/// <summary>
@@ -151,47 +137,38 @@ namespace TalroRix.Contexer.Tests
 		[Fact]
 		public void WriteDialogWritesTheChangedPanelToItsFile()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "ctx-text-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			try
+			string csv = Path.Combine(folder, "items.csv");
+			File.WriteAllText(csv, "code,name\r\nA1,apple\r\n");
+			bool shown = false;
+			var result = AppHost.Run((mainForm, r) =>
 			{
-				string csv = Path.Combine(folder, "items.csv");
-				File.WriteAllText(csv, "code,name\r\nA1,apple\r\n");
-				bool shown = false;
-				var result = AppHost.Run((mainForm, r) =>
+				Context panel = mainForm.DataManager.csvPersistence.CreateFromCsv(mainForm.Project, csv);
+				Assert.True(mainForm.DataManager.ReadData(panel));
+				panel.Connection.IsPermissionWrite = true;
+				ContextData added = panel.AddRecord();
+				added["code"] = "B2";
+				added["name"] = "banana";
+				typeof(MainForm).GetMethod("OnOptionExecute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mainForm, new object[2]);
+			}, form =>
+			{
+				if (!(form is WriteContextDialog))
+					return AnswerYes(form);
+				if (!shown)
 				{
-					Context panel = mainForm.DataManager.csvPersistence.CreateFromCsv(mainForm.Project, csv);
-					Assert.True(mainForm.DataManager.ReadData(panel));
-					panel.Connection.IsPermissionWrite = true;
-					ContextData added = panel.AddRecord();
-					added["code"] = "B2";
-					added["name"] = "banana";
-					typeof(MainForm).GetMethod("OnOptionExecute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mainForm, new object[2]);
-				}, form =>
-				{
-					if (!(form is WriteContextDialog))
-						return AnswerYes(form);
-					if (!shown)
+					shown = true;
+					form.BeginInvoke(new MethodInvoker(() =>
 					{
-						shown = true;
-						form.BeginInvoke(new MethodInvoker(() =>
-						{
-							UiRun.AssertLaidOut(form, "WriteButton", "CloseButton", "CloseCheckBox", "SelectButtonFile", "ResetButtonFile", "RefreshButton");
-							UiRun.Find<CheckBox>(form, "CloseCheckBox").Checked = true;
-							UiRun.Find<Button>(form, "WriteButton").PerformClick();
-						}));
-					}
-					return true;
-				});
-				Assert.True(shown, "WriteContextDialog not shown");
-				Assert.Empty(result.Dialogs);
-				Assert.Empty(result.ThreadExceptions);
-				Assert.Contains("A1,apple\r\nB2,banana", File.ReadAllText(csv));
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+						UiRun.AssertLaidOut(form, "WriteButton", "CloseButton", "CloseCheckBox", "SelectButtonFile", "ResetButtonFile", "RefreshButton");
+						UiRun.Find<CheckBox>(form, "CloseCheckBox").Checked = true;
+						UiRun.Find<Button>(form, "WriteButton").PerformClick();
+					}));
+				}
+				return true;
+			});
+			Assert.True(shown, "WriteContextDialog not shown");
+			Assert.Empty(result.Dialogs);
+			Assert.Empty(result.ThreadExceptions);
+			Assert.Contains("A1,apple\r\nB2,banana", File.ReadAllText(csv));
 		}
 	}
 }
