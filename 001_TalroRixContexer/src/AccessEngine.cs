@@ -3,6 +3,7 @@ using System.Text;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Data;
+using System.Globalization;
 using static TalroRix.Contexer.Model;
 using static TalroRix.Contexer.Context;
 
@@ -116,7 +117,7 @@ namespace TalroRix.Contexer
 				}
 				else
 				{
-					pair.Value = ((DateTime)pair.Value).ToString();
+					pair.Value = ((DateTime)pair.Value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 					base.SetParameter(parameter, pair);
 					parameter.DbType = DbType.String;
 				}
