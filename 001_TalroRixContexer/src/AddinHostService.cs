@@ -60,8 +60,9 @@ namespace TalroRix.Contexer
             AddinView window = context.GetCachedSource();
             if (window != null)
             {
-                // Unlike Redraw(Context), this only suspends layout and does not redraw content.
+                // As in Redraw(Context), the view's layout is suspended before its content is redrawn.
                 window.MySuspendLayout();
+                window.RedrawContent();
             }
         }
 
