@@ -224,6 +224,7 @@ namespace TalroRix.Contexer
             // The borrowed grid must go back to its original parent, or it would be disposed with
             // this form.
             this.grid.Parent = this.gridOriginalParent;
+            this.grid.Selection -= this.grid_Selection;
         }
 
         private void AssistForm_HelpButtonClicked(object sender, System.ComponentModel.CancelEventArgs e)
