@@ -182,6 +182,7 @@ namespace TalroRix.Contexer
             // confused by properties collected from the other.
             List<Context.Property> leftProperties = new List<Context.Property>(properties);
             List<Context.Property> rightProperties = new List<Context.Property>(properties);
+            int originalCount = properties.Count;
             if (!left.CollectProperties(leftProperties))
             {
                 return false;
@@ -199,9 +200,9 @@ namespace TalroRix.Contexer
                 return false;
             }
 
-            // The copy starts at the new count of the caller's list, which now includes the left
-            // side's additions.
-            for (int index = properties.Count; index < rightProperties.Count; index++)
+            // The copy starts at the original count of the caller's list, so every entry the right
+            // side added is taken.
+            for (int index = originalCount; index < rightProperties.Count; index++)
             {
                 properties.Add(rightProperties[index]);
             }
