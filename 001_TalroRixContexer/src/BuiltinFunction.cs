@@ -126,8 +126,8 @@ namespace TalroRix.Contexer {
 
 		[FunctionAttribute("WEEKDAY", FunctionCategory.Date, "今日の曜日番号(1～7)を返します。→整数", Model.DataTypes.Integer)]
 		private static CellValue qnWeekday(BuiltinFunction expr, ExpressionEvaluator current) {
-			// DayOfWeek runs from 0 for Sunday to 6 for Saturday, so this returns 0 to 6 as is.
-			return CellValue.FromValue((int)Model.CurrentTime.DayOfWeek);
+			// DayOfWeek runs from 0 for Sunday to 6 for Saturday, so adding 1 gives 1 to 7.
+			return CellValue.FromValue((int)Model.CurrentTime.DayOfWeek + 1);
 		}
 
 		[FunctionAttribute("WEEK", FunctionCategory.Date, "今日の年間を通した週番号を返します。→整数", Model.DataTypes.Integer)]

@@ -569,6 +569,7 @@ namespace TalroRix.Contexer.Tests
 				{ "TEXT(単価*1000,\"#,##0\")", "120,000" },
 				{ "YEAR(EDATE(日付,1))*100+DAY(EDATE(日付,1))", "202429" },
 				{ "WEEKDAY(日付)", "4" },
+				{ "WEEKDAY=WEEKDAY(TODAY)", "True" },
 				{ "AND(単価>100,NOT(数量>3))", "True" },
 			};
 			foreach (KeyValuePair<string, string> c in cases)
