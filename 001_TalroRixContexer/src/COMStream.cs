@@ -170,6 +170,10 @@ namespace TalroRix.Contexer
 				// 1 is STGM_WRITE.
 				pstatstg.grfMode |= 1;
 			}
+			else if (sourceStream.CanRead)
+			{
+				// 0 is STGM_READ, which grfMode already holds.
+			}
 			else
 				throw new System.IO.IOException();
 		}
