@@ -161,19 +161,19 @@ namespace TalroRix.Contexer
                     {
                         string code = reader.GetAttribute( "code" );
                         // A 401 or 423 restarts the read once with reauthenticate false, so
-                        // repeated errors cannot recurse without end. The restart always rebuilds
-                        // the records.
+                        // repeated errors cannot recurse without end. The restart keeps the
+                        // caller's preserve and append modes.
                         if ( code == "401" & reauthenticate )
                         {
                             // セッションエラー
                             if ( !this.Login() )
                                 return -1;
                             // 再認証して続行
-                            return this.ReadRecordsFromServer( connection, false, field, false, false );
+                            return this.ReadRecordsFromServer( connection, false, field, preserve, append );
                         }
                         else if ( code == "423" & reauthenticate )
                         {
-                            return this.ReadRecordsFromServer( connection, false, field, false, false );
+                            return this.ReadRecordsFromServer( connection, false, field, preserve, append );
                         }
                         else if ( reader.Read() )
                         {
@@ -698,7 +698,7 @@ namespace TalroRix.Contexer
             writer.WriteEndElement();   // Context
 
             string requestText = FinishRequest( ms, writer );
-            var state = ReadResult.Succeeded;
+            var state = ReadResult.Failed;
             // Two attempts; a Retry result (re-login or server busy) uses the second.
             for ( int i = 0; i < 2; i++ )
             {
@@ -2723,7 +2723,7 @@ namespace TalroRix.Contexer
             writer.WriteEndElement();   // Context
 
             string requestText = FinishRequest( ms, writer );
-            var code = ReadResult.Succeeded;
+            var code = ReadResult.Failed;
             for ( int i = 0; i < 2; i++ )
             {
                 XmlReader reader;
@@ -2783,7 +2783,7 @@ namespace TalroRix.Contexer
             writer.WriteEndElement();   // Context
 
             string requestText = FinishRequest( ms, writer );
-            ReadResult state = ReadResult.Succeeded;
+            ReadResult state = ReadResult.Failed;
             for ( int i = 0; i < 2; i++ )
             {
                 XmlReader reader = this.RequestAction( requestText, dataSetId, out string xml );
