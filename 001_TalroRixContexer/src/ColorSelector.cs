@@ -274,6 +274,11 @@ namespace TalroRix.Contexer
                 int index = (int) button.Tag;
                 SetColor(index, newColor);
                 SetColorComponents();
+
+                if (ColorTableChanged != null)
+                {
+                    ColorTableChanged();
+                }
                 }
             }
 
