@@ -296,8 +296,9 @@ namespace TalroRix.Contexer {
                 }
 
                 ConditionBar item;
-                if (index < list.Count) {
-                    item = list[index];
+                int rowIndex = this.ConditionCount;
+                if (rowIndex < list.Count) {
+                    item = list[rowIndex];
                     this.AttachConditionRow (item);
                     item.SetMode (this.mode);
                 } else {
