@@ -252,6 +252,10 @@ namespace TalroRix.Contexer
 			// 接続できなかった場合はメインサーバーへ
 			catch (WebException ex)
 			{
+				if (ex.Response == null)
+				{
+					activeUrlIndex = -1;
+				}
 				lastError = ex;
 			}
 
