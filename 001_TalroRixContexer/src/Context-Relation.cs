@@ -514,6 +514,7 @@ namespace TalroRix.Contexer
 					}
 					conditionOperator = source.Operator;
 					tracking = source.tracking;
+					ignoreCase = source.ignoreCase;
 					// The expression context follows the same rule as evaluation: away context
 					// when there is no away property, home context otherwise.
 					exprContext = source.Away == null ? awayContext : homeContext;
