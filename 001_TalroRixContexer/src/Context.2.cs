@@ -148,7 +148,9 @@ namespace TalroRix.Contexer
 				// Copy runs after InitializeValues, so values from the previous read do not
 				// survive.
 				firstNode.Copy( record );
-				connection.CancelFlag( firstNode );
+				if( null != connection ){
+					connection.CancelFlag( firstNode );
+				}
 			} else {
 				allRecords.Add( record );
 			}
@@ -1418,9 +1420,9 @@ namespace TalroRix.Contexer
 				for( int i=0; i < activeSortBindings.Count; i++ ){
 					object key2 = accKeys2[i];
 					object key1 = accKeys1[i];
-					// A group ends when any key differs from the previous row's key. key1 is null
-					// only for the first row, which cannot close a group.
-					if( key1 != null && Model.EvaluateCondition( key2, key1, ConditionOper.NE, false ) ){
+					// A group ends when any key differs from the previous row's key. The first
+					// row has no previous row and cannot close a group.
+					if( subList1.Count > 0 && Model.EvaluateCondition( key2, key1, ConditionOper.NE, false ) ){
 						int cnt = groupRecords.Count;
 						ContextData node;
 						// Group records from the previous build are reused by position, and new
