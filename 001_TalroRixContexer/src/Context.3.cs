@@ -1197,7 +1197,7 @@ namespace TalroRix.Contexer
 				Property item = calculatedProperties[i];
 				if (item.Context == this && !item.IsVisibleInList)
 				{
-					if (!flag2 || item.Alignment != 0)
+					if (!flag2 || item.Alignment == 0)
 					{
 						object ini;
 						if (item.Formula != null)
