@@ -142,12 +142,12 @@ namespace TalroRix.Contexer
             }
 
             /// <summary>
-            /// The argument is cast to Context, not ComboItem. Both sides are compared by their
+            /// The argument may be a ComboItem or a Context. Both sides are compared by their
             /// display text, so the selected-frame marker and the use-type label affect the order.
             /// </summary>
             public int CompareTo(object obj)
             {
-                Context b = (Context)obj;
+                Context b = obj is ComboItem ? ((ComboItem)obj).context : (Context)obj;
                 return ToString(this.context).CompareTo(ToString(b));
             }
         }
@@ -223,17 +223,18 @@ namespace TalroRix.Contexer
             {
                 get
                 {
-                    // The parsed type is computed lazily and stored. With no type string it
-                    // defaults to Text, otherwise it is parsed from the string.
+                    // Until a type is set, it is parsed from the current type string each time,
+                    // so a later type string is not hidden by an earlier read. With no type string
+                    // it defaults to Text.
                     if (this.rdbDataType == Model.RdbDataTypes.__UNDEFIND__)
                     {
                         if (string.IsNullOrEmpty(this.dataTypeString))
                         {
-                            this.rdbDataType = Model.RdbDataTypes.Text;
+                            return Model.RdbDataTypes.Text;
                         }
                         else
                         {
-                            this.rdbDataType = Model.ParseRdbDataType(this.dataTypeString);
+                            return Model.ParseRdbDataType(this.dataTypeString);
                         }
                     }
                     return this.rdbDataType;
@@ -243,7 +244,7 @@ namespace TalroRix.Contexer
                     // When the type changes, or when no string is set yet, the setter overwrites
                     // the type string with the canonical name for the type. This discards any
                     // custom text. Setting the same type again keeps the custom string.
-                    if (this.rdbDataType != value || string.IsNullOrEmpty(this.dataTypeString))
+                    if (this.RdbDataType != value || string.IsNullOrEmpty(this.dataTypeString))
                     {
                         this.rdbDataType = value;
                         this.dataTypeString = Model.GetRdbDataTypeName(value);
