@@ -79,14 +79,14 @@ namespace TalroRix.Contexer
             /// </summary>
             internal bool AllCorrespondencesConst
             {
-                // b starts as true and is never changed, so this property returns true for any
-                // correspondences.
+                // b starts as true and becomes false when any correspondence is not constant.
                 get {
                     bool b = true;
                     foreach (Correspondence co in values)
                     {
-                        if (co.IsConst)
+                        if (!co.IsConst)
                         {
+                            b = false;
                             break;
                         }
                     }
