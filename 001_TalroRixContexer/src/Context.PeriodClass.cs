@@ -405,8 +405,8 @@ namespace TalroRix.Contexer
                 {
                     case ConditionOper.EQ: return IsInPeriod(entityData, time);
                     case ConditionOper.LE: return GetStartTime(entityData) <= time;
-                    case ConditionOper.LT: return GetEndTime(entityData) < time;
-                    case ConditionOper.GE: return GetEndTime(entityData) >= time;
+                    case ConditionOper.LT: return GetEndTime(entityData) <= time;
+                    case ConditionOper.GE: return GetEndTime(entityData) > time;
                     case ConditionOper.GT: return GetStartTime(entityData) > time;
                 }
                 return false;
@@ -437,10 +437,10 @@ namespace TalroRix.Contexer
                 switch (oper)
                 {
                     case ConditionOper.EQ: return IsInPeriod(entityData, time);
-                    case ConditionOper.LE: return time <= GetEndTime(entityData);
+                    case ConditionOper.LE: return time < GetEndTime(entityData);
                     case ConditionOper.LT: return time < GetStartTime(entityData);
                     case ConditionOper.GE: return time >= GetStartTime(entityData);
-                    case ConditionOper.GT: return time > GetEndTime(entityData);
+                    case ConditionOper.GT: return time >= GetEndTime(entityData);
                 }
                 return false;
             }
@@ -706,11 +706,12 @@ namespace TalroRix.Contexer
                             // The term starts on day offset of this month, or of last month when
                             // today is earlier. For example, with an offset of 20 on the 5th it
                             // starts on the 20th of last month.
-                            baseTime = new System.DateTime(y, m, 1).AddDays(offset - 1);
+                            baseTime = new System.DateTime(y, m, 1);
                             if (today.Day < offset)
                             {
                                 baseTime = baseTime.AddMonths(-1);
                             }
+                            baseTime = baseTime.AddDays(Math.Min(offset, System.DateTime.DaysInMonth(baseTime.Year, baseTime.Month)) - 1);
                             break;
                         case PeriodUnits.WeekDay:
                             int w = (int)today.DayOfWeek;
@@ -791,7 +792,8 @@ namespace TalroRix.Contexer
                 // The date is truncated to the period unit so it matches the record key it is
                 // looked up by.
                 System.DateTime dt = TruncateToUnit(dateTime);
-                // timeProperty2 is used here without being defaulted first, as GetStartTime does.
+                // timeProperty2 is defaulted to the key property here, as GetStartTime does.
+                timeProperty2 ??= context.GetKeyProperty();
                 Entity.Attribute? attribute = timeProperty2.Attribute;
                 // 検索する
                 EntityData? ed = context.EntityClass.GetData(attribute, dt);
