@@ -1553,9 +1553,9 @@ namespace TalroRix.Contexer
             List<FilterCondition> validConditions = new List<FilterCondition>(filterConditions.Count);
             foreach (FilterCondition condition in filterConditions)
             {
-                // Conditions with Occasion.None or no target property are dropped here;
-                // CopyFilters copies only the None ones.
-                if (condition.Occation != FilterCondition.Occasion.None && condition.TargetProperty != null)
+                // Conditions with no target property are dropped here; the Occasion.None ones
+                // that CopyFilters copies are kept.
+                if (condition.TargetProperty != null)
                 {
                     validConditions.Add(condition);
                 }
