@@ -302,9 +302,9 @@ namespace TalroRix.Contexer
             if (rds.Count == 0) {
                 return;
             }
-            // The remembered record is the last selected one, taken only when more than one record
-            // is already selected. Otherwise it is null.
-            ContextData tmp_rd = (selectedRecords.Count > 1 ? selectedRecords[selectedRecords.Count - 1] : null);
+            // The remembered record is the last record passed in, taken only when cursorLast is
+            // set. Otherwise it is null.
+            ContextData tmp_rd = (cursorLast ? rds[rds.Count - 1] : null);
 
             foreach (ContextData rd in rds) {
                 if (!selectedRecords.Contains(rd)) {
@@ -449,7 +449,7 @@ namespace TalroRix.Contexer
 			bool useReadCondition = (connection != null && (connection.IsDataSync || connection.EnableSyncKey));
 
 			if (eventBus.HasAffectOfType(typeof(RecordSynchronizer))) {
-				if (useType != UseType.Connect) {
+				if (useType != UseType.Connect || !useReadCondition) {
 					eventBus.RemoveAffect<RecordSynchronizer>();
 				}
 			} else {
