@@ -659,7 +659,8 @@ namespace TalroRix.Contexer
 
             if (property.Attribute != null)
             {
-                r = this.entityData.AssignValue(property.Attribute, v);
+                AssignResult ar = this.entityData.AssignValue(property.Attribute, v);
+                if (r != AssignResult.Fail) r = ar;
             }
             else
             {
@@ -812,9 +813,9 @@ namespace TalroRix.Contexer
                     {
                         if (c1.Home.IsKey)
                         {
-                            // A key is only set when no row in the original's context already has
+                            // A key is only set when no row in this context already has
                             // that key.
-                            if (original.Context[ret] == null) this.SetKeyValue(ret);
+                            if (this.context[ret] == null) this.SetKeyValue(ret);
                         }
                         else
                         {
@@ -828,7 +829,7 @@ namespace TalroRix.Contexer
         // Recalculate values assigned by the relation.
         internal void RecalculateRelatedValues(Context.Relation relation, TaskWorld world)
         {
-            ExpressionEvaluator me = ExpressionEvaluator.Create(relation.HomeContext, relation.HomeContext.FirstRecord, world);
+            ExpressionEvaluator me = ExpressionEvaluator.Create(relation.HomeContext, this, world);
 
             foreach (Context.Relation.Correspondence c in relation.ValueCorrespondences)
             {
