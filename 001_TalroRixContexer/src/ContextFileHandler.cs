@@ -45,6 +45,11 @@ namespace TalroRix.Contexer
         /// </summary>
         private static System.Net.NetworkCredential cachedCredential;
 
+        /// <summary>
+        /// 認証情報を保持している接続先を保持します。
+        /// </summary>
+        private static string cachedCredentialHost;
+
         #endregion
 
         #region オーバーライドメンバ
@@ -670,6 +675,12 @@ namespace TalroRix.Contexer
 							// キャッシュされたパスワードが無効だとOpenReadに失敗するようなので、
 							// 明示的にパスワードの確認処理を行う
 
+							if (cachedCredentialHost != url.Authority)
+							{
+								cachedCredential = null;
+								cachedCredentialHost = url.Authority;
+							}
+
 							// 認証情報
 							var credentials = wc.Credentials as System.Net.NetworkCredential;
 
@@ -679,9 +690,9 @@ namespace TalroRix.Contexer
 								{
 									cachedCredential = new System.Net.NetworkCredential();
 								}
-								// All hosts share one static credential object, and the prompt
-								// writes into it. A login entered for one host is therefore reused
-								// for later URLs.
+								// One static credential object is kept for the last host, and the
+								// prompt writes into it. A login entered for a host is reused only
+								// for later URLs on the same host.
 								credentials = cachedCredential;
 							}
 							// パスワードが空
@@ -1190,14 +1201,14 @@ namespace TalroRix.Contexer
                             var baseKey = exi.BaseKey;
                             var subKey = exi.AxisKey;
 
-                            if (baseKey != null && subKey != null)
+                            if (c != null && baseKey != null && subKey != null)
                             {
                                 var keyList = new List<Entity.Attribute>();
                                 keyList.Add(baseKey.Attribute);
                                 keyList.Add(subKey.Attribute);
 
-                                // c is dereferenced without a null check. The composite key is
-                                // made of the base key first, then the axis key.
+                                // The composite key is made of the base key first, then the
+                                // axis key.
                                 c.EntityClass.SetKeyAttributes(keyList, true);
                             }
                         }
