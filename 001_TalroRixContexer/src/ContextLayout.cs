@@ -1713,7 +1713,7 @@ namespace TalroRix.Contexer
 					}
 				}
 
-				if (horizontal && left + totalWidth > area.Width)
+				if (horizontal && left > marginLeft && left + totalWidth > area.Width)
 				{
 					left = marginLeft;
 					// A wrap reads offsets[0]. The first property on a line never wraps, because
@@ -1723,7 +1723,7 @@ namespace TalroRix.Contexer
 					row++;
 					column = 0;
 				}
-				else if (!horizontal && top + maxHeight > area.Height)
+				else if (!horizontal && top > marginTop && top + maxHeight > area.Height)
 				{
 					left = offsets[0];
 					top = marginTop;
@@ -3269,7 +3269,7 @@ namespace TalroRix.Contexer
 				if (kind == ItemKind.Box)
 				{
 					// 枠と交差し、かつ枠の内側に完全に含まれない場合に真とする
-					Rectangle r = new Rectangle(location.X - margin.X, location.Y - margin.Y, size.Width, size.Height);
+					Rectangle r = new Rectangle(location.X + margin.X, location.Y + margin.Y, size.Width, size.Height);
 					// A box is hit only when the selection rectangle touches its frame. A
 					// rectangle drawn wholly inside the box does not select it. This lets a
 					// selection made inside a box pick the items in it and not the box.
@@ -3286,7 +3286,7 @@ namespace TalroRix.Contexer
 					PointF p3 = new PointF(rectangle.Right, rectangle.Bottom);
                     PointF p4 = new PointF(rectangle.X, rectangle.Bottom);
 
-					PointF p5 = new PointF(location.X - margin.X, location.Y - margin.Y);
+					PointF p5 = new PointF(location.X + margin.X, location.Y + margin.Y);
 					PointF p6 = new PointF(p5.X + size.Width, p5.Y + size.Height);
 
 					// The line is tested against all four edges of the selection rectangle. A line

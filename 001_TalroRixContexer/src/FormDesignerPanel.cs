@@ -4477,8 +4477,8 @@ namespace TalroRix.Contexer {
 
         private ResizeHandle FindLineHandle(ContextLayout.LayoutItem item, System.Drawing.Point point) {
             System.Drawing.Point scroll = this.canvasPanel.AutoScrollPosition;
-            int left = item.Left - scroll.X;
-            int top = item.Top - scroll.Y;
+            int left = item.Left + scroll.X;
+            int top = item.Top + scroll.Y;
             int width = item.Width;
             int height = item.Height;
             System.Drawing.Point start = new System.Drawing.Point(left, top);
