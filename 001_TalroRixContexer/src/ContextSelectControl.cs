@@ -402,11 +402,12 @@ namespace TalroRix.Contexer {
         /// </summary>
         void SelectNodeAction(TreeNode node)
             {
-            // Group nodes built by the text overload have no Tag, so clicking them does nothing.
-            if (node.Tag == null) return;
+            // Group and entity header nodes carry no Context, so clicking them does nothing.
+            if (!(node.Tag is Context)) return;
 
             string contextName = node.Text;
-            comboControl.Items.Add(contextName);
+            if (!comboControl.Items.Contains(contextName))
+                comboControl.Items.Add(contextName);
             comboControl.SelectedItem = contextName;
             comboControl.CloseDropDown();
             }
