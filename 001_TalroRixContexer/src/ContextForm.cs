@@ -1653,8 +1653,7 @@ namespace TalroRix.Contexer
 		{
 			if (this.SearchTextBox.ForeColor == SystemColors.GrayText)
 				return;
-			this.SearchTextBox.Text = this.SearchTextBox.Text.Trim();
-			filter = this.SearchTextBox.Text;
+			filter = this.SearchTextBox.Text.Trim();
 			SetTreeContext();
 		}
 

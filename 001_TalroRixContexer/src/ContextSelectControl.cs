@@ -416,10 +416,7 @@ namespace TalroRix.Contexer {
             {
             // The grey text is the placeholder, not a search, so it must not filter the tree.
             if (SearchTextBox.ForeColor == SystemColors.GrayText) return;
-            // Assigning the trimmed text raises TextChanged again only if the text changed. The
-            // second pass finds it already trimmed.
-            SearchTextBox.Text = SearchTextBox.Text.Trim();
-            filterText = SearchTextBox.Text;
+            filterText = SearchTextBox.Text.Trim();
             SetTreeNode();
             }
 

@@ -16,6 +16,7 @@ namespace TalroRix.Contexer
         Context.UseType use;
         bool all;
         string searchSubString;
+        HashSet<string> uncheckedIds = new HashSet<string>();
 
         /// <summary>
         /// Shows only contexts of the given use type, because the chained constructor sets all to
@@ -42,12 +43,20 @@ namespace TalroRix.Contexer
             Filtering();
         }
         /// <summary>
-        /// Rebuilds the list from scratch, so every refilter checks every shown item again and
-        /// earlier unchecks are lost.
+        /// Rebuilds the list from scratch, keeping the check state of items the user has already
+        /// seen.
         /// </summary>
         private void Filtering()
         {
             ContextCheckedListBox.BeginUpdate();
+            for (int i = 0; i < ContextCheckedListBox.Items.Count; i++)
+            {
+                string id = (string)ContextCheckedListBox.Items[i];
+                if (ContextCheckedListBox.GetItemChecked(i))
+                    uncheckedIds.Remove(id);
+                else
+                    uncheckedIds.Add(id);
+            }
             ContextCheckedListBox.Items.Clear();
             foreach (Context context in project.ContextClassList)
             {
@@ -58,7 +67,7 @@ namespace TalroRix.Contexer
                     continue;
                 // A context must pass both the search filter and the type filter to be listed.
                 if (all || context.ContextType == use)
-                    ContextCheckedListBox.Items.Add(context.Id, true);
+                    ContextCheckedListBox.Items.Add(context.Id, !uncheckedIds.Contains(context.Id));
             }
             ContextCheckedListBox.EndUpdate();
         }
@@ -97,8 +106,7 @@ namespace TalroRix.Contexer
                 }
                 return selection;
             }
-            // The setter unchecks the given contexts that are currently listed, so it only lasts
-            // until the next refilter.
+            // The setter unchecks the given contexts that are currently listed.
             set
             {
                 CheckedListBox.ObjectCollection items = ContextCheckedListBox.Items;
@@ -134,10 +142,8 @@ namespace TalroRix.Contexer
             // Gray text means the placeholder is showing; it must not be used as a search.
             if (SearchTextBox.ForeColor == SystemColors.GrayText)
                 return;
-            // Setting Text raises TextChanged again; the second pass finds nothing left to trim
-            // and filters once more.
-            SearchTextBox.Text = SearchTextBox.Text.Trim();
-            searchSubString = SearchTextBox.Text;
+            // The text box keeps what was typed; only the search string is trimmed.
+            searchSubString = SearchTextBox.Text.Trim();
             Filtering();
         }
 

@@ -1649,8 +1649,7 @@ namespace TalroRix.Contexer
             {
                 return;
             }
-            _searchTextBox.Text = _searchTextBox.Text.Trim();
-            entityFilter = _searchTextBox.Text;
+            entityFilter = _searchTextBox.Text.Trim();
             RefreshTreeView();
         }
 

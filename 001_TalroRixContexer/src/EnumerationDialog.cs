@@ -736,8 +736,7 @@ namespace TalroRix.Contexer
 		private void SearchTextBox_TextChanged(object sender, EventArgs e)
 		{
 			if (EnumSearchTextBox.ForeColor == SystemColors.GrayText) return;		// Init due
-			EnumSearchTextBox.Text = EnumSearchTextBox.Text.Trim();
-			_searchText = EnumSearchTextBox.Text;
+			_searchText = EnumSearchTextBox.Text.Trim();
 			RefreshTree();
 		}
 

@@ -115,9 +115,7 @@ namespace TalroRix.Contexer
 			// Gray text is the placeholder; filtering on it would hide every item.
 			if (SearchTextBox.ForeColor == SystemColors.GrayText)
 				return;
-			// Assigning Text raises TextChanged again; the repeat pass finds nothing more to trim.
-			this.SearchTextBox.Text = this.SearchTextBox.Text.Trim();
-			filterSubString = this.SearchTextBox.Text;
+			filterSubString = this.SearchTextBox.Text.Trim();
 			ItemCheckedListBoxFilter();
 		}
 

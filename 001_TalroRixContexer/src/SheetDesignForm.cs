@@ -1054,10 +1054,7 @@ namespace TalroRix.Contexer {
             if (SearchTextBox.ForeColor == SystemColors.GrayText) {
                 return;
             }
-            // Trimming here changes Text and raises this event again. The second pass finds
-            // nothing left to trim.
-            SearchTextBox.Text = SearchTextBox.Text.Trim();
-            filterText = SearchTextBox.Text;
+            filterText = SearchTextBox.Text.Trim();
             LoadSheetTree();
         }
 
