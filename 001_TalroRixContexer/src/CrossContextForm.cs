@@ -65,7 +65,13 @@ namespace TalroRix.Contexer
 			{
 				return;
 			}
+			// A title picked from the old axis list is dropped with its text; a typed title is kept.
+			if (mTitleProperty != null)
+			{
+				mComboTitle.Text = "";
+			}
 			mComboTitle.Items.Clear();
+			mTitleProperty = null;
 			mComboTitle.BeginUpdate();
 			foreach (Context.Property property in mCrossContext.PropertyList)
 			{

@@ -822,6 +822,7 @@ namespace TalroRix.Contexer.Tests
 			staff.EntityClass.SetPrimaryKey(staff.AddProperty("名前", Model.DataTypes.String).Attribute);
 			Context month = project.AddContext("月");
 			month.EntityClass.SetPrimaryKey(month.AddProperty("月名", Model.DataTypes.String).Attribute);
+			project.AddContext("店").AddProperty("店名", Model.DataTypes.String);
 			project.RebuildContexts();
 			foreach (string name in new[] { "1月", "2月", "3月" })
 				month.AddRecord()["月名"] = name;
@@ -834,6 +835,9 @@ namespace TalroRix.Contexer.Tests
 				{
 					form.Shown += (s, e) =>
 					{
+						// 別の軸で表題を選んでから軸を替えると、表題は新しい軸のキーに戻る
+						UiRun.Find<ComboBox>(form, "AxisContextComboBox").SelectedItem = "店";
+						UiRun.Find<ComboBox>(form, "TitleComboBox").SelectedItem = "店名";
 						UiRun.Find<ComboBox>(form, "AxisContextComboBox").SelectedItem = "月";
 						UiRun.Find<ComboBox>(form, "DataTypeComboBox").SelectedItem = "数値";
 						UiRun.Find<Button>(form, "RegisterButton").PerformClick();
@@ -846,6 +850,7 @@ namespace TalroRix.Contexer.Tests
 			project.RebuildContexts();
 			Assert.True(staff.IsExtended);
 			Assert.Same(month, staff.ExtendInfo.AxisContext);
+			Assert.Same(month.GetProperty("月名"), staff.ExtendInfo.TimeKey);
 			Context content = staff.ExtendInfo.ContentContext;
 			Context.Property value = content.GetProperty("内容");
 			Assert.Equal(Model.DataTypes.Decimal, value.DataType);
