@@ -421,6 +421,7 @@ namespace TalroRix.Contexer
                 this.constraintValue = null;
                 return;
             }
+            this.execExpression = null;
             Model.TryCastObject(property.DataType, conditionString, out this.constraintValue);
         }
         public bool Compare(ContextData record) {
