@@ -292,6 +292,9 @@ namespace TalroRix.Contexer
 							}
 						}
 					}
+				} else {
+					int extended = prop.EnsureMapping().Extended;
+					index += ( extended == 0 ) ? 1 : extended;
 				}
 			}
 		}
