@@ -341,7 +341,7 @@ public class EntityData
 
 	public object GetKeyValue()
 	{
-		if (TryGetStoredValue(entity.PrimaryKey, out var value))
+		if (entity.PrimaryKey != null && TryGetStoredValue(entity.PrimaryKey, out var value))
 		{
 			return value;
 		}
