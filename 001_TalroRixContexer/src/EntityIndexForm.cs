@@ -216,6 +216,7 @@ namespace TalroRix.Contexer
                 index.Keys.AddRange(keyList);
             }
             index.IsUnique = UniqueCheckBox.Checked;
+            entity.Project.MarkDirty();
 
             // フラグのクリア
             dirty = false;
@@ -270,6 +271,7 @@ namespace TalroRix.Contexer
                 return;
             }
             entity.DeleteIndex(index);
+            dirty = false;
             //シリアルNoの連番
             int serialNo = 1;
             foreach (Entity.Index idx in entity.IndexList)
