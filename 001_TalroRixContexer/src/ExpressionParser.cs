@@ -238,7 +238,7 @@ namespace TalroRix.Contexer {
                 // A primary followed by "(" is a call only for the short names D, H and M, which
                 // stand for DAY, HOUR and MINUTE.
                 if (tokenizer.IsTokenIn("(（")) {
-                    switch (tokenizer.TokenText.ToUpper()) {
+                    switch (token.ToUpper()) {
                         case "D":
                             funcName = "DAY"; break;
                         case "H":
@@ -248,6 +248,7 @@ namespace TalroRix.Contexer {
                         default:
                             return new ErrorExpression(node.ToExpressionText() + "という関数は定義されていません。", tokenizer);
                     }
+                    handler = FormulaFunction.GetHandler(funcName);
                 } else {
                     // "item@context" or "item@offset"; "item@*" expands the item as a builtin or
                     // parameter.
@@ -284,7 +285,7 @@ namespace TalroRix.Contexer {
 
             // A function name ending the formula, or without "(" when it is a builtin, is taken as
             // a value node instead of a call.
-            if (!tokenizer.Advance())
+            if (!tokenizer.IsTokenIn("(（") && !tokenizer.Advance())
                 return GenerateNodeNumberText(token, tokenizer.TokenType, tokenizer.TokenStart, rootForm);
             if (tokenizer.IsTokenIn("(（")) {
                 if (!tokenizer.Advance())
@@ -367,7 +368,7 @@ namespace TalroRix.Contexer {
         private Expression2 GenerateStringNode(ExpressionTokenizer tokenizer) {
             StringBuilder text = new StringBuilder();
             if (!tokenizer.ScanQuotedToken())
-                return null;
+                return new ErrorExpression(ExpressionTokenizer.QuoteChar + "がありません", tokenizer);
             while (tokenizer.HasToken) {
                 if (tokenizer.TokenText == ExpressionTokenizer.QuoteChar) {
                     bool escaped = false;

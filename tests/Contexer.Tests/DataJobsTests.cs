@@ -570,6 +570,7 @@ namespace TalroRix.Contexer.Tests
 				{ "YEAR(EDATE(日付,1))*100+DAY(EDATE(日付,1))", "202429" },
 				{ "WEEKDAY(日付)", "4" },
 				{ "WEEKDAY=WEEKDAY(TODAY)", "True" },
+				{ "D(日付)", "31" },
 				{ "AND(単価>100,NOT(数量>3))", "True" },
 			};
 			foreach (KeyValuePair<string, string> c in cases)
