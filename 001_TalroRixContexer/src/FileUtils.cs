@@ -107,7 +107,7 @@ namespace TalroRix.Contexer
 					// GetFiles can return for a three-letter pattern, is skipped.
 					string ext = OnlyExtension(pattens[i]);
 					int extLen;
-					if (ext.IndexOfAny(new char[] { '*', '?' }) == -1)  // *,?を含まない
+					if (ext.IndexOfAny(new char[] { '*', '?' }) == -1 && pattens[i].IndexOf('.') != -1)  // *,?を含まない
 						extLen = ext.Length;
 					else
 						extLen = -1;
@@ -359,6 +359,7 @@ namespace TalroRix.Contexer
 			int skip = fileName2.Length < basePath2.Length ? fileName2.Length : basePath2.Length;
 			for (; skip != 0; --skip) {
 				if (skip < fileName2.Length && fileName2[skip] == separator
+					&& skip < basePath2.Length && basePath2[skip] == separator
 					&& basePath2.Substring(0, skip) == fileName2.Substring(0, skip)) {
 					++skip;
 					path = fileName.Substring(skip);
