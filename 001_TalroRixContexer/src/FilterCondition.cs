@@ -502,10 +502,9 @@ namespace TalroRix.Contexer
 		#region フィールド
 
 		/// <summary>
-		/// Operator for the minimum side; it is never assigned here, so it keeps the enum's default
-		/// member, while the maximum side is fixed to LE.
+		/// Operator for the minimum side is fixed to GE, while the maximum side is fixed to LE.
 		/// </summary>
-		private ConditionOper ope;
+		private ConditionOper ope = ConditionOper.GE;
 		private ConditionOper ope2 = ConditionOper.LE;
 		private object maxValue = null;
 		private PropertyExpressionSet maxExpr = null;
@@ -671,11 +670,11 @@ namespace TalroRix.Contexer
 		// 条件をクリア
 		internal override void ClearConstraints()
 		{
-			// maxString is not cleared here, so ConstraintMaxString and ConstraintMaxText still
-			// return the old text after a clear.
+			// The maximum side is cleared together with the minimum side.
 			base.ClearConstraints();
 			maxExpr = null;
 			maxValue = null;
+			maxString = null;
 		}
 
 		// 範囲の条件値を変更
@@ -1053,8 +1052,9 @@ namespace TalroRix.Contexer
 			this.TargetProperty = property;
 			this.Operator = oper;
 			this.ope = ope;
-			// Values set this way leave constraintStrings and constraintExprs as they were, so old
-			// formulas can still overwrite these values during resolution.
+			// Values set this way drop any previous strings and formulas.
+			this.constraintStrings = null;
+			this.constraintExprs = null;
 			this.constraintValues = constraintValues;
 		}
 
