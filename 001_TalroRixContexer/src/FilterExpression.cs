@@ -228,10 +228,10 @@ namespace TalroRix.Contexer
         //Function(CompareTo)
         public override int CompareTo(object obj)
         {
-            // A single key always sorts before any composite key, whatever the values.
+            // Against a composite key the order is the reverse of the composite key's own comparison.
             if (obj is CompositeValueKey)
             {
-                return -1;
+                return -Math.Sign((obj as CompositeValueKey).CompareTo(this));
             }
             else if (obj is SingleValueKey)
             {
