@@ -861,7 +861,7 @@ namespace TalroRix.Contexer
             }
 
             if (month < 1) {
-                int yearPlus = (month - 1) / 12;
+                int yearPlus = (month - 12) / 12;
                 year += yearPlus;
                 month %= 12;
                 month += 12;
