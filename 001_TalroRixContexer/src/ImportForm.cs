@@ -183,11 +183,12 @@ namespace TalroRix.Contexer
 			ProjectImporter store = project.DataHub.GetService<ProjectImporter>();
 
 			this.Cursor = Cursors.WaitCursor;
-			this.sourceProject = store.ReadProject(fileName);
+			Project readProject = store.ReadProject(fileName);
 			this.Cursor = Cursors.Default;
 			// A file that cannot be read leaves the current list and selection as they are.
-			if (sourceProject == null)
+			if (readProject == null)
 				return;
+			this.sourceProject = readProject;
             LoadProject(sourceProject);
 		}
         internal void LoadProject(Project newProject)
