@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Security;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -156,8 +157,8 @@ namespace TalroRix.Contexer {
             return true;
         }
         /// <summary>
-        /// Builds the file as text, with values placed inside attributes unescaped, so a quote or
-        /// angle bracket in a value produces invalid XML.
+        /// Builds the file as text, escaping values placed inside attributes so that the
+        /// result stays valid XML.
         /// </summary>
         internal static void SaveIniFile() {
             StringBuilder builder = new StringBuilder();
@@ -213,7 +214,7 @@ namespace TalroRix.Contexer {
             if (AppConstants.IsOffline) {
                 // A port of 0 or less is left out, so a port that failed to parse is not saved.
                 string portText = AppConstants.RetryCount > 0 ? " port=\"" + AppConstants.RetryCount + "\"" : "";
-                builder.AppendLine("\t<WebProxy server=\"" + AppConstants.DefaultTitle + "\"" + portText + " user=\"" + AppConstants.DefaultFolder + "\" pass=\"" + AppConstants.DefaultName + "\"/>");
+                builder.AppendLine("\t<WebProxy server=\"" + SecurityElement.Escape(AppConstants.DefaultTitle) + "\"" + portText + " user=\"" + SecurityElement.Escape(AppConstants.DefaultFolder) + "\" pass=\"" + SecurityElement.Escape(AppConstants.DefaultName) + "\"/>");
             }
             builder.AppendLine("</IniFile>");
             try {
@@ -225,7 +226,7 @@ namespace TalroRix.Contexer {
             }
         }
         private static void AppendValue(StringBuilder builder, string name, string value) {
-            builder.AppendLine("\t<" + name + " value=\"" + value + "\"/>");
+            builder.AppendLine("\t<" + name + " value=\"" + SecurityElement.Escape(value) + "\"/>");
         }
         private static Dictionary<string, string> iniValues = new Dictionary<string, string>();
     }

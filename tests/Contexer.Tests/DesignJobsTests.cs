@@ -61,7 +61,7 @@ namespace TalroRix.Contexer.Tests
 				answered = true;
 				UiRun.AssertLaidOut(form, "RegisterButton", "CloseButton", "ApplyButton", "AppInfoTabPage", "BasicTabPage", "SiteServerTabPage", "label3", "ClearLocalSettingsButton", "AppHoldPathCheckBox", "UseDefaultServerCheckBox");
 				Field<CheckBox>(form, "useDefaultServerCheckBox").Checked = false;
-				Field<TextBox>(form, "siteServerUrlTextBox").Text = "http://127.0.0.1:9/site/";
+				Field<TextBox>(form, "siteServerUrlTextBox").Text = "http://127.0.0.1:9/site/?a=1&b=2";
 				Field<CheckBox>(form, "appHoldPathCheckBox").Checked = true;
 				Field<Control>(form, "textFolderSelectBox").Text = folder;
 				Field<Button>(form, "registerButton").PerformClick();
@@ -71,7 +71,9 @@ namespace TalroRix.Contexer.Tests
 			Assert.True(answered, "PreferenceForm not shown");
 			Assert.Empty(result.Dialogs);
 			Assert.Empty(result.ThreadExceptions);
-			Assert.Contains("<LoginUri value=\"http://127.0.0.1:9/site/\"/>", File.ReadAllText(iniPath));
+			var ini = new System.Xml.XmlDocument();
+			ini.Load(iniPath);
+			Assert.Equal("http://127.0.0.1:9/site/?a=1&b=2", ini.SelectSingleNode("IniFile/LoginUri/@value").Value);
 			Assert.Equal(folder, reloadedTextPath);
 		}
 
