@@ -111,7 +111,8 @@ namespace TalroRix.Contexer
 
         private void TimerHideCoodination_Tick(object sender, EventArgs e)
         {
-            sidePanelOpen = !sidePanelOpen;
+            (sender as System.Windows.Forms.Timer)?.Stop();
+            SetCoodination(0, 0);
         }
 
         internal void SetToolbarGroupAVisible(bool enable)
