@@ -372,11 +372,10 @@ namespace TalroRix.Contexer
       System.Drawing.Image result;
       // The whole file is read into memory first so the file is not held open or locked by the
       // image; the file path is kept in Tag.
-      using (MemoryStream mmsIn = new MemoryStream(File.ReadAllBytes(sFile)))
+      MemoryStream mmsIn = new MemoryStream(File.ReadAllBytes(sFile));
       {
-        // The stream is disposed at the end of the using block, yet GDI+ may read from the stream
-        // for the image's whole lifetime, so the image may need to be fully decoded here before it
-        // is used later.
+        // The stream is left open because GDI+ may read from the stream for the image's whole
+        // lifetime.
         result = System.Drawing.Image.FromStream(mmsIn, true, true);
         result.Tag = sFile;
       }
