@@ -943,7 +943,7 @@ namespace TalroRix.Contexer
             bntFieldMove.Enabled = enabled & contextAvail;
             bntFieldPaste.Enabled = enabled & contextAvail;
             bntFieldOpposite.Enabled = enabled & contextAvail;
-            bntFieldMove.Enabled = enabled & contextAvail;
+            bntFieldDelete.Enabled = enabled & contextAvail;
 
             bntFieldRecord.Enabled = contextAvail;
             bntViewIndex.Enabled = contextAvail;
