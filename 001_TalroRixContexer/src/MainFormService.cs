@@ -209,7 +209,11 @@ namespace TalroRix.Contexer
 					Context closingContext = cmd.FuncTarget as Context;
 					if (null != closingContext)
 					{
-						closingContext.GetCachedSource().CloseModalDialog(false);
+						AddinView closingView = closingContext.GetCachedSource();
+						if (closingView != null)
+						{
+							closingView.CloseModalDialog(false);
+						}
 					}
 					return true;
 				default:
