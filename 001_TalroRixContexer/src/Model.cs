@@ -2612,6 +2612,8 @@ namespace TalroRix.Contexer
 			if (!TryCastObject(datatype, target, out target))
 				// target の Value を part の型にできない場合
 				return -1;
+			if (target is DBNull)
+				return -1;
 
 			switch (datatype)
 			{
