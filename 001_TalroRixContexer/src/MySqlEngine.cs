@@ -123,9 +123,9 @@ namespace TalroRix.Contexer
 				case OdbcType.VarChar:
 					return "varchar";
 				case OdbcType.SmallInt:
-					// SmallInt is written as tinyint here, so a column created this way holds a
-					// narrower range than the name suggests.
-					return "tinyint";
+					// SmallInt is written as smallint, so a column created this way holds the
+					// full 16-bit range.
+					return "smallint";
 				default:
 					// A null result means this engine has no type name for that ODBC type.
 					return null;
@@ -209,8 +209,8 @@ namespace TalroRix.Contexer
 			// quotes are not doubled again.
 			string escapedName = tableName.Replace("\\", "\\\\").Replace("'", "\\'");
 			DbCommand command = NewCommand("SHOW TABLES LIKE '" + escapedName + "';");
-			// This relies on ExecuteNonQuery reporting the row count of a SHOW statement.
-			return command.ExecuteNonQuery() > 0;
+			// ExecuteScalar returns null when the SHOW statement yields no row.
+			return command.ExecuteScalar() != null;
 		}
 
 		public override string QuoteTerm(string name)
