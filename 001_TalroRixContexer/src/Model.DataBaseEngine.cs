@@ -270,7 +270,9 @@ namespace TalroRix.Contexer
 			var command = new System.Data.Odbc.OdbcCommand();
 			command.Connection = odbcConnection;
 			command.CommandText = sql;
-			DataTable mdt = command.ExecuteReader(CommandBehavior.KeyInfo).GetSchemaTable();
+			System.Data.Odbc.OdbcDataReader reader = command.ExecuteReader(CommandBehavior.KeyInfo);
+			DataTable mdt = reader.GetSchemaTable();
+			reader.Close();
 
 			List<string> keys = new List<string>();
 			foreach (DataRow row in mdt.Rows)

@@ -159,10 +159,11 @@ namespace TalroRix.Contexer
 			// The always-false filter returns no rows but still yields the schema, including key
 			// columns via KeyInfo.
 			OleDbCommand c = new OleDbCommand() { Connection = connection, CommandText = "SELECT * FROM " + QuoteTerm(tableName) + " WHERE " + FalseCondition };
-			// This reader is never closed, so the connection stays busy with it.
+			// The reader is closed once the schema has been read, freeing the connection.
 			OleDbDataReader r = c.ExecuteReader(CommandBehavior.KeyInfo);
 
 			DataTable schema = r.GetSchemaTable();
+			r.Close();
 			List<string> list = new List<string>();
 			foreach(DataRow row in schema.Rows)
 			{
