@@ -566,7 +566,7 @@ namespace TalroRix.Contexer {
 		}
 		/// <summary>
 		/// Renames the current page and its items' ContextKey while keeping the page order; the
-		/// current Name itself is not reassigned here.
+		/// current Name follows the new name.
 		/// </summary>
 		private void OnRenamePageExecute(object paramObject, RibbonLib.Controls.Events.ExecuteEventArgs paramExecuteEventArgs) {
 			if(layout.Name == null) return;
@@ -588,6 +588,7 @@ namespace TalroRix.Contexer {
 				if(item.ContextKey == str)
 					item.ContextKey = inputText;
 			}
+			layout.Name = inputText;
 		}
 		private bool ValidateRenamedPageName(string paramString) {
 			if(string.IsNullOrEmpty(paramString)) {

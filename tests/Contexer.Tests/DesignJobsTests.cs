@@ -624,6 +624,7 @@ namespace TalroRix.Contexer.Tests
 			string folder = NewTempFolder();
 			bool headerBefore = false;
 			bool hasDesigner = false;
+			string pages = null;
 			Project project = null, reloaded = null;
 			var driver = new Driver();
 			var result = AppHost.Run((main, r) =>
@@ -657,6 +658,20 @@ namespace TalroRix.Contexer.Tests
 					Field<Button>(editor, "okButton").PerformClick();
 				});
 				ClickRibbon(Field<object>(ribbon, "addCommandButton"));
+				// ページを2つ足し、表示中のページの名前を変えてから後ろへ移す
+				for (int i = 0; i < 2; i++)
+				{
+					driver.On<InputDialog>(input => Field<Button>(input, "okButton").PerformClick());
+					ClickRibbon(Field<object>(ribbon, "addPageButton"));
+				}
+				driver.On<InputDialog>(input =>
+				{
+					Field<TextBox>(input, "inputTextBox").Text = "表紙";
+					Field<Button>(input, "okButton").PerformClick();
+				});
+				ClickRibbon(Field<object>(ribbon, "renamePageButton"));
+				ClickRibbon(Field<object>(ribbon, "pageDownButton"));
+				pages = string.Join(",", panel.StoreState.Names);
 				project = main.Project;
 				reloaded = SaveAndReload(main, folder);
 			}, driver.Answer);
@@ -665,6 +680,7 @@ namespace TalroRix.Contexer.Tests
 			Assert.Empty(result.ThreadExceptions);
 			Assert.Empty(driver.Pending);
 			Assert.True(hasDesigner, "form panel has no designer");
+			Assert.Equal("ページ2,表紙", pages);
 			foreach (Project each in new[] { project, reloaded })
 			{
 				Context panel = each.GetContext("受注");
