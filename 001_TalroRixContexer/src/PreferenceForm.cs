@@ -386,7 +386,7 @@ namespace TalroRix.Contexer
 					}
 					appParam.Value = value;
 					
-					this.project.appParameters.Add(key, appParam);
+					this.project.appParameters[key] = appParam;
 				}
 			}
 			
@@ -405,7 +405,7 @@ namespace TalroRix.Contexer
 					}
 					appParam.Value = value;
 					
-					this.project.localParameters.Add(key, appParam);
+					this.project.localParameters[key] = appParam;
 				}
 			}
 		}
@@ -786,6 +786,7 @@ namespace TalroRix.Contexer
 
 			// 業務ごとのパス
 			this.appHoldPathCheckBox.Checked = existAppParams;
+			this.OnAppHoldPathCheckedChanged(this.appHoldPathCheckBox, EventArgs.Empty);
 			
 			// サーバーURL
 			bool useBaseUri = LicenseManager.IsServerConfigured;

@@ -42,13 +42,16 @@ namespace TalroRix.Contexer.Tests
 				string oldIni = IniSettings.IniFilePath;
 				string oldSite = SiteContext.SiteServerUrl;
 				string oldLicense = LicenseManager.IsServerConfigured ? LicenseManager.ServerUrl : null;
+				string oldDataPath = AppConstants.ExtraTextC;
 				IniSettings.IniFilePath = iniPath;
+				AppConstants.ExtraTextC = folder;
 				try
 				{
 					RunHandler(main, "mcPreference_Click");
 				}
 				finally
 				{
+					AppConstants.ExtraTextC = oldDataPath;
 					IniSettings.IniFilePath = oldIni;
 					SiteContext.SiteServerUrl = oldSite;
 					LicenseManager.ServerUrl = oldLicense;
@@ -60,6 +63,8 @@ namespace TalroRix.Contexer.Tests
 					return false;
 				answered = true;
 				UiRun.AssertLaidOut(form, "RegisterButton", "CloseButton", "ApplyButton", "AppInfoTabPage", "BasicTabPage", "SiteServerTabPage", "label3", "ClearLocalSettingsButton", "AppHoldPathCheckBox", "UseDefaultServerCheckBox");
+				// 何も変えずに適用しても、PC ごとのフォルダはそのまま残る
+				Field<Button>(form, "applyButton").PerformClick();
 				Field<CheckBox>(form, "useDefaultServerCheckBox").Checked = false;
 				Field<TextBox>(form, "siteServerUrlTextBox").Text = "http://127.0.0.1:9/site/?a=1&b=2";
 				Field<CheckBox>(form, "appHoldPathCheckBox").Checked = true;
@@ -71,9 +76,8 @@ namespace TalroRix.Contexer.Tests
 			Assert.True(answered, "PreferenceForm not shown");
 			Assert.Empty(result.Dialogs);
 			Assert.Empty(result.ThreadExceptions);
-			var ini = new System.Xml.XmlDocument();
-			ini.Load(iniPath);
-			Assert.Equal("http://127.0.0.1:9/site/?a=1&b=2", ini.SelectSingleNode("IniFile/LoginUri/@value").Value);
+			Assert.Contains("<LoginUri value=\"http://127.0.0.1:9/site/?a=1&amp;b=2\"/>", File.ReadAllText(iniPath));
+			Assert.Contains("<DataFilePath value=\"" + folder + "\"/>", File.ReadAllText(iniPath));
 			Assert.Equal(folder, reloadedTextPath);
 		}
 
