@@ -3208,6 +3208,7 @@ namespace TalroRix.Contexer
                 this.Write(fs, kk, nn, 9, fc.Template);
             }
             this.WriteIfNotEmpty(fs, kk, nn, 13, fc.rdn);
+            this.Write(fs, kk, nn, 14, fc.IgnoreCase);
         }
 
         private void LoadConditions(SectionFile reader)
@@ -4388,6 +4389,7 @@ namespace TalroRix.Contexer
                     this.Write(fs, kk3, num, 3, item.Name);
                     this.Write(fs, kk3, num, 2, item.Frame.Id);
                     this.Write(fs, kk3, num, 4, item.Description);
+                    this.WriteIfNotEmpty(fs, kk3, num, 5, item.Icon);
                     num++;
                 }
             }
@@ -4677,7 +4679,7 @@ namespace TalroRix.Contexer
                     int dataLength;
                     if (size < 0 || shortSize == -32768)
                     {
-                        dataLength = ((shortSize == -32768) ? size : (-size));
+                        dataLength = Math.Abs(size);
                         if (dataLength > remaining)
                         {
                             fs.Dispose();
@@ -4815,7 +4817,7 @@ namespace TalroRix.Contexer
                                             }
                                             memoryStream.Write(inflateBuffer, 0, read);
                                         }
-                                        while (read >= inflateBuffer.Length);
+                                        while (read > 0);
                                     }
                                 }
                                 string v8 = Encoding.Unicode.GetString(memoryStream.ToArray(), 0, (int)memoryStream.Length);

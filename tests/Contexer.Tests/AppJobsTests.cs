@@ -96,7 +96,14 @@ namespace TalroRix.Contexer.Tests
 			var asked = new List<string>();
 			var result = AppHost.Run((form, r) =>
 			{
-				BuildSmallApp(form.Project);
+				Context built = BuildSmallApp(form.Project);
+				// 大文字小文字を区別しない絞り込み条件
+				var condition = new ValueFilterCondition(built, FilterCondition.Occasion.Fixed);
+				condition.TargetProperty = built.GetProperty("氏名");
+				condition.Operator = ConditionOper.EQ;
+				condition.ConstraintString = "abc";
+				condition.IgnoreCase = true;
+				built.ConditionList.Add(condition);
 				form.MarkModified();
 				dialogFile = path;
 				Click(form, "bntSaveProjectAs");
@@ -119,6 +126,9 @@ namespace TalroRix.Contexer.Tests
 				Assert.Equal(new[] { "コード", "氏名", "登録日" }, customer.PropertyList.Select(x => x.Id).ToArray());
 				Assert.Equal(new[] { Model.DataTypes.Integer, Model.DataTypes.String, Model.DataTypes.DateTime }, customer.PropertyList.Select(x => x.DataType).ToArray());
 				Assert.Equal("コード", customer.EntityClass.PrimaryKey.Id);
+				FilterCondition reloaded = customer.ConditionList.Single();
+				Assert.Equal("氏名", reloaded.TargetProperty.Id);
+				Assert.True(reloaded.IgnoreCase);
 				Assert.Equal("一覧", customer.Frame?.Id);
 				Assert.Same(customer.Frame, form.ActivePage);
 				Assert.DoesNotContain(start, AppHost.AllControls(form));
