@@ -37,12 +37,9 @@ namespace TalroRix.Contexer
                     if (s.Length > 1)
                     {
                         Context c = this.command.Project.GetContext(s[0]);
-                        // When the context is not found the previous resolved property is kept,
-                        // not cleared.
-                        if (c != null)
-                        {
-                            this.startingPropertyAsGlobal = c.GetProperty(s[1]);
-                        }
+                        // When the context is not found the previous resolved property is
+                        // cleared.
+                        this.startingPropertyAsGlobal = (c != null) ? c.GetProperty(s[1]) : null;
                     }
                     else
                     {
