@@ -773,16 +773,16 @@ namespace TalroRix.Contexer
 				// テーブルが存在している時
 				if ( !engine.EnsureOpen() ) return false;
 				GetMutex();
-				RdbFieldInfo[] tableDef = engine.GetFieldInfo( connection.Name, database );
-				Dictionary<string, RdbFieldInfo> fieldDefs = new Dictionary<string, RdbFieldInfo>();
-				foreach ( RdbFieldInfo def in tableDef )
-				{
-					// Column info is keyed by column name, and a later entry with the same name
-					// replaces an earlier one.
-					fieldDefs[ def.Name ] = def;
-				}
 				try
 				{
+					RdbFieldInfo[] tableDef = engine.GetFieldInfo( connection.Name, database );
+					Dictionary<string, RdbFieldInfo> fieldDefs = new Dictionary<string, RdbFieldInfo>();
+					foreach ( RdbFieldInfo def in tableDef )
+					{
+						// Column info is keyed by column name, and a later entry with the same name
+						// replaces an earlier one.
+						fieldDefs[ def.Name ] = def;
+					}
 					foreach ( Context.Property property in connection.Context.PropertyList )
 					{
 						RdbFieldInfo definition;
@@ -2089,8 +2089,9 @@ namespace TalroRix.Contexer
 			GetMutex();
 			try
 			{
-				DeleteRow( record, connection, engine );
-				return true;
+				if ( DeleteRow( record, connection, engine ) ) return true;
+				NotifyFail( LocalizedMessage.CreateWithCode( "CTR-01F", "「{place}」コンテキストの行({0})を削除できません。{1}", connection.GetKeyText( record ), record.ErrorDetail ), connection.Context );
+				return false;
 			}
 			catch ( DbException exception )
 			{
