@@ -292,8 +292,10 @@ namespace TalroRix.Contexer {
 
 			// A new relation is only added to the project after all checks pass and a name is
 			// confirmed; cancelling the name prompt drops the half-built instance.
-			if (_relation == null) {
-				SetupNewInstance();
+			if (_relation == null || _relation.Id == "") {
+				if (_relation == null) {
+					SetupNewInstance();
+				}
 				_relation.Id = CreateNewRelationId();
 				if (!EditRelationId()) {
 					_relation = null;
