@@ -253,7 +253,7 @@ namespace TalroRix.Contexer
        }
 
         private void RelationKeyForm_Display(){ 
-			// With either side missing, the boxes stay empty; Register and Auto still read
+			// With either side missing, the boxes stay empty; Register still reads
 			// relation contexts.
 			if(this.relation.HomeContext == null || this.relation.AwayContext == null)return;
             int i;
@@ -306,9 +306,9 @@ namespace TalroRix.Contexer
                 } else {
                     spair.ValueExpr = null;
                 }
-                // With typed text and nothing selected, the flag keeps the default of a new
-                // Correspondence and the chosen flag is ignored.
-                if (this.awayContextCorrespondences[i].SelectedItem != null) {
+                // With typed text and no flag selected, the flag keeps the default of a new
+                // Correspondence.
+                if (this.awayContextCorrespondences[i].SelectedItem != null || this.flagList[i].SelectedItem != null) {
                     spair.Flag = DataCondition.ParseConditionType((string)this.flagList[i].SelectedItem);
                 }
                 this.relation.KeyCorrespondences.Add(spair);
@@ -316,6 +316,7 @@ namespace TalroRix.Contexer
         }
         private void AutoButton_Click(object sender, EventArgs e) {
 
+            if (this.relation.HomeContext == null || this.relation.AwayContext == null) return;
             int L = 0;
             // Pairs properties whose Ids match exactly, in the home list's order, filling rows
             // from the top; flags and existing rows beyond the matches are left as they are.

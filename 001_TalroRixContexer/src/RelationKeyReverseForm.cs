@@ -108,7 +108,7 @@ namespace TalroRix.Contexer {
      } else {
       correspondence.ValueExpr = null;
      }
-     if (outerKeyComboBoxes[i].SelectedItem != null) {
+     if (outerKeyComboBoxes[i].SelectedItem != null || typeComboBoxes[i].SelectedItem != null) {
       correspondence.OperatorTurned = FilterCondition.ParseConditionOper((string)typeComboBoxes[i].SelectedItem);
      }
      relation.KeyCorrespondences.Add(correspondence);
