@@ -97,10 +97,10 @@ namespace TalroRix.Contexer {
    // e.g. filled rows 1 and 3 are saved as pairs 0 and 1.
    relation.KeyCorrespondences.Clear();
    for (int i = 0; i < keyCount; i++) {
-    if (!Model.IsNullOrEmpty(baseKeyComboBoxes[i].SelectedItem) && !Model.IsNullOrEmpty(outerKeyComboBoxes[i].SelectedItem)) {
+    if (!Model.IsNullOrEmpty(baseKeyComboBoxes[i].SelectedItem) && !Model.IsNullOrEmpty(outerKeyComboBoxes[i].Text)) {
      Context.Relation.Correspondence correspondence = new Context.Relation.Correspondence();
      correspondence.Home = relation.HomeContext.GetProperty((string)baseKeyComboBoxes[i].SelectedItem);
-     String text = ((string)outerKeyComboBoxes[i].SelectedItem);
+     String text = outerKeyComboBoxes[i].Text;
      correspondence.Away = relation.AwayContext.GetProperty(text);
      // No away property of that name means the entry is kept as a value expression.
      if (correspondence.Away == null) {
@@ -117,6 +117,9 @@ namespace TalroRix.Contexer {
   }
 
   private void AutoButton_Click(object obj, EventArgs eventArgs_0) {
+   if (relation.HomeContext == null || relation.AwayContext == null) {
+    return;
+   }
    int i = 0;
    // Each home property takes its first same-Id away property, filling rows from the top until
    // autoKeyCount; operators and leftover rows are not touched.
