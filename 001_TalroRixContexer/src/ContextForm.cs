@@ -977,6 +977,8 @@ namespace TalroRix.Contexer
 		/// <param name="ctrl">後退？</param>
 		private void NaviForwardInMemory(bool ctrl)
 		{
+			if (!ConfirmApply())
+				return;
 			Context context = null;
 			if (ctrl)
 			{

@@ -548,6 +548,10 @@ namespace TalroRix.Contexer
         //     @param back true=戻る、false=進む
         private void SelectHistoryItem(bool back)
         {
+            if (!OnValidStates())
+            {
+                return;
+            }
             Entity target = null;
             if (back)
             {

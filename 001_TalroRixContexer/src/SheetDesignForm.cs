@@ -93,6 +93,8 @@ namespace TalroRix.Contexer {
             baseTitle = Text;
             currentFrame = null;
 
+            InitializePanelGrid();
+
             // Holding Shift while opening skips restoring the window region and splitter, the grid
             // columns and the initial sheet. This allows recovery from a bad saved layout.
             if (Control.ModifierKeys == Keys.Shift) {
@@ -101,8 +103,8 @@ namespace TalroRix.Contexer {
 
             SettingManager.RestoreObject<Form>("SheetForm.Region", this);
             SettingManager.RestoreObject<SplitContainer>("SheetForm.Spliter", splitContainer1);
+            SettingManager.RestoreObject("SheetForm.PanelGrid", PanelTableGrid);
 
-            InitializePanelGrid();
             SelectInitialFrame();
 
             AttachTouchedEvents(tabPage2.Controls);
@@ -374,6 +376,9 @@ namespace TalroRix.Contexer {
         }
 
         private void NavigateHistory(bool correct) {
+            if (!ConfirmSaveChanges()) {
+                return;
+            }
             Frame frame = null;
             if (correct) {
                 frame = history.Back();
@@ -518,7 +523,6 @@ namespace TalroRix.Contexer {
             hiddenColumn = PanelTableGrid.AddColumn("hidden", "非表示", Model.DataTypes.Boolean, ContextLayout.ControlKind.CheckBox, 45, false);
 
             PanelTableGrid.ScaleColumns(CurrentAutoScaleDimensions);
-            SettingManager.RestoreObject("SheetForm.PanelGrid", PanelTableGrid);
         }
 
         private void SetPanelRow(TableGrid.GridRow _row, Context _context) {
@@ -585,7 +589,7 @@ namespace TalroRix.Contexer {
 
             // Example: with 3 areas and 4 rows, rows 1-3 get 1..3, the 4th gets 0, index ends at 4
             // and the result is true.
-            return (max <= index);
+            return (max < index);
         }
 
         internal bool ShowImportDialog() {
