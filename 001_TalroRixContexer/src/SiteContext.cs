@@ -629,7 +629,17 @@ namespace TalroRix.Contexer
                 @params.Add("projectid", projectId);
             }
 
-            PostMultipartFile(GetSiteUrl(), @params, localPath, remoteName, "upfile");
+            string responseText = PostMultipartFile(GetSiteUrl(), @params, localPath, remoteName, "upfile");
+            try
+            {
+                var xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(responseText.TrimStart());
+                if (xmlDoc.DocumentElement.SelectSingleNode("error") != null)
+                    return false;
+            }
+            catch (System.Xml.XmlException)
+            {
+            }
             return true;
         }
 
