@@ -63,7 +63,7 @@ namespace TalroRix.Contexer
 			}
 			else
 			{
-				// Offset and the option clause are ignored, as in the SQL Server engine.
+				// Offset and the option clause are ignored.
 				sql.Append("SELECT TOP " + limit.ToString() + " " + fields);
 			}
 			sql.Append(" FROM " + this.QuoteTerm(table));

@@ -24,9 +24,9 @@ namespace TalroRix.Contexer
 			int limit, int offset, params DbParameterPair[] values)
 		{
 			StringBuilder sql = new StringBuilder();
-			// Only a limit of exactly zero drops TOP, and the offset and option clause are ignored
-			// by this engine.
-			if (limit == 0)
+			// Only a limit of exactly zero drops TOP; with an offset, OFFSET/FETCH is used instead,
+			// after the option clause's ORDER BY or, without one, a neutral ORDER BY.
+			if (limit == 0 || offset > 0)
 			{
 				sql.Append("SELECT " + fields);
 			}
@@ -40,6 +40,24 @@ namespace TalroRix.Contexer
 			if (!string.IsNullOrEmpty(filter))
 			{
 				sql.Append(" WHERE " + filter);
+			}
+
+			if (!string.IsNullOrEmpty(optionClause))
+			{
+				sql.Append(" " + optionClause);
+			}
+
+			if (offset > 0)
+			{
+				if (string.IsNullOrEmpty(optionClause))
+				{
+					sql.Append(" ORDER BY (SELECT NULL)");
+				}
+				sql.Append(" OFFSET " + offset.ToString() + " ROWS");
+				if (limit != 0)
+				{
+					sql.Append(" FETCH NEXT " + limit.ToString() + " ROWS ONLY");
+				}
 			}
 
 			return NewCommand(sql.ToString(), values);
