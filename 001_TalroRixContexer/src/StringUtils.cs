@@ -111,8 +111,8 @@ namespace TalroRix.Contexer
         {
             // バッファ確保時の文字長倍率
             int lcid = 1041; // 日本語
-            // The buffer is twice the input length, because the conversion can lengthen the text.
-            StringBuilder sb = new StringBuilder(new string('\0', value.Length * 2));
+            // The buffer is twice the input length plus the terminator, because the conversion can lengthen the text.
+            StringBuilder sb = new StringBuilder(new string('\0', value.Length * 2 + 1));
 
             // A length of -1 converts the text up to its terminating null.
             LCMapStringA(lcid, (int)convmode, value, -1, sb, sb.Capacity);
