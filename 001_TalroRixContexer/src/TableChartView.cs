@@ -2588,6 +2588,10 @@ namespace TalroRix.Contexer
                 return;
             }
             Context.Property property = currentField is PropertyField ? (currentField as PropertyField).ColumnProperty : null;
+            if (property == null)
+            {
+                return;
+            }
             if (context.IsKeyUsedByExtension(property))
             {
                 Startup.ShowWarning((LocalizedMessage)"展開内容のキーとなっているため削除できません。", addinView);
@@ -2609,6 +2613,10 @@ namespace TalroRix.Contexer
         private void SetWidthMenuItem_Click(object sender, EventArgs e)
         {
             Context.Property property = GetCurrentProperty();
+            if (property == null)
+            {
+                return;
+            }
             // For an extended view, a content property stores a row height in Sequence rather than
             // a column width, so the same dialog edits height.
             bool isHeight = context.IsExtended && context.ExtendInfo.ContentContext == property.Context;
@@ -4401,8 +4409,7 @@ namespace TalroRix.Contexer
                 {
                     return false;
                 }
-                owner.HitTestGanttBar(rowArgs, cellArgs, line, point);
-                return base.HitTest(grid, rowArgs, cellArgs, line, point);
+                return owner.HitTestGanttBar(rowArgs, cellArgs, line, point) != null && base.HitTest(grid, rowArgs, cellArgs, line, point);
             }
             internal override bool Paint(Graphics graphics, RowPaintArgs rowArgs, CellContext cellArgs, int line, Color color)
             {
