@@ -741,10 +741,9 @@ namespace TalroRix.Contexer
         /// </summary>
 		private void DuplicateRow()
 		{
-			// The source row is read before the -1 check, so Rows[-1] is evaluated whenever there
-			// is no current row; the later fallback to Count is never reached in that case.
+			// With no current row there is no source row; a blank row is appended at the end.
 			int currentRowIndex = this.CurPosRow;
-            var sourceRow = Rows[currentRowIndex];
+            GridRowBase sourceRow = currentRowIndex == -1 ? null : Rows[currentRowIndex];
             if (currentRowIndex == -1)
                 currentRowIndex = Rows.Count;
 			int insert = currentRowIndex;
@@ -753,9 +752,9 @@ namespace TalroRix.Contexer
 			// The copy is placed at the source row's old position, which pushes the source down by
 			// one; CurPosRow = insert then selects the copy, which is above the original.
 			MoveRow(nrow.Index, currentRowIndex);
-            var cells1 = sourceRow.Cells;
+            var cells1 = sourceRow == null ? null : sourceRow.Cells;
             var rowCells = nrow.Cells;
-            for (int i = 0; i < rowCells.Count; i++)
+            for (int i = 0; sourceRow != null && i < rowCells.Count; i++)
             {
                 var s = rowCells[i].Cell;
                 // SetInitialValue is used so the copied value counts as the cell's starting value,
@@ -927,14 +926,14 @@ namespace TalroRix.Contexer
         {
             bool control = e.Control;
             Keys key = e.KeyCode;
-            // Ctrl+D is marked handled even when editing is disabled, so the key does nothing then
+            // Ctrl+D is marked handled even when editing or insertion is disabled, so the key does nothing then
             // instead of reaching other handlers; the base handler still runs afterwards.
             if (key == Keys.D)
             {
                 if (control)
                 {
                     e.Handled = true;
-                    if (EditEnabled)
+                    if (EditEnabled && InsertEnabled)
                         DuplicateRow();
                 }
             }
