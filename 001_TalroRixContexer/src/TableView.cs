@@ -631,7 +631,7 @@ namespace TalroRix.Contexer
 				{
 					fd = null;
 				}
-				else if (0 < offset)
+				else if (0 < offset && to < _fields.Count)
 				{
 					for (int i = to; -1 < i; i--)
 					{
