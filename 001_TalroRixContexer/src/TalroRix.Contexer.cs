@@ -192,7 +192,12 @@ namespace TalroRix.Contexer
                     if (divideByTwo)
                     {
                         // A null running value is taken as the new value itself by AddValues. So
-                        // for the first item the "average" is value / 2. For example, 10 gives 5.
+                        // the first item is kept as is, without halving. For example, 10 gives 10.
+                        if (Model.IsNull(current))
+                        {
+                            current = AddValues(dataType, current, value);
+                            break;
+                        }
                         current = DivideValues(dataType, AddValues(dataType, current, value), 2, null).Value;
                         break;
                     }
