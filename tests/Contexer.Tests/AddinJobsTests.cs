@@ -164,6 +164,44 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// SIまるのサーバーに接続できないとき、ログイン画面の OK はログインできなかったことを知らせ、
+		/// キャンセルすると SendFile は何も送らず、送信したとも知らせません。
+		/// </summary>
+		[Fact]
+		public void ZaltavioLoginWithServerDownIsRefusedAndNothingIsSent()
+		{
+			SettingManager.SetValue("Zaltavio.URL", "http://127.0.0.1:9/");
+			int attempts = 0;
+			bool answering = false;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				Context panel = CsvPanel(mainForm.Project, "sales", "123-abc");
+				Command(mainForm, "SendFile", panel.Id, "123-abc");
+			}, form =>
+			{
+				if (form.GetType().Name != "ZaltavioLoginDialog")
+					return false;
+				if (!answering && attempts < 2)
+				{
+					answering = true;
+					attempts++;
+					form.Controls.Find("userIdTextBox", true)[0].Text = "taro@example.com";
+					form.Controls.Find("passWordTextBox", true)[0].Text = "secret";
+					form.BeginInvoke((Action)(() =>
+					{
+						((System.Windows.Forms.Button)form.Controls.Find(attempts == 1 ? "okButton" : "cancelButton", true)[0]).PerformClick();
+						answering = false;
+					}));
+				}
+				return true;
+			}, 60);
+			Assert.Equal(2, attempts);
+			Assert.Contains(result.Dialogs, d => d.Contains("SIまるにログインできませんでした。"));
+			Assert.DoesNotContain(result.Dialogs, d => d.Contains("送信しました。"));
+			Assert.Empty(result.ThreadExceptions);
+		}
+
+		/// <summary>
 		/// アドイン実行のアクションで管理センター(ScmCompe)のアクションを呼ぶと、アドインはホストの ShowMessage で
 		/// 答えます。初期化の前のオーダー生成は断られ、シートのない業務アプリの初期化は最初に足りないシートを知らせます。
 		/// </summary>

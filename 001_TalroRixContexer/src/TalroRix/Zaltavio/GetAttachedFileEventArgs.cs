@@ -19,7 +19,7 @@ namespace TalroRix.Zaltavio
         /// </summary>
         internal GetAttachedFileEventArgs(byte[] b, string q, int p, HttpWebResponse r)
         {
-            string cd = r.Headers["Content-Disposition"];
+            string cd = r == null ? null : r.Headers["Content-Disposition"];
             if (!string.IsNullOrEmpty(cd))
             {
                 // Drops the first 21 characters, which fits a header starting with "attachment;
@@ -32,7 +32,7 @@ namespace TalroRix.Zaltavio
             processId = p;
             response = r;
             data = b;
-            string code = r.Headers["X-Zaltavio-Accesscode"];
+            string code = r == null ? null : r.Headers["X-Zaltavio-Accesscode"];
             attachedFile = new AttachedFile();
             attachedFile.FileName = cd;
             attachedFile.AccessCode = code;

@@ -169,6 +169,12 @@ namespace TalroRix.Zaltavio
             {
                 //HTTPステータスが304（変更なし）だと、WebExceptionが発生するので
                 state.WebResponse = e.Response as HttpWebResponse;
+                if (state.WebResponse == null)
+                {
+                    state.Callback.CallEvent(state);
+                    state.SaveStream.Close();
+                    return;
+                }
                 if (state.WebResponse.StatusCode == HttpStatusCode.NotModified)
                 {
                     state.Callback.CallEvent(state);
@@ -196,7 +202,9 @@ namespace TalroRix.Zaltavio
             }
             catch (IOException)
             {
-                //読み込みエラーが発生した場合は保存ストリームを閉じて処理を終了させる
+                //読み込みエラーが発生した場合はコールバックを呼び、ストリームを閉じて処理を終了させる
+                state.Callback.CallEvent(state);
+                s.Close();
                 state.SaveStream.Close();
                 return;
             }
@@ -355,6 +363,7 @@ namespace TalroRix.Zaltavio
 
                 byte[] endData = encode.GetBytes(end);
                 reqStm.Write(endData, 0, endData.Length);   //MIMEデータ終了
+                reqStm.Close();
 
                 var res = (HttpWebResponse)req.GetResponse();
                 Stream s = res.GetResponseStream();
@@ -364,6 +373,8 @@ namespace TalroRix.Zaltavio
                 {
                     stream.Write(data, 0, length);
                 }
+                s.Close();
+                res.Close();
                 string response = System.Text.Encoding.GetEncoding("utf-8").GetString(stream.ToArray());    //HTTP-POSTの結果レスポンス
 
                 //結果をコールバック
@@ -667,6 +678,7 @@ namespace TalroRix.Zaltavio
         public int GetMembersProfile(GetMemberProfileEventHandler action)
         {
             var Param = new System.Collections.Generic.Dictionary<string, string>();
+            Param.Add("sessionid", session_id);
             AddSortType(Param, SortType, Descendent);
 
             string url = url_prefix + "member/api.php" + BuildParam(Param);
@@ -1403,7 +1415,7 @@ namespace TalroRix.Zaltavio
             {
                 //ファイルデータを保存
                 byte[] data = state.SaveStream.ToArray();
-                if (state.WebResponse.StatusCode != HttpStatusCode.NotModified)
+                if (state.WebResponse != null && state.WebResponse.StatusCode != HttpStatusCode.NotModified)
                 {
                     if (state.WebResponse.StatusCode == HttpStatusCode.OK)
                     {
@@ -1716,10 +1728,10 @@ namespace TalroRix.Zaltavio
                 {
                     xmlDoc.LoadXml(response);
                 }
-                catch (XmlException e)
+                catch (XmlException)
                 {
-                    //XMLが読めない場合
-                    throw new ZaltavioException("接続情報が取得できませんでした。\n" + e.Message);
+                    //XMLが読めない場合は未接続の情報を返す
+                    return new SessionEventArgs();
                 }
                 var root = xmlDoc.DocumentElement;
 
