@@ -896,8 +896,8 @@ namespace TalroRix.Contexer
                     System.IO.File.Copy(Startup.AssemblyPath, target);
                     if (MainForm.IsLicensed(ContextKind.Plus))
                     {
-                        string pa = System.IO.Path.GetFileNameWithoutExtension(target) + "-" + Startup.ProductVersion + System.IO.Path.GetExtension(target);
-                        System.IO.File.Copy(Startup.AssemblyPath, pa);
+                        string pa = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(target), System.IO.Path.GetFileNameWithoutExtension(target) + "-" + Startup.ProductVersion + System.IO.Path.GetExtension(target));
+                        System.IO.File.Copy(Startup.AssemblyPath, pa, true);
                     }
 
                     string arguments = BuildArguments("/commitupdate \"" + target + "\"");
@@ -976,7 +976,7 @@ namespace TalroRix.Contexer
             {
                 foreach (Process process in processes)
                 {
-                    if (process != current)
+                    if (process.Id != current.Id)
                     {
                         if (!process.CloseMainWindow())
                         {
