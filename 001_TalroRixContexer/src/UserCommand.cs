@@ -230,12 +230,17 @@ namespace TalroRix.Contexer
 			// The cast throws InvalidCastException for any object that is not a UserCommand. A
 			// null argument makes the next line throw NullReferenceException.
 			var target = ( UserCommand )obj;
-			if( target.trigger == TriggerType.Button )
+			if( trigger == TriggerType.Button && target.trigger == TriggerType.Button )
 			{
 				// The sort orders are subtracted. For example, 3 - 7 gives -4, so this command
 				// sorts first. The default of -1 places unsorted buttons ahead of any order of
 				// zero or more.
 				result = sortOrder - target.sortOrder;
+			}
+			else if( trigger == TriggerType.Button || target.trigger == TriggerType.Button )
+			{
+				// Buttons sort ahead of commands with other triggers.
+				result = trigger == TriggerType.Button ? -1 : 1;
 			}
 			else
 			{
