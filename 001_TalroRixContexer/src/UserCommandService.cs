@@ -3263,6 +3263,7 @@ namespace TalroRix.Contexer
             else
             {
                 LogFailure(action, LocalizedMessage.CreateWithCode("CTL43-3E", "テストに失敗しました。2つのコンテキストの内容が一致しません。{0}[{1}]", reason, action.GetParameterString(0)));
+                return ActionResult.Failed;
             }
 
             return ActionResult.Success;

@@ -93,13 +93,13 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
-		/// アクションの結果で残りのアクションが止まる規則: 失敗(見つからないコンテキストへの追加)はエラーを記録して
+		/// アクションの結果で残りのアクションが止まる規則: 失敗(見つからないコンテキストへの追加、テスト(比較)の不一致)はエラーを記録して
 		/// 以降を実行せず、確認に「いいえ」と答えると中止になり、どちらもコマンドは false を返します。
 		/// </summary>
 		[Fact]
 		public void FailedOrDeclinedActionStopsTheRemainingActions()
 		{
-			bool failedResult = true, cancelledResult = true;
+			bool failedResult = true, comparedResult = true, cancelledResult = true;
 			var result = AppHost.Run((mainForm, r) =>
 			{
 				Project project = mainForm.Project;
@@ -109,6 +109,12 @@ namespace TalroRix.Contexer.Tests
 				AddAction(failing, UserAction.ActionTypes.Add, "missingPanel");
 				AddAction(failing, UserAction.ActionTypes.Logging, null, "after failure");
 				failedResult = RunLikeButtonBar(mainForm, failing);
+
+				XmlDataJobsTests.AddPanel(project, "expected", new[] { "no", "item" }, new object[] { "1", "pen" }, new object[] { "2", "ink" });
+				var comparing = new UserCommand(project, "comparing");
+				AddAction(comparing, UserAction.ActionTypes.TestCompare, "orders", "expected");
+				AddAction(comparing, UserAction.ActionTypes.Logging, null, "after compare");
+				comparedResult = RunLikeButtonBar(mainForm, comparing);
 
 				var declined = new UserCommand(project, "declined");
 				AddAction(declined, UserAction.ActionTypes.Confirm, null, "続けますか?", "確認");
@@ -126,6 +132,9 @@ namespace TalroRix.Contexer.Tests
 			Assert.Contains(result.Logs, l => l.StartsWith("CTL21-1E") && l.Contains("missingPanel"));
 			Assert.Contains(result.Logs, l => l.Contains("コマンド[failing]が失敗しました"));
 			Assert.DoesNotContain(result.Logs, l => l.Contains("after failure"));
+			Assert.False(comparedResult);
+			Assert.Contains(result.Logs, l => l.StartsWith("CTL43-3E"));
+			Assert.DoesNotContain(result.Logs, l => l.Contains("after compare"));
 			Assert.False(cancelledResult);
 			Assert.Contains(result.Logs, l => l.Contains("コマンド[declined]が中止されました"));
 			Assert.DoesNotContain(result.Logs, l => l.Contains("after confirm"));
