@@ -99,6 +99,7 @@ namespace TalroRix.Contexer
 					// permissions created later are added to this group.
 					var indPerm = new ConnectionPermission(this, connPerm.Connection)
 					{
+						IsWriteAllowed = connPerm.IsWriteAllowed,
 						canCreate = connPerm.canCreate,
 						canDelete = connPerm.canDelete,
 						canExecute = connPerm.canExecute,
@@ -110,12 +111,11 @@ namespace TalroRix.Contexer
 				{
 					continue;
 				}
-				// IsWriteAllowed is assigned after the object initializer. On a connection
-				// permission, its setter overwrites canCreate, canDelete and canExecute with the
-				// write flag, so the copied values are lost.
+				// On a connection permission, IsWriteAllowed is assigned first in the object
+				// initializer, because its setter overwrites canCreate, canDelete and canExecute.
 				per.IsReadAllowed = perm.IsReadAllowed;
 				per.IsAllowed = perm.IsAllowed;
-				per.IsWriteAllowed = perm.IsWriteAllowed;
+				if (!(per is ConnectionPermission)) per.IsWriteAllowed = perm.IsWriteAllowed;
 				ourPermissions.Add(per);
 			}
 		}
@@ -128,6 +128,10 @@ namespace TalroRix.Contexer
 				if (perm.CategoryType2 != categoryType)
 				{
 					eps.Add(perm);
+				}
+				if (categoryType == CategoryType.Property && perm is ConnectionPermission)
+				{
+					(perm as ConnectionPermission).propertyPermissions.Clear();
 				}
 			}
 			// A new list is built rather than removing in place, so any references to the old list
@@ -579,8 +583,7 @@ namespace TalroRix.Contexer
 					perm = new PropertyPermission(p);
 					propertyPermissions[p.Id] = perm;
 					// A new property permission goes both into this map and into the group's flat
-					// list, so RemoveCategory(Property) drops it from the list but not from this
-					// map.
+					// list; RemoveCategory(Property) drops it from both.
 					group.ourPermissions.Add(perm);
 				}
 				return perm;
