@@ -311,6 +311,16 @@ namespace TalroRix.Contexer
         /// </summary>
         private void ShowTables()
         {
+            if ((this.currentGroup == null))
+            {
+                this.SheetTableGrid.ClearRows();
+                this.SheetTableGrid.RefreshView();
+                this.NavigationTableGrid.ClearRows();
+                this.NavigationTableGrid.RefreshView();
+                this.ConnectionTableGrid.ClearRows();
+                this.ConnectionTableGrid.RefreshView();
+                return;
+            }
             // シート情報
             SortedList<string, Frame> frameList = new SortedList<string, Frame>();
             foreach (Frame frame in this.project.FrameList)
@@ -330,8 +340,8 @@ namespace TalroRix.Contexer
                 // シートID, 表示, シートタブ, 初期表示
                 TableGrid.GridRow row = this.SheetTableGrid.AppendRow();
                 row.Tag = sheet;
-                // The row's cells come from currentGroup, so this method must not run while
-                // currentGroup is null.
+                // The row's cells come from currentGroup, which is never null here because the
+                // method returns early with empty tables otherwise.
                 row[this.sheetVisibleColumn] = this.currentGroup.CanViewSheet(sheet);
                 row[this.sheetIdColumn] = sheet.Id;
                 row[this.sheetTabColumn] = sheet.IsActive;
@@ -582,6 +592,7 @@ namespace TalroRix.Contexer
             // When the user cancels the save prompt, rememberedGroup is left as it was.
             if (!this.ConfirmSave())
             {
+                e.Cancel = true;
                 return;
             }
             if (((this.currentGroup != null) 
@@ -638,6 +649,10 @@ namespace TalroRix.Contexer
         
         private void ApplyButton_Click(object sender, System.EventArgs e)
         {
+            if ((this.currentGroup == null))
+            {
+                return;
+            }
             this.Register();
             this.ShowGroupTree();
             this.UpdateControls();
@@ -745,6 +760,7 @@ namespace TalroRix.Contexer
             if (Startup.AskConfirmOrCancel("次のグループを削除しまか?", this.currentGroup.Id, "グループの削除", true, "削除"))
             {
                 this.project.userGroups.Remove(this.currentGroup);
+                this.project.MarkDirty();
                 // Forget the removed group so the next opening does not show a group that is no
                 // longer in the project.
                 if ((UserGroupForm.rememberedGroup == this.currentGroup))
