@@ -216,6 +216,7 @@ namespace TalroRix.Contexer
             // use the same name.
             this.HomePropertyComboBox.Text = this.HomePropertyComboBox.Text.Trim();
 
+			this.homeProperty = null;
 			if (!this.CreateHomePropCheckBox.Checked)
 			{
                 this.homeProperty = this.homeContext.GetProperty(this.HomePropertyComboBox.Text);
@@ -328,9 +329,9 @@ namespace TalroRix.Contexer
                     destinationProperty = this.homeContext.GetProperty(this.AggrHomeComboBox.Text);  // 存在しない場合は後で作る
 				}
 
-                // awayContext is null when the child context is still to be created.
+                // awayContext is not used when the child context is still to be created.
                 // sourceProperty then stays null and is created after the context exists.
-                if (this.awayContext != null)
+                if (this.awayContext != null && !this.CreateAwayContextCheckBox.Checked)
 				{
                     if (!this.CreateAggrAwayProp.Checked)
 					{
@@ -572,7 +573,10 @@ namespace TalroRix.Contexer
 		{
             // GetUniquePropertyId is given "ID" so the suggestion does not clash with an existing
             // field.
-            this.HomePropertyComboBox.Text = this.homeContext.GetUniquePropertyId("ID");  // 重複しないIDを提示
+            if (this.CreateHomePropCheckBox.Checked)
+			{
+                this.HomePropertyComboBox.Text = this.homeContext.GetUniquePropertyId("ID");  // 重複しないIDを提示
+			}
 		}
 
 		/// <summary>
@@ -582,10 +586,12 @@ namespace TalroRix.Contexer
 		{
             // 既にコンテキストが選ばれているのに
             // 明細連動がチェックされるのは選択しすぎ
-            if (this.CreateAwayContextCheckBox.Checked && this.AwayContextComboBox.Text.Length == 0)
+            if (this.CreateAwayContextCheckBox.Checked)
 			{
                 this.CreateAwayPropCheckBox.Checked = true;
-
+			}
+            if (this.CreateAwayContextCheckBox.Checked && this.AwayContextComboBox.Text.Length == 0)
+			{
                 // The name is suggested only when the box is empty, so a name already typed or
                 // chosen is kept.
                 this.AwayContextComboBox.Text = this.homeContext.Id + "_明細";
