@@ -240,6 +240,11 @@ namespace TalroRix.Contexer
 				this.targetContext
 					= this.contextHome.Project.GetContext(
 						this.TargetComboBox.Text);
+				if (this.targetContext == null)
+				{
+					Startup.ShowWarning("明細画面となるコンテキストを指定してください。");
+					return;
+				}
 			}
 			if (!this.NewPropertyCheckBox.Checked)
 			{
@@ -249,11 +254,17 @@ namespace TalroRix.Contexer
 					Startup.ShowWarning("連携キーに対応する項目を指定してください。");
 					return;
 				}
-				// This assumes targetContext was resolved by the block above, so an existing item
-				// is only looked up in an existing context.
+				// An existing item is only looked up in an existing context.
 				this.targetProperty
-					= this.targetContext.GetProperty(
-						this.TargetComboBox1.Text);
+					= (this.targetContext != null)
+					? this.targetContext.GetProperty(
+						this.TargetComboBox1.Text)
+					: null;
+				if (this.targetProperty == null)
+				{
+					Startup.ShowWarning("連携キーに対応する項目を指定してください。");
+					return;
+				}
 			}
 			this.Init_step2();
 		}
