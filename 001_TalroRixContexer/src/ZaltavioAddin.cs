@@ -226,9 +226,10 @@ namespace TalroRix.Contexer
                 host.InvokeMethod(this, "WriteText", new object[] { context.Connection });
 
                 //送信
-                DoSendFile(accessCode, path);
+                if (!DoSendFile(accessCode, path))
+                    return null;
 
-                // Shown once DoSendFile returns, even when it returned false. The upload itself
+                // Shown once DoSendFile returns true. The upload itself
                 // finishes asynchronously.
                 MessageBox.Show("送信しました。");
                 return null;
@@ -241,7 +242,8 @@ namespace TalroRix.Contexer
                 string accessCode = attrs[1].ToString();
 
                 // Simaruからのダウンロード
-                DoGetFile(accessCode, context);
+                if (!DoGetFile(accessCode, context))
+                    return null;
 
                 // レコードセットのインポート
                 InformMessage("案件ファイルを読み込んでいます...");
@@ -456,8 +458,8 @@ namespace TalroRix.Contexer
             Context res = new Context(project, Context.UseType.Panel);
             // Registered in the project's context list before Copy fills it in.
             project.ContextClassList.Add(res);
-            res.Id = id;
             res.Copy(context);
+            res.Id = id;
             res.Title = res.Id;
             res.ContextType = Context.UseType.Panel;
             res.Frame = null;

@@ -123,6 +123,8 @@ namespace TalroRix.Contexer.Tests
 					row = panel.AddRecord();
 					row["name"] = "nut";
 					row["qty"] = 25;
+					// 案件の番号が数字でないアクセスコードでは何も送らない
+					Command(mainForm, "SendFile", CsvPanel(project, "other", "x-abc").Id, "x-abc");
 					sent = Command(mainForm, "SendFile", panel.Id, "123-abc");
 					string attachments = Path.Combine(server.Folder, "attachments");
 					DateTime until = DateTime.Now.AddSeconds(20);
@@ -156,7 +158,7 @@ namespace TalroRix.Contexer.Tests
 				}, 90);
 				Assert.Equal(2, attempts);
 				Assert.Contains(result.Dialogs, d => d.Contains("SIまるにログインできませんでした。"));
-				Assert.Contains(result.Dialogs, d => d.Contains("送信しました。"));
+				Assert.Single(result.Dialogs, d => d.Contains("送信しました。"));
 				Assert.True(sent, string.Join("\n", result.Dialogs));
 				Assert.True(got, string.Join("\n", result.Dialogs));
 				Assert.Equal(new[] { "bolt|40", "nut|25" }, received);
