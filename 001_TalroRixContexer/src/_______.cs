@@ -127,7 +127,17 @@ namespace TalroRix.Contexer {
 			}
 		}
 		public System.Drawing.Drawing2D.DashStyle 線種 {
-			get { return linePen.DashStyle; }
+			get {
+				// Dash and Dot are kept as Custom patterns on the pen; map them back.
+				if(linePen.DashStyle == System.Drawing.Drawing2D.DashStyle.Custom) {
+					float[] pattern = linePen.DashPattern;
+					if(pattern.Length == 2 && pattern[0] == 8 && pattern[1] == 8)
+						return System.Drawing.Drawing2D.DashStyle.Dash;
+					if(pattern.Length == 2 && pattern[0] == 2 && pattern[1] == 4)
+						return System.Drawing.Drawing2D.DashStyle.Dot;
+				}
+				return linePen.DashStyle;
+			}
 			set {
 				// GDI+ dash patterns scale with pen width; an explicit pattern with Custom style
 				// is used instead. For example, Dash gives 8 units on and 8 units off.
@@ -388,8 +398,8 @@ namespace TalroRix.Contexer {
 		}
 
 		/// <summary>
-		/// The pen and brush objects are shared with the source, not cloned, so changing one
-		/// shape's pen changes the other's too. Record, parent, selection and order are not copied.
+		/// The brush object is shared with the source and the pen is cloned, so changing one
+		/// shape's pen does not change the other's. Record, parent, selection and order are not copied.
 		/// </summary>
 		protected void Copy(キャンバス図形 shape) {
 			this.size = shape.size;
@@ -399,7 +409,7 @@ namespace TalroRix.Contexer {
 			this.fillColor = shape.fillColor;
 			this.fillBrush = shape.fillBrush;
 			this.lineColor = shape.lineColor;
-			this.linePen = shape.linePen;
+			this.linePen = (Pen)shape.linePen.Clone();
 			this.penWidth = shape.penWidth;
 			this._Object = shape._Object;
 			this.visible = shape.visible;

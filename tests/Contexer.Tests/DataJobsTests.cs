@@ -928,6 +928,10 @@ namespace TalroRix.Contexer.Tests
 					キャンバス図形 moved = chart.Canvas.ShapeList[0];
 					moved.X = 55;
 					chart.StorePosition(moved);
+					// 複製した図形の線種を変えても元の図形の線種は変わらず、複製の線種は設定したとおりに読める
+					キャンバス図形 copy = moved.複製();
+					copy.線種 = System.Drawing.Drawing2D.DashStyle.Dash;
+					shapes.Add(moved.線種 + " " + copy.線種);
 					// ツールバーの設定画面(CustomToolbarForm)の部品は文字を持ち、重ならない
 					using (var toolbar = new TalroRix.Contexer.Diagram.CustomToolbarForm(figure))
 					{
@@ -945,6 +949,7 @@ namespace TalroRix.Contexer.Tests
 				"円図形 {X=200,Y=100,Width=80,Height=40}",
 			}, shapes.Take(2));
 			Assert.EndsWith("A→B 矢印", shapes[2]);
+			Assert.Equal("Solid Dash", shapes[3]);
 			Assert.Equal(55, figure.ViewRecordList[0]["X"]);
 		}
 
