@@ -956,7 +956,7 @@ namespace TalroRix.Connector
 			SkipToResponse(reader);
 
 			List<RestObject> results = new List<RestObject>();
-			while (reader.Read())
+			do
 			{
 				if (reader.NodeType == XmlNodeType.Element && reader.Name == "Objects")
 				{
@@ -966,7 +966,7 @@ namespace TalroRix.Connector
 					record.Parse(reader);
 					results.Add(record);
 				}
-			}
+			} while (reader.Read());
 			return results.ToArray();
 		}
 
