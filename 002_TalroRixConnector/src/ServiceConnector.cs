@@ -37,9 +37,9 @@ namespace TalroRix.Connector
 			if (!String.IsNullOrEmpty(cacheFolder))
 			{
 				// The user ID is part of the cache file name, so users never share a cached copy.
-				// Only the file name of the path is used. For example, path "/items/list.xml" and
-				// user "u1" give "list_u1.xml" in the cache folder.
-				string cacheFilepath = Path.Combine(cacheFolder, Path.GetFileNameWithoutExtension(path) + "_" + userId + Path.GetExtension(path));
+				// The whole path is used, with "/" escaped. For example, path "/items/list.xml" and
+				// user "u1" give "%2Fitems%2Flist_u1.xml" in the cache folder.
+				string cacheFilepath = Path.Combine(cacheFolder, Path.ChangeExtension(path, null).Replace("%", "%25").Replace("/", "%2F") + "_" + userId + Path.GetExtension(path));
 				cacheFile = new FileInfo(cacheFilepath);
 				if (cacheFile.Exists)
 				{
@@ -327,6 +327,10 @@ namespace TalroRix.Connector
 					((EventHandler<AsyncState>)state.callback)(this, state);
 					return;
 				}
+				if (state.Response == null)
+				{
+					return;
+				}
 			}
 
 			// 受信
@@ -404,6 +408,10 @@ namespace TalroRix.Connector
 				else if (reader.NodeType == XmlNodeType.Element)
 				{
 					string groupName = reader.Name;
+					if (reader.IsEmptyElement)
+					{
+						continue;
+					}
 
 					while (reader.Read())
 					{
