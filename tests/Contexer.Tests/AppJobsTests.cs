@@ -9,7 +9,7 @@ using Xunit;
 namespace TalroRix.Contexer.Tests
 {
 	/// <summary>
-	/// 業務アプリの開閉・保存・新規作成・取り込み・書き出し(JOBS 10–16)を、利用者がリボンで行うのと同じ入口から確かめます。
+	/// 業務アプリの開閉・保存・新規作成・取り込み・書き出しを、利用者がリボンで行うのと同じ入口から確かめます。
 	/// </summary>
 	public class AppJobsTests
 	{

@@ -10,8 +10,8 @@ using Xunit;
 namespace TalroRix.Contexer.Tests
 {
 	/// <summary>
-	/// 起動とコマンドライン、ライセンス、アップデート、製品情報(JOBS 1–9)と、サイトサーバー・ライセンスサーバーに
-	/// 対するプログラムの通信(issue 14)。サーバーは stubs/ の代替サーバーで、プログラムは ini(LoginUri・LicenseUri)で
+	/// 起動とコマンドライン、ライセンス、アップデート、製品情報と、サイトサーバー・ライセンスサーバーに
+	/// 対するプログラムの通信。サーバーは stubs/ の代替サーバーで、プログラムは ini(LoginUri・LicenseUri)で
 	/// それらを指します。
 	/// </summary>
 	public class StartupJobsTests : IDisposable
