@@ -1,6 +1,5 @@
 #!/usr/bin/env python3
-# Writes the form .resx files that each form's ComponentResourceManager reads (the first commit held no
-# .resx files; the designer values are in the code). They are empty, except for the strings that
+# Writes the form .resx files that each form's ComponentResourceManager reads: the strings that
 # InitializeComponent reads with GetString and the ImageList streams (imageList1.ImageStream) of the forms
 # whose InitializeComponent names images with SetKeyName: each gets as many blank 16x16
 # images as it names. The layout and texts that ApplyResources reads are written into the .resx files by
