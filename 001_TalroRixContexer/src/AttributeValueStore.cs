@@ -42,7 +42,7 @@ namespace TalroRix.Contexer
         ///
         protected override bool TryGetValue(Entity.Attribute attribute, out object value)
         {
-            int index = attribute.ras;
+            int index = attribute.StoragePosition;
             // An index past the array, or a slot never set, reads as DBNull.
             if (values != null && index < values.Length && assigned[index])
             {
@@ -65,7 +65,7 @@ namespace TalroRix.Contexer
                 return false;
             }
 
-            int index = attribute.ras;
+            int index = attribute.StoragePosition;
             return values != null && index < values.Length && assigned[index];
         }
 
@@ -84,7 +84,7 @@ namespace TalroRix.Contexer
                 value = result;
             }
 
-            index = attribute.ras;
+            index = attribute.StoragePosition;
             if (values == null || values.Length <= index)
             {
                 // The arrays grow only as far as the highest index that has been set.
@@ -116,7 +116,7 @@ namespace TalroRix.Contexer
                 int count = 0;
                 for (int i = 0; i < attributes.Count; i++)
                 {
-                    int index = attributes[i].ras;
+                    int index = attributes[i].StoragePosition;
                     if (index < assigned.Length && assigned[index])
                     {
                         result[count++] = attributes[i];

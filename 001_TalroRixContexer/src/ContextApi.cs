@@ -1238,7 +1238,7 @@ namespace TalroRix.Contexer
                 }
                 if (context.parentContext != null) {
                     Context axisContext = context.parentContext.extendInfo.AxisContext;
-                    if (axisContext != null && axisContext.PeriodInfo != null && attribute != null && attribute.fnx(axisContext.PeriodInfo.TimeProperty.attribute)) {
+                    if (axisContext != null && axisContext.PeriodInfo != null && attribute != null && attribute.ReadsValueOf(axisContext.PeriodInfo.TimeProperty.attribute)) {
                         return axisContext.periodInfo;
                     }
                 }

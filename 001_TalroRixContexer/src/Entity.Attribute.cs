@@ -78,7 +78,7 @@ namespace TalroRix.Contexer
 			/// <summary>
 			/// データ内の値の格納位置を取得・設定します。
 			/// </summary>
-			internal int ras
+			internal int StoragePosition
 			{
 				get { return position; }
 				set { position = value; }
@@ -237,7 +237,7 @@ namespace TalroRix.Contexer
 			/// <summary>
 			/// 指定した属性の値を関連を通して読み取っているかどうかを判断します。
 			/// </summary>
-			internal bool fnx(Attribute attribute)
+			internal bool ReadsValueOf(Attribute attribute)
 			{
 				return this == attribute || (HasRelation && linkAttribute == attribute);
 			}
@@ -245,7 +245,7 @@ namespace TalroRix.Contexer
 			/// <summary>
 			/// この属性を起点（ホーム）側のキーとする関連を返します。
 			/// </summary>
-			internal Relation fny()
+			internal Relation FindHomeRelation()
 			{
 				if (entity == null || entity.Project == null)
 				{

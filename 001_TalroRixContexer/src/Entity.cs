@@ -102,7 +102,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 保存対象外のエンティティかどうかを取得・設定します。
 		/// </summary>
-		internal bool qzl
+		internal bool IsExcludedFromSave
 		{
 			get { return excluded; }
 			set { excluded = value; }
@@ -420,20 +420,20 @@ namespace TalroRix.Contexer
 			int next = 0;
 			foreach (Attribute attribute in attributeList)
 			{
-				if (attribute.ras >= 0 && used.Add(attribute.ras))
+				if (attribute.StoragePosition >= 0 && used.Add(attribute.StoragePosition))
 				{
-					next = Math.Max(next, attribute.ras + 1);
+					next = Math.Max(next, attribute.StoragePosition + 1);
 				}
 				else
 				{
-					attribute.ras = -1;
+					attribute.StoragePosition = -1;
 				}
 			}
 			foreach (Attribute attribute in attributeList)
 			{
-				if (attribute.ras < 0)
+				if (attribute.StoragePosition < 0)
 				{
-					attribute.ras = next++;
+					attribute.StoragePosition = next++;
 				}
 			}
 		}
@@ -799,7 +799,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 読み込んだデータを全て削除し、採番を初めからやり直すようにします。
 		/// </summary>
-		internal void fdf()
+		internal void ResetDataAndNumbering()
 		{
 			ClearElements();
 			autoNumberValue = 0;
@@ -818,7 +818,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 値が変更されたことを記録し、インデックスを更新します。
 		/// </summary>
-		internal void feb(EntityData data, Attribute attribute)
+		internal void NotifyValueChanged(EntityData data, Attribute attribute)
 		{
 			data.LastModified = DateTime.Now;
 			if (data.Ordinal != -1)
@@ -831,7 +831,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 連鎖して作成したデータを接続中のコンテキストへ挿入行として知らせます。
 		/// </summary>
-		internal void feo(EntityData data)
+		internal void NotifyChainedInsert(EntityData data)
 		{
 			data.MarkInserted(null);
 		}
@@ -1011,7 +1011,7 @@ namespace TalroRix.Contexer
 			{
 				newId = Math.Max(newId, index.Id + 1);
 			}
-			found = fdr(newId);
+			found = NewIndex(newId);
 			found.Keys.AddRange(keys);
 			indexList.Add(found);
 			indexDirty = true;
@@ -1021,7 +1021,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 指定した番号のインデックスを新たに作ります。一覧には加えません。
 		/// </summary>
-		internal Index fdr(int indexId)
+		internal Index NewIndex(int indexId)
 		{
 			Index index = new Index(this);
 			index.Id = indexId;
@@ -1031,7 +1031,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 表示文字列が一致するインデックスを探します。
 		/// </summary>
-		internal Index fdp(string displayString)
+		internal Index FindIndexByDisplayString(string displayString)
 		{
 			foreach (Index index in indexList)
 			{

@@ -185,7 +185,7 @@ public class EntityData
 		nextId = num + 1;
 		id = num;
 		entity = entityClass;
-		// One slot per attribute, indexed by the attribute's ras position; StoreValue grows both
+		// One slot per attribute, indexed by the attribute's StoragePosition; StoreValue grows both
 		// arrays if an attribute's position is past the end.
 		values = new object[entityClass.AttributeList.Count];
 		assigned = new bool[values.Length];
@@ -231,10 +231,10 @@ public class EntityData
 		{
 			return assignResult;
 		}
-		// The version bump and the feb notification happen only on Assigned, so NotChanged,
+		// The version bump and the NotifyValueChanged notification happen only on Assigned, so NotChanged,
 		// CantNull and NotUnique leave version and listeners untouched.
 		IncrementVersion();
-		entity.feb(this, attribute);
+		entity.NotifyValueChanged(this, attribute);
 		if (attribute.IsReferenced)
 		{
 			PropagateKeyChange(value, oldValue, attribute);
@@ -250,10 +250,10 @@ public class EntityData
 
 	private bool TryGetStoredValue(Entity.Attribute attribute, out object value)
 	{
-		int ras = attribute.ras;
-		if (ras < values.Length && assigned[ras])
+		int position = attribute.StoragePosition;
+		if (position < values.Length && assigned[position])
 		{
-			value = values[ras];
+			value = values[position];
 			return true;
 		}
 		value = DBNull.Value;
@@ -277,33 +277,33 @@ public class EntityData
 		{
 			return AssignResult.NotUnique;
 		}
-		int ras = attribute.ras;
-		if (values.Length <= ras)
+		int position = attribute.StoragePosition;
+		if (values.Length <= position)
 		{
-			Array.Resize(ref values, ras + 1);
-			Array.Resize(ref assigned, ras + 1);
+			Array.Resize(ref values, position + 1);
+			Array.Resize(ref assigned, position + 1);
 		}
 		// Comparable values are compared with Equals, so a boxed 5 matches another boxed 5; other
 		// values compare by reference.
-		if (values[ras] is IComparable && value is IComparable)
+		if (values[position] is IComparable && value is IComparable)
 		{
-			if (((IComparable)values[ras]).Equals(value))
+			if (((IComparable)values[position]).Equals(value))
 			{
 				return AssignResult.NotChanged;
 			}
 		}
-		else if (values[ras] == value)
+		else if (values[position] == value)
 		{
 			return AssignResult.NotChanged;
 		}
 		// Writing an empty value into a slot that was never assigned counts as NotChanged even
 		// though the slot is now marked; for example, the first assignment of DBNull to a fresh
 		// field raises no change.
-		bool flag = !assigned[ras];
-		values[ras] = value;
+		bool flag = !assigned[position];
+		values[position] = value;
 		// A null value leaves the slot unassigned, so TryGetStoredValue later reports DBNull for
 		// it.
-		assigned[ras] = value != null;
+		assigned[position] = value != null;
 		if (flag && Model.IsNullOrEmpty(value))
 		{
 			return AssignResult.NotChanged;
@@ -330,7 +330,7 @@ public class EntityData
 			return assignResult;
 		}
 		IncrementVersion();
-		entity.feb(this, primaryKey);
+		entity.NotifyValueChanged(this, primaryKey);
 		// Passing affectRelation false updates the key without rewriting the referencing records.
 		if (affectRelation && primaryKey.IsReferenced)
 		{
@@ -657,7 +657,7 @@ public class EntityData
 				{
 					this[relation.HomeAttribute] = entityData[relation.AwayAttribute];
 				}
-				awayEntity.feo(entityData);
+				awayEntity.NotifyChainedInsert(entityData);
 			}
 		}
 	}
@@ -691,7 +691,7 @@ public class EntityData
 		{
 			return GetRelated(attribute.Relation);
 		}
-		Entity.Relation relation = attribute.fny();
+		Entity.Relation relation = attribute.FindHomeRelation();
 		if (relation != null)
 		{
 			return GetRelated(relation);
@@ -800,10 +800,10 @@ public class EntityData
 		{
 			return true;
 		}
-		int ras = attribute.ras;
-		if (ras < values.Length)
+		int position = attribute.StoragePosition;
+		if (position < values.Length)
 		{
-			return assigned[ras];
+			return assigned[position];
 		}
 		return false;
 	}

@@ -1080,7 +1080,7 @@ namespace TalroRix.Contexer
                     Entity.Index item6 = tmpl.GetValue<Entity.Index>(item5.OriginId);
                     if (item6 != null)
                     {
-                        if (item3.fdp(item6.DisplayString) == null)
+                        if (item3.FindIndexByDisplayString(item6.DisplayString) == null)
                         {
                             item5.Id = item6.Id;
                         }
@@ -1325,7 +1325,7 @@ namespace TalroRix.Contexer
             const int kk = 5;
             foreach (Entity entity in list)
             {
-                if (entity.qzl)
+                if (entity.IsExcludedFromSave)
                 {
                     continue;
                 }
@@ -1361,7 +1361,7 @@ namespace TalroRix.Contexer
             for (int i = 0; i < count; i++)
             {
                 Entity entity = list[i];
-                if (entity.qzl)
+                if (entity.IsExcludedFromSave)
                 {
                     continue;
                 }
@@ -1392,7 +1392,7 @@ namespace TalroRix.Contexer
             for (int j = 0; j < count; j++)
             {
                 Entity entity2 = list[j];
-                if (entity2.qzl)
+                if (entity2.IsExcludedFromSave)
                 {
                     continue;
                 }
@@ -1445,7 +1445,7 @@ namespace TalroRix.Contexer
             const int kk = 5;
             foreach (Entity item in this.project.EntityList)
             {
-                if (item.qzl)
+                if (item.IsExcludedFromSave)
                 {
                     continue;
                 }
@@ -1600,7 +1600,7 @@ namespace TalroRix.Contexer
                 Entity.Index index;
                 if (!dictionary.TryGetValue(key, out index))
                 {
-                    index = entity6.fdr(num);
+                    index = entity6.NewIndex(num);
                     entity6.IndexList.Add(index);
                     dictionary.Add(key, index);
                 }

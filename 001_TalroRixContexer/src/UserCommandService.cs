@@ -1143,7 +1143,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            context.EntityClass.fdf();
+            context.EntityClass.ResetDataAndNumbering();
             return ActionResult.Success;
         }
 
