@@ -19,7 +19,7 @@ namespace TalroRix.Contexer
 		/// <remarks>
 		/// 実行のたびに名前で引き直すため、項目が見つからない場合はnullを返します。
 		/// </remarks>
-		internal Context.Property rru
+		internal Context.Property TargetProperty
 		{
 			get
 			{

@@ -1051,7 +1051,7 @@ namespace TalroRix.Contexer
                 LogError(action, "CTL13-1E", "次のコンテキストが見つかりません。[" + action.Modifier + "]");
                 return ActionResult.Failed;
             }
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL13-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -1185,7 +1185,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL18-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -1224,7 +1224,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL19-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -1257,7 +1257,7 @@ namespace TalroRix.Contexer
                 LogError(action, "CTL20-1E", "次のコンテキストが見つかりません。[" + action.Modifier + "]");
                 return ActionResult.Failed;
             }
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
 
             if (property == null)
             {
@@ -1369,7 +1369,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL23-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -1530,7 +1530,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL27-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -1613,7 +1613,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL29-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -2539,7 +2539,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL44-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -2595,7 +2595,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL45-2E", "次の項目が見つかりません。[" + action.GetParameterString(0) + "]");
@@ -2669,7 +2669,7 @@ namespace TalroRix.Contexer
                 return ActionResult.Failed;
             }
 
-            var property = propertyAction.rru;
+            var property = propertyAction.TargetProperty;
             if (property == null)
             {
                 LogError(action, "CTL46-2E", "リスト値がある項目が見つかりません。[" + action.GetParameterString(0) + "]");
