@@ -111,7 +111,7 @@ namespace TalroRix.Contexer
             }
             InvokeOnUi(() =>
             {
-                ats(frame);
+                CloseFrameEditor(frame);
                 ResetSheets();
                 ShowWindow(frame, true);
             });

@@ -158,7 +158,7 @@ namespace TalroRix.Contexer
             Frame frame = GetContextMenuFrame();
             if (frame == null || !SheetDesignForm.ConfirmDeleteFrame(frame))
                 return;
-            ats(frame);
+            CloseFrameEditor(frame);
             project.RemoveFrame(frame, null);
             ResetSheets();
             ShowWindow(null, false);

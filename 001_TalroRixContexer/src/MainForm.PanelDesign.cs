@@ -132,7 +132,7 @@ namespace TalroRix.Contexer
                 project.MarkDirty();
                 RefreshPanelContextPage();
                 if (context.Frame != null)
-                    ats(context.Frame);
+                    CloseFrameEditor(context.Frame);
                 ShowWindow(context.Frame, true);
                 // パネルの画面(入力フォームの設計)はシートを表示して初めてできるので、リボンをもう一度合わせる
                 RefreshContextState();
@@ -239,7 +239,7 @@ namespace TalroRix.Contexer
             {
                 if (currentSession != null && currentSession.Frame == frame)
                     continue;
-                ats(frame);
+                CloseFrameEditor(frame);
             }
         }
 
@@ -269,7 +269,7 @@ namespace TalroRix.Contexer
         internal void ExecuteContextPageOperation()
         {
             if (currentSession != null)
-                ats(currentSession.Frame);
+                CloseFrameEditor(currentSession.Frame);
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace TalroRix.Contexer
             if (project.SelectedFrame != null)
                 RefreshFrame();
             else
-                atu();
+                ShowHomeFrame();
             ApplyLogFile();
             RunAppStartCommands();
         }
@@ -499,7 +499,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// 業務アプリの入口のシート(なければ最初のシート)を表示します。
         /// </summary>
-        internal void atu()
+        internal void ShowHomeFrame()
         {
             if (project.HomeFrame != null)
             {
@@ -514,7 +514,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// タイトルを指定してシートを表示します。
         /// </summary>
-        internal void att(string title, bool recordHistory)
+        internal void ShowFrameByTitle(string title, bool recordHistory)
         {
             Frame frame = project.FindFrameByTitle(title);
             if (frame == null)
@@ -528,7 +528,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// 削除したシートの画面を閉じます。
         /// </summary>
-        internal void ats(Frame frame)
+        internal void CloseFrameEditor(Frame frame)
         {
             FrameEditor editor;
             if (frameSessionMap.TryGetValue(frame, out editor))
@@ -560,7 +560,7 @@ namespace TalroRix.Contexer
         {
             Frame frame = ActivePage ?? project.SelectedFrame;
             if (frame != null)
-                ats(frame);
+                CloseFrameEditor(frame);
             ResetSheets();
             ShowWindow(frame, true);
         }

@@ -862,7 +862,7 @@ namespace TalroRix.Contexer {
                 return;
             }
 
-            mainForm.ats(currentFrame);
+            mainForm.CloseFrameEditor(currentFrame);
 
             currentFrame = null;
             SelectInitialFrame();

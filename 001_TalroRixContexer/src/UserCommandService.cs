@@ -1630,8 +1630,8 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// An empty modifier or "(戻る)" goes back in sheet history, and "(初期シート)" calls atu. These
-        /// literals must match exactly; any other text is passed to att as a sheet id.
+        /// An empty modifier or "(戻る)" goes back in sheet history, and "(初期シート)" calls ShowHomeFrame. These
+        /// literals must match exactly; any other text is passed to ShowFrameByTitle as a sheet title.
         /// </summary>
         [CtAction("画面", "ChangeSheet", "シート切替", UserAction.ActionTypes.SwitchSheet, UserAction.ModifierTypes.Sheet, UserAction.ModifierSelections.ChangeSheet, OnUIThread = true, Description = "表示画面を移動先シートに切り替えます。")]
         private ActionResult SwitchSheet(UserAction action, TaskWorld world)
@@ -1644,12 +1644,12 @@ namespace TalroRix.Contexer
             }
             else if (mod == "(初期シート)")
             {
-                mainForm.atu();
+                mainForm.ShowHomeFrame();
                 LogSuccess(action, LocalizedMessage.CreateSystemMessage(581, "シートを切り替えました。", "(初期シート)"));
             }
             else
             {
-                mainForm.att(action.Modifier, false);
+                mainForm.ShowFrameByTitle(action.Modifier, false);
                 LogSuccess(action, LocalizedMessage.CreateSystemMessage(582, "シートを切り替えました。[{0}]", action.Modifier));
             }
 
