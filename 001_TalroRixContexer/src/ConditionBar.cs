@@ -213,27 +213,27 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// 現在の指定から検索条件を作り直して nhs に保持する
+        /// 現在の指定から検索条件を作り直して CurrentCondition に保持する
         /// </summary>
-        internal void eca()
+        internal void RebuildCondition()
         {
-            this.nhs = this.CreateFilterCondition();
+            this.CurrentCondition = this.CreateFilterCondition();
         }
 
         /// <summary>
-        /// eca で作った検索条件
+        /// RebuildCondition で作った検索条件
         /// </summary>
-        internal FilterCondition nhs { get; private set; }
+        internal FilterCondition CurrentCondition { get; private set; }
 
         /// <summary>
-        /// 2つ目の検索条件(nht)も適用するかどうか
+        /// 2つ目の検索条件(SecondCondition)も適用するかどうか
         /// </summary>
-        internal bool nhq { get; set; }
+        internal bool UseSecondCondition { get; set; }
 
         /// <summary>
         /// 1つ目と同じ優先順位で適用する2つ目の検索条件
         /// </summary>
-        internal FilterCondition nht { get; set; }
+        internal FilterCondition SecondCondition { get; set; }
 
 
         //-- [メンバ変数] --

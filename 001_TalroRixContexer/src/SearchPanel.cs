@@ -139,27 +139,27 @@ namespace TalroRix.Contexer
             {
                 if (bar.Visible)
                 {
-                    bar.eca();
+                    bar.RebuildCondition();
                     // Bars with no target property are skipped and take no priority number, so
                     // priorities stay consecutive from 0.
-                    if (bar.nhs.TargetProperty != null)
+                    if (bar.CurrentCondition.TargetProperty != null)
                     {
-                        bar.nhs.Priority = num++;
+                        bar.CurrentCondition.Priority = num++;
 
-                        FilterCondition filterCondition = FilterCondition.Create(this.context, bar.nhs.Operator, FilterCondition.Occasion.ByUser);
+                        FilterCondition filterCondition = FilterCondition.Create(this.context, bar.CurrentCondition.Operator, FilterCondition.Occasion.ByUser);
                         // Conditions are copied so later edits in a bar do not change the applied
                         // filter.
-                        filterCondition.Copy(bar.nhs);
+                        filterCondition.Copy(bar.CurrentCondition);
                         this.context.ConditionList.Add(filterCondition);
 
-                        // The second condition is added only when the bar's nhq flag is set and it
+                        // The second condition is added only when the bar's UseSecondCondition flag is set and it
                         // exists; it shares the first one's priority.
-                        if (bar.nhq)
+                        if (bar.UseSecondCondition)
                         {
-                            if (bar.nht != null)
+                            if (bar.SecondCondition != null)
                             {
-                                filterCondition = FilterCondition.Create(this.context, bar.nht.Operator, FilterCondition.Occasion.ByUser);
-                                filterCondition.Copy(bar.nht);
+                                filterCondition = FilterCondition.Create(this.context, bar.SecondCondition.Operator, FilterCondition.Occasion.ByUser);
+                                filterCondition.Copy(bar.SecondCondition);
                                 this.context.ConditionList.Add(filterCondition);
                             }
                         }
