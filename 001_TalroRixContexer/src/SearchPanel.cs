@@ -46,19 +46,19 @@ namespace TalroRix.Contexer
         /// Creates a condition bar bound to the current context with the EQ operator and adds it to
         /// the panel.
         /// </summary>
-        internal ConditionBar elw()
+        internal ConditionBar AddNewBar()
         {
             var bar = new ConditionBar(this.context);
 
             bar.SetMode(this.correspondenceMode ? ConditionPanelMode.Correspondence : ConditionPanelMode.Search);
             bar.SetAwayContext(this.linkedContext);
             bar.Operator = ConditionOper.EQ;
-            this.elx(bar);
+            this.AddBar(bar);
 
             return bar;
         }
 
-        internal void elx(ConditionBar e)
+        internal void AddBar(ConditionBar e)
         {
             // Each bar records its position in the list at the time it is added; removing a bar
             // does not renumber the others.
@@ -124,7 +124,7 @@ namespace TalroRix.Contexer
         /// Replaces the user conditions on the context with those of the visible bars, then
         /// rebuilds and refreshes. Does nothing without a context.
         /// </summary>
-        internal void elz()
+        internal void ApplyConditions()
         {
             if (this.context == null)
             {
@@ -173,26 +173,26 @@ namespace TalroRix.Contexer
 
         private void SearchButton_Click(object sender, EventArgs e)
         {
-            this.elz();
+            this.ApplyConditions();
         }
 
         private void AddBarButton_Click(object sender, EventArgs e)
         {
-            ConditionBar bar = this.elw();
+            ConditionBar bar = this.AddNewBar();
             bar.SetPanelVisible(true);
         }
 
-        internal void emc(Context e)
+        internal void SetContext(Context e)
         {
             this.context = e;
         }
 
-        internal void emd(Context e)
+        internal void SetLinkedContext(Context e)
         {
             this.linkedContext = e;
         }
 
-        internal List<ConditionBar> niu
+        internal List<ConditionBar> ConditionBars
         {
             get
             {
@@ -228,7 +228,7 @@ namespace TalroRix.Contexer
         /// <summary>
         /// Bars are removed from the panel but not disposed here.
         /// </summary>
-        internal void emh()
+        internal void ClearBars()
         {
             this.conditionBars.Clear();
             this.conditionPanel.Controls.Clear();
