@@ -188,7 +188,7 @@ namespace TalroRix.Contexer
         {
             get
             {
-                return FilterCondition.gqv(this.Operator) && this.IgnoreCaseCheckBox.Checked;
+                return FilterCondition.SupportsIgnoreCase(this.Operator) && this.IgnoreCaseCheckBox.Checked;
             }
             set
             {
@@ -954,7 +954,7 @@ namespace TalroRix.Contexer
             ConditionOper oper = this.Operator;
             bool isNull = oper == ConditionOper.Null || oper == ConditionOper.NotNull;
             bool isRange = oper == ConditionOper.Range || oper == ConditionOper.RangeET;
-            bool canIgnoreCase = FilterCondition.gqv(oper);
+            bool canIgnoreCase = FilterCondition.SupportsIgnoreCase(oper);
             bool isInOper = FilterCondition.IsListOperator(oper);
             bool isEmbedded = this.panelMode == ConditionPanelMode.Emphasize || this.panelMode == ConditionPanelMode.FilterList;
             this.SetControlVisible(this.HomePropertyComboBox, !isEmbedded);
@@ -1095,7 +1095,7 @@ namespace TalroRix.Contexer
             // changes visibility based on the value source that LoadConstraint selected.
             this.Operator = filterItem.Operator;
             // The IgnoreCase setter only stores the check state. The getter also requires an
-            // operator for which FilterCondition.gqv is true.
+            // operator for which FilterCondition.SupportsIgnoreCase is true.
             this.IgnoreCase = filterItem.IgnoreCase;
             bool flag = filterItem.Occation == FilterCondition.Occasion.Project;
             bool flag2 = flag || filterItem.IsUserEditable;

@@ -110,7 +110,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// テンプレートとの対応付けに使う元の識別子です。
 		/// </summary>
-		public string rdn
+		public string OriginId
 		{
 			get
 			{
@@ -274,7 +274,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 大文字小文字の区別を指定できる (文字列として比べる) 演算子かどうかを返します。
 		/// </summary>
-		public static bool gqv(ConditionOper oper)
+		public static bool SupportsIgnoreCase(ConditionOper oper)
 		{
 			switch (oper)
 			{

@@ -970,23 +970,23 @@ namespace TalroRix.Contexer
                 }
                 foreach (FilterCondition item5 in item3.ConditionList)
                 {
-                    if (item5.rdn == null)
+                    if (item5.OriginId == null)
                     {
-                        item5.rdn = NewOriginId();
+                        item5.OriginId = NewOriginId();
                     }
                 }
                 foreach (EmphasizePropertyCondition item6 in item3.EmphasizeConditions)
                 {
-                    if (item6.Condition.rdn == null)
+                    if (item6.Condition.OriginId == null)
                     {
-                        item6.Condition.rdn = NewOriginId();
+                        item6.Condition.OriginId = NewOriginId();
                     }
                 }
                 foreach (ButtonEmphasizeConstraint item7 in item3.ButtonEmphasizeConstraints)
                 {
-                    if (item7.Condition.rdn == null)
+                    if (item7.Condition.OriginId == null)
                     {
-                        item7.Condition.rdn = NewOriginId();
+                        item7.Condition.OriginId = NewOriginId();
                     }
                 }
             }
@@ -3207,7 +3207,7 @@ namespace TalroRix.Contexer
             {
                 this.Write(fs, kk, nn, 9, fc.Template);
             }
-            this.WriteIfNotEmpty(fs, kk, nn, 13, fc.rdn);
+            this.WriteIfNotEmpty(fs, kk, nn, 13, fc.OriginId);
             this.Write(fs, kk, nn, 14, fc.IgnoreCase);
         }
 
@@ -3270,14 +3270,14 @@ namespace TalroRix.Contexer
                 int num = item.GetInt(7, -1);
                 fc.Priority = num;
                 fc.Template = this.ReadTemplate(reader, item, 9);
-                fc.rdn = item.GetString(13);
+                fc.OriginId = item.GetString(13);
                 string text2 = item.GetString(2);
                 if (text2 == "Condition")
                 {
                     context.ConditionList.Add(fc);
                     if (this.template != null)
                     {
-                        this.template.SetValue(fc.rdn, fc);
+                        this.template.SetValue(fc.OriginId, fc);
                     }
                 }
                 else if (text2 == "Emphasize" || text2 == "ButtonActivation")
@@ -3296,7 +3296,7 @@ namespace TalroRix.Contexer
                         context.EmphasizeConditions.Add(aepc);
                         if (this.template != null)
                         {
-                            this.template.SetValue(fc.rdn, aepc);
+                            this.template.SetValue(fc.OriginId, aepc);
                         }
                     }
                     else if (text2 == "ButtonActivation")
@@ -3312,7 +3312,7 @@ namespace TalroRix.Contexer
                         context.ButtonEmphasizeConstraints.Add(abec);
                         if (this.template != null)
                         {
-                            this.template.SetValue(fc.rdn, abec);
+                            this.template.SetValue(fc.OriginId, abec);
                         }
                     }
                 }
