@@ -120,13 +120,13 @@ namespace TalroRix.Contexer
             if (newText != oldText)
             {
                 expressionSet.ReplaceText(span, offset, newText);
-                span.qeu(span.Start + offset, newText.Length);
+                span.Set(span.Start + offset, newText.Length);
                 // For example, replacing 4 characters with 6 shifts every later reference by 2.
                 scope.AddOffset(newText.Length - oldText.Length);
             }
             else
             {
-                span.qet(offset);
+                span.Shift(offset);
             }
         }
 

@@ -122,12 +122,12 @@ namespace TalroRix.Contexer
             if (newText != oldText)
             {
                 expressionSet.ReplaceText(span, offset, newText);
-                span.qeu(span.Start + offset, newText.Length);
+                span.Set(span.Start + offset, newText.Length);
                 scope.AddOffset(newText.Length - oldText.Length);
             }
             else
             {
-                span.qet(offset);
+                span.Shift(offset);
             }
         }
 

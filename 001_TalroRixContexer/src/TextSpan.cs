@@ -32,7 +32,7 @@ namespace TalroRix.Contexer
         /// 位置と長さを変更します。
         /// </summary>
         ///
-        internal void qeu(int start, int length)
+        internal void Set(int start, int length)
         {
             Start = start;
             Length = length;
@@ -42,7 +42,7 @@ namespace TalroRix.Contexer
         /// 開始位置をずらします。
         /// </summary>
         ///
-        internal void qet(int offset)
+        internal void Shift(int offset)
         {
             Start += offset;
         }
