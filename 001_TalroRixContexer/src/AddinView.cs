@@ -659,7 +659,7 @@ namespace TalroRix.Contexer
 		{
 			if (sheet == null || sheet.Frame != context.Frame)
 				return;
-			sheet.gjj();
+			sheet.BuildPanels();
 			sheet.PerformLayout();
 		}
 

@@ -50,7 +50,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// パネルのビューを作り終えているか
 		/// </summary>
-		internal bool rdd
+		internal bool PanelsBuilt
 		{
 			get { return panelsBuilt; }
 		}
@@ -58,7 +58,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// フレームのコンテキストごとにパネルのビューを作って並べる
 		/// </summary>
-		internal void gjj()
+		internal void BuildPanels()
 		{
 			SuspendLayout();
 			try

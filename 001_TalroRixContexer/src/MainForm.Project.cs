@@ -432,8 +432,8 @@ namespace TalroRix.Contexer
                 editor = new FrameEditor(this, frame);
                 frameSessionMap[frame] = editor;
             }
-            if (!editor.rdd)
-                editor.gjj();
+            if (!editor.PanelsBuilt)
+                editor.BuildPanels();
             return editor;
         }
 

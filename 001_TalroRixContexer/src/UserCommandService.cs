@@ -2088,10 +2088,10 @@ namespace TalroRix.Contexer
 
             // シート中のコンテキストでデータ未読込ならば読み込む
             var panel = mainFormService.GetSheetFor(frame);
-            // gjj runs only when rdd is false, but ReadFrameContexts runs in every case.
-            if (!(panel.rdd))
+            // BuildPanels runs only when PanelsBuilt is false, but ReadFrameContexts runs in every case.
+            if (!(panel.PanelsBuilt))
             {
-                panel.gjj();
+                panel.BuildPanels();
             }
             dataManager.ReadFrameContexts(frame);
 
