@@ -29,7 +29,7 @@ namespace TalroRix.Contexer
 			Name = name;
 			DisplayName = displayName;
 			Type = type;
-			lgm = modifierType;
+			ModifierType = modifierType;
 			ModifierSelection = modifierSelection;
 		}
 
@@ -46,7 +46,7 @@ namespace TalroRix.Contexer
 		public UserAction.ActionTypes Type { get; private set; }
 
 		/// <summary>変数情報の種類を取得します。アクションクラスの選択に用います。</summary>
-		internal UserAction.ModifierTypes lgm { get; private set; }
+		internal UserAction.ModifierTypes ModifierType { get; private set; }
 
 		/// <summary>変数情報の選択肢の種類を取得します。</summary>
 		internal UserAction.ModifierSelections ModifierSelection { get; private set; }

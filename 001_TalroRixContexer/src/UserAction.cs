@@ -297,7 +297,7 @@ namespace TalroRix.Contexer
 			// Selects the subclass from the attribute's modifier type, so the attribute decides
 			// how parameters are resolved. ModifierTypes.None and any unlisted value fall back to
 			// the base UserAction.
-			switch (actionInfo.lgm) {
+			switch (actionInfo.ModifierType) {
 				case ModifierTypes.Context:
 					newAction = new ContextUserAction(command);
 					break;
