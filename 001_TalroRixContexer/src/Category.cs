@@ -38,7 +38,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// フレームの一覧をフレームの並び順（Index）で並べ直します。同じ並び順のフレームは元の順を保ちます。
 		/// </summary>
-		internal void msi()
+		internal void SortFramesByIndex()
 		{
 			List<Frame> sorted = new List<Frame>(frames);
 			int[] order = new int[sorted.Count];

@@ -71,7 +71,7 @@ namespace TalroRix.Contexer
 			// サブメニューの割当を初期化
 			foreach (Category menu in project.scripts)
 			{
-				menu.msi();
+				menu.SortFramesByIndex();
 			}
 
 
@@ -259,7 +259,7 @@ namespace TalroRix.Contexer
 
 			if (selectedCategory == null) { return; }
 
-			selectedCategory.msi();
+			selectedCategory.SortFramesByIndex();
 
 			SheetListBox.BeginUpdate();
 			SheetListBox.Items.Clear();
