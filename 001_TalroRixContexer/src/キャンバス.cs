@@ -337,8 +337,8 @@ namespace TalroRix.Contexer
 		Point ToCanvasPoint(Point location)
 		{
 			return new Point(
-				キャンバス図形.dyp(location.X - AutoScrollPosition.X, zoomFactor.Width),
-				キャンバス図形.dyp(location.Y - AutoScrollPosition.Y, zoomFactor.Height));
+				キャンバス図形.Unzoom(location.X - AutoScrollPosition.X, zoomFactor.Width),
+				キャンバス図形.Unzoom(location.Y - AutoScrollPosition.Y, zoomFactor.Height));
 		}
 
 		void Renumber()

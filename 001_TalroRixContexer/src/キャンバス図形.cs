@@ -528,7 +528,7 @@ namespace TalroRix.Contexer {
 		}
 
 		//表示倍率をかけた値を元の大きさに戻す (CanvasChart.Zooming の逆)。
-		internal static int dyp(int value, float zoomFactor) {
+		internal static int Unzoom(int value, float zoomFactor) {
 			if(zoomFactor == 0)	return value;
 			return (int)System.Math.Round(value / zoomFactor);
 		}

@@ -272,7 +272,7 @@ public abstract class 子キャンバス : キャンバス図形, ICanvasContain
 	protected virtual Point GetRelative(Point point)
 	{
 		SizeF kEISUU = ZoomFactor;
-		return new Point(キャンバス図形.dyp(point.X - X, kEISUU.Width), キャンバス図形.dyp(point.Y - Y, kEISUU.Height));
+		return new Point(キャンバス図形.Unzoom(point.X - X, kEISUU.Width), キャンバス図形.Unzoom(point.Y - Y, kEISUU.Height));
 	}
 
 	protected virtual void OnChangedChildren()
