@@ -93,7 +93,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 条件バーを表示するか（表を表示しているとき）
 		/// </summary>
-		internal bool qut
+		internal bool ShowsConditionBar
 		{
 			get { return tableView != null; }
 		}

@@ -336,7 +336,7 @@ namespace TalroRix.Contexer
                 AddinView cachedSource = this.homeContext.GetCachedSource();
                 if (cachedSource != null)
                 {
-                    this.SetPanelVisible(cachedSource.qut);
+                    this.SetPanelVisible(cachedSource.ShowsConditionBar);
                 }
             }
             this.ResizeButtons();
