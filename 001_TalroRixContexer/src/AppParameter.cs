@@ -66,7 +66,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 種類を保存用の文字列にします。アプリケーションのパラメータは種類を保存しないため null を返します。
 		/// </summary>
-		internal static string ott(ParamType type)
+		internal static string FormatType(ParamType type)
 		{
 			return type == ParamType.Context ? "Context" : null;
 		}
@@ -74,7 +74,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 保存用の文字列から種類を読み取ります。
 		/// </summary>
-		internal static ParamType otu(string text)
+		internal static ParamType ParseType(string text)
 		{
 			return text == "Context" ? ParamType.Context : ParamType.Application;
 		}

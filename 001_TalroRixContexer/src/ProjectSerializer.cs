@@ -738,7 +738,7 @@ namespace TalroRix.Contexer
         {
             this.Write(fs, kk, nn, 1, param.Key, true);
             this.Write(fs, kk, nn, 2, param.Value, true);
-            this.Write(fs, kk, nn, 3, AppParameter.ott(param.Type), true);
+            this.Write(fs, kk, nn, 3, AppParameter.FormatType(param.Type), true);
             this.Write(fs, kk, nn, 4, argContext, true);
             nn++;
         }
@@ -875,7 +875,7 @@ namespace TalroRix.Contexer
                 {
                     AppParameter helpTopic = this.project.CreateAppParameter(item.GetString(1));
                     helpTopic.Value = item.GetString(2);
-                    helpTopic.Type = AppParameter.otu(item.GetString(3));
+                    helpTopic.Type = AppParameter.ParseType(item.GetString(3));
                     string text = item.GetString(4);
                     if (helpTopic.Type == AppParameter.ParamType.Context)
                     {
