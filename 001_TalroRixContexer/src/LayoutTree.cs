@@ -501,7 +501,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 保存する区画の数
 		/// </summary>
-		internal string nhb()
+		internal string FormatLeafCount()
 		{
 			return CountLeaves().ToString(CultureInfo.InvariantCulture);
 		}
@@ -509,7 +509,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 保存した区画の数に合わせる
 		/// </summary>
-		internal void ngz(string text)
+		internal void ApplyLeafCount(string text)
 		{
 			int count;
 			if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out count) && count > 0 && count != CountLeaves())

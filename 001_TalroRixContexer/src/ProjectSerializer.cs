@@ -3588,7 +3588,7 @@ namespace TalroRix.Contexer
                 {
                     this.Write(fs, kk, num, 10, true);
                 }
-                this.Write(fs, kk, num, 6, frame.Layout.nhb());
+                this.Write(fs, kk, num, 6, frame.Layout.FormatLeafCount());
                 this.Write(fs, kk, num, 7, frame.NaviMessage);
                 this.Write(fs, kk, num, 8, frame.Layout.Serialize());
                 this.Write(fs, kk, num, 9, frame.Layout.SaveOffsets());
@@ -3674,7 +3674,7 @@ namespace TalroRix.Contexer
                 string layoutExtra = item.GetString(6);
                 if (layoutExtra != null)
                 {
-                    frame.Layout.ngz(layoutExtra);
+                    frame.Layout.ApplyLeafCount(layoutExtra);
                 }
                 if (item.HasValue(11))
                 {
