@@ -81,7 +81,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// 保存された型名から定義エンティティを作ります。
 		/// </summary>
-		internal static Entity fji(Project project, string specType)
+		internal static Entity CreateFromSpecType(Project project, string specType)
 		{
 			Type type = typeof(DefEntity).Assembly.GetType(specType, true);
 			return (Entity)Activator.CreateInstance(type, project);

@@ -1471,7 +1471,7 @@ namespace TalroRix.Contexer
                     string text2 = item.GetString(10);
                     if (!string.IsNullOrEmpty(text2))
                     {
-                        entity = DefEntity.fji(this.project, text2);
+                        entity = DefEntity.CreateFromSpecType(this.project, text2);
                         entity.Id = text;
                         this.project.EntityList.Add(entity);
                     }
