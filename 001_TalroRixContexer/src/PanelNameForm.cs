@@ -338,7 +338,7 @@ namespace TalroRix.Contexer
 
         // ////////////////////////////////////////////////////////////////////////////////
         // @ パネルの配置方法を取得または設定します。
-        internal FrameChoice nsk
+        internal FrameChoice PanelLocation
         {
             get
             {
@@ -366,7 +366,7 @@ namespace TalroRix.Contexer
 
         // ////////////////////////////////////////////////////////////////////////////////
         // @ パネルの見た目を取得または設定します。
-        internal ContextLayout.ViewMode2 nsl
+        internal ContextLayout.ViewMode2 PanelStyle
         {
             get
             {
