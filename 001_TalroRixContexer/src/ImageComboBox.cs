@@ -61,7 +61,7 @@ namespace TalroRix.Contexer
         /// Sorts the caller's list in place, then appends; existing items stay ahead of the new
         /// ones.
         /// </summary>
-        internal void duv(List<ContextComboItem> items)
+        internal void AddSortedItems(List<ContextComboItem> items)
         {
             items.Sort();
 
