@@ -3397,11 +3397,11 @@ namespace TalroRix.Contexer
         }
 
         // 引数のファイルパスからawkvs参照用に分解する。内部的にはコンテキストを必要とする
-        internal static FileReference ToFileReference( object value, Context cag )
+        internal static FileReference ToFileReference( object value, Context context )
         {
             if ( value is FileReference )
                 return ( FileReference )value;
-            FileReference ret = ParseFileReference( Model.CastString( value ), cag );
+            FileReference ret = ParseFileReference( Model.CastString( value ), context );
             if ( ret.IsRemote )
             {
                 // 前回のインスタンスから渡されたものには同期フラグを設定
@@ -3409,7 +3409,7 @@ namespace TalroRix.Contexer
             }
             return ret;
         }
-        internal static FileReference ParseFileReference( string text, Context cag )
+        internal static FileReference ParseFileReference( string text, Context context )
         {
             FileReference ret = new FileReference();
             int idx = text.IndexOf( '|' );
@@ -3441,9 +3441,9 @@ namespace TalroRix.Contexer
                             DateTime.TryParse( tuple[ 1 ], out ret.ModifiedTime );
                         }
                     }
-                    if ( cag != null )
+                    if ( context != null )
                     {
-                        ret.LocalPath = cag.Project.ResolveResourcePath( "awkvs:" + ret.RemoteName, ContextLayout.ControlKind.FileLink );
+                        ret.LocalPath = context.Project.ResolveResourcePath( "awkvs:" + ret.RemoteName, ContextLayout.ControlKind.FileLink );
                     }
                 }
                 else
@@ -3453,7 +3453,7 @@ namespace TalroRix.Contexer
                     ret.RemoteKey = null;
                 }
             }
-            ret.OwnerContext = cag;
+            ret.OwnerContext = context;
             return ret;
         }
 
