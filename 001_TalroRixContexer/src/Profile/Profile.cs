@@ -331,7 +331,7 @@ namespace TalroRix.Contexer.Profile
     {
         public ConditionDefElement(Entity entity, Context context, FilterCondition item) : base(entity)
         {
-            this.cst = item;
+            this.condition = item;
             this.context = context;
         }
 
@@ -339,7 +339,7 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.cst;
+                return this.condition;
             }
         }
 
@@ -355,7 +355,7 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.cst.TargetProperty.Id;
+                return this.condition.TargetProperty.Id;
             }
         }
 
@@ -363,7 +363,7 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.cst.Operator.ToString();
+                return this.condition.Operator.ToString();
             }
         }
 
@@ -371,11 +371,11 @@ namespace TalroRix.Contexer.Profile
         {
             get
             {
-                return this.cst.ConstraintString;
+                return this.condition.ConstraintString;
             }
         }
 
-        private FilterCondition cst;
+        private FilterCondition condition;
 
         private Context context;
     }
