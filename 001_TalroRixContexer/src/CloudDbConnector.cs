@@ -792,7 +792,7 @@ namespace TalroRix.Contexer
             this.WriteProgress( LocalizedMessage.CreateSystemMessage( 7008, "再度主キーを採番しています...", new object[ 0 ] ), connection.Context );
 
             Entity entityClass = connection.Context.EntityClass;
-            // The first collision takes the fep path once; each later collision only raises
+            // The first collision takes the RecalculateIncrement path once; each later collision only raises
             // AutoNumberValue by one.
             bool firstTime = false;
             if ( !this.ReadLatestAutoNumber( connection, entityClass ) )

@@ -457,7 +457,7 @@ namespace TalroRix.Contexer
 
 		#region "コンストラクタ・コピー"
 		/// <summary>
-		/// The default widths are scaled once, here, through project.cuw. Values copied in later
+		/// The default widths are scaled once, here, through project.Scale. Values copied in later
 		/// are taken as already scaled.
 		/// </summary>
 		internal ContextLayout(Context owner)
@@ -1533,7 +1533,7 @@ namespace TalroRix.Contexer
 				if (item.Font != null)
 				{
 					// The row height for single-line inputs is the font height plus four border
-					// heights, scaled by project.cuw. The input then fits its text at any font
+					// heights, scaled by project.Scale. The input then fits its text at any font
 					// size.
 					fontHeight = item.Font.Height + project.Scale(SystemInformation.BorderSize.Height * 4);
 				}
@@ -1821,7 +1821,7 @@ namespace TalroRix.Contexer
 		{
 			button.Location = new Point(left, top);
 			// A button with width 0 gets 50, and each button is followed by a gap of 10. Neither
-			// number goes through project.cuw. For example, widths 0 and 80 starting at x = 20
+			// number goes through project.Scale. For example, widths 0 and 80 starting at x = 20
 			// give lefts of 20 and 80, and the next button would start at 170.
 			if (button.Width == 0)
 			{

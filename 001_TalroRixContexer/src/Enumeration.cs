@@ -177,7 +177,7 @@ namespace TalroRix.Contexer
 		internal void CopyFrom(Enumeration source, CopyOptions options)
 		{
 			appTemplate = pProject.FindTemplate(source.pProject);
-			// originId is carried over only when crd yields a template for the source project.
+			// originId is carried over only when FindTemplate yields a template for the source project.
 			if(appTemplate != null)
 				originId = source.originId;
 

@@ -121,7 +121,7 @@ namespace TalroRix.Contexer
 		/// <summary>
 		/// Replaces the contents of the category's Frames list in place, then rebuilds SheetListBox
 		/// from the same list and reselects the previously selected title. Renumbering runs last so
-		/// rai follows the new order.
+		/// Index follows the new order.
 		/// </summary>
 		void ApplySubMenuOrder(List<Frame> sheets)
 		{
@@ -146,7 +146,7 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// Gives the sheets in the selected category rai values 0, 1, 2… in list order, then marks
+		/// Gives the sheets in the selected category Index values 0, 1, 2… in list order, then marks
 		/// the project changed. This requires selectedCategory to be set.
 		/// </summary>
 		void RenumberSubMenu()
@@ -345,7 +345,7 @@ namespace TalroRix.Contexer
 		}
 		/// <summary>
 		/// Also reached by double-clicking the unassigned list. A category must be selected, and
-		/// the sheet is added to Frames and linked through rag before the lists are rebuilt.
+		/// the sheet is added to Frames and linked through Group before the lists are rebuilt.
 		/// </summary>
 		void SubAddButton_Click(object sender, EventArgs e)
 		{
@@ -368,7 +368,7 @@ namespace TalroRix.Contexer
 			RefreshMenuTab();
 		}
 		/// <summary>
-		/// Unlinks the sheet from both sides: it is removed from Frames, and rag is cleared so the
+		/// Unlinks the sheet from both sides: it is removed from Frames, and Group is cleared so the
 		/// sheet shows up as unassigned again.
 		/// </summary>
 		void RemoveSubButton_Click(object sender, EventArgs e)
@@ -470,7 +470,7 @@ namespace TalroRix.Contexer
 			ApplySubMenuOrder(list);
 		}
 		/// <summary>
-		/// Stores each sheet's position in the new list as rak (0-based), then redraws and keeps
+		/// Stores each sheet's position in the new list as SortOrder (0-based), then redraws and keeps
 		/// the moved sheet selected.
 		/// </summary>
 		void ApplySheetTabOrder(string selected, List<Frame> sheets)
@@ -578,7 +578,7 @@ namespace TalroRix.Contexer
 		}
 
 		/// <summary>
-		/// Before rebuilding, writes each entry's current SheetTabListBox position into rak so the
+		/// Before rebuilding, writes each entry's current SheetTabListBox position into SortOrder so the
 		/// shown order carries over to the refreshed list.
 		/// </summary>
 		void SetSheetTabVisible(string selecteditem, bool visible)

@@ -112,7 +112,7 @@ namespace TalroRix.Contexer {
 
         /// <summary>
         /// Prefers the project's selected frame, but only if it is still in FrameList. Otherwise it
-        /// falls back to the first frame passing flo(). It leaves currentFrame null when there is
+        /// falls back to the first frame passing IsValid(). It leaves currentFrame null when there is
         /// none.
         /// </summary>
         private void SelectInitialFrame() {
@@ -216,7 +216,7 @@ namespace TalroRix.Contexer {
             // end.
             escapeChange = true;
 
-            // Bold marks a sheet that already has relation entries in ral.
+            // Bold marks a sheet that already has relation entries in Relations.
             if (currentFrame.Relations.Count == 0) {
                 RelationButton.Font = new Font(RelationButton.Font, FontStyle.Regular);
             } else {
@@ -256,7 +256,7 @@ namespace TalroRix.Contexer {
             CategoryComboBox.BeginUpdate();
             CategoryComboBox.Items.Clear();
 
-            // The blank first entry stands for no category, matching SaveFrame, which sets rag to
+            // The blank first entry stands for no category, matching SaveFrame, which sets Group to
             // null for empty text.
             CategoryComboBox.Items.Add("");
             foreach (Category category in project.scripts) {
@@ -281,7 +281,7 @@ namespace TalroRix.Contexer {
 
             TreeNode selecteNode = null;
             foreach (Frame frame in project.FrameList) {
-                // The current frame is always listed even if it fails flo(), so a newly created
+                // The current frame is always listed even if it fails IsValid(), so a newly created
                 // sheet appears before it is saved.
                 if (currentFrame != frame && !(frame.IsValid())) {
                     continue;
@@ -299,7 +299,7 @@ namespace TalroRix.Contexer {
                 Category category = frame.Group;
 
                 TreeNode parent;
-                // Uncategorised sheets go to the tab-only group when raj is set, otherwise to the
+                // Uncategorised sheets go to the tab-only group when IsActive is set, otherwise to the
                 // unassigned group. Those two groups are added only if non-empty, after the
                 // category groups, and Sort then orders all roots.
                 if (frame.Group == null) {
@@ -622,7 +622,7 @@ namespace TalroRix.Contexer {
                 return;
             }
 
-            // flx(true) runs before ContextList is read for the rows.
+            // RebuildContextList(true) runs before ContextList is read for the rows.
             currentFrame.RebuildContextList(true);
 
             List<Context> panels = currentFrame.ContextList;
@@ -675,7 +675,7 @@ namespace TalroRix.Contexer {
             Frame[] saveArray = project.FrameList.ToArray();
             List<Frame> frameList = project.FrameList;
 
-            // Only frames passing flo() or flagged fkw survive the close. A panel still pointing
+            // Only frames passing IsValid() or flagged IsVirtual survive the close. A panel still pointing
             // at a dropped frame is detached, so it shows as unassigned next time.
             frameList.Clear();
             foreach (Frame frame in saveArray) {

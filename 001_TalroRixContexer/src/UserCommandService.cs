@@ -170,7 +170,7 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// Before anything runs, every cached panel of the selected frame is asked through cbh on
+        /// Before anything runs, every cached panel of the selected frame is asked through EndCurrentEdit on
         /// the UI thread. The first false aborts the command, returning false, without logging and
         /// without checking later panels. When no frame is selected, the check is skipped.
         /// </summary>
@@ -347,7 +347,7 @@ namespace TalroRix.Contexer
 
         /// <summary>
         /// Exceptions inside the delegate are logged as CTB-05X and reported as false. The callback
-        /// is optional and receives the result through bbx.
+        /// is optional and receives the result through InvokeOnUi.
         /// </summary>
         internal void ExecuteCommandAsync(UserCommand command, Action<bool> callback)
         {
@@ -1037,7 +1037,7 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// Requires a cached panel with quk true. If TryOpenContext returns false, nothing is
+        /// Requires a cached panel with a DesignerPanel. If TryOpenContext returns false, nothing is
         /// logged and the action succeeds.
         /// </summary>
         [CtAction("パネル", "SetFoucs", "フォーカス強制移動", UserAction.ActionTypes.SetFoucs, UserAction.ModifierTypes.ContextProperty, OnUIThread = true, Description = "指定した項目に対応する部品へ強制的に移動します。")]
@@ -2949,7 +2949,7 @@ namespace TalroRix.Contexer
         }
 
         /// <summary>
-        /// CloseMainForm is passed to bbx. Returning Cancel stops the remaining actions of the
+        /// CloseMainForm is passed to InvokeOnUi. Returning Cancel stops the remaining actions of the
         /// list.
         /// </summary>
         [CtAction("画面", "End", "アプリ終了", UserAction.ActionTypes.End, UserAction.ModifierTypes.None, Description = "現在の業務アプリを終了します。メニューから起動した場合は業務メニューに戻ります。パラメータはありません。")]
@@ -3378,7 +3378,7 @@ namespace TalroRix.Contexer
 
             mainForm.RunInBackground((threadState) =>
             {
-                // Set inside the delegate passed to bbw and cleared after the run, so a later tick
+                // Set inside the delegate passed to RunInBackground and cleared after the run, so a later tick
                 // skips while the command is still running.
                 runningTimerCommands[callCommand] = true;
                 mainForm.SetToolbarGroupCVisible(true);
