@@ -378,19 +378,19 @@ namespace TalroRix.Contexer
 		{
 			Type c = typeof(T);
 
-			Array etp = Enum.GetValues(c);
-			List<string> enm = new List<string>();
-			for (int fb = etp.Length - 1; fb >= 0; fb--)
+			Array values = Enum.GetValues(c);
+			List<string> flagNames = new List<string>();
+			for (int fb = values.Length - 1; fb >= 0; fb--)
 			{
-				int enn = (int)etp.GetValue(fb);
-				if (enn != 0 && (b & enn) == enn)
+				int value = (int)values.GetValue(fb);
+				if (value != 0 && (b & value) == value)
 				{
-					enm.Add(Enum.GetName(c, enn));
-					b = b ^ enn;
+					flagNames.Add(Enum.GetName(c, value));
+					b = b ^ value;
 				}
 			}
 
-			return String.Join("+", enm.ToArray());
+			return String.Join("+", flagNames.ToArray());
 		}
 		
 		internal static AnchorStyles ParseAnchor(string b)
@@ -408,15 +408,15 @@ namespace TalroRix.Contexer
 			if (String.IsNullOrEmpty(b)) return default(T);
 
 			Type c = typeof(T);
-			int eoo = 0;
+			int flags = 0;
 			
 			foreach (string d in b.Split(new char[] { '+' }))
 			{
 				Object fa = Enum.Parse(c, d, true);
-				eoo |= (int)fa;
+				flags |= (int)fa;
 			}
 
-			return (T)Enum.ToObject(c, eoo);
+			return (T)Enum.ToObject(c, flags);
 		}
 		
 		internal static SortOrder ParseSortOrder(string b)
@@ -2807,18 +2807,18 @@ namespace TalroRix.Contexer
 			/// </summary>
 			public virtual int CompareTo(Object rhs)
 			{
-				LayoutItem rhf = (LayoutItem)rhs;
+				LayoutItem other = (LayoutItem)rhs;
 
-				int result = SortKey.CompareTo(rhf.SortKey);
+				int result = SortKey.CompareTo(other.SortKey);
 				if (result != 0)
 					return result;
 
 				// 左上把握順、GroupBoxを先に配置するため同じ座標ならば同次とみなす
-				if (rhf.location.X < location.X) return 2;
-				else if (rhf.location.X > location.X) return -2;
+				if (other.location.X < location.X) return 2;
+				else if (other.location.X > location.X) return -2;
 
-				if (rhf.location.Y < location.Y) return 1;
-				else if (rhf.location.Y > location.Y) return -1;
+				if (other.location.Y < location.Y) return 1;
+				else if (other.location.Y > location.Y) return -1;
 
 				return 0;
 			}
@@ -3083,12 +3083,12 @@ namespace TalroRix.Contexer
 			/// </summary>
 			public override int CompareTo(Object rhs)
 			{
-				LayoutItem rhf = (LayoutItem)rhs;
+				LayoutItem other = (LayoutItem)rhs;
 
 				// 順序がないもの同士の比較は、PropertyItemのほうが前
-				if (SortKey == -1 && rhf.SortKey == -1)
+				if (SortKey == -1 && other.SortKey == -1)
 				{
-					if (rhf is CommandButtonItem) return -3;
+					if (other is CommandButtonItem) return -3;
 					return 0;
 				}
 
@@ -3201,11 +3201,11 @@ namespace TalroRix.Contexer
 			/// </summary>
 			public override int CompareTo(Object rhs)
 			{
-				LayoutItem rhf = (LayoutItem)rhs;
+				LayoutItem other = (LayoutItem)rhs;
 
-				if (SortKey == -1 && rhf.SortKey == -1)
+				if (SortKey == -1 && other.SortKey == -1)
 				{
-					if (rhf is PropertyItem) return 3;
+					if (other is PropertyItem) return 3;
 					return 0;
 				}
 
