@@ -23,12 +23,12 @@ namespace TalroRix.Contexer
                 if (keyProperty != null)
                 {
                     List<Property> vec = keyProperty.Properties;
-                    List<Property> ter = new();
+                    List<Property> resolvedKeys = new();
                     // Text file sources always key on the context's own key property, whatever was
                     // listed before.
                     if (IsTextFileType(PersistenceInputType))
                     {
-                        ter.Add(context.GetKeyProperty());
+                        resolvedKeys.Add(context.GetKeyProperty());
                     }
                     else
                     {
@@ -39,18 +39,18 @@ namespace TalroRix.Contexer
                             Property? p = context.GetProperty(vec[i].Id);
                             if (p != null)
                             {
-                                ter.Add(p);
+                                resolvedKeys.Add(p);
                             }
                         }
                     }
                     // The old list is kept when nothing resolved, so a failed lookup never leaves
                     // the key list empty.
-                    if (ter.Count > 0)
+                    if (resolvedKeys.Count > 0)
                     {
                         // The list is cleared and refilled in place, so anything else holding
                         // keyProperty.Properties sees the new entries.
                         vec.Clear();
-                        vec.AddRange(ter);
+                        vec.AddRange(resolvedKeys);
                     }
                 }
 

@@ -752,14 +752,14 @@ namespace TalroRix.Contexer
 				if (affected)
 				{
 					AddRelationAndRefresh(relit, world.Tick);
-					AttributeKey ctw = relit.BuildKeyIndex(false);
+					AttributeKey keyIndex = relit.BuildKeyIndex(false);
 					if (relit.IsCopied)
 					{
-						ApplyCorrespondences(record, relit, ctw, world);
+						ApplyCorrespondences(record, relit, keyIndex, world);
 					}
 					else if (value != null)
 					{
-						ContextData masterRecord = FindCorrespondingRecord(value, relit, ctw, world);
+						ContextData masterRecord = FindCorrespondingRecord(value, relit, keyIndex, world);
 						if(masterRecord != null)
 						{
 							value.ApplyRelation(masterRecord, relit, world, true);
