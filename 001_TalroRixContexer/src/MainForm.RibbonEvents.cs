@@ -879,8 +879,8 @@ namespace TalroRix.Contexer
       this.SetWating(true);
       try
       {
-        CacheManager rle = new CacheManager(this.Project);
-        rle.Load(this.Project.CachePath, true);
+        CacheManager cacheManager = new CacheManager(this.Project);
+        cacheManager.Load(this.Project.CachePath, true);
       }
       catch
       {
@@ -908,8 +908,8 @@ namespace TalroRix.Contexer
       {
         // There is no try/finally here, so an exception in Load leaves the waiting state set.
         this.SetWating(true);
-        CacheManager rle = new CacheManager(this.Project);
-        rle.Load(this.Project.CachePath, false);
+        CacheManager cacheManager = new CacheManager(this.Project);
+        cacheManager.Load(this.Project.CachePath, false);
         this.SetWating(false);
       }
       else
@@ -920,8 +920,8 @@ namespace TalroRix.Contexer
         {
           // 情報を再取得する。
           this.SetWating(true);
-          CacheManager rle = new CacheManager(this.Project);
-          rle.Load(sFile, true);
+          CacheManager cacheManager = new CacheManager(this.Project);
+          cacheManager.Load(sFile, true);
           this.SetWating(false);
         }
       }
