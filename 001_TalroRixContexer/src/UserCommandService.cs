@@ -223,28 +223,28 @@ namespace TalroRix.Contexer
             }
             finally
             {
-                string stt;
+                string elapsedText;
                 if (mainFormService.IsDesignable)
                 {
                     // Elapsed time is truncated to whole milliseconds, so 1234.9 ms shows as "
                     // 1234ミリ秒". It is shown only in design mode; otherwise the suffix is empty.
-                    stt = " " + (int)((DateTime.Now - startTime).TotalMilliseconds) + "ミリ秒";
+                    elapsedText = " " + (int)((DateTime.Now - startTime).TotalMilliseconds) + "ミリ秒";
                 }
                 else
                 {
-                    stt = "";
+                    elapsedText = "";
                 }
                 if (result == ActionResult.Cancel)
                 {
-                    log.Warn(LocalizedMessage.CreateSystemMessage(8004, "コマンド[{0}]が中止されました。{1}", command.Id, stt), command);
+                    log.Warn(LocalizedMessage.CreateSystemMessage(8004, "コマンド[{0}]が中止されました。{1}", command.Id, elapsedText), command);
                 }
                 else if (result == ActionResult.Failed)
                 {
-                    log.Success(LocalizedMessage.CreateSystemMessage(8005, "コマンド[{0}]が失敗しました。{1}", command.Id, stt), command);
+                    log.Success(LocalizedMessage.CreateSystemMessage(8005, "コマンド[{0}]が失敗しました。{1}", command.Id, elapsedText), command);
                 }
                 else
                 {
-                    log.Success(LocalizedMessage.CreateSystemMessage(8003, "コマンド[{0}]を実行しました。{1}", command.Id, stt), command);
+                    log.Success(LocalizedMessage.CreateSystemMessage(8003, "コマンド[{0}]を実行しました。{1}", command.Id, elapsedText), command);
                 }
                 mainFormService.SetWaiting(false);
             }
