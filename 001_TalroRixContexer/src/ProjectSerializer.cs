@@ -372,11 +372,11 @@ namespace TalroRix.Contexer
             this.Write(fs, kk, nn, ku, tmpl.No);
         }
 
-        private void WriteHeader(FileStream fs, int len, int kk, int ku, int nn, FieldType2 ses)
+        private void WriteHeader(FileStream fs, int len, int kk, int ku, int nn, FieldType2 fieldType)
         {
             if (this.v4Mode)
             {
-                if (len <= Int16.MinValue || Int16.MaxValue <= len || ses == FieldType2.Bytes)
+                if (len <= Int16.MinValue || Int16.MaxValue <= len || fieldType == FieldType2.Bytes)
                 {
                     fs.Write(BitConverter.GetBytes(Int16.MinValue), 0, 2);
                     fs.Write(BitConverter.GetBytes((short)FieldType2.Int), 0, 2);
@@ -393,15 +393,15 @@ namespace TalroRix.Contexer
             }
             fs.Write(BitConverter.GetBytes(ku * 100 + kk), 0, 2);
             fs.Write(BitConverter.GetBytes(nn), 0, 2);
-            fs.Write(BitConverter.GetBytes((short)ses), 0, 2);
+            fs.Write(BitConverter.GetBytes((short)fieldType), 0, 2);
         }
 
-        private void SetHeader(ref byte[] ba, int len, int kk, int ku, int nn, FieldType2 ses)
+        private void SetHeader(ref byte[] ba, int len, int kk, int ku, int nn, FieldType2 fieldType)
         {
             this.PutShort(ref ba, 0, len);
             this.PutShort(ref ba, 2, ku * 100 + kk);
             this.PutShort(ref ba, 4, nn);
-            this.PutShort(ref ba, 6, (short)ses);
+            this.PutShort(ref ba, 6, (short)fieldType);
         }
 
         private void PutShort(ref byte[] ba, int si, int n)
