@@ -1945,12 +1945,12 @@ namespace TalroRix.Contexer
                             // in key order. A single key is written under the first key property.
                             if ( pkSave is object[] )
                             {
-                                object[] pka = ( object[] )pkSave;
+                                object[] keyValues = ( object[] )pkSave;
                                 for ( int i = 0; i < keys.Count; i++ )
                                 {
                                     xmlWriter.WriteStartElement( "Property" );
                                     xmlWriter.WriteAttributeString( "id", keys[ i ].DisplayName );
-                                    xmlWriter.WriteAttributeString( "value", Model.CastString( pka[ i ] ) );
+                                    xmlWriter.WriteAttributeString( "value", Model.CastString( keyValues[ i ] ) );
                                     xmlWriter.WriteEndElement();
                                 }
                             }
