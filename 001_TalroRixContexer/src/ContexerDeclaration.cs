@@ -70,9 +70,9 @@ namespace TalroRix.Contexer {
     /// IEのエミュレーションモードを設定し、マウスの戻る/進むボタンに対応する。
     /// </summary>
     internal class EmulatedWebBrowser : System.Windows.Forms.WebBrowser {
-        const short service = 1;
-        const short service2 = 2;
-        const int buteX = 793;
+        const short appCommandBrowserBackward = 1;
+        const short appCommandBrowserForward = 2;
+        const int wmAppCommand = 793;
         public EmulatedWebBrowser () {
             string filename = System.IO.Path.GetFileName (Startup.AssemblyPath);
             // Written to HKCU under the executable's file name on every construction, and removed
@@ -83,12 +83,12 @@ namespace TalroRix.Contexer {
         protected override void WndProc (ref System.Windows.Forms.Message m) {
             // Bits 16–27 of LParam pick the action: 1 goes back and 2 goes forward. Any other
             // value falls through to the base handler.
-            if (m.Msg == buteX) {
-                switch (com (m.LParam)) {
-                    case service:
+            if (m.Msg == wmAppCommand) {
+                switch (GetAppCommand (m.LParam)) {
+                    case appCommandBrowserBackward:
                         this.GoBack ();
                         return;
-                    case service2:
+                    case appCommandBrowserForward:
                         this.GoForward ();
                         return;
                 }
@@ -96,7 +96,7 @@ namespace TalroRix.Contexer {
             base.WndProc (ref m);
         }
 
-        int com (IntPtr p) {
+        int GetAppCommand (IntPtr p) {
             // Example: LParam 0x00020000 gives (0x20000 >> 16) & 0xFFF = 2.
             return ((int)(((long)p) >> 16) & 0xFFF);
         }
