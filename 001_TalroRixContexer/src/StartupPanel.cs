@@ -382,8 +382,8 @@ namespace TalroRix.Contexer {
                 }
 
                 this.mainForm.HandleApplicationLinkActivation (project);
-            } catch (WebRequestException dge) {
-                Startup.ShowError ("CTU-33X", "業務アプリのダウンロード", dge);
+            } catch (WebRequestException ex) {
+                Startup.ShowError ("CTU-33X", "業務アプリのダウンロード", ex);
             } finally {
                 this.Cursor = Cursors.Default;
             }
