@@ -993,10 +993,10 @@ namespace TalroRix.Contexer
         /// </summary>
         static bool TryParseTimeSpanExactDateTime(string value, out DateTime parsed)
         {
-			var inv = System.Globalization.CultureInfo.CurrentCulture;
-			if (DateTime.TryParseExact(value, "mm:ss.f", inv, System.Globalization.DateTimeStyles.None, out parsed))
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			if (DateTime.TryParseExact(value, "mm:ss.f", culture, System.Globalization.DateTimeStyles.None, out parsed))
                 return true;
-            else if (DateTime.TryParseExact(value, "HH:mm:ss.f", inv, System.Globalization.DateTimeStyles.None, out parsed))
+            else if (DateTime.TryParseExact(value, "HH:mm:ss.f", culture, System.Globalization.DateTimeStyles.None, out parsed))
                 return true;
             return false;
         }
