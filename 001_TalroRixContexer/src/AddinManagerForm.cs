@@ -715,7 +715,7 @@ namespace TalroRix.Contexer
                 if (TryGetValue(key, out data))
                 {
                     TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
-                    result = (T)((object)converter.ConvertFrom(null, Thread.CurrentThread.CurrentCulture, data));
+                    result = (T)converter.ConvertFrom(null, Thread.CurrentThread.CurrentCulture, data);
                 }
                 else
                 {

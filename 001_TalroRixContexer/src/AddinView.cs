@@ -1296,7 +1296,7 @@ namespace TalroRix.Contexer
 		internal bool SelectFile(Context.Property property, ref string path, bool save)
 		{
 			string current = string.IsNullOrEmpty(path) ? null : context.Project.ResolveResourcePath(path, property.CellEditor);
-			FileDialog dialog = save ? (FileDialog)new SaveFileDialog() : new OpenFileDialog();
+			FileDialog dialog = save ? new SaveFileDialog() : new OpenFileDialog();
 			using (dialog)
 			{
 				dialog.Title = property.DisplayName;

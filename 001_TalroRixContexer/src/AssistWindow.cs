@@ -62,7 +62,7 @@ namespace TalroRix.Contexer
             this.grid.ViewKind = GridBase.GridKind.Popup;
             this.grid.SetBackgroundColor(230, 255, 240);
             this.grid.Selection += this.grid_Selection;
-            ((GridBase)this.grid).EditMode = r.FlagA;
+            this.grid.EditMode = r.FlagA;
             this.grid.EnableNewRecord = r.FlagB;
             // Marked not loaded so that RefreshContent regenerates data when the form loads.
             context.IsLoaded = false;

@@ -209,7 +209,7 @@ namespace TalroRix.Contexer {
 				string transcriptName = project.MakeUniqueRelationName2(target.Id + "から補完する");
 				Context.TranscriptRelation transcriptRelation = new Context.TranscriptRelation(homeContext, target, transcriptName);
 				transcriptRelation.FlagC = true;
-				((Context.Relation)transcriptRelation).IsRequired = true;
+				transcriptRelation.IsRequired = true;
 				transcriptRelation.Remark = "[自動生成]入力補助ウィザード";
 				project.AddContextRelation(transcriptRelation);
 

@@ -132,22 +132,22 @@ namespace TalroRix.Contexer
                         break;
                     case OperatorKind.EQ:
                         // Comparisons always give a Boolean, whatever the resolved result type is.
-                        result = CellValue.FromValue((object)Model.EvaluateCondition(leftValue, rightValue, ConditionOper.EQ, false), Model.DataTypes.Boolean);
+                        result = CellValue.FromValue(Model.EvaluateCondition(leftValue, rightValue, ConditionOper.EQ, false), Model.DataTypes.Boolean);
                         break;
                     case OperatorKind.NE:
-                        result = CellValue.FromValue((object)Model.EvaluateCondition(leftValue, rightValue, ConditionOper.NE, false), Model.DataTypes.Boolean);
+                        result = CellValue.FromValue(Model.EvaluateCondition(leftValue, rightValue, ConditionOper.NE, false), Model.DataTypes.Boolean);
                         break;
                     case OperatorKind.GT:
-                        result = CellValue.FromValue((object)Model.EvaluateCondition(leftValue, rightValue, ConditionOper.GT, false), Model.DataTypes.Boolean);
+                        result = CellValue.FromValue(Model.EvaluateCondition(leftValue, rightValue, ConditionOper.GT, false), Model.DataTypes.Boolean);
                         break;
                     case OperatorKind.GE:
-                        result = CellValue.FromValue((object)Model.EvaluateCondition(leftValue, rightValue, ConditionOper.GE, false), Model.DataTypes.Boolean);
+                        result = CellValue.FromValue(Model.EvaluateCondition(leftValue, rightValue, ConditionOper.GE, false), Model.DataTypes.Boolean);
                         break;
                     case OperatorKind.LT:
-                        result = CellValue.FromValue((object)Model.EvaluateCondition(leftValue, rightValue, ConditionOper.LT, false), Model.DataTypes.Boolean);
+                        result = CellValue.FromValue(Model.EvaluateCondition(leftValue, rightValue, ConditionOper.LT, false), Model.DataTypes.Boolean);
                         break;
                     case OperatorKind.LE:
-                        result = CellValue.FromValue((object)Model.EvaluateCondition(leftValue, rightValue, ConditionOper.LE, false), Model.DataTypes.Boolean);
+                        result = CellValue.FromValue(Model.EvaluateCondition(leftValue, rightValue, ConditionOper.LE, false), Model.DataTypes.Boolean);
                         break;
                     case OperatorKind.CON:
                         // Concatenation always adds the two values as Strings, ignoring the

@@ -1500,7 +1500,7 @@ namespace TalroRix.Contexer
                                     string key = reader.GetAttribute( "key" );
                                     if ( key != null )
                                     {
-                                        d = connection.FindRemovedByPrimary( (object)key );
+                                        d = connection.FindRemovedByPrimary( key );
                                     }
                                 }
                                 else

@@ -615,7 +615,7 @@ namespace TalroRix.Contexer
                     string displayName = this.GetPropertyText(prop);
                     box.Items.Add(new CategoryComboBoxItem(prop.Context.Id, displayName));
                     SizeF sizeF = this.MeasureText(displayName);
-                    sizeF.Width += (float)num2;
+                    sizeF.Width += num2;
                     if (num < sizeF.Width)
                     {
                         num = (int)sizeF.Width;

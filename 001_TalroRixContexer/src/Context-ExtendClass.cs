@@ -343,7 +343,7 @@ namespace TalroRix.Contexer
 			{
 				if (fieldView == null)
 				{
-					fieldView = contentContext.CreateTableView() as TableView;
+					fieldView = contentContext.CreateTableView();
 				}
 				fieldView.BuildFields();
 
@@ -463,7 +463,7 @@ namespace TalroRix.Contexer
 					key[baseKey.Attribute] = dataBase.GetKeyValue();
 					key[axisKey.Attribute] = dataAxis.GetKeyValue();
 					IKeyedEntry cell = entity.CreateQuery(key, lookupIndex);
-					data = contentContext.FindFirstRecord(cell, false) as ContextData;
+					data = contentContext.FindFirstRecord(cell, false);
 				}
 				contentContext.SelectedRecord = data;
 			}
@@ -540,7 +540,7 @@ namespace TalroRix.Contexer
 				}
 
 				lookupIndex =
-					contentContext.EntityClass.CreateIndex((IList<Entity.Attribute>)new Entity.Attribute[2] { baseKey.Attribute, axisKey.Attribute });
+					contentContext.EntityClass.CreateIndex(new Entity.Attribute[2] { baseKey.Attribute, axisKey.Attribute });
 			}
 
 			internal object[] ReadRowValues(ExtendField field, ContextData data)

@@ -363,7 +363,7 @@ namespace TalroRix.Contexer
 				{
 					return entity.CreateIndex(attributes[0]);
 				}
-				return entity.CreateIndex((IList<Entity.Attribute>)attributes);
+				return entity.CreateIndex(attributes);
 			}
 
 			public Correspondence AddKeyPair(Property homeKey, Property awayKey)

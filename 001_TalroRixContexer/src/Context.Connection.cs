@@ -677,7 +677,7 @@ public partial class Context
 		/// <remarks>標準区切り文字では、半角の＝でキーと値が区切られていること</remarks>
 		public string GetParameter(string key)
 		{
-			return GetParameter(key, (string)null);
+			return GetParameter(key, null);
 		}
 
 		/// <summary>
@@ -1375,7 +1375,7 @@ public partial class Context
 		/// <summary>関連データソースに対して読込みを行う際の条件一式を取得します。</summary>
 		public List<FilterCondition> GetConditions()
 		{
-			ExpressionEvaluator viewer = ExpressionEvaluator.Create(this.context, (TaskWorld)null);
+			ExpressionEvaluator viewer = ExpressionEvaluator.Create(this.context, null);
 			List<FilterCondition> ret = new List<FilterCondition>();
 			this.context.SetRelatedConditions();
 			foreach (FilterCondition cond in this.context.ConditionList)

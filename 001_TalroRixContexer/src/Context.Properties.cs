@@ -1436,7 +1436,7 @@ namespace TalroRix.Contexer
 
 		internal Dictionary<Relation, IList<ContextData>> GetStructureEditTargets(ContextData record)
 		{
-            TaskWorld taskWorld = new TaskWorld((Frame)null);
+            TaskWorld taskWorld = new TaskWorld(null);
 			Dictionary<Relation, IList<ContextData>> dictionary = new Dictionary<Relation, IList<ContextData>>();
 			List<Relation> list = GetAwayRelations(Relation.RelationTypes.Selection);
 			Dictionary<Property, object> dictionary2 = new Dictionary<Property, object>();

@@ -237,7 +237,7 @@ namespace TalroRix.Contexer
 				{
 					decimal arr;
 					Model.TryCastDecimal(rhs, out arr);
-					rhs = arr / (decimal)mbrs.Count;
+					rhs = arr / mbrs.Count;
 				}
 				object lhs = value[left];
 				// A key is only written when no other record already holds the new value. This
@@ -918,7 +918,7 @@ namespace TalroRix.Contexer
 
 			// The search uses a fresh world without a frame, so no current selection affects which
 			// rows are found.
-			TaskWorld tempWorld = new TaskWorld((Frame)null);
+			TaskWorld tempWorld = new TaskWorld(null);
 			AttributeKey cb = relation.BuildKeyIndex(true);
 			List<ContextData> ccd = SearchHomeRecords(value, relation, cb, tempWorld);
 			if(ccd == null)

@@ -697,7 +697,7 @@ namespace TalroRix.Contexer
         internal bool FindUnselectedAway()
         {
             Context hmContextClass;
-            return FindUnselectedAway(out hmContextClass, (TaskWorld)null);
+            return FindUnselectedAway(out hmContextClass, null);
         }
         /// <summary>
         /// 対応付けリレーションにより対応データが選択されているか

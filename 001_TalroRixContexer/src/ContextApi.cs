@@ -176,7 +176,7 @@ namespace TalroRix.Contexer
 
         /// <summary>コンテクストのパラメータを取得する (なければnull)</summary>
         internal string GetParameter(string key) {
-            return GetParameter(key, (string)null);
+            return GetParameter(key, null);
         }
 
         internal string GetParameter(string key, string defaultValue) {
@@ -191,7 +191,7 @@ namespace TalroRix.Contexer
 		public bool GetParameter(string key, bool defaultValue) {
 			// Any stored value other than "1", including "true", reads as false. The default
 			// applies only when the key is absent.
-			string value = GetParameter(key, (string)null);
+			string value = GetParameter(key, null);
             if (value != null) {
                 return value == "1";
             }

@@ -122,7 +122,7 @@ namespace TalroRix.Contexer
             {
                 if (flag)
                 {
-                    this.SetUpdateFlag((Context.Property)null);
+                    this.SetUpdateFlag(null);
                 }
                 else
                 {
@@ -639,14 +639,14 @@ namespace TalroRix.Contexer
                 {
                     if (!Model.TryCastObject(property, value, out v))
                     {
-                        this.context.Project.DataHub.GetService<LoggingService>().Fail("CTD-06E", "値を入力できませんでした。\n" + Model.DescribeConversionError(value, property), (IContexerDeclaration)property);
+                        this.context.Project.DataHub.GetService<LoggingService>().Fail("CTD-06E", "値を入力できませんでした。\n" + Model.DescribeConversionError(value, property), property);
                         v = DBNull.Value;
                         r = AssignResult.Fail;
                     }
                 }
                 catch (System.Exception e)
                 {
-                    this.context.Project.DataHub.GetService<LoggingService>().Fail("CTD-35X", "値を入力できませんでした。", (IContexerDeclaration)property, e);
+                    this.context.Project.DataHub.GetService<LoggingService>().Fail("CTD-35X", "値を入力できませんでした。", property, e);
                     v = DBNull.Value;
                     r = AssignResult.Fail;
                 }
@@ -698,7 +698,7 @@ namespace TalroRix.Contexer
                 if (Model.IsNullOrEmpty(value) && property.Attribute.IsNotNull)
                 {
                     if (!ignore)
-                        this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-32E", "主キーを未入力とすることはできません。" + this.viewIndex + "行目 " + property.DisplayName + "@" + property.Context.Id, (IContexerDeclaration)property);
+                        this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-32E", "主キーを未入力とすることはできません。" + this.viewIndex + "行目 " + property.DisplayName + "@" + property.Context.Id, property);
                     return AssignResult.Fail;
                 }
 
@@ -709,7 +709,7 @@ namespace TalroRix.Contexer
                 if (d != null && d != this)
                 {
                     if (!ignore)
-                        this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-33E", "既に同じ主キーを持つ行が存在します。" + Model.CastString(value), (IContexerDeclaration)property);
+                        this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-33E", "既に同じ主キーを持つ行が存在します。" + Model.CastString(value), property);
                     return AssignResult.Fail;
                 }
 
@@ -731,7 +731,7 @@ namespace TalroRix.Contexer
                     {
                         Entity.Index index = this.context.EntityClass.FindIndex(property.Attribute, value, entityData);
                         if (index != null)
-                            this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-34E", "次の項目の値が重複しています。インデックス:" + index.DisplayString + "@" + index.Entity.Id + " 値:" + Model.CastString(value), (IContexerDeclaration)property);
+                            this.context.Project.DataHub.GetService<LoggingService>().Error("CTD-34E", "次の項目の値が重複しています。インデックス:" + index.DisplayString + "@" + index.Entity.Id + " 値:" + Model.CastString(value), property);
                     }
                     return AssignResult.Fail;
                 }

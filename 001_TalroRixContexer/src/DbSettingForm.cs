@@ -552,9 +552,9 @@ namespace TalroRix.Contexer {
 			}
 
 			if(this.IsRdb) {
-				this.RdbAddObject((string)dialog.Selection);
+				this.RdbAddObject(dialog.Selection);
 			} else {
-				this.SelectDataSource((string)dialog.Selection);
+				this.SelectDataSource(dialog.Selection);
 			}
 		}
 
@@ -647,7 +647,7 @@ namespace TalroRix.Contexer {
 					return;
 				}
 
-				String newName = (string)dlg.Selection;
+				String newName = dlg.Selection;
 				var item = project.FindCloudDbSource(newName);
 				if(item != null && item != cdb) {
 					Startup.ShowWarning((LocalizedMessage)("すでに登録されているデータセットには変更できません。\n" + newName), "データセットの変更");

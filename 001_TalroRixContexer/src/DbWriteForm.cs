@@ -126,7 +126,7 @@ namespace TalroRix.Contexer
 				ContextLayout.ControlKind.TextBox,
 				50,
 				false);
-			((GridBase.GridItemBase)columnInsert).Format = ContextLayout.TextAlignment.Value;
+			columnInsert.Format = ContextLayout.TextAlignment.Value;
 			columnUpdate = connectionTableGrid.AddColumn(
 				"update",
 				"修正",
@@ -134,7 +134,7 @@ namespace TalroRix.Contexer
 				ContextLayout.ControlKind.TextBox,
 				50,
 				false);
-			((GridBase.GridItemBase)columnUpdate).Format = ContextLayout.TextAlignment.Value;
+			columnUpdate.Format = ContextLayout.TextAlignment.Value;
 			columnDelete = connectionTableGrid.AddColumn(
 				"delete",
 				"削除",
@@ -142,7 +142,7 @@ namespace TalroRix.Contexer
 				ContextLayout.ControlKind.TextBox,
 				50,
 				false);
-			((GridBase.GridItemBase)columnDelete).Format = ContextLayout.TextAlignment.Value;
+			columnDelete.Format = ContextLayout.TextAlignment.Value;
 			columnResult = connectionTableGrid.AddColumn(
 				"result",
 				"結果",

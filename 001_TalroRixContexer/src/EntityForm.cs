@@ -277,7 +277,7 @@ namespace TalroRix.Contexer
             var dlg = new InputDialog("エンティティ名の入力");
             dlg.ValidateName += new InputDialog.NameValidator(InputEntityName_CheckString);
 
-            if (dlg.ShowInput(ref id, (Form)this))
+            if (dlg.ShowInput(ref id, this))
             {
                 return id;
             }
@@ -573,7 +573,7 @@ namespace TalroRix.Contexer
         {
             foreach (TreeNode node in _entityTreeView.Nodes)
             {
-                if (node.Tag == (object)entity)
+                if (node.Tag == entity)
                 {
                     _entityTreeView.SelectedNode = node;
                     node.EnsureVisible();

@@ -123,7 +123,7 @@ namespace TalroRix.Contexer
                 Entity.Index index = al[i];
                 // Reference match to reselect the index being edited after the list is rebuilt;
                 // entries are offset by one because of "(新規)".
-                if ((object)this.index == (object)index)
+                if (this.index == index)
                 {
                     IndexIdComboBox.SelectedIndex = i + 1;
                     break;
@@ -193,7 +193,7 @@ namespace TalroRix.Contexer
             Entity.Index conflictingIndex = entity.FindConflictingIndex(keyList);
             // A conflict with the index being edited itself is allowed, so saving an unchanged
             // index succeeds.
-            if (conflictingIndex != null && (object)conflictingIndex != (object)index)
+            if (conflictingIndex != null && conflictingIndex != index)
             {
                 Startup.ShowWarning((LocalizedMessage)"同一の属性が指定されているインデックスが既に定義されています。");
                 return false;

@@ -61,12 +61,12 @@ namespace TalroRix.Contexer
                 {
                     // Reference comparison decides which side a content property came from; a
                     // property whose relation matches neither is ignored.
-                    if ((object)att.Relation == (object)extendClass.BaseRelation)
+                    if (att.Relation == extendClass.BaseRelation)
                     {
                         // 展開元コンテキストに対して
                         SelectedBaseProperties.Add(baseContext.GetProperty(att.LinkAttribute.Id));
                     }
-                    else if ((object)att.Relation == (object)extendClass.AxisRelation)
+                    else if (att.Relation == extendClass.AxisRelation)
                     {
                         // 展開軸コンテキストに対して
                         SelectedAxisProperties.Add(axisContext.GetProperty(att.LinkAttribute.Id));
@@ -93,7 +93,7 @@ namespace TalroRix.Contexer
 
                 // The base relation's own away attribute is left out of the list, as are
                 // properties with no attribute.
-                if (propertyRelation.Attribute != null && (object)extendClass.BaseRelation.AwayAttribute != (object)propertyRelation.Attribute)
+                if (propertyRelation.Attribute != null && extendClass.BaseRelation.AwayAttribute != propertyRelation.Attribute)
                 {
                     // The new item's index equals the count before adding, so checking by this
                     // index ticks exactly the item just added.
@@ -116,7 +116,7 @@ namespace TalroRix.Contexer
                 Context.Property propertyRelation = axisPropertyDict[i];
 
                 // Same filter for the axis side, using the axis relation's away attribute.
-                if (propertyRelation.Attribute != null && (object)extendClass.AxisRelation.AwayAttribute != (object)propertyRelation.Attribute)
+                if (propertyRelation.Attribute != null && extendClass.AxisRelation.AwayAttribute != propertyRelation.Attribute)
                 {
                     int itemIndex = AxisCheckedListBox.Items.Count;
                     AxisCheckedListBox.Items.Add(propertyRelation.Id);

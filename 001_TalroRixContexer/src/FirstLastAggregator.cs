@@ -62,7 +62,7 @@ namespace TalroRix.Contexer
 
             // With a target property, the value is read from the selected record and the passed
             // value is ignored.
-            currentValue = targetProperty != null ? (object)selectedRecord[targetProperty] : value;
+            currentValue = targetProperty != null ? selectedRecord[targetProperty] : value;
             return currentValue;
         }
 

@@ -3601,7 +3601,7 @@ namespace TalroRix.Contexer {
                 // A new picture is 250 scaled pixels wide, with its height set by the thumbnail's
                 // aspect ratio. Example: 400x200 gives height 125. It stays unplaced until it is
                 // positioned.
-                var aspect = (float)picture.Thumbnail.Width / (float)picture.Thumbnail.Height;
+                var aspect = picture.Thumbnail.Width / (float)picture.Thumbnail.Height;
                 item.Width = project.Scale(250);
                 item.Height = (int)(item.Width / aspect);
             } else {
@@ -4988,7 +4988,7 @@ namespace TalroRix.Contexer {
                     }
                     float spanX = e.X - anchorX;
                     float spanY = e.Y - anchorY;
-                    float aspect = (float)resizeOrigin.Width / (float)resizeOrigin.Height;
+                    float aspect = resizeOrigin.Width / (float)resizeOrigin.Height;
                     if (Math.Abs(spanX / spanY) > aspect) {
                         float scale = Math.Abs(spanX / resizeOrigin.Width);
                         deltaX = (int)Math.Abs(spanX) - resizeItem.Width;

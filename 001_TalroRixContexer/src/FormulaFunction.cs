@@ -1899,7 +1899,7 @@ namespace TalroRix.Contexer
                      object val = current.GetPropertyValue(formatProperty);
                      return CellValue.FromValue(Model.CastStringForDisplay(val, formatProperty));
                  } else {
-                     return CellValue.FromValue((string)null);
+                     return CellValue.FromValue(null);
                  }
             } else {
                 CellValue retVal;
@@ -2006,7 +2006,7 @@ namespace TalroRix.Contexer
             string value = expr.GetArgument<string>(0, current);
 
             if (value == null) {
-                return CellValue.FromValue((string)null);
+                return CellValue.FromValue(null);
             }
 
             string oldString = expr.GetArgument<string>(1, current);
@@ -2231,7 +2231,7 @@ namespace TalroRix.Contexer
 
             // The string is parsed and evaluated as a new formula in the current scope, with
             // String as the expected type.
-            ExpressionSet set = new ExpressionSet(value, (IExecutionScope)current, Model.DataTypes.String);
+            ExpressionSet set = new ExpressionSet(value, current, Model.DataTypes.String);
             return current.Evaluate(set);
         }
 

@@ -143,7 +143,7 @@ namespace TalroRix.Contexer
 				return;
 			}
 
-			GetOrAddKey((IList<Entity.Attribute>)indexKeys);
+			GetOrAddKey(indexKeys);
 		}
 
 		private void RegisterKey(AttributeKey newIndexer)

@@ -27,28 +27,28 @@ namespace TalroRix.Contexer
         {
             int myChar = text[pointer];
 
-            if ((int)halfUpperCharA <= myChar 
-                && myChar <= (int)halfUpperCharZ)
+            if (halfUpperCharA <= myChar 
+                && myChar <= halfUpperCharZ)
             {
-                myChar += (int)fullUpperCharA - (int)halfUpperCharA;
+                myChar += fullUpperCharA - halfUpperCharA;
             }
-            else if ((int)halfLowerCharA <= myChar 
-                && myChar <= (int)halfLowerCharZ)
+            else if (halfLowerCharA <= myChar 
+                && myChar <= halfLowerCharZ)
             {
-                myChar += (int)fullUpperCharA - (int)halfLowerCharA;
+                myChar += fullUpperCharA - halfLowerCharA;
             }
-            else if ((int)'a' <= myChar 
-                && myChar <= (int)'z')
+            else if ('a' <= myChar 
+                && myChar <= 'z')
             {
-                myChar -= ((int)'a' - (int)'A');
+                myChar -= ('a' - 'A');
             }
-            else if ((int)fullNumber0 <= myChar 
-                && myChar <= (int)fullNumber9)
+            else if (fullNumber0 <= myChar 
+                && myChar <= fullNumber9)
             {
-                myChar += ((int)charNumber0 - (int)fullNumber0);
+                myChar += (charNumber0 - fullNumber0);
             }
-            else if ((int)startHankakuKanaWo <= myChar 
-                && myChar <= (int)startHankakuKanaKana)
+            else if (startHankakuKanaWo <= myChar 
+                && myChar <= startHankakuKanaKana)
             {
                 int index = hankakuKanaStr.IndexOf((char)myChar);
                 myChar = fullKanaStr[index];

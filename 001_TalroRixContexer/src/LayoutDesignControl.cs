@@ -172,9 +172,9 @@ namespace TalroRix.Contexer
             for (int i = 0; i < list.Count; i++)
             {
                 LayoutTree.LayoutNode a = list[i];
-                if ((object)a.Parent == (object)parent)
+                if (a.Parent == parent)
                 {
-                    if ((object)a == (object)area)
+                    if (a == area)
                     {
                         pindex = i;
                     }
@@ -212,7 +212,7 @@ namespace TalroRix.Contexer
                 if (area.IsLeaf)
                 {
                     Rectangle rectangle = new Rectangle(area.Origin, area.Extent);
-                    if ((object)area == (object)selectedArea)
+                    if (area == selectedArea)
                     {
                         graphics.FillRectangle(brNormalBack, rectangle);
                     }

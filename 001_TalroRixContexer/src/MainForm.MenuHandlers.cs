@@ -37,7 +37,7 @@ namespace TalroRix.Contexer
         public void AddLogMessage(string message)
         {
             if (InvokeRequired)
-                InvokeOnUi((MethodInvoker)(() => AddLogMessage(message)));
+                InvokeOnUi(() => AddLogMessage(message));
             else
                Logger.Write(message, LogType.Log);
         }
@@ -83,7 +83,7 @@ namespace TalroRix.Contexer
         public void SetRecordLabel(string message)
         {
             if (InvokeRequired)
-                InvokeOnUi((MethodInvoker)(() => SetRecordLabel(message)));
+                InvokeOnUi(() => SetRecordLabel(message));
             else
             {
                 // Null or empty text also hides the label, not just empty text.
@@ -194,7 +194,7 @@ namespace TalroRix.Contexer
 
             if (InvokeRequired)
             {
-                InvokeOnUi((MethodInvoker)(() => PushProgressRange(max)));
+                InvokeOnUi(() => PushProgressRange(max));
                 return;
             }
 
@@ -224,7 +224,7 @@ namespace TalroRix.Contexer
 
             if (InvokeRequired)
             {
-                InvokeOnUi((MethodInvoker)(() => SetProgressValue(value)));
+                InvokeOnUi(() => SetProgressValue(value));
                 return;
             }
 
@@ -235,7 +235,7 @@ namespace TalroRix.Contexer
                 progressBar.Value = value;
                 // The taskbar position is the completed ranges plus the current bar as a
                 // percentage of its own range, measured against MaxValue.
-                TaskbarProgress.SetValue(Handle, currentProgress.CurrentValue + (float)progressBar.Value / (float)progressBar.Maximum * 100, currentProgress.MaxValue);
+                TaskbarProgress.SetValue(Handle, currentProgress.CurrentValue + progressBar.Value / (float)progressBar.Maximum * 100, currentProgress.MaxValue);
             }
         }
 
@@ -246,7 +246,7 @@ namespace TalroRix.Contexer
 
             if (InvokeRequired)
             {
-                InvokeOnUi((MethodInvoker)(() => IncrementProgress()));
+                InvokeOnUi(() => IncrementProgress());
                 return;
             }
 
@@ -255,7 +255,7 @@ namespace TalroRix.Contexer
             if (progressBar.Value == progressBar.Maximum)
                 return;
             progressBar.Increment(1);
-            TaskbarProgress.SetValue(Handle, currentProgress.CurrentValue + (float)progressBar.Value / (float)progressBar.Maximum * 100, currentProgress.MaxValue);
+            TaskbarProgress.SetValue(Handle, currentProgress.CurrentValue + progressBar.Value / (float)progressBar.Maximum * 100, currentProgress.MaxValue);
         }
 
         internal void PopProgressRange()
@@ -265,7 +265,7 @@ namespace TalroRix.Contexer
 
             if (InvokeRequired)
             {
-                InvokeOnUi((MethodInvoker)(() => PopProgressRange()));
+                InvokeOnUi(() => PopProgressRange());
                 return;
             }
             // SetProgressVisible resets the bar value to 0, so the saved value of the outer range
@@ -346,13 +346,13 @@ namespace TalroRix.Contexer
             if (value)
             {
                 pendingTaskCount++;
-                action = ((MethodInvoker)(() => TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.Normal)));
+                action = () => TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.Normal);
             }
             else
             {
                 pendingTaskCount--;
                 if (pendingTaskCount == 0)
-                    action = ((MethodInvoker)(() => TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.NoProgress)));
+                    action = () => TaskbarProgress.SetState(this.Handle, TaskbarProgress.TaskbarStates.NoProgress);
                 else
                     action = null;
             }
@@ -535,7 +535,7 @@ namespace TalroRix.Contexer
 
         private void OnStatusNotified(object sender, RecentFilesMenu.ValueEventArgs<string> e)
         {
-            BeginInvokeOnUi((MethodInvoker)(() =>
+            BeginInvokeOnUi(() =>
             {
                 if (e.Value == tip_DataSource.Name)
                 {
@@ -545,7 +545,7 @@ namespace TalroRix.Contexer
                         .Select(z => z.Name);
                     tip_DataSource_CaptionAdmin.Value = name;
                 }
-            }));
+            });
         }
 
         void mcConnectionSetting_Click(object sender, EventArgs e)
@@ -1129,7 +1129,7 @@ namespace TalroRix.Contexer
             }
             catch (Exception exception)
             {
-                loggingService.Fail("CTX-08X", "Excelエクスポートに失敗しました。\nExcelを完全に終了するかPCを再起動して下さい。", (IContexerDeclaration)frame, exception);
+                loggingService.Fail("CTX-08X", "Excelエクスポートに失敗しました。\nExcelを完全に終了するかPCを再起動して下さい。", frame, exception);
             }
             StartTimerHideCoodination();
         }

@@ -196,7 +196,7 @@ namespace TalroRix.Contexer
 					{
 						return false;
 					}
-					return mainForm.CallProject((AppRuntime)file);
+					return mainForm.CallProject(file);
 				case UserCommand.FuncButtonType.HomeMenu:
 					// Returns whether the current project may be closed.
 					return mainForm.CanCloseSaveProject();

@@ -393,7 +393,7 @@ namespace TalroRix.Contexer
 			}
 			foreach (DataRow row in tbl2.Rows)
 			{
-				string scheme = (string)row["TABLE_SCHEM"].ToString();
+				string scheme = row["TABLE_SCHEM"].ToString();
 				if (scheme != "INFORMATION_SCHEMA" && scheme != "sys" && !Model.IsNullOrEmpty(row["TABLE_NAME"]))
 					list.Add(row["TABLE_NAME"].ToString());
 			}

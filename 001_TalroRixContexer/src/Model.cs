@@ -1082,7 +1082,7 @@ namespace TalroRix.Contexer
                 return true;
             }
             else if (value is short)
-                return TryCastNumberToDateTime((int)(short)value, out result);
+                return TryCastNumberToDateTime((short)value, out result);
             else if (value is int)
                 return TryCastNumberToDateTime((int)value, out result);
             else if (value is long)
@@ -1166,7 +1166,7 @@ namespace TalroRix.Contexer
                             }
                             // This uses Today, the real clock, not CurrentTime. The result
                             // therefore ignores any overridden evaluation time, unlike "day(n)".
-                            DateTime qlastmonday = Today.Add(TimeSpan.FromDays((double)(qdayofweek * -1)));
+                            DateTime qlastmonday = Today.Add(TimeSpan.FromDays(qdayofweek * -1));
                             result = qlastmonday.AddDays(qdays * 7);
                             return true;
                         }
@@ -1546,13 +1546,13 @@ namespace TalroRix.Contexer
             else if (value is decimal)
                 result = (decimal)value;
             else if (value is short)
-                result = (int)(short)value;
+                result = (short)value;
             else if (value is int)
                 result = (int)value;
             else if (value is long)
                 result = (long)value;
             else if (value is ushort)
-                result = (uint)(ushort)value;
+                result = (ushort)value;
             else if (value is uint)
                 result = (uint)value;
             else if (value is ulong)

@@ -137,7 +137,7 @@ namespace TalroRix.Contexer
             Navigation navi = (Navigation)((Button)sender).Tag;
 
             // 選択したワークフローを現行のワークフローとして登録する
-            if (!(WorkflowLayout.Visible) || (object)navi != (object)currentNavi)
+            if (!(WorkflowLayout.Visible) || navi != currentNavi)
                 ShowWorkflow(navi);
             else
             {
@@ -192,7 +192,7 @@ namespace TalroRix.Contexer
             {
                 // Buttons that are not current take the current navigation's panel colour, not
                 // their own. A negative ColorNo means no panel colour.
-                if ((object)currentNavi != null && currentNavi.ColorNo >= 0)
+                if (currentNavi != null && currentNavi.ColorNo >= 0)
                 {
                     bkcolor = project.GetPanelColor(currentNavi.ColorNo);
                 }
@@ -216,7 +216,7 @@ namespace TalroRix.Contexer
             Frame frame = frmMain.ActivePage;
             this.SuspendLayout();
             Navigation.Item naviNow = null;
-            if ((object)currentNavi != null)
+            if (currentNavi != null)
                 naviNow = currentNavi.ItemFor(frame);
 
             Project project = frmMain.Project;
@@ -370,7 +370,7 @@ namespace TalroRix.Contexer
             {
                 // Only the button whose item refers to the same frame object as the active page is
                 // highlighted.
-                if ((object)((Navigation.Item)btn.Tag).Frame == (object)frame)
+                if (((Navigation.Item)btn.Tag).Frame == frame)
                 {
                     btn.BackColor = activeColor;
                     btn.ForeColor = GridBase.GetContrastColor(activeColor, Color.White, Color.Black);

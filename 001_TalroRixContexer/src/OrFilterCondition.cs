@@ -96,7 +96,7 @@ namespace TalroRix.Contexer
         {
             // Reference comparison: only the exact property object this condition was built for
             // can match.
-            if ((object)TargetProperty != (object)property)
+            if (TargetProperty != property)
             {
                 return false;
             }

@@ -1753,7 +1753,7 @@ namespace TalroRix.Contexer
 			// 
 			// pathTableGrid
 			// 
-			((TalroRix.Contexer.GridBase)this.pathTableGrid).ReorderEnabled = false;
+			pathTableGrid.ReorderEnabled = false;
 			resources.ApplyResources(this.pathTableGrid, "PathTableGrid");
 			this.pathTableGrid.BackColor = System.Drawing.Color.LightGray;
 			this.pathTableGrid.FullRowSelect = true;

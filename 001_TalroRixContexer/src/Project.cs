@@ -210,7 +210,7 @@ namespace TalroRix.Contexer
 		// RGBカラーから数値に変換する
 		internal static int ColorToInt(Color color)
 		{
-			return (int)color.B * 65536 + (int)color.G * 256 + (int)color.R;
+			return color.B * 65536 + color.G * 256 + color.R;
 		}
 
 		// Htmlカラーコードに変換する
@@ -1279,8 +1279,8 @@ namespace TalroRix.Contexer
 			List<CategoryComboBoxItem> _items = new List<CategoryComboBoxItem>(_sorted.Count);
 			if (withSpecialItems)
 			{
-				_items.Add(new CategoryComboBoxItem((string)null, "(戻る)"));
-				_items.Add(new CategoryComboBoxItem((string)null, "(初期シート)"));
+				_items.Add(new CategoryComboBoxItem(null, "(戻る)"));
+				_items.Add(new CategoryComboBoxItem(null, "(初期シート)"));
 			}
 			foreach (KeyValuePair<string, Frame> _pair in _sorted)
 			{

@@ -37,12 +37,12 @@ namespace TalroRix.Contexer
                     currentDeclaration = property;
                     if (property.Formula != null)
                     {
-                        Scan((ExpressionSet)property.Formula);
+                        Scan(property.Formula);
                     }
 
                     if (property.Condition != null)
                     {
-                        Scan((ExpressionSet)property.Condition);
+                        Scan(property.Condition);
                     }
                 }
             }
@@ -77,7 +77,7 @@ namespace TalroRix.Contexer
                     // Correspondences whose value is not an expression have no formula to scan.
                     if (correspondence.AwayValueType == Context.Relation.ValueType.Expression && correspondence.ValueExprSet != null)
                     {
-                        Scan((ExpressionSet)correspondence.ValueExprSet);
+                        Scan(correspondence.ValueExprSet);
                     }
                 }
 
@@ -85,7 +85,7 @@ namespace TalroRix.Contexer
                 {
                     if (correspondence.AwayValueType == Context.Relation.ValueType.Expression && correspondence.ValueExprSet != null)
                     {
-                        Scan((ExpressionSet)correspondence.ValueExprSet);
+                        Scan(correspondence.ValueExprSet);
                     }
                 }
             }

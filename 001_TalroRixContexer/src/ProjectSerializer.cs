@@ -3899,7 +3899,7 @@ namespace TalroRix.Contexer
                                 }
                                 if (userCommand != null)
                                 {
-                                    ContextLayout.CommandButtonItem buttonItem = layout.FindButtonFor(userCommand, (string)null);
+                                    ContextLayout.CommandButtonItem buttonItem = layout.FindButtonFor(userCommand, null);
                                     if (buttonItem != null)
                                     {
                                         buttonItem.Left = item2.GetInt(12);
@@ -4172,7 +4172,7 @@ namespace TalroRix.Contexer
                     }
                     Context context = userCommand.TargetContext;
                     if (context != null && context.StoreState != null && userCommand.Trigger == UserCommand.TriggerType.Button
-                        && context.StoreState.FindButtonFor(userCommand, (string)null) == null)
+                        && context.StoreState.FindButtonFor(userCommand, null) == null)
                     {
                         userCommand.Trigger = UserCommand.TriggerType.None;
                     }
@@ -4662,13 +4662,13 @@ namespace TalroRix.Contexer
                     }
                     else
                     {
-                        size = (int)shortSize;
+                        size = shortSize;
                     }
                     count = fs.Read(header, 0, 6);
                     remaining -= count;
                     ushort code = BitConverter.ToUInt16(header, 0);
-                    int kk = (int)(code % 100);
-                    int ku = (int)(code / 100);
+                    int kk = code % 100;
+                    int ku = code / 100;
                     ushort nn = BitConverter.ToUInt16(header, 2);
                     ushort fieldType = BitConverter.ToUInt16(header, 4);
                     if (kk < 1 || kk > result.sections.Length)
@@ -4707,31 +4707,31 @@ namespace TalroRix.Contexer
                         case FieldType2.Bool:
                             {
                                 bool v = BitConverter.ToBoolean(data, 0);
-                                result.SetRecordValue(kk, ku, (int)nn, v);
+                                result.SetRecordValue(kk, ku, nn, v);
                                 break;
                             }
                         case FieldType2.Int:
                             {
                                 int v2 = BitConverter.ToInt32(data, 0);
-                                result.SetRecordValue(kk, ku, (int)nn, v2);
+                                result.SetRecordValue(kk, ku, nn, v2);
                                 break;
                             }
                         case FieldType2.Long:
                             {
                                 long v3 = BitConverter.ToInt64(data, 0);
-                                result.SetRecordValue(kk, ku, (int)nn, v3);
+                                result.SetRecordValue(kk, ku, nn, v3);
                                 break;
                             }
                         case FieldType2.Double:
                             {
                                 double v4 = BitConverter.ToDouble(data, 0);
-                                result.SetRecordValue(kk, ku, (int)nn, v4);
+                                result.SetRecordValue(kk, ku, nn, v4);
                                 break;
                             }
                         case FieldType2.Float:
                             {
                                 float v5 = BitConverter.ToSingle(data, 0);
-                                result.SetRecordValue(kk, ku, (int)nn, v5);
+                                result.SetRecordValue(kk, ku, nn, v5);
                                 break;
                             }
                         case FieldType2.Decimal:
@@ -4760,7 +4760,7 @@ namespace TalroRix.Contexer
                                 if (decimalIndex == 4)
                                 {
                                     decimal v6 = new decimal(decimalBits);
-                                    result.SetRecordValue(kk, ku, (int)nn, v6);
+                                    result.SetRecordValue(kk, ku, nn, v6);
                                 }
                                 break;
                             }
@@ -4769,7 +4769,7 @@ namespace TalroRix.Contexer
                                 if (size < 0)
                                 {
                                     string v7 = Encoding.Unicode.GetString(data, 0, -size);
-                                    result.SetRecordValue(kk, ku, (int)nn, v7);
+                                    result.SetRecordValue(kk, ku, nn, v7);
                                 }
                                 else
                                 {
@@ -4794,7 +4794,7 @@ namespace TalroRix.Contexer
                                     }
                                     if (charsRead == charsTotal)
                                     {
-                                        result.SetRecordValue(kk, ku, (int)nn, stringBuilder.ToString());
+                                        result.SetRecordValue(kk, ku, nn, stringBuilder.ToString());
                                         stringBuilder.Clear();
                                     }
                                 }
@@ -4821,20 +4821,20 @@ namespace TalroRix.Contexer
                                     }
                                 }
                                 string v8 = Encoding.Unicode.GetString(memoryStream.ToArray(), 0, (int)memoryStream.Length);
-                                result.SetRecordValue(kk, ku, (int)nn, v8);
+                                result.SetRecordValue(kk, ku, nn, v8);
                                 break;
                             }
                         case FieldType2.DateTime:
                             {
                                 long fileTime = BitConverter.ToInt64(data, 0);
                                 DateTime v9 = (fileTime > 0L) ? DateTime.FromFileTime(fileTime) : DateTime.MinValue;
-                                result.SetRecordValue(kk, ku, (int)nn, v9);
+                                result.SetRecordValue(kk, ku, nn, v9);
                                 break;
                             }
                         case FieldType2.TimeSpan:
                             {
                                 TimeSpan v10 = TimeSpan.FromMilliseconds(BitConverter.ToDouble(data, 0));
-                                result.SetRecordValue(kk, ku, (int)nn, v10);
+                                result.SetRecordValue(kk, ku, nn, v10);
                                 break;
                             }
                         case FieldType2.Bytes:
@@ -4846,7 +4846,7 @@ namespace TalroRix.Contexer
                                 }
                                 byte[] bytes = new byte[size];
                                 Array.Copy(data, bytes, size);
-                                result.SetRecordValue(kk, ku, (int)nn, bytes);
+                                result.SetRecordValue(kk, ku, nn, bytes);
                                 break;
                             }
                         case FieldType2.StringArray:
@@ -4869,7 +4869,7 @@ namespace TalroRix.Contexer
                                         strings[s] = Encoding.Unicode.GetString(data, startIndex, itemLength);
                                         startIndex += itemLength;
                                     }
-                                    result.SetRecordValue(kk, ku, (int)nn, strings);
+                                    result.SetRecordValue(kk, ku, nn, strings);
                                 }
                                 break;
                             }

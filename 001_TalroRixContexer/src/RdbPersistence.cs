@@ -862,7 +862,7 @@ namespace TalroRix.Contexer
 			}
 			catch ( Exception ex )
 			{
-				NotifyFail( LocalizedMessage.CreateWithCode( "CTR-33X", "接続失敗のた、キー管理テーブル({0})を作成できません。", keyTableName ), (IContexerDeclaration)null, ex );
+				NotifyFail( LocalizedMessage.CreateWithCode( "CTR-33X", "接続失敗のた、キー管理テーブル({0})を作成できません。", keyTableName ), null, ex );
 			}
 			DbCommand command = engine.CreateKeyValueTableCommand( keyTableName );
 			try
@@ -874,7 +874,7 @@ namespace TalroRix.Contexer
 			}
 			catch ( Exception exception )
 			{
-				NotifyFail( LocalizedMessage.CreateWithCode( "CTR-20X", "キー管理テーブル({0})を作成できません。", keyTableName ), (IContexerDeclaration)null, exception );
+				NotifyFail( LocalizedMessage.CreateWithCode( "CTR-20X", "キー管理テーブル({0})を作成できません。", keyTableName ), null, exception );
 				WriteLog( command.CommandText );
 			}
 			finally

@@ -1396,7 +1396,7 @@ namespace TalroRix.Contexer {
             // 
             // NewButton
             // 
-            NewButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.NewConstant;
+            NewButton.Image = Properties.Resources.NewConstant;
             NewButton.Location = new System.Drawing.Point(4, 4);
             NewButton.Margin = new System.Windows.Forms.Padding(4);
             NewButton.Name = "NewButton";
@@ -1410,7 +1410,7 @@ namespace TalroRix.Contexer {
             // 
             // DuplicateButton
             // 
-            DuplicateButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.Copy;
+            DuplicateButton.Image = Properties.Resources.Copy;
             DuplicateButton.Location = new System.Drawing.Point(94, 4);
             DuplicateButton.Margin = new System.Windows.Forms.Padding(4);
             DuplicateButton.Name = "DuplicateButton";
@@ -1424,7 +1424,7 @@ namespace TalroRix.Contexer {
             // 
             // DeleteButton
             // 
-            DeleteButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.action_Cancel_16xLG;
+            DeleteButton.Image = Properties.Resources.action_Cancel_16xLG;
             DeleteButton.Location = new System.Drawing.Point(184, 4);
             DeleteButton.Margin = new System.Windows.Forms.Padding(4);
             DeleteButton.Name = "DeleteButton";
@@ -1460,7 +1460,7 @@ namespace TalroRix.Contexer {
             // 
             // ImportButton
             // 
-            ImportButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.AddNodefromFile_354;
+            ImportButton.Image = Properties.Resources.AddNodefromFile_354;
             ImportButton.Location = new System.Drawing.Point(590, 4);
             ImportButton.Margin = new System.Windows.Forms.Padding(4);
             ImportButton.Name = "ImportButton";
@@ -1474,7 +1474,7 @@ namespace TalroRix.Contexer {
             // 
             // PermissionButton
             // 
-            PermissionButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.User_noHalo_16x;
+            PermissionButton.Image = Properties.Resources.User_noHalo_16x;
             PermissionButton.Location = new System.Drawing.Point(718, 4);
             PermissionButton.Margin = new System.Windows.Forms.Padding(4);
             PermissionButton.Name = "PermissionButton";
@@ -1560,7 +1560,7 @@ namespace TalroRix.Contexer {
             // 
             // Cm_RenameMenuItem
             // 
-            Cm_RenameMenuItem.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.Rename;
+            Cm_RenameMenuItem.Image = Properties.Resources.Rename;
             Cm_RenameMenuItem.Name = "Cm_RenameMenuItem";
             Cm_RenameMenuItem.Size = new System.Drawing.Size(200, 30);
             Cm_RenameMenuItem.Text = "名前の変更(&R)";
@@ -1568,7 +1568,7 @@ namespace TalroRix.Contexer {
             // 
             // Cm_DeleteMenuItem
             // 
-            Cm_DeleteMenuItem.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.action_Cancel_16xLG;
+            Cm_DeleteMenuItem.Image = Properties.Resources.action_Cancel_16xLG;
             Cm_DeleteMenuItem.Name = "Cm_DeleteMenuItem";
             Cm_DeleteMenuItem.Size = new System.Drawing.Size(200, 30);
             Cm_DeleteMenuItem.Text = "削除(&E)";
@@ -1736,7 +1736,7 @@ namespace TalroRix.Contexer {
             // 
             // PanelAddButton
             // 
-            PanelAddButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.arrow_Down_16xLG;
+            PanelAddButton.Image = Properties.Resources.arrow_Down_16xLG;
             PanelAddButton.Location = new System.Drawing.Point(9, 8);
             PanelAddButton.Margin = new System.Windows.Forms.Padding(4);
             PanelAddButton.Name = "PanelAddButton";
@@ -1749,7 +1749,7 @@ namespace TalroRix.Contexer {
             // 
             // PanelRemoveButton
             // 
-            PanelRemoveButton.Image = (System.Drawing.Image)global::TalroRix.Contexer.Properties.Resources.arrow_Up_16xLG;
+            PanelRemoveButton.Image = Properties.Resources.arrow_Up_16xLG;
             PanelRemoveButton.Location = new System.Drawing.Point(138, 8);
             PanelRemoveButton.Margin = new System.Windows.Forms.Padding(4);
             PanelRemoveButton.Name = "PanelRemoveButton";

@@ -176,7 +176,7 @@ namespace TalroRix.Contexer {
             this.InfoLinkLabel.Text = content;
             // The link spans the whole text and carries the uri as LinkData. Links.Add appends, so
             // each call adds another link entry.
-            this.InfoLinkLabel.Links.Add (0, this.InfoLinkLabel.Text.Length, (object)uri);
+            this.InfoLinkLabel.Links.Add (0, this.InfoLinkLabel.Text.Length, uri);
             // Only "alert" changes the colour, and nothing here sets it back.
             if (severity == "alert") {
                 this.InfoLinkLabel.LinkColor = Color.Red;
@@ -424,7 +424,7 @@ namespace TalroRix.Contexer {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void AddPanelButton_Click (object sender, EventArgs e) {
-            this.mainForm.NewResourceColumn ((DataPersistence)null);
+            this.mainForm.NewResourceColumn (null);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace TalroRix.Contexer {
                 colectionNumber = 1;
             }
             // 1行当たりのボタン数でボタンの幅を再計算
-            ButtonWidth = (int)((float)(formWidth / colectionNumber) - (float)MainForm.ScaleValue (20));
+            ButtonWidth = (int)(formWidth / colectionNumber - (float)MainForm.ScaleValue (20));
 
             foreach (Button item in this.list) {
                 item.Size = new Size (ButtonWidth, item.Height);

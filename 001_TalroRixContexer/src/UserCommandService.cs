@@ -181,7 +181,7 @@ namespace TalroRix.Contexer
             {
                 // Invoke runs the delegate synchronously and returns its bool boxed as object,
                 // hence the cast.
-                if ((bool)mainForm.Invoke((System.Func<bool>)(() =>
+                if ((bool)mainForm.Invoke(() =>
                 {
                     foreach (Context context in frame.ContextList)
                     {
@@ -192,7 +192,7 @@ namespace TalroRix.Contexer
                         }
                     }
                     return true;
-                })) == false)
+                }) == false)
                     return false;
             }
 
@@ -419,7 +419,7 @@ namespace TalroRix.Contexer
                 // is logged against the next action, which is then never run.
                 if (cancelRequested)
                 {
-                    log.Warn("CTU-06W", "コマンド実行を強制中止しました。{place}", (IContexerDeclaration)action);
+                    log.Warn("CTU-06W", "コマンド実行を強制中止しました。{place}", action);
                     result = ActionResult.Cancel;
                     break;
                 }
@@ -506,7 +506,7 @@ namespace TalroRix.Contexer
             // The double cast throws InvalidCastException when the action is not a
             // RelationUserAction. That exception reaches the catch in ExecuteActions and becomes
             // Failed there; the same applies to the casts in the other handlers.
-            var actionUnit = (RelationUserAction)(UserAction)action;
+            var actionUnit = (RelationUserAction)action;
             var transcription = actionUnit.Relation;
 
             if (transcription == null)
@@ -613,7 +613,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト連携", "Assist", "入力補助", UserAction.ActionTypes.CallAssist, UserAction.ModifierTypes.Relation, UserAction.ModifierSelections.CallAssist, Description = "入力補助の定義に従って、補助元コンテキストの選択行を補助先コンテキストの選択行へ複写します。")]
         private ActionResult CallAssist(UserAction action, TaskWorld world)
         {
-            var actionUnit = (RelationUserAction)(UserAction)action;
+            var actionUnit = (RelationUserAction)action;
             var assist = actionUnit.Relation;
 
             if (assist == null)
@@ -670,7 +670,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト連携", "Connect", "限定", UserAction.ActionTypes.CallSelection, UserAction.ModifierTypes.Relation, UserAction.ModifierSelections.CallSelection, Description = "限定の定義に従って、限定元コンテキストの状態に対応して限定先コンテキストの行をフィルタします。")]
         private ActionResult CallSelection(UserAction action, TaskWorld world)
         {
-            var actionUnit = (RelationUserAction)(UserAction)action;
+            var actionUnit = (RelationUserAction)action;
             var selection = actionUnit.Relation;
             if (selection == null)
             {
@@ -746,7 +746,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト連携", "Combine", "組合展開", UserAction.ActionTypes.Combine, UserAction.ModifierTypes.Context, UserAction.ModifierSelections.Combine, Description = "指定した展開コンテキストの定義に従ってコンテキスト行の展開を実行します。展開されたデータは展開内容コンテキストに生成されます。")]
         private ActionResult Combine(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -776,7 +776,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SelectPrevious", "前の行", UserAction.ActionTypes.SelectPrevious, Description = "対象コンテキストで選択されている行から一つ前の行を選択状態にします。")]
         private ActionResult SelectPrevious(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -823,7 +823,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SelectNext", "次の行", UserAction.ActionTypes.SelectNext, Description = "対象コンテキストで選択されている行から一つ後の行を選択状態にします。")]
         private ActionResult SelectNext(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -888,7 +888,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SelectFirst", "先頭行", UserAction.ActionTypes.SelectFirst, Description = "対象コンテキストの先頭行を選択状態にします。並替え条件などが指定された場合には、並替え後の先頭行が選択されます。")]
         private ActionResult SelectFirst(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -916,7 +916,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SelectLast", "最終行", UserAction.ActionTypes.SelectLast, Description = "対象コンテキストの最終行を選択状態にします。並替え条件などが指定された場合には、並替え後の最終行が選択されます。")]
         private ActionResult SelectLast(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -948,7 +948,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SelectLastAdd", "追加行", UserAction.ActionTypes.SelectLastAdd, Description = "対象コンテキストで最後に追加された行を選択状態にします。")]
         private ActionResult SelectLastAdded(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -980,7 +980,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "NoSelect", "選択解除", UserAction.ActionTypes.UnSelect, Description = "対象コンテキストで行が選択されている場合に、その選択を解除します。")]
         private ActionResult UnSelect(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
             if (context == null)
             {
@@ -1003,7 +1003,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "VisibleSelection", "選択行移動", UserAction.ActionTypes.VisibleSelection, OnUIThread = true, Description = "対象コンテキストで行が選択されている場所が画面に表示されるようにスクロールバーを移動します。")]
         private ActionResult ShowSelection(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1043,7 +1043,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SetFoucs", "フォーカス強制移動", UserAction.ActionTypes.SetFoucs, UserAction.ModifierTypes.ContextProperty, OnUIThread = true, Description = "指定した項目に対応する部品へ強制的に移動します。")]
         private ActionResult SetFocus(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1134,7 +1134,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト", "Dispose", "全件削除", UserAction.ActionTypes.Dispose, Description = "対象コンテキストに対応するエンティティに読み込まれた行をすべて削除します。またカウンタを1に戻します。このアクションで同一のエンティティを持つすべてのコンテキストの行がすべて削除されます。")]
         private ActionResult DisposeEntity(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1150,7 +1150,7 @@ namespace TalroRix.Contexer
         [CtAction("パネル", "SetTitle", "タイトル変更", UserAction.ActionTypes.SetTitle, Description = "対象コンテキストの表示タイトルを変更します。パネルコンテキストの場合にパネルタイトル部に指定した内容が表示されます。", OnUIThread = true)]
         private ActionResult SetTitle(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1176,7 +1176,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト", "FilterOn", "フィルタ", UserAction.ActionTypes.ApplyFilter, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストの指定した項目について、条件を満たす行だけに絞り込みます。")]
         private ActionResult ApplyFilter(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1215,7 +1215,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト", "ApplySort", "ソート", UserAction.ActionTypes.ApplySort, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストに表示された行について、指定した項目で並べ替えます。")]
         private ActionResult ApplySort(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1249,7 +1249,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト", "FilterOff", "フィルタ解除", UserAction.ActionTypes.FilterCancel, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストに適用されているフィルタを解除します。項目を指定した場合にはその項目のみが解除されます。")]
         private ActionResult CancelFilter(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1284,7 +1284,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "Add", "追加", UserAction.ActionTypes.Add, Description = "対象コンテキストに行を追加します。主キーには自動で値が入力され、それ以外の行の内容は既定値または未入力となります。")]
         private ActionResult AddRow(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1325,7 +1325,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "Duplicate", "複製", UserAction.ActionTypes.Duplicate, Description = "対象コンテキストにおいて現在選択されている行を複製した新しい行を挿入します。")]
         private ActionResult DuplicateRow(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1360,7 +1360,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "Update", "修正", UserAction.ActionTypes.Update, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストで選択された一行について、指定した項目名の値を修正値に変更します。")]
         private ActionResult UpdateRow(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1426,7 +1426,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "Delete", "削除", UserAction.ActionTypes.Delete, Description = "対象コンテキストにおいて現在選択されている一行を削除します。")]
         private ActionResult DeleteRow(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1460,7 +1460,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "StructureCopy", "親子複製", UserAction.ActionTypes.StructureCopy, Description = "指定した親コンテキストで選択している一行を複製し、その行で限定された子コンテキストのすべての行も複製します。")]
         private ActionResult StructureCopy(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1490,7 +1490,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "StructureDelete", "親子削除", UserAction.ActionTypes.StructureDelete, Description = "指定した親コンテキストで選択している一行を削除し、その行で限定されていた子コンテキストのすべての行も削除します。")]
         private ActionResult StructureDelete(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1521,7 +1521,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "UpdateAll", "一括修正", UserAction.ActionTypes.UpdateAll, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストで、すべての行の指定した項目について、値を修正値に変更します。このアクションは、コンテキストが修正不可に設定されている場合でも修正されます。")]
         private ActionResult UpdateAll(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1577,7 +1577,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "DeleteAll", "一括削除", UserAction.ActionTypes.DeleteAll, Description = "対象コンテキストに表示されている(フィルタ限定後の)すべての行を削除します。確認メッセージは表示されません。")]
         private ActionResult DeleteAll(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1604,7 +1604,7 @@ namespace TalroRix.Contexer
         [CtAction("コンテキスト行", "ClearData", "一括項目クリア", UserAction.ActionTypes.ClearValues, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストのすべての行に対して、指定した項目に未入力(null)を入力します。")]
         private ActionResult ClearValues(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -1663,7 +1663,7 @@ namespace TalroRix.Contexer
         [CtAction("画面", "SwitchPanel", "パネル切替", UserAction.ActionTypes.SwitchPanel, UserAction.ModifierTypes.Context, UserAction.ModifierSelections.Context, OnUIThread = true, Description = "指定したパネルに切り替えます。")]
         private ActionResult SwitchPanel(UserAction action, TaskWorld world)
         {
-            var panelAction = (ContextUserAction)(UserAction)action;
+            var panelAction = (ContextUserAction)action;
             var context = panelAction.TargetContext;
 
             if (context != null)
@@ -1683,7 +1683,7 @@ namespace TalroRix.Contexer
         [CtAction("画面", "ShowNavigation", "ナビゲーション表示", UserAction.ActionTypes.ShowNavigation, UserAction.ModifierTypes.Navigation, UserAction.ModifierSelections.Navigation, OnUIThread = true, Description = "指定したナビゲーションをボタン付近に表示します。")]
         private ActionResult ShowNavigation(UserAction action, TaskWorld world)
         {
-            var navigation = ((NavigationUserAction)(UserAction)action).Navigation;
+            var navigation = ((NavigationUserAction)action).Navigation;
 
             if (navigation != null)
             {
@@ -1706,7 +1706,7 @@ namespace TalroRix.Contexer
         [CtAction("画面", "ToggleRelationPopup", "連携画面切替", UserAction.ActionTypes.ToggleRelationPopup, UserAction.ModifierTypes.Relation, UserAction.ModifierSelections.CallAssist, OnUIThread = true, Description = "指定した連携の画面を表示もしくは非表示にします。")]
         private ActionResult ToggleRelationPopup(UserAction action, TaskWorld world)
         {
-            var actionUnit = (RelationUserAction)(UserAction)action;
+            var actionUnit = (RelationUserAction)action;
             var relation = actionUnit.Relation;
 
             if (relation == null)
@@ -1747,7 +1747,7 @@ namespace TalroRix.Contexer
         [CtAction("画面", "ShowPanelDialog", "パネルダイアログ", UserAction.ActionTypes.ShowPanelDialog, UserAction.ModifierTypes.Context, UserAction.ModifierSelections.Context, OnUIThread = true, Description = "指定したパネルをダイアログ画面として表示します。画面は[確定]もしくは[取消]ボタンで閉じられます。")]
         private ActionResult ShowPanelDialog(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var panelCnt = actionUnit.TargetContext;
 
             if (panelCnt == null)
@@ -1781,7 +1781,7 @@ namespace TalroRix.Contexer
         [CtAction("入出力", "ReadFile", "データ読込", UserAction.ActionTypes.ReadConnection, UserAction.ModifierTypes.Context, UserAction.ModifierSelections.ReadConnection, Description = "外部データベースにある行を指定した入出力用コンテキストへ読み込みます。")]
         private ActionResult ReadConnection(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1877,7 +1877,7 @@ namespace TalroRix.Contexer
         [CtAction("入出力", "WriteFile", "データ書出", UserAction.ActionTypes.WriteConnection, UserAction.ModifierTypes.Context, UserAction.ModifierSelections.WriteConnection, Description = "指定した入出力用コンテキストにある行を外部データベースへ書き出します。")]
         private ActionResult WriteConnection(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -1948,7 +1948,7 @@ namespace TalroRix.Contexer
         [CtAction("入出力", "UpdateFile", "データ同期", UserAction.ActionTypes.UpdateConnection, UserAction.ModifierTypes.Context, UserAction.ModifierSelections.ReadConnection, Description = "データ同期が有効な入出力コンテキストで、強制的にデータ同期して外部のデータソースで追加,変更された行を反映し、または削除された行を削除します。")]
         private ActionResult UpdateConnection(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var context = actionUnit.TargetContext;
 
             if (context == null)
@@ -2035,7 +2035,7 @@ namespace TalroRix.Contexer
         [CtAction("Excel", "PrintSheet", "Excel出力", UserAction.ActionTypes.ExcelPrintSheet, UserAction.ModifierTypes.Sheet, UserAction.ModifierSelections.Sheet, OnUIThread = true, Description = "対象シートの内容をExcelに転送します。対象シートにあるそれぞれのパネルがExcelのワークシートとして出力されます。\r\nファイル名を省略するとシート名がExcelのブック名となります。「*」と指定すると担当者が任意選択できます。\r\n親コンテキストを指定すると連続印刷します。\r\nExcel処理方法を指定すると、Excelを開いた後の処理方法を指定できます")]
         private ActionResult ExcelPrintSheet(UserAction action, TaskWorld world)
         {
-            var actionUnit = (FrameAction)(UserAction)action;
+            var actionUnit = (FrameAction)action;
             var frame = actionUnit.TargetFrame;
 
             if (frame == null)
@@ -2200,7 +2200,7 @@ namespace TalroRix.Contexer
         [CtAction("Excel", "ExcelInport", "Excel入力", UserAction.ActionTypes.ExcelImport, UserAction.ModifierTypes.Sheet, UserAction.ModifierSelections.Sheet, OnUIThread = true, Description = "Excelから対象シートに行を入力します。対象シートに含まれるコンテキストへExcel上のワークシートの内容が入力されます。*でユーザ任意選択。")]
         private ActionResult ExcelImport(UserAction action, TaskWorld world)
         {
-            var actionUnit = (FrameAction)(UserAction)action;
+            var actionUnit = (FrameAction)action;
             var frame = actionUnit.TargetFrame;
             var connectionParam = action.GetParameterString(0).Trim();
 
@@ -2272,7 +2272,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "Command", "コマンド実行", UserAction.ActionTypes.Command, UserAction.ModifierTypes.Command, UserAction.ModifierSelections.Command, Description = "既に定義された他のコマンドを実行します。ただし、このアクションを含むコマンドは、ここで指定することはできません。")]
         private ActionResult CallCommand(UserAction action, TaskWorld world)
         {
-            var commandAction = (CommandAction)(UserAction)action;
+            var commandAction = (CommandAction)action;
             var command = commandAction.TargetCommand;
 
             if (command == null)
@@ -2291,7 +2291,7 @@ namespace TalroRix.Contexer
             // design-mode warning here and still run.
             if (trigger != 0 && trigger != UserCommand.TriggerType.Button && trigger != UserCommand.TriggerType.Test && mainFormService.IsDesignable)
             {
-                log.Warn((LocalizedMessage)"実行するタイミングが設定されているコマンドは、今後「コマンド実行」できなくなります。タイミングを「なし」または「ボタン」に修正してください。", (IContexerDeclaration)action.Command);
+                log.Warn((LocalizedMessage)"実行するタイミングが設定されているコマンドは、今後「コマンド実行」できなくなります。タイミングを「なし」または「ボタン」に修正してください。", action.Command);
             }
 
             ReportProgress(LocalizedMessage.CreateSystemMessage(352, "コマンド実行でコマンド[{0}]を実行しています...", command.Id), action.Command);
@@ -2324,7 +2324,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "Loop", "反復実行", UserAction.ActionTypes.Loop, UserAction.ModifierTypes.Command, UserAction.ModifierSelections.Command, Description = "コンテキストの行を順番に選択して、それぞれに対して指定したコマンドを実行します。方向が「常に先頭」または「常に末尾」の場合、コンテキストの行が0件になるまで実行されます。")]
         private ActionResult LoopCommand(UserAction action, TaskWorld world)
         {
-            var commandAction = (CommandAction)(UserAction)action;
+            var commandAction = (CommandAction)action;
             var command = commandAction.TargetCommand;
 
             var targetContext = ResolveContext(action.GetParameter(0));
@@ -2459,7 +2459,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "CallIf", "条件実行", UserAction.ActionTypes.CallIf, UserAction.ModifierTypes.Command, UserAction.ModifierSelections.Command, Description = "条件式が真(True)の場合に、指定したコマンドを実行します。")]
         private ActionResult CallIf(UserAction action, TaskWorld world)
         {
-            var commandAction = ((CommandAction)(UserAction)action);
+            var commandAction = ((CommandAction)action);
             var command = commandAction.TargetCommand;
 
             // 注意: 実行対象コマンド未指定時には、呼出し元コマンドが返却される
@@ -2530,7 +2530,7 @@ namespace TalroRix.Contexer
         [CtAction("リスト値", "AddList", "リスト値追加", UserAction.ActionTypes.AddList, UserAction.ModifierTypes.ContextProperty, Description = "選択された行の指定した項目にあるリスト値に、指定した値を加えます。")]
         private ActionResult AddListValue(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -2586,7 +2586,7 @@ namespace TalroRix.Contexer
         [CtAction("リスト値", "RemoveList", "リスト値削除", UserAction.ActionTypes.RemoveList, UserAction.ModifierTypes.ContextProperty, Description = "選択された行の指定した項目にあるリスト値から、指定した値を1つ消します。")]
         private ActionResult RemoveListValue(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -2660,7 +2660,7 @@ namespace TalroRix.Contexer
         [CtAction("リスト値", "AddValues", "リスト値一括追加", UserAction.ActionTypes.AddValues, UserAction.ModifierTypes.ContextProperty, Description = "対象コンテキストの選択された行の指定した項目にあるリスト値について、値の数だけ追加先コンテキストに行を追加します。追加先項目名を指定すると、値がその項目に入力されます")]
         private ActionResult AddValues(UserAction action, TaskWorld world)
         {
-            var propertyAction = (ContextPropertyUserAction)(UserAction)action;
+            var propertyAction = (ContextPropertyUserAction)action;
             var context = propertyAction.TargetContext;
 
             if (context == null)
@@ -2726,7 +2726,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "TimerStart", "タイマー開始", UserAction.ActionTypes.TimerStart, UserAction.ModifierTypes.Command, UserAction.ModifierSelections.Command, Description = "指定したコマンドを指定した間隔で実行します。間隔は、秒または分で指定できます。")]
         private ActionResult StartTimer(UserAction action, TaskWorld world)
         {
-            var commandAction = (CommandAction)(UserAction)action;
+            var commandAction = (CommandAction)action;
             var command = commandAction.TargetCommand;
 
             TimeSpan timeSpan;
@@ -2777,7 +2777,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "TimerEnd", "タイマー終了", UserAction.ActionTypes.TimerEnd, UserAction.ModifierTypes.Command, UserAction.ModifierSelections.Command, Description = "指定したコマンドで開始されているタイマーをすべて停止します。")]
         private ActionResult EndTimer(UserAction action, TaskWorld world)
         {
-            var commandAction = (CommandAction)(UserAction)action;
+            var commandAction = (CommandAction)action;
             var command = commandAction.TargetCommand;
 
             if (command == null)
@@ -3062,7 +3062,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "Validate", "式検証", UserAction.ActionTypes.Validate, Description = "式を評価して、その結果が偽(False)の場合に処理を中断します。")]
         private ActionResult Validate(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var targetContext = actionUnit.TargetContext;
             if (targetContext == null)
             {
@@ -3087,11 +3087,11 @@ namespace TalroRix.Contexer
                         {
                             // Invoke blocks until the warning dialog is closed, so Cancel is
                             // returned only after the user has seen it.
-                            mainForm.Invoke((System.Func<bool>)(() =>
+                            mainForm.Invoke(() =>
                             {
                                 Startup.ShowWarning((LocalizedMessage)message, targetContext.DisplayName);
                                 return true;
-                            }));
+                            });
                             return ActionResult.Cancel;
                         }
                         else if (stopType == "warning")
@@ -3142,7 +3142,7 @@ namespace TalroRix.Contexer
         [CtAction("コマンド", "TestCompare", "テスト(比較)", UserAction.ActionTypes.TestCompare, Description = "2つのコンテキストの行内容を比較します。行数や内容に違いがある場合はコマンドを中断します。")]
         private ActionResult TestCompare(UserAction action, TaskWorld world)
         {
-            var actionUnit = (ContextUserAction)(UserAction)action;
+            var actionUnit = (ContextUserAction)action;
             var homeContext = actionUnit.TargetContext;
             if (homeContext == null)
             {

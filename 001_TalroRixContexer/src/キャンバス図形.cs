@@ -385,16 +385,16 @@ namespace TalroRix.Contexer {
 		}
 
 		internal void OnClicked(EventArgs e) {
-			if(クリックされた != null) クリックされた((object)this, e);
+			if(クリックされた != null) クリックされた(this, e);
 		}
 		internal void OnMouseDown(MouseEventArgs e) {
-			if(マウスのボタンが押された != null) マウスのボタンが押された((object)this, e);
+			if(マウスのボタンが押された != null) マウスのボタンが押された(this, e);
 		}
 		internal void OnMouseMove(MouseEventArgs e) {
-			if(マウスが移動した != null) マウスが移動した((object)this, e);
+			if(マウスが移動した != null) マウスが移動した(this, e);
 		}
 		internal void OnMouseUp(MouseEventArgs e) {
-			if(マウスのボタンが離された != null) マウスのボタンが離された((object)this, e);
+			if(マウスのボタンが離された != null) マウスのボタンが離された(this, e);
 		}
 
 		/// <summary>

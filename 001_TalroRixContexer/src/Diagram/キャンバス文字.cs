@@ -18,7 +18,7 @@ namespace TalroRix.Contexer.Diagram
 		}
 
 		public キャンバス文字(ラベルShapeType shapeType, ICanvasContainer parent, string text)
-			: this((ShapeType)shapeType, parent)
+			: this(shapeType, parent)
 		{
 			this.text = text ?? "";
 		}

@@ -69,7 +69,7 @@ public abstract class 子キャンバス : キャンバス図形, ICanvasContain
 	public 子キャンバス(ShapeType shapeType, ICanvasContainer parent)
 		: base(shapeType, parent)
 	{
-		font = ((ICanvasContainer)parent).フォント;
+		font = parent.フォント;
 		drawFont = font;
 		size = new Size(150, 150);
 	}
