@@ -197,7 +197,7 @@ namespace TalroRix.Contexer {
 				// A home field is reused only when both its Id and data type match. If either
 				// differs, a field with a unique Id based on the away Id is added.
 				if (homeProperty == null || homeProperty.DataType != awayProperty.DataType) {
-					homeProperty = homeContext.AddProperty(MakeUniqueHomePropertyId(awayProperty.Id), awayProperty.DataType);
+					homeProperty = homeContext.AddProperty(homeProperty == null ? awayProperty.Id : homeContext.GetUniquePropertyId(awayProperty.Id), awayProperty.DataType);
 					homeProperty.SetDefaultStyle();
 					homeProperty.Remark = "[自動生成]入力補助ウィザード";
 				}
@@ -260,14 +260,6 @@ namespace TalroRix.Contexer {
 				homeFrame.Layout.Split(LayoutTree.NodeKind.Vertical);
 			}
 			project.MarkDirty();
-		}
-
-		private string MakeUniqueHomePropertyId(string id) {
-			string candidate = id;
-			for (int i = 2; homeContext.GetProperty(candidate) != null; i++) {
-				candidate = id + i;
-			}
-			return candidate;
 		}
 
 		private void LookupCheckBox_CheckedChanged(object sender, EventArgs e) {
