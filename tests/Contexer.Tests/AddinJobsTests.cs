@@ -111,8 +111,7 @@ namespace TalroRix.Contexer.Tests
 				SettingManager.SetValue("Zaltavio.URL", server.Url);
 				string[] received = null;
 				bool sent = false, got = false;
-				int attempts = 0;
-				bool answering = false;
+				var login = new ZaltavioLogin(3, attempt => attempt == 1 ? "wrong" : "secret", attempt => "okButton");
 				var result = AppHost.Run((mainForm, r) =>
 				{
 					Project project = mainForm.Project;
@@ -137,26 +136,8 @@ namespace TalroRix.Contexer.Tests
 					Context back = CsvPanel(project, "received", "123-abc");
 					got = Command(mainForm, "GetFile", back.Id, "123-abc");
 					received = back.DataList.Select(d => d["name"] + "|" + d["qty"]).OrderBy(x => x).ToArray();
-				}, form =>
-				{
-					if (form.GetType().Name != "ZaltavioLoginDialog")
-						return false;
-					// OK は画面監視の外で押す(誤ったパスワードのメッセージボックスをその間も閉じられるように)
-					if (!answering && attempts < 3)
-					{
-						answering = true;
-						attempts++;
-						form.Controls.Find("userIdTextBox", true)[0].Text = "taro@example.com";
-						form.Controls.Find("passWordTextBox", true)[0].Text = attempts == 1 ? "wrong" : "secret";
-						form.BeginInvoke((Action)(() =>
-						{
-							((System.Windows.Forms.Button)form.Controls.Find("okButton", true)[0]).PerformClick();
-							answering = false;
-						}));
-					}
-					return true;
-				}, 90);
-				Assert.Equal(2, attempts);
+				}, login.Answer, 90);
+				Assert.Equal(2, login.Attempts);
 				Assert.Contains(result.Dialogs, d => d.Contains("SIまるにログインできませんでした。"));
 				Assert.Single(result.Dialogs, d => d.Contains("送信しました。"));
 				Assert.True(sent, string.Join("\n", result.Dialogs));
@@ -173,31 +154,13 @@ namespace TalroRix.Contexer.Tests
 		public void ZaltavioLoginWithServerDownIsRefusedAndNothingIsSent()
 		{
 			SettingManager.SetValue("Zaltavio.URL", "http://127.0.0.1:9/");
-			int attempts = 0;
-			bool answering = false;
+			var login = new ZaltavioLogin(2, attempt => "secret", attempt => attempt == 1 ? "okButton" : "cancelButton");
 			var result = AppHost.Run((mainForm, r) =>
 			{
 				Context panel = CsvPanel(mainForm.Project, "sales", "123-abc");
 				Command(mainForm, "SendFile", panel.Id, "123-abc");
-			}, form =>
-			{
-				if (form.GetType().Name != "ZaltavioLoginDialog")
-					return false;
-				if (!answering && attempts < 2)
-				{
-					answering = true;
-					attempts++;
-					form.Controls.Find("userIdTextBox", true)[0].Text = "taro@example.com";
-					form.Controls.Find("passWordTextBox", true)[0].Text = "secret";
-					form.BeginInvoke((Action)(() =>
-					{
-						((System.Windows.Forms.Button)form.Controls.Find(attempts == 1 ? "okButton" : "cancelButton", true)[0]).PerformClick();
-						answering = false;
-					}));
-				}
-				return true;
-			}, 60);
-			Assert.Equal(2, attempts);
+			}, login.Answer, 60);
+			Assert.Equal(2, login.Attempts);
 			Assert.Contains(result.Dialogs, d => d.Contains("SIまるにログインできませんでした。"));
 			Assert.DoesNotContain(result.Dialogs, d => d.Contains("送信しました。"));
 			Assert.Empty(result.ThreadExceptions);
@@ -299,6 +262,45 @@ namespace TalroRix.Contexer.Tests
 		/// <summary>
 		/// アクセスコードを入出力のパラメータにした CSV のパネル(name, qty)を作ります。
 		/// </summary>
+		/// <summary>
+		/// SIまるのログイン画面(ZaltavioLoginDialog)に、回ごとのパスワードで答えて回ごとのボタンを押します(最大 max 回)。
+		/// ボタンは画面監視の外で押すので、その間に出るメッセージボックスも閉じられます。
+		/// </summary>
+		sealed class ZaltavioLogin
+		{
+			readonly int max;
+			readonly Func<int, string> password, button;
+			bool answering;
+
+			internal ZaltavioLogin(int max, Func<int, string> password, Func<int, string> button)
+			{
+				this.max = max;
+				this.password = password;
+				this.button = button;
+			}
+
+			internal int Attempts { get; private set; }
+
+			internal bool Answer(System.Windows.Forms.Form form)
+			{
+				if (form.GetType().Name != "ZaltavioLoginDialog")
+					return false;
+				if (!answering && Attempts < max)
+				{
+					answering = true;
+					int attempt = ++Attempts;
+					form.Controls.Find("userIdTextBox", true)[0].Text = "taro@example.com";
+					form.Controls.Find("passWordTextBox", true)[0].Text = password(attempt);
+					form.BeginInvoke((Action)(() =>
+					{
+						((System.Windows.Forms.Button)form.Controls.Find(button(attempt), true)[0]).PerformClick();
+						answering = false;
+					}));
+				}
+				return true;
+			}
+		}
+
 		static Context CsvPanel(Project project, string id, string accessCode)
 		{
 			Context panel = project.AddContext(project.MakeUniqueContextId(id), Context.UseType.Panel);
