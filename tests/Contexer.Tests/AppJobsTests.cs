@@ -21,7 +21,7 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>条件が満たされるまで(最長 timeout ミリ秒)メッセージを処理します。</summary>
-		private static bool Pump(Func<bool> until, int timeout = 10000)
+		internal static bool Pump(Func<bool> until, int timeout = 10000)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(timeout);
 			while (!until())

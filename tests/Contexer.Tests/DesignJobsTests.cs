@@ -729,11 +729,7 @@ namespace TalroRix.Contexer.Tests
 					driver.OnFileDialog(path);
 					ClickRibbonCommand(main, "名前を付けて保存");
 					// 保存は BeginInvoke で続くので、終わるまでメッセージを処理する
-					for (int wait = 0; wait < 500 && !(File.Exists(path) && !main.Project.Dirty); wait++)
-					{
-						Application.DoEvents();
-						System.Threading.Thread.Sleep(20);
-					}
+					Assert.True(AppJobsTests.Pump(() => File.Exists(path) && !main.Project.Dirty), "not saved");
 					driver.OnFileDialog(path);
 					ClickRibbonCommand(main, "開く");
 					Context again = main.Project.GetContext("顧客");
