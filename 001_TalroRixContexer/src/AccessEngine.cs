@@ -63,7 +63,7 @@ namespace TalroRix.Contexer
 			}
 			else
 			{
-				// Offset and the option clause are ignored.
+				// Offset is ignored.
 				sql.Append("SELECT TOP " + limit.ToString() + " " + fields);
 			}
 			sql.Append(" FROM " + this.QuoteTerm(table));
@@ -71,6 +71,11 @@ namespace TalroRix.Contexer
 			if (!string.IsNullOrEmpty(filter))
 			{
 				sql.Append(" WHERE " + filter);
+			}
+
+			if (!string.IsNullOrEmpty(optionClause))
+			{
+				sql.Append(" " + optionClause);
 			}
 
 			return NewCommand(sql.ToString(), values);
