@@ -45,11 +45,10 @@ namespace TalroRix.Contexer
         internal static T GetValueByName<T>(string name)
         {
             string[] attributeNames = typeof(T).GetCustomAttribute<EnumNamesAttribute>().names;
-            Array names = Enum.GetNames(typeof(T));
             Array values = Enum.GetValues(typeof(T));
             for (int i = 0; i < attributeNames.Length; i++)
             {
-                if (names.GetValue(i).ToString() == name)
+                if (attributeNames[i] == name)
                 {
                     return (T)values.GetValue(i);
                 }
