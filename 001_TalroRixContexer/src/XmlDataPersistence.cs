@@ -541,13 +541,18 @@ namespace TalroRix.Contexer
 
         protected static bool ReadNextElementOrEnd(XmlReader reader, string name, string alternativeName)
         {
+            // An empty <Data/> or <D/> record has no end tag, so the loop ends on it at once
+            // instead of reading on into the next record.
+            if (reader.IsEmptyElement && (reader.Name == name || reader.Name == alternativeName))
+            {
+                return false;
+            }
             if (!reader.Read())
             {
                 return false;
             }
             // Either spelling of the record element ends the loop, since records may be written as
-            // <Data> with <Property id/value> or in the short form <D> with <P K/V>. An empty <D/>
-            // is not special-cased here, so the loop would read past it.
+            // <Data> with <Property id/value> or in the short form <D> with <P K/V>.
             if (reader.NodeType == XmlNodeType.EndElement && (reader.Name == name || reader.Name == alternativeName))
             {
                 return false;

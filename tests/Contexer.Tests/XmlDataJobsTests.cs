@@ -32,7 +32,7 @@ namespace TalroRix.Contexer.Tests
 
 		/// <summary>
 		/// パネルを XML ファイルへ出力し(出力先を選ぶ画面ですべて選んで「出力」)、行を消してから取り込むと
-		/// 同じ行(特殊文字を含む値も)が戻ることを確かめます。
+		/// 同じ行(特殊文字を含む値も)が戻ることと、空の行 &lt;Data /&gt; も 1 行として取り込まれることを確かめます。
 		/// </summary>
 		[Fact]
 		public void ExportSelectedPanelsToXmlAndImportThemBack()
@@ -42,7 +42,7 @@ namespace TalroRix.Contexer.Tests
 			try
 			{
 				string xmlPath = null, xmlText = null;
-				string[] before = null, emptied = null, after = null;
+				string[] before = null, emptied = null, after = null, withEmpty = null;
 				bool selectFormSeen = false;
 				string logs = null;
 				var result = AppHost.Run((mainForm, r) =>
@@ -62,6 +62,11 @@ namespace TalroRix.Contexer.Tests
 					mainForm.ImportXmlFile(xmlPath);
 					panel.SetTargetRecords();
 					after = Rows(panel);
+					// 値のない行 <Data /> を 1 行目のあとに置いたファイルも、その行を含めて取り込める
+					File.WriteAllText(xmlPath, xmlText.Insert(xmlText.IndexOf("</Data>") + 7, "<Data />"));
+					mainForm.ImportXmlFile(xmlPath);
+					panel.SetTargetRecords();
+					withEmpty = Rows(panel);
 					logs = string.Join("\n", mainForm.GetService<LoggingService>().Logs.Select(l => l.Code + " " + l.Message));
 				}, form =>
 				{
@@ -80,6 +85,7 @@ namespace TalroRix.Contexer.Tests
 				Assert.Equal(new[] { "1|pen <blue> & red", "2|note" }, before);
 				Assert.Empty(emptied);
 				Assert.True(before.SequenceEqual(after), string.Join(";", after) + logs);
+				Assert.Equal(before.Concat(new[] { "|" }).OrderBy(s => s), withEmpty);
 			}
 			finally
 			{
