@@ -113,25 +113,27 @@ namespace TalroRix.Contexer {
 		}
 
 		/// <summary>
-		/// Clears the list first, so a failed check leaves it holding only the rows before the bad
-		/// one; the message numbers that row from 1, e.g. the third row when two were already
-		/// accepted.
+		/// The rows are checked into a new list and the list is refilled only when all pass, so a
+		/// failed check leaves it as it was; the message numbers the bad row from 1, e.g. the third
+		/// row when two were already accepted.
 		/// </summary>
 		private bool SaveConditions() {
-			this.correspondences.Clear();
+			List<Context.Relation.Correspondence> correspondences = new List<Context.Relation.Correspondence>();
 			foreach(ConditionBar row in this.conditionPanel.GetConditionRows()) {
 				Context.Relation.Correspondence correspondence = new Context.Relation.Correspondence();
 				row.ApplyReversedCorrespondence(correspondence);
 				if(correspondence.Away == null) {
-					Startup.ShowWarning((LocalizedMessage)("条件で転記先の項目を指定してください。\n" + (this.correspondences.Count + 1) + "番目"), this);
+					Startup.ShowWarning((LocalizedMessage)("条件で転記先の項目を指定してください。\n" + (correspondences.Count + 1) + "番目"), this);
 					return false;
 				}
 				if(!correspondence.IsDefined) {
-					Startup.ShowWarning((LocalizedMessage)("条件で転記元の項目または定数値を指定してください。\n" + (this.correspondences.Count + 1) + "番目"), this);
+					Startup.ShowWarning((LocalizedMessage)("条件で転記元の項目または定数値を指定してください。\n" + (correspondences.Count + 1) + "番目"), this);
 					return false;
 				}
-				this.correspondences.Add(correspondence);
+				correspondences.Add(correspondence);
 			}
+			this.correspondences.Clear();
+			this.correspondences.AddRange(correspondences);
 			return true;
 		}
 
