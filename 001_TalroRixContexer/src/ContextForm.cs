@@ -654,7 +654,7 @@ namespace TalroRix.Contexer
 
 			string newName = project.MakeUniqueContextId(selectedContext.Id);
 			InputDialog names = new InputDialog("新しいコンテキスト名の入力");
-			names.ValidateName +=	new InputDialog.NameValidator(UseDialog_ValidatingContextClassName);
+			names.ValidateName +=	new InputDialog.NameValidator(UseDialog_ValidatingContextClassName2);
 			if (!names.ShowInput(ref newName, this))
 				return;
 

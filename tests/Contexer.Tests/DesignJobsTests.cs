@@ -592,6 +592,17 @@ namespace TalroRix.Contexer.Tests
 				ContextForm form = Application.OpenForms.OfType<ContextForm>().Single();
 				driver.Kept.Add(form);
 				Assert.Same(main.Project.GetContext("受注"), form.CurrentContext);
+				// 複製で元と同じ名前を入れると断られ(警告が出て入力は開いたまま)、キャンセルすれば何も増えない
+				driver.On<InputDialog>(input =>
+				{
+					Field<TextBox>(input, "inputTextBox").Text = "受注";
+					Field<Button>(input, "okButton").PerformClick();
+					if (input.DialogResult != DialogResult.OK)
+						Field<Button>(input, "cancelButton").PerformClick();
+				});
+				driver.OnMessageBox("OK");
+				Field<Button>(form, "DuplicateButton").PerformClick();
+				Assert.Single(main.Project.ContextClassList, c => c.Id == "受注");
 				object pane = Field<object>(form, "contextDetailPane");
 				Field<TextBox>(pane, "titleTextBox").Text = "受注一覧";
 				DataGridView fields = Field<DataGridView>(pane, "propertyGridView");
