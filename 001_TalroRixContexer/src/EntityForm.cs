@@ -275,7 +275,7 @@ namespace TalroRix.Contexer
             string id = old == null ? entity.Id : project.MakeUniqueEntityId(old);
 
             var dlg = new InputDialog("エンティティ名の入力");
-            dlg.ValidateName += new InputDialog.NameValidator(InputEntityName_CheckString);
+            dlg.ValidateName += new InputDialog.NameValidator(str => InputEntityName_CheckString(str, old == null ? entity : null));
 
             if (dlg.ShowInput(ref id, this))
             {
@@ -285,7 +285,8 @@ namespace TalroRix.Contexer
         }
 
         // EntityForm - 入力確定時のエンティティ名チェック
-        private bool InputEntityName_CheckString(string str)
+        //     @param self 同じ名前でよいエンティティ（名前の変更の対象。新規・複製ではnull）
+        private bool InputEntityName_CheckString(string str, Entity self)
         {
             if (string.IsNullOrEmpty(str))
             {
@@ -302,7 +303,7 @@ namespace TalroRix.Contexer
 
             // 同名エンティティがいないかチェック
             Entity p = project.GetEntity(str);
-            if (p != null && p != entity)
+            if (p != null && p != self)
             {
                 Startup.ShowWarning(LocalizedMessage.CreateMessage("{0}というエンティティは、既に業務アプリで定義されています。", new object[] { str }), this);
                 return false;
@@ -1269,7 +1270,7 @@ namespace TalroRix.Contexer
             string newId = e.Label.Trim();
 
             // 名前のチェック
-            if (!InputEntityName_CheckString(newId))
+            if (!InputEntityName_CheckString(newId, entity))
             {
                 e.CancelEdit = true;
                 return;

@@ -526,6 +526,21 @@ namespace TalroRix.Contexer.Tests
 				RunHandler(main, "ShowLogViewer");
 				EntityForm form = Application.OpenForms.OfType<EntityForm>().Single();
 				driver.Kept.Add(form);
+				// 新規でも複製でも、編集中のエンティティの名前は断られる(警告が出て入力は開いたまま)
+				string editing = Field<Entity>(form, "entity").Id;
+				foreach (string button in new[] { "_newButton", "_duplicateButton" })
+				{
+					driver.On<InputDialog>(input =>
+					{
+						Field<TextBox>(input, "inputTextBox").Text = editing;
+						Field<Button>(input, "okButton").PerformClick();
+						if (input.DialogResult != DialogResult.OK)
+							Field<Button>(input, "cancelButton").PerformClick();
+					});
+					driver.OnMessageBox("OK");
+					Field<Button>(form, button).PerformClick();
+				}
+				Assert.Single(main.Project.EntityList, each => each.Id == editing);
 
 				driver.On<RelationEditDialog>(dialog =>
 				{
