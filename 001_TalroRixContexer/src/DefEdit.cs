@@ -73,10 +73,8 @@ namespace TalroRix.Contexer
                 data["メニュー"] = frame.GroupName;
                 data["説明"] = frame.NaviMessage;
                 data["タブ"] = frame.SortOrder;
-                // The initial flag compares against the current project's first sheet, not the
-                // loaded one, so loaded sheets only match by object reference to
-                // mainpj.FirstFrame.
-                data["初期"] = (frame == mainpj.HomeFrame);
+                // The initial flag marks the loaded project's own first sheet.
+                data["初期"] = (frame == edtpj.HomeFrame);
                 data["レイアウト固定"] = frame.IsLocked;
             }
             //-----------------------------------------------------------------
