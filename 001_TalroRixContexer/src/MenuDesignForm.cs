@@ -222,6 +222,8 @@ namespace TalroRix.Contexer
 
 			selectedCategory = menu;
 			RefreshMenuTab();
+			// 一覧でも新しいカテゴリを選ぶ(RefreshMenuTab は前の選択に戻すため)
+			MainMenuListBox.SelectedItem = menu.Name;
 		}
 		/// <summary>
 		/// Clears the category from every frame that points to it before removing it from the

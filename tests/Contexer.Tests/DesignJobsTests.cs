@@ -326,16 +326,23 @@ namespace TalroRix.Contexer.Tests
 					driver.On<MenuDesignForm>(menu =>
 					{
 						Field<TabControl>(menu, "tabControl1").SelectedIndex = 0;
-						driver.On<InputDialog>(input =>
+						// 別のカテゴリ(予備)を選んだまま作ったカテゴリ(業務)は、そのまま選ばれてシートを受ける
+						foreach (string category in new[] { "予備", "業務" })
 						{
-							Field<TextBox>(input, "inputTextBox").Text = "業務";
-							Field<Button>(input, "okButton").PerformClick();
-						});
-						Field<Button>(menu, "AddMainButton").PerformClick();
-						Field<ListBox>(menu, "MainMenuListBox").SelectedItem = "業務";
+							driver.On<InputDialog>(input =>
+							{
+								Field<TextBox>(input, "inputTextBox").Text = category;
+								Field<Button>(input, "okButton").PerformClick();
+							});
+							Field<ListBox>(menu, "MainMenuListBox").SelectedItem = "予備";
+							Field<Button>(menu, "AddMainButton").PerformClick();
+						}
 						Field<ListBox>(menu, "NotAssignedSheetListBox").SelectedItem = sheet.Title;
 						Field<Button>(menu, "SubAddButton").PerformClick();
 						menuCategory = sheet.Group?.Name;
+						// シートのないカテゴリは登録できないので、予備は除く
+						Field<ListBox>(menu, "MainMenuListBox").SelectedItem = "予備";
+						Field<Button>(menu, "RemoveMainButton").PerformClick();
 						Field<Button>(menu, "RegisterButton").PerformClick();
 					});
 					Field<Button>(form, "SheetTabButton").PerformClick();
