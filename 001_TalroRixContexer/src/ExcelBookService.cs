@@ -826,6 +826,7 @@ namespace TalroRix.Contexer
             if (string.IsNullOrEmpty(fileName))
             {
                 workbook = this.excelApp.ActiveWorkbook;
+                alreadyOpen = true;
             }
             else
             {

@@ -23,7 +23,7 @@ namespace TalroRix.Contexer.Tests
 			try
 			{
 				string book = Path.Combine(folder, "orders.xlsx");
-				bool exported = false, imported = false;
+				bool exported = false, imported = false, fromActive = false;
 				string[] rows = null;
 				var result = AppHost.Run((mainForm, r) =>
 				{
@@ -42,6 +42,8 @@ namespace TalroRix.Contexer.Tests
 					imported = new ExcelBookService(project).ImportSheetsIntoFrame(panel.Frame, project, book);
 					panel.SetTargetRecords();
 					rows = panel.ViewRecordList.Select(d => d["no"] + "|" + d["item"]).OrderBy(x => x).ToArray();
+					// ファイル名なしの取込みは開いているブックから読み、利用者のそのブックを閉じない(二度目も読める)
+					fromActive = service.ImportSheetsIntoFrame(panel.Frame, project, "") && service.ImportSheetsIntoFrame(panel.Frame, project, "");
 				});
 				Assert.True(exported, string.Join("\n", result.Dialogs));
 				string text = File.ReadAllText(book);
@@ -50,6 +52,7 @@ namespace TalroRix.Contexer.Tests
 				Assert.Contains("note", text);
 				Assert.True(imported, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.Equal(new[] { "1|pen", "2|note" }, rows);
+				Assert.True(fromActive, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 			}
 			finally
 			{
