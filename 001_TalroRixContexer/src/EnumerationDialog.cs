@@ -531,9 +531,14 @@ namespace TalroRix.Contexer
 
 			Model.DataTypes dataType = (DataTypeComboBox.SelectedIndex == 0 ? Model.DataTypes.Integer : Model.DataTypes.String);
 
+			Enumeration previous = _enumeration;
 			_enumeration = new Enumeration(project);
 			_enumeration.DataType = dataType;
-			if (NewEnumName() == false) return;
+			if (NewEnumName() == false)
+			{
+				_enumeration = previous;			// キャンセルされたら編集中の区分に戻す
+				return;
+			}
 			_allEnums.Add(_enumeration);
 			project.enumerations.Add(_enumeration);
 			RefreshTree();

@@ -287,6 +287,11 @@ namespace TalroRix.Contexer.Tests
 					row[name] = each;
 				}
 				Field<Button>(dialog, "ApplyButton").PerformClick();
+				// 新規で区分名の入力を取り消すと、ランクの編集のまま(足した値はランクに入る)
+				driver.On<InputDialog>(input => Field<Button>(input, "cancelButton").PerformClick());
+				Field<Button>(dialog, "NewButton").PerformClick();
+				grid.AppendRow()[name] = "C";
+				Field<Button>(dialog, "ApplyButton").PerformClick();
 				driver.OnFileDialog(csv);
 				Field<Button>(dialog, "ImportButton").PerformClick();
 				Field<Button>(dialog, "RegisterButton").PerformClick();
@@ -299,7 +304,7 @@ namespace TalroRix.Contexer.Tests
 			Enumeration rank = reloaded.GetEnumeration("ランク");
 			Assert.True(rank != null, "no ランク in " + string.Join(",", reloaded.enumerations.Select(e => e.Id)));
 			Assert.Equal(Model.DataTypes.Integer, rank.DataType);
-			Assert.Equal(new[] { "A:1", "B:2" }, rank.ElementList.Select(e => e.Name + ":" + e.Value).ToArray());
+			Assert.Equal(new[] { "A:1", "B:2", "C:3" }, rank.ElementList.Select(e => e.Name + ":" + e.Value).ToArray());
 			Enumeration area = reloaded.GetEnumeration("地域");
 			Assert.True(area != null, "no 地域 in " + string.Join(",", reloaded.enumerations.Select(e => e.Id)));
 			Assert.Equal(new[] { "東:E", "西:W" }, area.ElementList.Select(e => e.Name + ":" + e.Value).ToArray());
