@@ -161,10 +161,7 @@ namespace TalroRix.Contexer
             string accessCode = accessCoceTextBox.Text;
 
             Context context = SearchDataContext(accessCode);
-            if (context != null)
-            {
-                _dataContext = context;
-            }
+            _dataContext = context;
         }
 
         #endregion

@@ -102,6 +102,7 @@ namespace TalroRix.Contexer.Tests
 		/// アドイン実行のアクションで SIまるアドインの SendFile を呼ぶと、ログイン画面で誤ったパスワードは
 		/// プログラムの言葉で断られ、正しいパスワードでログインしてパネルのデータファイルを案件のメッセージに
 		/// 添付して送ります。GetFile はそのファイルを受け取って別のパネルに読み込みます。
+		/// アップロードの画面(ZaltavioForm)で打ち直したアクセスコードで作る送信のボタンは、そのコードのコンテキストにつながります。
 		/// </summary>
 		[Fact]
 		public void ZaltavioAddinLogsInSendsPanelFileAndGetsItBack()
@@ -110,8 +111,23 @@ namespace TalroRix.Contexer.Tests
 			{
 				SettingManager.SetValue("Zaltavio.URL", server.Url);
 				string[] received = null;
-				bool sent = false, got = false;
+				string createdCode = null;
+				bool sent = false, got = false, typed = false;
 				var login = new ZaltavioLogin(3, attempt => attempt == 1 ? "wrong" : "secret", attempt => "okButton");
+				// アップロードの画面で、アクセスコードを一致するパネルのもの(123-abc)から一致しないもの(123-def)に打ち直して作成する
+				Func<System.Windows.Forms.Form, bool> uploadForm = form =>
+				{
+					if (form.GetType().Name != "ZaltavioForm")
+						return false;
+					if (!typed)
+					{
+						typed = true;
+						form.Controls.Find("accessCoceTextBox", true)[0].Text = "123-abc";
+						form.Controls.Find("accessCoceTextBox", true)[0].Text = "123-def";
+						form.BeginInvoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("CreateButton", true)[0]).PerformClick()));
+					}
+					return true;
+				};
 				var result = AppHost.Run((mainForm, r) =>
 				{
 					Project project = mainForm.Project;
@@ -136,13 +152,22 @@ namespace TalroRix.Contexer.Tests
 					Context back = CsvPanel(project, "received", "123-abc");
 					got = Command(mainForm, "GetFile", back.Id, "123-abc");
 					received = back.DataList.Select(d => d["name"] + "|" + d["qty"]).OrderBy(x => x).ToArray();
-				}, login.Answer, 90);
+
+					// 作られた送信のボタンは、打ち直した 123-def につながるコンテキストを出力する
+					Context upload = CsvPanel(project, "upload", "123-abc");
+					upload.EnsureFrame();
+					project.SelectedContext = upload;
+					Command(mainForm, "Upload", "", "");
+					UserAction created = project.userCommands.SelectMany(c => c.ActionList).FirstOrDefault(a => a.GetParameterString(2) == "123-def");
+					createdCode = created == null ? null : project.GetContext(created.GetParameterString(1)).Connection.ParameterString;
+				}, form => login.Answer(form) || uploadForm(form), 90);
 				Assert.Equal(2, login.Attempts);
 				Assert.Contains(result.Dialogs, d => d.Contains("SIまるにログインできませんでした。"));
 				Assert.Single(result.Dialogs, d => d.Contains("送信しました。"));
 				Assert.True(sent, string.Join("\n", result.Dialogs));
 				Assert.True(got, string.Join("\n", result.Dialogs));
 				Assert.Equal(new[] { "bolt|40", "nut|25" }, received);
+				Assert.Equal("123-def", createdCode);
 			}
 		}
 
