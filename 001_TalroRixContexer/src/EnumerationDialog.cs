@@ -1024,7 +1024,7 @@ namespace TalroRix.Contexer
 			}
 
 			// コマンド動作のコピー
-			project.CopyCommandActions(project, importOption);
+			project.CopyCommandActions(importProject, importOption);
 
 			project.MarkDirty();
 			return true;
