@@ -550,6 +550,7 @@ namespace TalroRix.Contexer
             {
                 this.excelApp.Visible = false;
                 this.excelApp.Quit();
+                this.excelApp = null;
             }
         }
         
