@@ -85,7 +85,7 @@ namespace TalroRix.Contexer
 
         public static bool Equals(string target, string text)
         {
-            return CompCommon(target, text, 0, text.Length);
+            return CompCommon(target, text, 0, text.Length) && CompCommon(text, target, 0, target.Length);
         }
 
         public static bool StartsWith(string target, string text)

@@ -313,6 +313,7 @@ namespace TalroRix.Contexer.Tests
 				(ConditionOper.EndWith, "商品", "う", false, "ぶどう"),
 				(ConditionOper.Like, "商品", "apple", false, ""),
 				(ConditionOper.Like, "商品", "apple", true, "Apple"),
+				(ConditionOper.EQ, "商品", "app", true, ""),
 				(ConditionOper.Null, "商品", "", false, ""),
 				(ConditionOper.NotNull, "商品", "", false, "りんご,みかん,Apple,ぶどう"),
 				(ConditionOper.IN, "商品", "りんご\nぶどう", false, "りんご,ぶどう"),
