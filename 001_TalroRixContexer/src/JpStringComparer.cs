@@ -102,7 +102,8 @@ namespace TalroRix.Contexer
         {
             int targetLen = target.Length;
             int textLen = text.Length;
-            if ((targetLen - start) < textLen || start < 0) return false;
+            // A half-width kana with its voiced mark is two characters of text against one of target.
+            if ((targetLen - start) < (textLen + 1) / 2 || start < 0) return false;
 
             int p = start;
             int q = 0;
@@ -119,7 +120,7 @@ namespace TalroRix.Contexer
                 myChar1 = ToNarrowUpper(target, ref p);
                 myChar2 = ToNarrowUpper(text, ref q);
                 if (myChar1 != myChar2) break;
-                matched++;
+                matched = q;
             }
 
             return (matched == matchLen);
@@ -129,7 +130,7 @@ namespace TalroRix.Contexer
         {
             int targetLen = target.Length;
             int textLen = text.Length;
-            if((targetLen - start) >= textLen)
+            if((targetLen - start) >= (textLen + 1) / 2)
             {
                 for(int pt = start; pt < targetLen; pt++)
                 {

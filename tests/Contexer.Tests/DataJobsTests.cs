@@ -340,6 +340,10 @@ namespace TalroRix.Contexer.Tests
 			panel.ApplyQuery(false);
 			sales.Refresh();
 			Assert.Equal(5, sales.ViewRecordList.Count);
+			// 大文字小文字を区別しない比較では、半角の濁音(ｶﾞ)が全角の濁音(ガ)に合う
+			Assert.True(Model.EvaluateCondition("ガム", "ｶﾞ", ConditionOper.StartWith, true));
+			Assert.True(Model.EvaluateCondition("ガム", "ｶﾞﾑ", ConditionOper.EQ, true));
+			Assert.True(Model.EvaluateCondition("ガム", "ｶﾞﾑ", ConditionOper.Like, true));
 		}
 
 		/// <summary>
