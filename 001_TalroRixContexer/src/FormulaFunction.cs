@@ -2075,9 +2075,10 @@ namespace TalroRix.Contexer
             string retStr;
             if (value != null) {
                 // REPLACE("abcdef",2,3,"X"): keeps "a", inserts "X", and resumes at index 4, which
-                // gives "aXef".
-                retStr = value.Substring(0, start) + changeStr +
-                    value.Substring(start + letNum);
+                // gives "aXef". Both positions are cut at the end of the string, as in MID:
+                // REPLACE("abc",2,5,"X") gives "aX" and REPLACE("abc",5,1,"X") gives "abcX".
+                retStr = value.Substring(0, Math.Min(start, value.Length)) + changeStr +
+                    value.Substring(Math.Min(start + letNum, value.Length));
             } else {
                 retStr = null;
             }

@@ -570,6 +570,7 @@ namespace TalroRix.Contexer.Tests
 				{ "IF(単価*数量>300,\"大\",\"小\")", "大" },
 				{ "ROUND(単価/7,2)", "17.14" },
 				{ "MID(\"abcdef\",2,3)&LEN(商品)", "bcd3" },
+				{ "REPLACE(\"abc\",2,5,\"X\")&REPLACE(\"abc\",5,1,\"X\")", "aXabcX" },
 				{ "MAX(単価,数量*50,10)", "150" },
 				{ "TEXT(単価*1000,\"#,##0\")", "120,000" },
 				{ "YEAR(EDATE(日付,1))*100+DAY(EDATE(日付,1))", "202429" },
