@@ -181,13 +181,13 @@ namespace TalroRix.Contexer {
                 string str = exp.Substring(startTokenIndex, endTokenIndex - startTokenIndex);
                 double dvar;
                 // Numbers are tried first, then dates, then time spans; text matching none still
-                // counts as Decimal.
+                // counts as Decimal. A time span such as "10:30" is not taken as a time of today.
                 if (double.TryParse(str, out dvar)) {
                     dataType = Model.DataTypes.Decimal;
                     return;
                 }
                 DateTime datevar;
-                if (DateTime.TryParse(str, out datevar)) {
+                if (!TimeSpan.TryParse(str, out _) && DateTime.TryParse(str, out datevar)) {
                     dataType = Model.DataTypes.DateTime;
                     return;
                 }

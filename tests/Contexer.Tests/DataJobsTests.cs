@@ -587,6 +587,7 @@ namespace TalroRix.Contexer.Tests
 			}
 			Assert.Equal("なし", Model.CastString(Evaluate(sales, empty, "NZ(商品,\"なし\")").Value));
 			Assert.Equal("True", Model.CastString(Evaluate(sales, empty, "ISNULL(商品)").Value));
+			Assert.Equal(new DateTime(2024, 1, 31, 1, 30, 0), Evaluate(sales, record, "日付+1:30", Model.DataTypes.DateTime).Value);
 		}
 
 		/// <summary>
