@@ -3818,7 +3818,6 @@ namespace TalroRix.Contexer {
                 bool saved = SaveRecord();
                 SetBatchUpdate(false);
                 if (!saved) {
-                    context.DeleteRecord(record);
                     return false;
                 }
             }

@@ -763,6 +763,15 @@ namespace TalroRix.Contexer.Tests
 					ClickRibbonCommand(main, "前の行");
 					EnterRow(panel, null, "31");
 					entered = Rows(panel);
+					// 確定前のコマンドが通らない行は、確定されないまま直せるよう残る
+					var check = new UserCommand(main.Project, "年齢の確認") { Trigger = UserCommand.TriggerType.Validate, TargetContext = panel };
+					check.ActionList.Add(UserAction.Create(check, UserAction.ActionTypes.Validate));
+					check.ActionList[0].Modifier = "顧客";
+					check.ActionList[0].SetParameter(0, "年齢<100");
+					main.Project.RegisterCommand(check);
+					EnterRow(panel, "田中", "150");
+					Assert.Contains("田中/150", Rows(panel));
+					main.Project.RemoveCommand(check);
 
 					driver.OnFileDialog(path);
 					ClickRibbonCommand(main, "名前を付けて保存");
