@@ -542,14 +542,7 @@ namespace TalroRix.Contexer.Tests
 				string editing = Field<Entity>(form, "entity").Id;
 				foreach (string button in new[] { "_newButton", "_duplicateButton" })
 				{
-					driver.On<InputDialog>(input =>
-					{
-						Field<TextBox>(input, "inputTextBox").Text = editing;
-						Field<Button>(input, "okButton").PerformClick();
-						if (input.DialogResult != DialogResult.OK)
-							Field<Button>(input, "cancelButton").PerformClick();
-					});
-					driver.OnMessageBox("OK");
+					driver.OnRefusedName(editing);
 					Field<Button>(form, button).PerformClick();
 				}
 				Assert.Single(main.Project.EntityList, each => each.Id == editing);
@@ -620,14 +613,7 @@ namespace TalroRix.Contexer.Tests
 				driver.Kept.Add(form);
 				Assert.Same(main.Project.GetContext("受注"), form.CurrentContext);
 				// 複製で元と同じ名前を入れると断られ(警告が出て入力は開いたまま)、キャンセルすれば何も増えない
-				driver.On<InputDialog>(input =>
-				{
-					Field<TextBox>(input, "inputTextBox").Text = "受注";
-					Field<Button>(input, "okButton").PerformClick();
-					if (input.DialogResult != DialogResult.OK)
-						Field<Button>(input, "cancelButton").PerformClick();
-				});
-				driver.OnMessageBox("OK");
+				driver.OnRefusedName("受注");
 				Field<Button>(form, "DuplicateButton").PerformClick();
 				Assert.Single(main.Project.ContextClassList, c => c.Id == "受注");
 				object pane = Field<object>(form, "contextDetailPane");
@@ -836,6 +822,19 @@ namespace TalroRix.Contexer.Tests
 				{
 					AppHost.AllControls(form).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
 				})));
+			}
+
+			/// <summary>次の名前の入力(InputDialog)で名前を入れて OK を押し、断られたら(警告の OK を押して)入力を取り消します。</summary>
+			internal void OnRefusedName(string name)
+			{
+				On<InputDialog>(input =>
+				{
+					Field<TextBox>(input, "inputTextBox").Text = name;
+					Field<Button>(input, "okButton").PerformClick();
+					if (input.DialogResult != DialogResult.OK)
+						Field<Button>(input, "cancelButton").PerformClick();
+				});
+				OnMessageBox("OK");
 			}
 
 			/// <summary>答えている途中の画面</summary>
