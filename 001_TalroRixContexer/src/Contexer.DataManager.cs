@@ -809,63 +809,69 @@ namespace TalroRix.Contexer
             // above happen before this, so no unbalanced end call is left.
             myConnection.ChangeWriteDepth(true);
             dp.OnBeginRecordSync(myConnection);
-            bool generateResult = false;
-            if (myConnection.EnableSyncKey)
+            try
             {
-                object key = already.GetKeyValue();
-                // Locked on the entity so concurrent inserts do not hand out the same generated
-                // key.
-                lock (ent)
+                bool generateResult = false;
+                if (myConnection.EnableSyncKey)
                 {
-                    object lastKey = null;
-                    while (true)
+                    object key = already.GetKeyValue();
+                    // Locked on the entity so concurrent inserts do not hand out the same generated
+                    // key.
+                    lock (ent)
                     {
-                        EntityData duplicatedRecord = ent[key];
-                        // The key may be used when no other local record holds it.
-                        if (duplicatedRecord == null || duplicatedRecord == record)
+                        object lastKey = null;
+                        while (true)
                         {
-                            record.SetKeyValue(key, false);
-                            if (dp.AddContextDataSync(target, myConnection))
+                            EntityData duplicatedRecord = ent[key];
+                            // The key may be used when no other local record holds it.
+                            if (duplicatedRecord == null || duplicatedRecord == record)
                             {
-                                generateResult = true;
+                                record.SetKeyValue(key, false);
+                                if (dp.AddContextDataSync(target, myConnection))
+                                {
+                                    generateResult = true;
+                                    break;
+                                }
+                                // The insert failed for a reason other than a duplicate at the source,
+                                // so give up.
+                                if (dp.TryExistKey(myConnection, key) != DataPersistence.KeyExistState.Exist)
+                                {
+                                    break;
+                                }
+                                // The source already holds the key; refresh the auto-number state
+                                // before generating another key.
+                                dp.ReadLatestAutoNumber(myConnection, ent);
+                            }
+                            // When the generator returns the same key twice in a row, insert once more
+                            // with it and stop, so the loop cannot run forever.
+                            if (Model.EvaluateCondition(lastKey, key, ConditionOper.EQ, false))
+                            {
+                                record.SetKeyValue(key, false);
+                                dp.AddContextDataSync(target, myConnection);
                                 break;
                             }
-                            // The insert failed for a reason other than a duplicate at the source,
-                            // so give up.
-                            if (dp.TryExistKey(myConnection, key) != DataPersistence.KeyExistState.Exist)
-                            {
-                                break;
-                            }
-                            // The source already holds the key; refresh the auto-number state
-                            // before generating another key.
-                            dp.ReadLatestAutoNumber(myConnection, ent);
+                            lastKey = key;
+                            key = ent.GenerateUniqueKey();
                         }
-                        // When the generator returns the same key twice in a row, insert once more
-                        // with it and stop, so the loop cannot run forever.
-                        if (Model.EvaluateCondition(lastKey, key, ConditionOper.EQ, false))
-                        {
-                            record.SetKeyValue(key, false);
-                            dp.AddContextDataSync(target, myConnection);
-                            break;
-                        }
-                        lastKey = key;
-                        key = ent.GenerateUniqueKey();
                     }
                 }
+                else
+                {
+                    generateResult = dp.AddContextDataSync(target, myConnection);
+                }
+                // Primaries and the latest auto number are stored only after an insert reported
+                // success.
+                if (generateResult)
+                {
+                    myConnection.StorePrimaries(target);
+                    dp.WriteLatestAutoNumber(myConnection);
+                }
             }
-            else
+            finally
             {
-                generateResult = dp.AddContextDataSync(target, myConnection);
+                dp.OnEndRecordSync(myConnection);
+                myConnection.ChangeWriteDepth(false);
             }
-            // Primaries and the latest auto number are stored only after an insert reported
-            // success.
-            if (generateResult)
-            {
-                myConnection.StorePrimaries(target);
-                dp.WriteLatestAutoNumber(myConnection);
-            }
-            dp.OnEndRecordSync(myConnection);
-            myConnection.ChangeWriteDepth(false);
         }
 
         /// <summary>

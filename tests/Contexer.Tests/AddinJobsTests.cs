@@ -21,7 +21,8 @@ namespace TalroRix.Contexer.Tests
 		/// <summary>
 		/// MainForm が plugins/ の３つのアドインを読み込んでアドインの管理画面に一覧し、EvlaTia のデータソースを挙げます。
 		/// そのデータソースにしたパネルがサーバーのレコードを読み、挿入・変更・削除を書き戻して読み直し、
-		/// 誤ったパスワードではログイン情報の誤りを知らせます。
+		/// 誤ったパスワードではログイン情報の誤りを知らせます。止まったサーバーへの1行の同期追加が例外で終わっても、
+		/// パネルは書込み中のままになりません。
 		/// </summary>
 		[Fact]
 		public void RestAddinIsListedAndItsPanelReadsWritesAndRefusesWrongPassword()
@@ -34,8 +35,8 @@ namespace TalroRix.Contexer.Tests
 			{
 				string[] files = null, addins = null, sources = null;
 				string[] firstRead = null, secondRead = null, logs = null;
-				bool written = false, wrongRead = true;
-				Exception layout = null;
+				bool written = false, wrongRead = true, busyAfterFailedInsert = true;
+				Exception layout = null, insertError = null;
 				var result = AppHost.Run((mainForm, r) =>
 				{
 					// リボンの「アドイン」と同じ処理で、アドインの管理画面を開く
@@ -67,6 +68,18 @@ namespace TalroRix.Contexer.Tests
 					SettingManager.SetValue("RESTful.Password", "wrong");
 					wrongRead = mainForm.DataManager.ReadData(RestPanel(mainForm));
 					logs = mainForm.GetService<LoggingService>().Logs.Select(l => l.Code + " " + l.Message).ToArray();
+
+					// 止まったサーバーへの1行の同期追加は例外で終わっても、パネルを書込み中のままにしない
+					SettingManager.SetValue("RESTful.Server", "http://127.0.0.1:1/");
+					Context down = RestPanel(mainForm);
+					// 読込みでアドインがサーバーの設定を読み直す(接続できずに例外で終わる)
+					Record.Exception(() => mainForm.DataManager.ReadData(down));
+					down.Connection.IsPermissionWrite = true;
+					ContextData lost = down.AddRecord();
+					lost["items.id"] = 4;
+					lost["items.name"] = "fig";
+					insertError = Record.Exception(() => mainForm.DataManager.InsertRecordToSource(lost, down.Connection));
+					busyAfterFailedInsert = down.Connection.IsWritingBusy;
 				}, form =>
 				{
 					if (!(form is AddinManagerForm))
@@ -88,6 +101,8 @@ namespace TalroRix.Contexer.Tests
 				Assert.Equal(new[] { "1|apple|3", "2|banana|70", "3|date|1" }, secondRead);
 				Assert.False(wrongRead);
 				Assert.Contains(logs, l => l.Contains("IVIアカウントのログイン情報が正しくありません。"));
+				Assert.IsAssignableFrom<System.Net.WebException>(insertError);
+				Assert.False(busyAfterFailedInsert);
 			}
 		}
 
