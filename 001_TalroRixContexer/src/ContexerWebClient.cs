@@ -387,8 +387,8 @@ namespace TalroRix.Contexer
 			// Cleared again in case no request consumed it.
 			ifModifiedSince = DateTime.MinValue;
 
-			// The result is true when a copy exists, including an older copy kept after a failure
-			// or a 304.
+			// The result is true when a copy exists. When no server answered, the first error (a
+			// 304 included) is thrown to the caller instead.
 			return File.Exists(path);
 		}
 
@@ -584,6 +584,10 @@ namespace TalroRix.Contexer
 				{
 					Application.DoEvents();
 				}
+			}
+			if (operation.Error != null)
+			{
+				throw operation.Error;
 			}
 			return operation.Result;
 		}

@@ -209,6 +209,17 @@ namespace TalroRix.Contexer.Tests
 						var uploaded = new Project(null);
 						new ProjectSerializer(uploaded).ApplyReader(ProjectSerializer.SectionFile.Load(served));
 						Assert.NotNull(uploaded.GetContext("顧客").GetProperty("電話"));
+
+						// 取得は止まったサーバーを飛ばして次のサーバーから行い、答えたサーバーを使い続ける
+						var client = new ContexerWebClient();
+						client.AddUrl("http://127.0.0.1:1/");
+						client.AddUrl(server.Url);
+						string copy = Path.Combine(server.Folder, "copy.ctp");
+						// 保存後のアクセス権の設定(PermissionHelper)は Mono にないので、そこでの例外は問わない
+						Exception acl = Record.Exception(() => client.DownloadToFile(new System.Collections.Specialized.NameValueCollection { { "mode", "downsetting" }, { "filename", "在庫.ctp" } }, copy));
+						Assert.True(acl == null || acl is PlatformNotSupportedException, acl?.ToString());
+						Assert.True(File.Exists(copy));
+						Assert.Equal(1, client.ActiveUrlIndex);
 					}, open => open.Text == DownloadProgress);
 					Assert.Empty(result.Dialogs);
 					Assert.Empty(result.ThreadExceptions);
