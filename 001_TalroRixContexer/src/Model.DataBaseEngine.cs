@@ -106,6 +106,7 @@ namespace TalroRix.Contexer
 
             WebDataSource webDataSource = source as WebDataSource;
             connectionString = webDataSource.connectionString;
+            authType = webDataSource.authType;
         }
     }
 

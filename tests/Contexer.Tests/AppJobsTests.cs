@@ -314,6 +314,10 @@ namespace TalroRix.Contexer.Tests
 				Assert.NotNull(p.GetContext("受注"));
 				Assert.Null(p.GetContext("顧客"));
 				Assert.True(p.Dirty);
+				// 取り込むパネルの接続先(ここでは Web)は、取り込み(ImportContext)と同じ複製で認証方式ごと写る
+				WebDataSource web = new Project(null).CreateWebDataSource("web1");
+				web.AuthType = "Basic";
+				Assert.Equal("Basic", ((WebDataSource)p.CloneDataSource(web)).AuthType);
 			}, open =>
 			{
 				if (AnswerFileDialog(open, source))
