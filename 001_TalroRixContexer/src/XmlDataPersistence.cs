@@ -125,7 +125,7 @@ namespace TalroRix.Contexer
 
         internal void Read(string filename, Project project)
         {
-            using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+            using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 XmlReader xmlReader = XmlReader.Create(fileStream);
                 try

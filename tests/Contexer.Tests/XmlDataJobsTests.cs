@@ -32,7 +32,8 @@ namespace TalroRix.Contexer.Tests
 
 		/// <summary>
 		/// パネルを XML ファイルへ出力し(出力先を選ぶ画面ですべて選んで「出力」)、行を消してから取り込むと
-		/// 同じ行(特殊文字を含む値も)が戻ることと、空の行 &lt;Data /&gt; も 1 行として取り込まれることを確かめます。
+		/// 同じ行(特殊文字を含む値も)が戻ることと、空の行 &lt;Data /&gt; も 1 行として取り込まれること、
+		/// 別のプログラムが読むだけで開いているファイルも取り込めることを確かめます。
 		/// </summary>
 		[Fact]
 		public void ExportSelectedPanelsToXmlAndImportThemBack()
@@ -42,7 +43,7 @@ namespace TalroRix.Contexer.Tests
 			try
 			{
 				string xmlPath = null, xmlText = null;
-				string[] before = null, emptied = null, after = null, withEmpty = null;
+				string[] before = null, emptied = null, after = null, withEmpty = null, heldOpen = null;
 				bool selectFormSeen = false;
 				string logs = null;
 				var result = AppHost.Run((mainForm, r) =>
@@ -67,6 +68,12 @@ namespace TalroRix.Contexer.Tests
 					mainForm.ImportXmlFile(xmlPath);
 					panel.SetTargetRecords();
 					withEmpty = Rows(panel);
+					// 別のプログラムが読むだけで開いているファイルも取り込める
+					panel.DeleteRecords(panel.ViewRecordList.ToArray());
+					using (new FileStream(xmlPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+						mainForm.ImportXmlFile(xmlPath);
+					panel.SetTargetRecords();
+					heldOpen = Rows(panel);
 					logs = string.Join("\n", mainForm.GetService<LoggingService>().Logs.Select(l => l.Code + " " + l.Message));
 				}, form =>
 				{
@@ -86,6 +93,7 @@ namespace TalroRix.Contexer.Tests
 				Assert.Empty(emptied);
 				Assert.True(before.SequenceEqual(after), string.Join(";", after) + logs);
 				Assert.Equal(before.Concat(new[] { "|" }).OrderBy(s => s), withEmpty);
+				Assert.Equal(withEmpty, heldOpen);
 			}
 			finally
 			{
