@@ -401,8 +401,8 @@ namespace TalroRix.Contexer
             _relationIdComboBox.EndUpdate();
 
             // 選択していたリレーションを再描画
-            // リレーションあり
-            if (selectRelation != null)
+            // リレーションあり(連結先エンティティあり)
+            if (selectRelation != null && selectRelation.AwayEntity != null)
             {
                 _relationIdComboBox.SelectedItem = selectRelation.Id;
 
@@ -1618,7 +1618,7 @@ namespace TalroRix.Contexer
                 return;
             }
             Entity.Relation relation = GetSelectedRelation();
-            if (relation == null)
+            if (relation == null || relation.AwayEntity == null)
             {
                 return;
             }

@@ -556,6 +556,14 @@ namespace TalroRix.Contexer.Tests
 					Field<Button>(dialog, "RegisterButton").PerformClick();
 				});
 				Field<Button>(form, "_relationKeyButton").PerformClick();
+				// 連結先の属性が見つからない連結キー(読み込んだ定義にありうる)を選んでも、画面を描き直しても落ちない
+				Entity.Relation loose = main.Project.AddEntityRelation("連結先なし");
+				loose.HomeAttribute = orders.EntityClass.GetAttribute("得意先コード");
+				MethodInfo refresh = typeof(EntityForm).GetMethod("RefreshEntityEditArea", BindingFlags.Instance | BindingFlags.NonPublic);
+				refresh.Invoke(form, null);
+				Field<ComboBox>(form, "_relationIdComboBox").SelectedItem = loose.Id;
+				refresh.Invoke(form, null);
+				main.Project.EntityRelationList.Remove(loose);
 
 				driver.On<EntityIndexForm>(dialog =>
 				{
