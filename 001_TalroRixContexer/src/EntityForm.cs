@@ -1312,8 +1312,8 @@ namespace TalroRix.Contexer
                 return;
             }
 
-            // エンティティの属性
-            Entity.Attribute a = entity.AttributeList[_primaryKeyComboBox.SelectedIndex];
+            // エンティティの属性(一覧は名前のない属性を飛ばしているので、名前で引く)
+            Entity.Attribute a = entity.GetAttribute((string)_primaryKeyComboBox.SelectedItem);
             if (a == null)
             {
                 return;

@@ -564,6 +564,16 @@ namespace TalroRix.Contexer.Tests
 				Field<ComboBox>(form, "_relationIdComboBox").SelectedItem = loose.Id;
 				refresh.Invoke(form, null);
 				main.Project.EntityRelationList.Remove(loose);
+				// 名前のない属性が先にあっても、主キーの一覧で選んだ属性が主キーになる
+				Entity editingEntity = Field<Entity>(form, "entity");
+				Entity.Attribute unnamed = editingEntity.CreateAttribute();
+				editingEntity.AttributeList.Insert(0, unnamed);
+				refresh.Invoke(form, null);
+				string key = editingEntity.PrimaryKey.Id;
+				Field<ComboBox>(form, "_primaryKeyComboBox").SelectedItem = "得意先コード";
+				Assert.Equal("得意先コード", editingEntity.PrimaryKey.Id);
+				Field<ComboBox>(form, "_primaryKeyComboBox").SelectedItem = key;
+				editingEntity.AttributeList.Remove(unnamed);
 
 				driver.On<EntityIndexForm>(dialog =>
 				{
