@@ -1059,7 +1059,15 @@ namespace TalroRix.Contexer {
 			}
 
 			foreach(DataSource source in importList) {
-				this.project.CloneDataSource(source);
+				string id = merger.prefix + source.Id;
+				DataBase copy = merger.overwrite ? this.project.GetDataBase(id) : null;
+				if(copy != null) {
+					copy.CopyFrom(source);
+					copy.SetEngine(DataBaseEngine.CreateEngine(((DataBase)source).EngineType));
+				} else {
+					id = this.project.MakeUniqueDataSourceId(id);
+					this.project.CloneDataSource(source).Id = id;
+				}
 			}
 
 			this.project.MarkDirty();

@@ -613,6 +613,49 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>
+		/// データベース接続の設定(DbSettingForm)のインポートで、別の業務アプリの接続を接頭辞を付け、同名は上書きにして
+		/// 取り込むと、接頭辞付きの名前の接続に取り込んだ設定が入ります(接続は増えません)。
+		/// </summary>
+		[Fact]
+		public void DbSettingFormImportsConnectionUnderPrefixOverwritingSameName()
+		{
+			string source = Path.Combine(NewTempFolder(), "販売.ctp");
+			var app = new Project(null);
+			app.CreateDataBase("販売DB", DataBase.DbmsEngineType.MySQL).Name = "sales_new";
+			new ProjectSerializer(app).SaveFile(source);
+			Project project = null;
+			var driver = new Driver();
+			var result = AppHost.Run((main, r) =>
+			{
+				project = main.Project;
+				project.CreateDataBase("取込販売DB", DataBase.DbmsEngineType.MySQL).Name = "sales_old";
+				driver.On<DbSettingForm>(form =>
+				{
+					driver.OnFileDialog(source);
+					driver.On<ImportForm>(dialog =>
+					{
+						CheckedListBox items = Field<CheckedListBox>(dialog, "ItemCheckedListBox");
+						items.SetItemChecked(items.Items.IndexOf("販売DB"), true);
+						Field<TextBox>(dialog, "PrefixTextBox").Text = "取込";
+						Field<CheckBox>(dialog, "OverwriteCheckBox").Checked = true;
+						Field<Button>(dialog, "ImportButton").PerformClick();
+					});
+					Field<Button>(form, "ImportButton").PerformClick();
+					form.Close();
+				});
+				using (var form = new DbSettingForm(project, Context.ConnectionClass.InputType.RDB))
+					form.ShowDialog(main);
+			}, driver.Answer);
+
+			Assert.Empty(result.Dialogs);
+			Assert.Empty(result.ThreadExceptions);
+			Assert.Empty(driver.Pending);
+			DataBase imported = Assert.Single(project.GetDataSourcesOfType<DataBase>());
+			Assert.Equal("取込販売DB", imported.Id);
+			Assert.Equal("sales_new", imported.Name);
+		}
+
+		/// <summary>
 		/// パネルの定義(OpenStyleDesigner → ContextForm)で選んだパネルの表示名と項目の表示名・説明を書き換えて登録すると、
 		/// パネルと項目の定義が変わり、保存して読み直しても残ります。
 		/// </summary>
