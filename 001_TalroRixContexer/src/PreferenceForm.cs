@@ -747,12 +747,15 @@ namespace TalroRix.Contexer
 			AppConstants.ShowMessages = showAppsMenuCheckBox.Checked;
 			AppConstants.AllowRetry = keepWindowCheckBox.Checked;
 			
-			// -1 is written only when checked, and DisplayProject reads -1 as checked. Unchecking
-			// writes nothing here.
+			// -1 is written when checked and 0 when unchecked; DisplayProject reads -1 (or no value)
+			// as checked.
 			if (confirmCloseCheckBox.Checked)
 			{
-				// オフにする場合のみ
 				SettingManager.SetValue("ConfirmClose", -1);
+			}
+			else
+			{
+				SettingManager.SetValue("ConfirmClose", 0);
 			}
 			
 			// プロキシ

@@ -37,8 +37,10 @@ namespace TalroRix.Contexer.Tests
 			string iniPath = Path.Combine(folder, "test.ini");
 			string reloadedTextPath = null;
 			bool answered = false;
+			int confirmClose = -1;
 			var result = AppHost.Run((main, r) =>
 			{
+				int oldConfirmClose = SettingManager.GetValue("ConfirmClose", -1);
 				string oldIni = IniSettings.IniFilePath;
 				string oldSite = SiteContext.SiteServerUrl;
 				string oldLicense = LicenseManager.IsServerConfigured ? LicenseManager.ServerUrl : null;
@@ -48,9 +50,11 @@ namespace TalroRix.Contexer.Tests
 				try
 				{
 					RunHandler(main, "mcPreference_Click");
+					confirmClose = SettingManager.GetValue("ConfirmClose", -1);
 				}
 				finally
 				{
+					SettingManager.SetValue("ConfirmClose", oldConfirmClose);
 					AppConstants.ExtraTextC = oldDataPath;
 					IniSettings.IniFilePath = oldIni;
 					SiteContext.SiteServerUrl = oldSite;
@@ -69,6 +73,7 @@ namespace TalroRix.Contexer.Tests
 				Field<TextBox>(form, "siteServerUrlTextBox").Text = "http://127.0.0.1:9/site/?a=1&b=2";
 				Field<CheckBox>(form, "appHoldPathCheckBox").Checked = true;
 				Field<Control>(form, "textFolderSelectBox").Text = folder;
+				Field<CheckBox>(form, "confirmCloseCheckBox").Checked = false;
 				Field<Button>(form, "registerButton").PerformClick();
 				return true;
 			});
@@ -79,6 +84,8 @@ namespace TalroRix.Contexer.Tests
 			Assert.Contains("<LoginUri value=\"http://127.0.0.1:9/site/?a=1&amp;b=2\"/>", File.ReadAllText(iniPath));
 			Assert.Contains("<DataFilePath value=\"" + folder + "\"/>", File.ReadAllText(iniPath));
 			Assert.Equal(folder, reloadedTextPath);
+			// 終了時の確認を外して登録すると、次に開いたときも外れている(-1 はオン)
+			Assert.NotEqual(-1, confirmClose);
 		}
 
 		/// <summary>
