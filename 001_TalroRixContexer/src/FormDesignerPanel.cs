@@ -5670,8 +5670,10 @@ namespace TalroRix.Contexer {
                         // later lookups for the same path reuse it.
                         if (entry.Thumbnail == null)
                         {
-                            this.pictureBox.Load(result.imagePath);
-                            entry.Thumbnail = this.pictureBox.Image;
+                            using (System.Net.WebClient client = new System.Net.WebClient())
+                            {
+                                entry.Thumbnail = System.Drawing.Image.FromStream(new System.IO.MemoryStream(client.DownloadData(result.imagePath)));
+                            }
                         }
                         result.image = entry.Thumbnail;
                     }

@@ -804,12 +804,14 @@ namespace TalroRix.Contexer.Tests
 			var result = AppHost.Run((main, r) =>
 			{
 				LicenseLevel oldLevel = MainForm.currentLicense;
+				bool oldCheck = Control.CheckForIllegalCrossThreadCalls;
 				MainForm.currentLicense = LicenseLevel.Developer;
 				try
 				{
 					Context panel = AddPanel(main, driver, "顧客", "TypeFormRadioButton");
 					panel.AddProperty("名前", Model.DataTypes.String);
 					panel.AddProperty("年齢", Model.DataTypes.Integer);
+					panel.AddProperty("写真", Model.DataTypes.String).CellEditor = ContextLayout.ControlKind.Picture;
 					ClickRibbonCommand(main, "すべての項目を追加");
 					EnterRow(panel, "山田", "30");
 					EnterRow(panel, "佐藤", "41");
@@ -841,10 +843,23 @@ namespace TalroRix.Contexer.Tests
 					Assert.Equal(2, AppHost.AllControls(form).OfType<TextBox>().Count(t => t.Visible));
 					EnterRow(again, "鈴木", "25");
 					reopened = Rows(again);
+					// 画像の項目は、最初に見たときは無く、後からできたファイルも読んで表示する
+					Context.Property photo = again.GetProperty("写真");
+					PictureBox box = (PictureBox)again.StoreState.FindValueItem(photo).HostControl;
+					string image = Path.Combine(Path.GetDirectoryName(path), "写真.png");
+					form.SetFieldValue(photo, "\\写真.png");
+					Assert.True(AppJobsTests.Pump(() => box.Image == box.ErrorImage), "a missing image file is not shown as an error");
+					using (var bitmap = new System.Drawing.Bitmap(40, 20))
+						bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+					// 部品に別のスレッドから触れれば例外になるようにして表示させる
+					Control.CheckForIllegalCrossThreadCalls = true;
+					form.SetFieldValue(photo, "\\写真.png");
+					Assert.True(AppJobsTests.Pump(() => Field<ToolTip>(form, "toolTip").GetToolTip(box) == image && box.Image != box.ErrorImage), "the image file is not shown");
 				}
 				finally
 				{
 					MainForm.currentLicense = oldLevel;
+					Control.CheckForIllegalCrossThreadCalls = oldCheck;
 				}
 			}, driver.Answer);
 
