@@ -316,6 +316,10 @@ namespace TalroRix.Contexer
             catch (Exception ex)
             {
                 Logger.Log(string.Empty, ex);
+                // The half-read download context is dropped, so a later click downloads and reads again.
+                _database.RemoveContext(_dataContext);
+                _dataContext = null;
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return null;
             }
 

@@ -118,16 +118,24 @@ namespace TalroRix.Contexer.Tests
 		/// プログラムの言葉で断られ、正しいパスワードでログインしてパネルのデータファイルを案件のメッセージに
 		/// 添付して送ります。GetFile はそのファイルを受け取って別のパネルに読み込みます。
 		/// アップロードの画面(ZaltavioForm)で打ち直したアクセスコードで作る送信のボタンは、そのコードのコンテキストにつながります。
+		/// ダウンロードの画面で読めない CSV を受け取ると、そのわけを知らせ、読みかけのコンテキストを残しません。
 		/// </summary>
 		[Fact]
 		public void ZaltavioAddinLogsInSendsPanelFileAndGetsItBack()
 		{
-			using (var server = new StubServer("ZaltavioServer", folder => File.WriteAllText(Path.Combine(folder, "zaltavio.xml"), ZaltavioXml)))
+			// 案件 123 には、読めない CSV (閉じない引用符) の添付 bad.csv もある
+			using (var server = new StubServer("ZaltavioServer", folder =>
+			{
+				File.WriteAllText(Path.Combine(folder, "zaltavio.xml"), ZaltavioXml.Replace("</Zaltavio>", "<Attachment><SubjectID>123</SubjectID><FileCode>bad</FileCode><FileName>bad.csv</FileName><StoredName>bad.dat</StoredName><MessageID>0</MessageID></Attachment></Zaltavio>"));
+				Directory.CreateDirectory(Path.Combine(folder, "attachments"));
+				File.WriteAllText(Path.Combine(folder, "attachments", "bad.dat"), "name,qty\n\"bolt,40\n");
+			}))
 			{
 				SettingManager.SetValue("Zaltavio.URL", server.Url);
-				string[] received = null;
+				string[] received = null, downloadMessages = null;
 				string createdCode = null;
-				bool sent = false, got = false, typed = false;
+				bool sent = false, got = false, typed = false, downloading = false;
+				int leftover = -1;
 				var login = new ZaltavioLogin(3, attempt => attempt == 1 ? "wrong" : "secret", attempt => "okButton");
 				// アップロードの画面で、アクセスコードを一致するパネルのもの(123-abc)から一致しないもの(123-def)に打ち直して作成する
 				Func<System.Windows.Forms.Form, bool> uploadForm = form =>
@@ -140,6 +148,12 @@ namespace TalroRix.Contexer.Tests
 						form.Controls.Find("accessCoceTextBox", true)[0].Text = "123-abc";
 						form.Controls.Find("accessCoceTextBox", true)[0].Text = "123-def";
 						form.BeginInvoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("CreateButton", true)[0]).PerformClick()));
+					}
+					else if (downloading)
+					{
+						downloading = false;
+						form.Controls.Find("accessCoceTextBox", true)[0].Text = "123-bad";
+						form.BeginInvoke((Action)(() => { ((System.Windows.Forms.Button)form.Controls.Find("downLoadButton", true)[0]).PerformClick(); form.Close(); }));
 					}
 					return true;
 				};
@@ -175,6 +189,14 @@ namespace TalroRix.Contexer.Tests
 					Command(mainForm, "Upload", "", "");
 					UserAction created = project.userCommands.SelectMany(c => c.ActionList).FirstOrDefault(a => a.GetParameterString(2) == "123-def");
 					createdCode = created == null ? null : project.GetContext(created.GetParameterString(1)).Connection.ParameterString;
+
+					// ダウンロードの画面で読めない CSV を受け取ると、そのわけを知らせ、読みかけのコンテキストを残さない
+					project.AddEntity("bad.csv");
+					int before = r.Dialogs.Count;
+					downloading = true;
+					Command(mainForm, "Download", "", "");
+					downloadMessages = r.Dialogs.Skip(before).ToArray();
+					leftover = project.ContextClassList.Count(c => c.Id.StartsWith("bad.csv"));
 				}, form => login.Answer(form) || uploadForm(form), 90);
 				Assert.Equal(2, login.Attempts);
 				Assert.Contains(result.Dialogs, d => d.Contains("SIまるにログインできませんでした。"));
@@ -183,6 +205,8 @@ namespace TalroRix.Contexer.Tests
 				Assert.True(got, string.Join("\n", result.Dialogs));
 				Assert.Equal(new[] { "bolt|40", "nut|25" }, received);
 				Assert.Equal("123-def", createdCode);
+				Assert.Single(downloadMessages);
+				Assert.Equal(0, leftover);
 			}
 		}
 
