@@ -306,6 +306,9 @@ namespace TalroRix.Contexer
             IconService iconService = frmMain.GetService<IconService>();
             this.SuspendLayout();
             workflowButtons.Clear();
+            // The previous steps and arrows are disposed so their window handles are released.
+            for (int i = WorkflowLayoutPanel.Controls.Count - 1; i >= 0; i--)
+                WorkflowLayoutPanel.Controls[i].Dispose();
             WorkflowLayoutPanel.Controls.Clear();
             foreach (Navigation.Item item in navi.ItemList)
             {

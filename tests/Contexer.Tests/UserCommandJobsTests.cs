@@ -194,5 +194,36 @@ namespace TalroRix.Contexer.Tests
 			Assert.Equal(new[] { "ran cmd0", "ran cmd4", "ran cmd1", "CTL42-3E bad item[orders]", "ran cmd1", "ran cmd3", "ran selection", "ran cmd4" },
 				result.Logs.Select(l => l.Trim()).Where(l => l.StartsWith("ran ") || l.Contains("bad item")));
 		}
+
+		/// <summary>
+		/// 「ナビゲーション表示」のアクションでワークフローを切り替えると、前のワークフローの手順のボタンと矢印は破棄されます。
+		/// </summary>
+		[Fact]
+		public void ShowNavigationSwitchingWorkflowsDisposesTheReplacedSteps()
+		{
+			Control[] replaced = null;
+			var result = AppHost.Run((mainForm, r) =>
+			{
+				Project project = mainForm.Project;
+				foreach (string id in new[] { "受注", "出荷" })
+				{
+					XmlDataJobsTests.AddPanel(project, id, new[] { "no" }).Frame = project.AddFrameUnique(id);
+					var navigation = new Navigation(project) { Id = id + "の流れ", Name = id, Width = 80, MenuWidth = 80 };
+					navigation.ItemList.Add(new Navigation.Item(project.GetContext("受注").Frame, "受注"));
+					navigation.ItemList.Add(new Navigation.Item(project.GetContext(id).Frame, id));
+					project.navigations.Add(navigation);
+				}
+				var command = new UserCommand(project, "流れ");
+				UserAction show = AddAction(command, UserAction.ActionTypes.ShowNavigation, "受注の流れ");
+				Assert.True(RunLikeButtonBar(mainForm, command));
+				object bar = typeof(MainForm).GetField("sideInfoPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mainForm);
+				var steps = (Control)bar.GetType().GetField("WorkflowLayoutPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(bar);
+				replaced = steps.Controls.Cast<Control>().ToArray();
+				show.Modifier = "出荷の流れ";
+				Assert.True(RunLikeButtonBar(mainForm, command));
+			});
+			Assert.Equal(3, replaced.Length);
+			Assert.All(replaced, c => Assert.True(c.IsDisposed, c.Text));
+		}
 	}
 }
