@@ -115,6 +115,7 @@ namespace TalroRix.Contexer
                 Button btn = kvp.Key;
                 NaviPanel.Controls.Remove(btn);
                 naviButtons.Remove(btn.Tag as Navigation);
+                btn.Dispose();
             }
 
             NaviPanel.ResumeLayout();

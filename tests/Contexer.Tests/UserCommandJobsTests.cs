@@ -197,11 +197,13 @@ namespace TalroRix.Contexer.Tests
 
 		/// <summary>
 		/// 「ナビゲーション表示」のアクションでワークフローを切り替えると、前のワークフローの手順のボタンと矢印は破棄されます。
+		/// 消したナビゲーションのボタンも、シートを表示し直すと破棄されます。
 		/// </summary>
 		[Fact]
 		public void ShowNavigationSwitchingWorkflowsDisposesTheReplacedSteps()
 		{
 			Control[] replaced = null;
+			Control removed = null;
 			var result = AppHost.Run((mainForm, r) =>
 			{
 				Project project = mainForm.Project;
@@ -221,9 +223,17 @@ namespace TalroRix.Contexer.Tests
 				replaced = steps.Controls.Cast<Control>().ToArray();
 				show.Modifier = "出荷の流れ";
 				Assert.True(RunLikeButtonBar(mainForm, command));
+				// シートを開く(開いたシートのパネルが選ばれてから、ナビゲーションのボタンが並ぶ)
+				mainForm.TryOpenContext(project.GetContext("受注"));
+				mainForm.TryOpenContext(project.GetContext("受注"));
+				var buttons = (Control)bar.GetType().GetField("NaviPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(bar);
+				removed = buttons.Controls.Cast<Control>().Single(b => b.Text == "出荷");
+				project.navigations.Remove(project.FindNavigation("出荷の流れ"));
+				mainForm.TryOpenContext(project.GetContext("受注"));
 			});
 			Assert.Equal(3, replaced.Length);
 			Assert.All(replaced, c => Assert.True(c.IsDisposed, c.Text));
+			Assert.True(removed.IsDisposed);
 		}
 	}
 }
