@@ -411,7 +411,8 @@ namespace TalroRix.Contexer
                             Startup.ShowError("CTX-31E", "出力先の式が無効です。", options[1], "Excel出力");
                         }
                     }
-                    saveAfter = (options.Length > 1);
+                    saveAfter = ((options.Length > 1) 
+                                && (outputPath != null));
                     switch (options[0])
                     {
                         case "none":

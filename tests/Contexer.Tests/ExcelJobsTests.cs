@@ -25,6 +25,7 @@ namespace TalroRix.Contexer.Tests
 				string book = Path.Combine(folder, "orders.xlsx");
 				bool exported = false, imported = false, fromActive = false;
 				string[] rows = null;
+				string afterBadPath = null;
 				var result = AppHost.Run((mainForm, r) =>
 				{
 					Project project = mainForm.Project;
@@ -44,6 +45,10 @@ namespace TalroRix.Contexer.Tests
 					rows = panel.ViewRecordList.Select(d => d["no"] + "|" + d["item"]).OrderBy(x => x).ToArray();
 					// ファイル名なしの取込みは開いているブックから読み、利用者のそのブックを閉じない(二度目も読める)
 					fromActive = service.ImportSheetsIntoFrame(panel.Frame, project, "") && service.ImportSheetsIntoFrame(panel.Frame, project, "");
+					// 出力先の式が評価できないときは、開いたブックを(行を消した)出力内容で上書き保存しない
+					panel.DeleteRecords(panel.ViewRecordList.ToArray());
+					service.ExportFrame(panel.Frame, book, null, new TaskWorld(panel.Frame), new[] { "export", "{\"a\"*2}" });
+					afterBadPath = File.ReadAllText(book);
 				});
 				Assert.True(exported, string.Join("\n", result.Dialogs));
 				string text = File.ReadAllText(book);
@@ -53,6 +58,8 @@ namespace TalroRix.Contexer.Tests
 				Assert.True(imported, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.Equal(new[] { "1|pen", "2|note" }, rows);
 				Assert.True(fromActive, string.Join("\n", result.Logs.Concat(result.Dialogs)));
+				Assert.Contains(result.Dialogs, d => d.Contains("出力先の式が無効です。"));
+				Assert.Contains("pen", afterBadPath);
 			}
 			finally
 			{
