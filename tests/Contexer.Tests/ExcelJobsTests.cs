@@ -23,7 +23,7 @@ namespace TalroRix.Contexer.Tests
 			try
 			{
 				string book = Path.Combine(folder, "orders.xlsx");
-				bool exported = false, imported = false, fromActive = false;
+				bool exported = false, imported = false, fromActive = false, importedRelative = false;
 				string[] rows = null;
 				string afterBadPath = null;
 				var result = AppHost.Run((mainForm, r) =>
@@ -43,6 +43,8 @@ namespace TalroRix.Contexer.Tests
 					imported = new ExcelBookService(project).ImportSheetsIntoFrame(panel.Frame, project, book);
 					panel.SetTargetRecords();
 					rows = panel.ViewRecordList.Select(d => d["no"] + "|" + d["item"]).OrderBy(x => x).ToArray();
+					// 「\」で始まるブック名はプロジェクトのフォルダから探す
+					importedRelative = new ExcelBookService(project).ImportSheetsIntoFrame(panel.Frame, project, "\\orders.xlsx");
 					// ファイル名なしの取込みは開いているブックから読み、利用者のそのブックを閉じない(二度目も読める)
 					fromActive = service.ImportSheetsIntoFrame(panel.Frame, project, "") && service.ImportSheetsIntoFrame(panel.Frame, project, "");
 					// 出力先の式が評価できないときは、開いたブックを(行を消した)出力内容で上書き保存しない
@@ -57,6 +59,7 @@ namespace TalroRix.Contexer.Tests
 				Assert.Contains("note", text);
 				Assert.True(imported, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.Equal(new[] { "1|pen", "2|note" }, rows);
+				Assert.True(importedRelative, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.True(fromActive, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.Contains(result.Dialogs, d => d.Contains("出力先の式が無効です。"));
 				Assert.Contains("pen", afterBadPath);
