@@ -591,6 +591,7 @@ namespace TalroRix.Contexer
             if ((fileName.StartsWith("\\") == true))
             {
                 folder = this.project.GetProjectFolder();
+                fileName = fileName.Substring(1);
             }
             else
             {

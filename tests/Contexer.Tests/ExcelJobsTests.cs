@@ -47,6 +47,8 @@ namespace TalroRix.Contexer.Tests
 					importedRelative = new ExcelBookService(project).ImportSheetsIntoFrame(panel.Frame, project, "\\orders.xlsx");
 					// ファイル名なしの取込みは開いているブックから読み、利用者のそのブックを閉じない(二度目も読める)
 					fromActive = service.ImportSheetsIntoFrame(panel.Frame, project, "") && service.ImportSheetsIntoFrame(panel.Frame, project, "");
+					// 「\」で始まる出力先はプロジェクトのフォルダへ保存する
+					service.ExportFrame(panel.Frame, book, null, new TaskWorld(panel.Frame), new[] { "export", "\\copy.xlsx" });
 					// 出力先の式が評価できないときは、開いたブックを(行を消した)出力内容で上書き保存しない
 					panel.DeleteRecords(panel.ViewRecordList.ToArray());
 					service.ExportFrame(panel.Frame, book, null, new TaskWorld(panel.Frame), new[] { "export", "{\"a\"*2}" });
@@ -61,6 +63,7 @@ namespace TalroRix.Contexer.Tests
 				Assert.Equal(new[] { "1|pen", "2|note" }, rows);
 				Assert.True(importedRelative, string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.True(fromActive, string.Join("\n", result.Logs.Concat(result.Dialogs)));
+				Assert.True(File.Exists(Path.Combine(folder, "copy.xlsx")), string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.Contains(result.Dialogs, d => d.Contains("出力先の式が無効です。"));
 				Assert.Contains("pen", afterBadPath);
 			}
