@@ -1707,7 +1707,7 @@ namespace TalroRix.Contexer
             int columnCount = 10;
             foreach (Context.Relation relation in this.project.contextRelations)
             {
-                rowCount = (rowCount + relation.ValueCorrespondences.Count);
+                rowCount = (rowCount + (relation.KeyCorrespondences.Count + relation.ValueCorrespondences.Count));
             }
             rowCount = (rowCount + (this.project.contextRelations.Count * 3));
             object[,] table = new object[(rowCount + 1), columnCount];
