@@ -1307,7 +1307,7 @@ namespace TalroRix.Contexer
                             col = (col + 1);
                         }
                     }
-                    rowIndex = (rowIndex + 1);
+                    rowIndex = (rowIndex + extendedCount);
                 }
             }
             else

@@ -25,7 +25,7 @@ namespace TalroRix.Contexer.Tests
 				string book = Path.Combine(folder, "orders.xlsx");
 				bool exported = false, imported = false, fromActive = false, importedRelative = false;
 				string[] rows = null;
-				string afterBadPath = null;
+				string afterBadPath = null, extended = null;
 				var result = AppHost.Run((mainForm, r) =>
 				{
 					Project project = mainForm.Project;
@@ -53,6 +53,22 @@ namespace TalroRix.Contexer.Tests
 					panel.DeleteRecords(panel.ViewRecordList.ToArray());
 					service.ExportFrame(panel.Frame, book, null, new TaskWorld(panel.Frame), new[] { "export", "{\"a\"*2}" });
 					afterBadPath = File.ReadAllText(book);
+					// 選択行だけの出力(フッター表示のパネル)でも、展開の項目ごとの行がすべて入る
+					Context month = XmlDataJobsTests.AddPanel(project, "月", new[] { "月名" }, new object[] { "1月" });
+					Context.ExtendClass extension = panel.CreateExtension(month, null, false);
+					extension.EnsureStyledProperty("数量", Model.DataTypes.Decimal);
+					Context.Property amount = extension.EnsureStyledProperty("金額", Model.DataTypes.Decimal);
+					extension.IsVisibleInView = true;
+					project.RebuildContexts();
+					panel.AddRecord()["no"] = "3";
+					panel.SetTargetRecords();
+					ContextData record = panel.ViewRecordList[0];
+					record[amount, 0] = 500m;
+					panel.ExportExcelSheet = panel.IsFooterVisible = true;
+					var world = new TaskWorld(panel.Frame);
+					world.GetState(panel).Select(record);
+					service.ExportFrame(panel.Frame, Path.Combine(folder, "ext.xlsx"), null, world, null);
+					extended = File.ReadAllText(Path.Combine(folder, "ext.xlsx"));
 				});
 				Assert.True(exported, string.Join("\n", result.Dialogs));
 				string text = File.ReadAllText(book);
@@ -66,6 +82,7 @@ namespace TalroRix.Contexer.Tests
 				Assert.True(File.Exists(Path.Combine(folder, "copy.xlsx")), string.Join("\n", result.Logs.Concat(result.Dialogs)));
 				Assert.Contains(result.Dialogs, d => d.Contains("出力先の式が無効です。"));
 				Assert.Contains("pen", afterBadPath);
+				Assert.Contains("500", extended);
 			}
 			finally
 			{
