@@ -946,6 +946,12 @@ namespace TalroRix.Contexer
                             + (context.Id + "」へ取り込んでいます...")));
             Excel.Range range = sheet.UsedRange;
             object[,] values = (range.Value as object[,]);
+            if ((values == null))
+            {
+                // 1つのセルだけの範囲(空のシートを含む)は配列でなくそのセルの値を返すので、1行1列の配列にする
+                values = ((object[,])(System.Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 })));
+                values[1, 1] = range.Value;
+            }
             int columnCount = range.Columns.Count;
             Context.Property[] properties = new Context.Property[columnCount];
             {
