@@ -1318,6 +1318,24 @@ namespace TalroRix.Contexer
                             }
                             col = (col + 1);
                         }
+                        else
+                        {
+                            if (((field.FieldType == FieldData.FieldTypes.Header) 
+                                        && ((extend != null) 
+                                        && (extend.ContentContext != null))))
+                            {
+                                int labelRow = 0;
+                                foreach (Context.Property labelProperty in extend.GetPropertyArray(true))
+                                {
+                                    if ((labelRow < extendedCount))
+                                    {
+                                        cells[(labelRow + rowIndex), col] = labelProperty.DisplayName;
+                                        labelRow = (labelRow + 1);
+                                    }
+                                }
+                                col = (col + 1);
+                            }
+                        }
                     }
                     rowIndex = (rowIndex + extendedCount);
                 }

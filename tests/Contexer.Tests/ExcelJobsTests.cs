@@ -83,6 +83,8 @@ namespace TalroRix.Contexer.Tests
 				Assert.Contains(result.Dialogs, d => d.Contains("出力先の式が無効です。"));
 				Assert.Contains("pen", afterBadPath);
 				Assert.Contains("500", extended);
+				// 展開の項目名の列も埋まり、値は見出しの下に並ぶ
+				Assert.Contains("金額", extended);
 			}
 			finally
 			{
