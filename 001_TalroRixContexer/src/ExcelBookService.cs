@@ -702,13 +702,7 @@ namespace TalroRix.Contexer
                     }
                     order = (order + 1);
                     Excel.Range range = sheet.UsedRange;
-                    object[,] values = (range.Value as object[,]);
-                    if ((values == null))
-                    {
-                        // 1つのセルだけの範囲(空のシートを含む)は配列でなくそのセルの値を返すので、1行1列の配列にする
-                        values = ((object[,])(System.Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 })));
-                        values[1, 1] = range.Value;
-                    }
+                    object[,] values = this.GetRangeValues(range);
                     int columnCount = range.Columns.Count;
                     Context.Property[] properties = new Context.Property[columnCount];
                     {
@@ -945,13 +939,7 @@ namespace TalroRix.Contexer
                             + (sheet.Name + "」をパネル「")) 
                             + (context.Id + "」へ取り込んでいます...")));
             Excel.Range range = sheet.UsedRange;
-            object[,] values = (range.Value as object[,]);
-            if ((values == null))
-            {
-                // 1つのセルだけの範囲(空のシートを含む)は配列でなくそのセルの値を返すので、1行1列の配列にする
-                values = ((object[,])(System.Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 })));
-                values[1, 1] = range.Value;
-            }
+            object[,] values = this.GetRangeValues(range);
             int columnCount = range.Columns.Count;
             Context.Property[] properties = new Context.Property[columnCount];
             {
@@ -1324,15 +1312,7 @@ namespace TalroRix.Contexer
                                         && ((extend != null) 
                                         && (extend.ContentContext != null))))
                             {
-                                int labelRow = 0;
-                                foreach (Context.Property labelProperty in extend.GetPropertyArray(true))
-                                {
-                                    if ((labelRow < extendedCount))
-                                    {
-                                        cells[(labelRow + rowIndex), col] = labelProperty.DisplayName;
-                                        labelRow = (labelRow + 1);
-                                    }
-                                }
+                                this.WriteExtendLabels(cells, rowIndex, col, extend.GetPropertyArray(true), extendedCount);
                                 col = (col + 1);
                             }
                         }
@@ -1387,15 +1367,7 @@ namespace TalroRix.Contexer
                                                 && ((context.ExtendInfo != null) 
                                                 && (context.ExtendInfo.ContentContext != null))))
                                     {
-                                        int labelRow = 0;
-                                        foreach (Context.Property labelProperty in extendProperties)
-                                        {
-                                            if ((labelRow < extendedCount))
-                                            {
-                                                cells[(labelRow + rowIndex), col] = labelProperty.DisplayName;
-                                                labelRow = (labelRow + 1);
-                                            }
-                                        }
+                                        this.WriteExtendLabels(cells, rowIndex, col, extendProperties, extendedCount);
                                         col = (col + 1);
                                     }
                                 }
@@ -1437,6 +1409,32 @@ namespace TalroRix.Contexer
             {
                 sheet.Name = this.SanitizeSheetName(context.Id);
             }
+        }
+        
+        // 展開の項目名を、レコードの行から下へ最大count行まで列colに書く
+        private void WriteExtendLabels(object[,] cells, int rowIndex, int col, Context.Property[] properties, int count)
+        {
+            int labelRow = 0;
+            foreach (Context.Property labelProperty in properties)
+            {
+                if ((labelRow < count))
+                {
+                    cells[(labelRow + rowIndex), col] = labelProperty.DisplayName;
+                    labelRow = (labelRow + 1);
+                }
+            }
+        }
+        
+        // 範囲の値を1から始まる2次元配列で返す。1つのセルだけの範囲(空のシートを含む)は配列でなくそのセルの値を返すので、1行1列の配列にする
+        private object[,] GetRangeValues(Excel.Range range)
+        {
+            object[,] values = (range.Value as object[,]);
+            if ((values == null))
+            {
+                values = ((object[,])(System.Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 })));
+                values[1, 1] = range.Value;
+            }
+            return values;
         }
         
         private string ToCellText(string text)
