@@ -1025,7 +1025,7 @@ namespace TalroRix.Contexer.Tests
 		}
 
 		/// <summary>画面の部品(非公開フィールド)を取り出します。</summary>
-		private static T Field<T>(object owner, string name)
+		internal static T Field<T>(object owner, string name)
 		{
 			for (Type type = owner.GetType(); type != null; type = type.BaseType)
 			{

@@ -218,15 +218,15 @@ namespace TalroRix.Contexer.Tests
 				var command = new UserCommand(project, "流れ");
 				UserAction show = AddAction(command, UserAction.ActionTypes.ShowNavigation, "受注の流れ");
 				Assert.True(RunLikeButtonBar(mainForm, command));
-				object bar = typeof(MainForm).GetField("sideInfoPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mainForm);
-				var steps = (Control)bar.GetType().GetField("WorkflowLayoutPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(bar);
+				object bar = DesignJobsTests.Field<object>(mainForm, "sideInfoPanel");
+				var steps = DesignJobsTests.Field<Control>(bar, "WorkflowLayoutPanel");
 				replaced = steps.Controls.Cast<Control>().ToArray();
 				show.Modifier = "出荷の流れ";
 				Assert.True(RunLikeButtonBar(mainForm, command));
 				// シートを開く(開いたシートのパネルが選ばれてから、ナビゲーションのボタンが並ぶ)
 				mainForm.TryOpenContext(project.GetContext("受注"));
 				mainForm.TryOpenContext(project.GetContext("受注"));
-				var buttons = (Control)bar.GetType().GetField("NaviPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(bar);
+				var buttons = DesignJobsTests.Field<Control>(bar, "NaviPanel");
 				removed = buttons.Controls.Cast<Control>().Single(b => b.Text == "出荷");
 				project.navigations.Remove(project.FindNavigation("出荷の流れ"));
 				mainForm.TryOpenContext(project.GetContext("受注"));
