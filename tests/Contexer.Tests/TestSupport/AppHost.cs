@@ -120,6 +120,9 @@ namespace TalroRix.Contexer.Tests
 			// Startup.GetDataSubfolder の名前: Excel、キャッシュ、テストのサイト ID (GetDefaultCacheFolder)
 			foreach (string name in new[] { "", "excel", "cache", "site1", "S1" })
 				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Startup.DataFolder, name));
+			// Mono のファイル選択は、前に開いたフォルダ(mwf_config)が消えているとデスクトップで開き、それも無い機械では
+			// 入れたファイル名を開かずに「存在しません」と出すので、デスクトップのフォルダを用意する
+			System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 		}
 
 		internal static IEnumerable<Control> AllControls(Control parent)
